@@ -1,0 +1,24 @@
+using Microsoft.EntityFrameworkCore;
+using worker_resultado.Entity;
+
+namespace worker_resultado.Context
+{
+    public class ArquivoFenretixDb : DbContext
+    {
+        public ArquivoFenretixDb(DbContextOptions<ArquivoFenretixDb> options) : base(options)
+        {
+        }
+        public DbSet<ArquivoFenretix> ArquivoFenretix { get; set; }
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ArquivoFenretix>(b =>
+            {
+                b.ToTable("arquivo_fenretix");
+                b.HasKey(x => x.ap_rsp_num);
+                // The key comes from the result's rsp_num, never from the database. Inserting the
+                // same number twice violates the key.
+                b.Property(x => x.ap_rsp_num).ValueGeneratedNever();
+            });
+        }
+    }
+}

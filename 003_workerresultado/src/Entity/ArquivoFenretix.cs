@@ -1,0 +1,22 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace worker_resultado.Entity
+{
+    /// <summary>
+    /// A file attached to a result, keyed by the result's patient and number.
+    /// </summary>
+    public class ArquivoFenretix
+    {
+        [Column("ap_rsp_pac")]
+        public int ap_rsp_pac { get; set; }
+
+        [Column("ap_rsp_num")]
+        public int ap_rsp_num { get; set; }
+
+        [Column("ap_tipo")]
+        public string ap_tipo { get; set; }
+
+        [Column("ap_arquivo")]
+        public string ap_arquivo { get; set; }
+    }
+}

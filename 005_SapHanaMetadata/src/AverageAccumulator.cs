@@ -1,0 +1,34 @@
+namespace SapHana.Metadata
+{
+  internal sealed class AverageAccumulator : ArgumentNode
+  {
+    public AverageAccumulator(double value) : base((object) value)
+    {
+    }
+
+    protected override void ResetState()
+    {
+    }
+
+    public override ArgumentNode CreateInstance()
+    {
+      return (ArgumentNode) new AverageAccumulator((double) this.GetValue());
+    }
+
+    /// <summary>
+    /// Stores counter/(rowCount-1) before incrementing, so 5 rows give 0, 0.25, 0.5, 0.75, 1, and a
+    /// single row gives 0. The counter advances even when update is false.
+    /// </summary>
+    public void Accumulate(int rowCount, bool restart, bool update)
+    {
+      if (restart)
+        this.Reset();
+      if (update)
+      {
+        double rank = rowCount <= 1 ? 0.0 : (double) this.GetCounter() / (double) (rowCount - 1);
+        this.AddValue((object) rank);
+      }
+      this.Increment();
+    }
+  }
+}

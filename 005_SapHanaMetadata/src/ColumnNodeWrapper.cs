@@ -1,0 +1,69 @@
+namespace SapHana.Metadata
+{
+	internal class ColumnNodeWrapper : Lu
+	{
+		private Op column;
+		private IArgumentList arguments;
+		/// <summary>
+		/// Takes the column's place in its parent's tree and becomes the column's parent.
+		/// </summary>
+		public ColumnNodeWrapper(Op column) : base(column)
+		{
+			IExpression parent = ((IExpression)column).Yl();
+			column.Sa(this);
+			if (parent != null)
+			{
+				parent.ReplaceChild(column, this);
+			}
+			this.column = column;
+		}
+		public override void Resolve(IExecutionContext context)
+		{
+			((IExpression)this.column).Resolve(context);
+		}
+		/// <summary>
+		/// Until SetContext supplies arguments, the value is always ConstantValue.Null.
+		/// </summary>
+		public override IValue Yl(IArgumentList arguments)
+		{
+			if (this.arguments != null)
+			{
+				return base.Yl(this.arguments);
+			}
+			IValue result = ConstantValue.Null;
+			return result;
+		}
+		public override bool IsLiteral()
+		{
+			return ((IExpression)this.column).IsLiteral();
+		}
+		protected override KZ CloneNode()
+		{
+			return new ColumnNodeWrapper(this.column);
+		}
+		public override ItemList3<ISqlNode> GetChildren()
+		{
+			return 
+			new ItemList3<ISqlNode>{this.column};
+		}
+		public override void ReplaceChild(ISqlNode oldChild, ISqlNode newChild)
+		{
+			if ((object)oldChild == (object)this.column && (newChild as Op) != null)
+			{
+				this.column = (Op)newChild;
+			}
+		}
+		public override IExpression Yl()
+		{
+			return base.Yl();
+		}
+		public void SetContext(IArgumentList arguments)
+		{
+			this.arguments = arguments;
+		}
+		public Op GetColumn()
+		{
+			return this.column;
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using EvdeFen.Sql;
+namespace SapHana.Metadata
+{
+    internal sealed class PacketLogger : uh
+    {
+        private ILogger logger;
+        private string moduleName;
+
+        public void LogDataIn(byte[] data, int offset, int length)
+        {
+            if (logger != null)
+            {
+                logger.Log(3, (ILogModule)LogCategory.PC.L(moduleName), "DataIn, Length: " + length);
+                logger.Log(5, (ILogModule)LogCategory.PC.L(moduleName), data, offset, length);
+            }
+        }
+
+        public void LogSendBegin(byte[] data, int offset, int length)
+        {
+            if (logger != null)
+            {
+                logger.Log(3, (ILogModule)LogCategory.Pa.L(moduleName), "Send Begin - Length: " + length);
+                logger.Log(5, (ILogModule)LogCategory.Pa.L(moduleName), data, offset, length);
+            }
+        }
+
+        public void SetLogger(ILogger value)
+        {
+            logger = value;
+        }
+
+        public void SetModuleName(string value)
+        {
+            moduleName = value;
+        }
+    }
+}

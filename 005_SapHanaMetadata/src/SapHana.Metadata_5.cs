@@ -1,0 +1,29 @@
+using System;
+using EvdeFen.Sql;
+
+namespace SapHana.Metadata {
+	/// <summary>
+	/// Base for visitors that hold an inner visitor and pass calls on through VisitCore.
+	/// </summary>
+	internal abstract class ForwardingVisitor<T> : OO<T> {
+		private OO<T> inner;
+		public ForwardingVisitor(OO<T> innerVisitor) {
+			inner = innerVisitor;
+		}
+		protected abstract void VisitCore<TKey>(dA<TKey, T> visitor);
+		public void Visit<TKey>(dA<TKey, T> visitor) {
+			try {
+                // A null visitor is ignored, and VisitCore is never called with null.
+                if (visitor != null)
+                {
+                    VisitCore<TKey>(visitor);
+                }
+			} catch (System.Exception) {
+				throw;
+			}
+		}
+		public OO<T> GetInner() {
+			return inner;
+		}
+	}
+}
