@@ -1,7 +1,7 @@
 using System.Text.Json;
-using worker_resultado_geralaudo.Entity;
-using worker_resultado_geralaudo.Interface;
-using worker_resultado_geralaudo.Modelo;
+using worker_resultado.Entity;
+using worker_resultado.Interface;
+using worker_resultado.Modelo;
 
 namespace worker_resultado_geralaudo.Services
 {

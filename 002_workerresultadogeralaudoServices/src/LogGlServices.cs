@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using worker_resultado_geralaudo.Context;
 using worker_resultado_geralaudo.Entity;
 using Microsoft.Data.SqlClient;
-using worker_resultado_geralaudo.Interface;
+using worker_resultado.Interface;
 
 namespace worker_resultado_geralaudo.Services
 {

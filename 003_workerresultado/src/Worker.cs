@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using worker_resultado.Context;
 using worker_resultado.DTOs;
-using worker_resultado.DTOs.OsResultadosDTO;
+using static worker_resultado.DTOs.OsResultadosDTO;
 using worker_resultado.Entity;
 using worker_resultado.Interface;
 using WorkerIntegracao;

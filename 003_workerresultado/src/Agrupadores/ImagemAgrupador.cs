@@ -1,5 +1,5 @@
 using worker_resultado.DTOs;
-using worker_resultado.DTOs.OsResultadosDTO;
+using static worker_resultado.DTOs.OsResultadosDTO;
 using worker_resultado.Services;
 
 namespace worker_resultado.Agrupadores

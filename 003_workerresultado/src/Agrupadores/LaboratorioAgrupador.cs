@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using worker_resultado.DTOs;
-using worker_resultado.DTOs.OsResultadosDTO;
+using static worker_resultado.DTOs.OsResultadosDTO;
 using worker_resultado.Services;
 
 namespace worker_resultado.Agrupadores

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using worker_resultado.DTOs.OsResultadosDTO;
+using static worker_resultado.DTOs.OsResultadosDTO;
 using worker_resultado.Entity;
 
 namespace worker_resultado.Interface

@@ -535,7 +535,138 @@ namespace worker_resultado.Modelo
             return sql;
         }
 
+        /// <summary>
+        /// Returns the imaging result query for Oracle, the counterpart of
+        /// queryBuscaExamesImagemSQL, written as queryBuscaExameslaudoOracle is: ROW_NUMBER in a
+        /// subquery where SQL Server uses CROSS APPLY, and OFFSET/FETCH where SQL Server uses
+        /// ROW_NUMBER. It takes the same {0}, {1} and {2}.
+        /// </summary>
+        public static string queryBuscaExamesImagemOracle()
+        {
+            var sql = @"WITH base AS (
+                        SELECT
+                            CASE smk.smk_terc
+                                WHEN 'S' THEN emp1.emp_cnes
+                                WHEN 'N' THEN emp2.emp_cnes
+                                ELSE NULL
+                            END AS cnesExecutor,
+                            osm.osm_serie AS osm_serie,
+                            osm.osm_num AS osm_num,
+                            'final'                               AS statusLaudo,
+                            'RAD' AS codCategoria,
+                            'Radiology' AS descricaoCategoria, -- Descrição adaptada para Imagem
+                            smm.smm_pre_ccv AS codigoTuss,
+                            smm.smm_cod AS codigoInterno,
+                            COALESCE(NULLIF(pre.pre_cnv_descr, ''), NULLIF(smk.smk_desc_extendida, ''), smk.smk_nome) AS descricaoProcedimento,
+                            smm.smm_obs_amostra AS descricaoComplementar,
+                            pac.pac_numcpf AS cpfPaciente,
+                            rcl.rcl_dthr_lib AS dataHoraResultado,
+                            psv.psv_crm AS crmProfissionalExecutante,
+                            psv.psv_nome AS nomeProfissionalExecutante,
+                            'application/pdf' AS tipoArquivo,
+                            'idAtendimentoSistemaOrigem' AS idAtendimentoSistemaOrigem,
+                            'completed' AS statusSolicitacao,
+                            'Pedido' AS pedido,
+                            'order' AS intentSolicitacao,
+                            '363679005' AS categoriaSolicitacao,
+                            osm.osm_dt_solic AS dataSolicitacao,
+                            CASE WHEN smm.smm_mreq_1 = 'S' THEN psv_req1.psv_crm END AS crmSolicitante,
+                            CASE WHEN smm.smm_mreq_2 = 'S' THEN psv_req2.psv_crm END AS crmSolicitante2,
+                            CASE WHEN smm.smm_mreq_3 = 'S' THEN psv_req3.psv_crm END AS crmSolicitante3,
+                            CASE WHEN smm.smm_mreq_1 = 'S' THEN psv_req1.psv_cpf END AS cpfSolicitante,
+                            CASE WHEN smm.smm_mreq_2 = 'S' THEN psv_req2.psv_cpf END AS cpfSolicitante2,
+                            CASE WHEN smm.smm_mreq_3 = 'S' THEN psv_req3.psv_cpf END AS cpfSolicitante3,
+                            CASE WHEN smm.smm_mreq_1 = 'S' THEN psv_req1.psv_nome END AS nomeSolicitante,
+                            CASE WHEN smm.smm_mreq_2 = 'S' THEN psv_req2.psv_nome END AS nomeSolicitante2,
+                            CASE WHEN smm.smm_mreq_3 = 'S' THEN psv_req3.psv_nome END AS nomeSolicitante3,
+                            cdg.cdg_texto AS conteudoPdfBase64,
+                            pac.pac_reg AS pac_reg,
+                            rcl.rcl_dthr AS rcl_dthr
+                        FROM OSM osm
+                        JOIN PAC pac ON pac.pac_reg = osm.osm_pac
+                        JOIN CNV cnv ON osm.osm_cnv = cnv.cnv_cod
+                        JOIN CNV_PARM cnv_parm ON cnv.cnv_cod = cnv_parm.cnv_p_cnv_cod
+                            AND cnv_parm.cnv_p_id = 'INTEGRACAO_RES'
+                        JOIN SMM smm ON smm.smm_osm = osm.osm_num
+                            AND smm.smm_osm_serie = osm.osm_serie
+                            AND smm.smm_pac_reg = pac.pac_reg
+                        JOIN RCL rcl ON rcl.rcl_osm = osm.osm_num
+                            AND rcl.rcl_osm_serie = osm.osm_serie
+                            AND rcl.rcl_smm = smm.smm_num
+                        JOIN SMK smk ON smk.smk_tipo = smm.smm_tpcod
+                            AND smk.smk_cod = smm.smm_cod
+                            AND smk.smk_ind_dicom is not null 
+                        JOIN CTF ctf ON ctf.ctf_cod = smk.smk_ctf
+                            AND ctf.ctf_categ = 'E'
+                        JOIN PSV psv ON psv.psv_cod = smm.smm_med
+                        LEFT JOIN CDG cdg ON cdg.cdg_serie = rcl.rcl_cdg_serie
+                            AND cdg.cdg_num = rcl.rcl_cdg_num
+                        LEFT JOIN PRE pre ON pre.pre_tab_cod = smm.smm_tab_cod
+                            AND pre.pre_smk_tipo = smm.smm_tpcod
+                            AND pre.pre_smk_cod = smm.smm_cod
+                        LEFT JOIN EMP emp1 ON emp1.emp_cod = smk.smk_terc_emp_cod
+                        LEFT JOIN STR str2 ON str2.str_cod = smm.smm_str
+                        LEFT JOIN STR str1 ON str1.str_cod = str2.str_str_cod
+                        LEFT JOIN EMP emp2 ON emp2.emp_cod = str1.str_emp_cod
+                        LEFT JOIN PSV psv_req1 ON psv_req1.psv_cod = osm.osm_mreq
+                        LEFT JOIN PSV psv_req2 ON psv_req2.psv_cod = osm.osm_mreq_2
+                        LEFT JOIN PSV psv_req3 ON psv_req3.psv_cod = osm.osm_mreq_3
+                        WHERE (1=1)
+                           AND rcl.rcl_stat IN ( 'L', 'I', 'E' )
+                           AND rcl.rcl_dthr >= {0}
+                    )
+                    SELECT *
+                    FROM (
+                        SELECT
+                            b.rcl_dthr                          AS ord_rcl_dthr,
+                            b.*,
+                            CAST(NULL AS NUMBER(10))            AS rsp_num,
+                            CAST('NOVO' AS VARCHAR2(12))        AS tipo_envio
+                        FROM base b
+                        WHERE NOT EXISTS (
+                            SELECT 1
+                              FROM res_fenretix rp
+                             WHERE rp.rsp_pac       = b.pac_reg
+                               AND rp.rsp_osm_serie = b.osm_serie
+                               AND rp.rsp_osm_num   = b.osm_num
+                               AND rp.rsp_perfil    = 'I'
+                        )
+                        UNION ALL
+                        SELECT
+                            b.rcl_dthr                          AS ord_rcl_dthr,
+                            b.*,
+                            rpr.rsp_num,
+                            CAST('REPROCESSAR' AS VARCHAR2(12)) AS tipo_envio
+                        FROM base b
+                        JOIN (
+                            SELECT rsp_num, rsp_pac, rsp_osm_serie, rsp_osm_num
+                            FROM (
+                                SELECT
+                                    rp.rsp_num,
+                                    rp.rsp_pac,
+                                    rp.rsp_osm_serie,
+                                    rp.rsp_osm_num,
+                                    ROW_NUMBER() OVER (
+                                        PARTITION BY rp.rsp_pac, rp.rsp_osm_serie, rp.rsp_osm_num
+                                        ORDER BY rp.rsp_num DESC
+                                    ) AS rn
+                                FROM res_fenretix rp
+                                WHERE rp.rsp_perfil = 'I'
+                                  AND rp.rsp_status = 'R'
+                            )
+                            WHERE rn = 1
+                        ) rpr
+                          ON rpr.rsp_pac       = b.pac_reg
+                         AND rpr.rsp_osm_serie = b.osm_serie
+                         AND rpr.rsp_osm_num   = b.osm_num
+                    ) q
+                    ORDER BY q.ord_rcl_dthr
+                    OFFSET {1} ROWS
+                    FETCH NEXT {2} ROWS ONLY";
 
+            // The template is returned unformatted, so the {0}, {1} and {2} slots are still in it.
+            return sql;
+        }
 
     }
 }

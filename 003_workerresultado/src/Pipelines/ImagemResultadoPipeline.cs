@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using worker_resultado.Agrupadores;
 using worker_resultado.DTOs;
-using worker_resultado.DTOs.OsResultadosDTO;
+using static worker_resultado.DTOs.OsResultadosDTO;
 using worker_resultado.Entity;
 using worker_resultado.Interface;
 using worker_resultado.Modelo;

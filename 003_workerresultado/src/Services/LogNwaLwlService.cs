@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using worker_resultado.Context;
+using worker_resultado.Context.worker_resultado.Entity;
 using worker_resultado.Entity;
 using worker_resultado.Interface;
 

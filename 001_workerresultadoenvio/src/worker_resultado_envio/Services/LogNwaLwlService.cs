@@ -11,6 +11,7 @@ using worker_resultado_envio.Entity.worker_resultado.Entity;
 using worker_resultado_envio.Context;
 using worker_resultado_envio.Context.worker_resultado.Entity;
 using Microsoft.Data.SqlClient;
+using worker_resultado.Services;
 
 namespace worker_resultado_envio.Services
 {

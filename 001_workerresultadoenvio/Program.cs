@@ -1,0 +1,69 @@
+using Microsoft.Data.SqlClient;
+using Microsoft.EntityFrameworkCore;
+using Worker_Monitor_Geralaudo.Context;
+using worker_resultado_envio.Context;
+using worker_resultado_envio.Context.worker_resultado.Entity;
+using worker_resultado_envio.Entity;
+using worker_resultado_envio.Interface;
+using worker_resultado_envio.Services;
+
+namespace worker_resultado_envio
+{
+    public static class Program
+    {
+        public static void Main(string[] args) => CriarHost(args).Run();
+
+        /// <summary>
+        /// Reads the INI first, then registers every DbContext on the database named by
+        /// workerresultadolaudo:tipobanco, the services and the Worker.
+        /// </summary>
+        public static IHost CriarHost(string[] args)
+        {
+            Conexao.CarregarVariaveis();
+            var tipoBanco = WorkerIntegracao.GerenciadorConfiguracoes.AppSetting["workerresultadolaudo:tipobanco"];
+
+            var builder = Host.CreateApplicationBuilder(args);
+            void Banco(DbContextOptionsBuilder o)
+            {
+                switch (tipoBanco?.Trim().ToUpperInvariant())
+                {
+                    case "SQLSERVER":
+                    case "MSSQL":
+                        o.UseSqlServer(new SqlConnectionStringBuilder
+                        {
+                            DataSource = Conexao.ServerName,
+                            InitialCatalog = Conexao.Database,
+                            UserID = Conexao.UserName,
+                            Password = Conexao.Password,
+                            TrustServerCertificate = true
+                        }.ConnectionString);
+                        break;
+                    case "ORACLE":
+                        o.UseOracle($"User Id={Conexao.UserName};Password={Conexao.Password};Data Source={Conexao.ServerName}");
+                        break;
+                    default:
+                        throw new NotSupportedException($"Banco '{tipoBanco}' não suportado. Use 'SqlServer' ou 'Oracle'.");
+                }
+            }
+
+            builder.Services.AddDbContext<DtoDb>(Banco);
+            builder.Services.AddDbContext<FenretixConnectDb>(Banco);
+            builder.Services.AddDbContext<IniDb>(Banco);
+            builder.Services.AddDbContext<ResFenretixDb>(Banco);
+            builder.Services.AddDbContext<ArquivoFenretixDb>(Banco);
+            builder.Services.AddDbContext<NwaDb>(Banco);
+            builder.Services.AddDbContext<CntDb>(Banco);
+            builder.Services.AddDbContext<LwlDb>(Banco);
+            builder.Services.AddDbContext<TemplateFenretixDb>(Banco);
+
+            builder.Services.AddSingleton<HttpClient>();
+            builder.Services.AddSingleton<ILogNwaLwlService, LogNwaLwlService>();
+            builder.Services.AddSingleton<IResFenretixService, ResFenretixService>();
+            builder.Services.AddSingleton<IArquivoFenretixService, ArquivoFenretixService>();
+            builder.Services.AddSingleton<IFhirService, FhirService>();
+            builder.Services.AddHostedService<Worker>();
+
+            return builder.Build();
+        }
+    }
+}
