@@ -14,7 +14,7 @@ namespace worker_resultado.Context
             modelBuilder.Entity<ArquivoFenretix>(b =>
             {
                 b.ToTable("arquivo_fenretix");
-                b.HasKey(x => x.ap_rsp_num);
+                b.HasKey(x => new { x.ap_rsp_pac, x.ap_rsp_num });
                 // The key comes from the result's rsp_num, never from the database. Inserting the
                 // same number twice violates the key.
                 b.Property(x => x.ap_rsp_num).ValueGeneratedNever();

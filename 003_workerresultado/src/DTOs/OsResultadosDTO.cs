@@ -52,6 +52,8 @@ namespace worker_resultado.DTOs
             {
                 var dict = new Dictionary<string, object?>();
 
+                idAtendimentoSistemaOrigem = osmSerie.ToString() + osmNum.ToString() ;
+
                 // Reflection collects every public property, so a newly added property is sent
                 // unless it is removed below.
                 foreach (PropertyInfo prop in GetType().GetProperties())
@@ -69,8 +71,6 @@ namespace worker_resultado.DTOs
                         dict[prop.Name] = value;
                     }
                 }
-
-                idAtendimentoSistemaOrigem = osmSerie.ToString() + osmNum.ToString() ;
 
                 // Remover campos já padronizados
                 dict.Remove(nameof(osmSerie));

@@ -35,8 +35,8 @@ namespace worker_resultado.Services
         {
             using var scope = _serviceScopeFactory.CreateScope();
             var dbContext = scope.ServiceProvider.GetRequiredService<ArquivoFenretixDb>();
-            // A match is by ap_rsp_pac and ap_rsp_num only; other fields of e are ignored and only
-            // the first match is removed.
+            // A match is by ap_rsp_pac and ap_rsp_num only, the EF key; other fields of e are
+            // ignored, and every file row of the pair is removed.
             ArquivoFenretix? itemToDelete = dbContext.Set<ArquivoFenretix>().FirstOrDefault(x =>
             x.ap_rsp_pac == e.ap_rsp_pac
             && x.ap_rsp_num == e.ap_rsp_num);

@@ -16,9 +16,7 @@ namespace Worker_Monitor_Geralaudo.Context
                 b.ToTable("res_fenretix");
                 // Composite key; Find and SetStatus take the two parts in this order.
                 b.HasKey(e => new { e.rsp_pac, e.rsp_num });
-                // The CLR int is converted to short, so values outside the short range
-                // (-32768..32767) cannot be stored.
-                b.Property(e => e.rsp_pac).HasConversion<short>().HasColumnType("int").HasColumnName("rsp_pac");
+                b.Property(e => e.rsp_pac).HasColumnType("int").HasColumnName("rsp_pac");
                 b.Property(e => e.rsp_num).HasColumnType("int").HasColumnName("rsp_num");
                 // Stored as smallint, so values above 32767 cannot be stored.
                 b.Property(e => e.rsp_hsp).HasColumnName("rsp_hsp").HasColumnType("smallint");

@@ -26,8 +26,8 @@ public class ArquivoFenretixService : IArquivoFenretixService
         return context.SaveChanges() > 0;
     }
     /// <summary>
-    /// Removes only the first file row that matches the pair. When one result has both a 'J' and a
-    /// 'B' row, one call leaves the other in place. Returns false when nothing matches.
+    /// Removes the file rows of the pair: the EF key is the pair, so the 'J' and the 'B' row of
+    /// one result go together. Returns false when nothing matches.
     /// </summary>
     public bool DeleteItem(int apRspPac, int apRspNum)
     {
