@@ -34,7 +34,7 @@ namespace SapHana.Metadata
             switch (iMethodId)
             {
             case 1:	
-                session.ForwardStatus( iTimeOut );
+                session.OnStartTransfer( iTimeOut );
                 break;
 
             case 2:	
@@ -42,11 +42,11 @@ namespace SapHana.Metadata
                 break;
             
             case 3:	
-                session.ForwardData( iTimeOut, offset, buf);
+                session.OnTransferData( iTimeOut, offset, buf);
                 break;
             
             case 4:	
-                session.ForwardEvent( iTimeOut );
+                session.OnEndTransfer( iTimeOut );
                 break;
             }
             

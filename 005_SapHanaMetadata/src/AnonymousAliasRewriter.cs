@@ -14,32 +14,32 @@ namespace SapHana.Metadata
 		{
 		}
 
-		public override void Apply(CData.Sql.SqlStatement sqlstatement, CData.Sql.IDataMetadata idatametadata)
+		public override void Apply(EvdeFen.Sql.SqlStatement sqlstatement, EvdeFen.Sql.IDataMetadata idatametadata)
 		{
-			if (!(sqlstatement is CData.Sql.SqlQueryStatement))
+			if (!(sqlstatement is EvdeFen.Sql.SqlQueryStatement))
 			{
 				return;
 			}
-			if (sqlstatement is CData.Sql.SqlSelectUnionStatement)
+			if (sqlstatement is EvdeFen.Sql.SqlSelectUnionStatement)
 			{
-				Apply(((CData.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetLeft(), idatametadata);
-				Apply(((CData.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetRight(), idatametadata);
+				Apply(((EvdeFen.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetLeft(), idatametadata);
+				Apply(((EvdeFen.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetRight(), idatametadata);
 				return;
 			}
 			// Inner statements are visited first, then this statement's own tables.
 			sqlstatement.Accept(new TableReferenceVisitor(this, Errors, idatametadata));
-			CData.Sql.SqlSelectStatement sqlSelectStatement = (CData.Sql.SqlSelectStatement)(object)sqlstatement;
+			EvdeFen.Sql.SqlSelectStatement sqlSelectStatement = (EvdeFen.Sql.SqlSelectStatement)(object)sqlstatement;
 			if (sqlSelectStatement.GetTable() != null)
 			{
-				CData.Sql.SqlTable table = AddAnonymousAlias(sqlSelectStatement.GetTable());
-				CData.Sql.SqlJoin join = table.GetJoin();
+				EvdeFen.Sql.SqlTable table = AddAnonymousAlias(sqlSelectStatement.GetTable());
+				EvdeFen.Sql.SqlJoin join = table.GetJoin();
 				while (join != null)
 				{
-					CData.Sql.SqlTable table2 = join.GetTable();
-					CData.Sql.SqlTable sqlTable = AddAnonymousAlias(table2);
+					EvdeFen.Sql.SqlTable table2 = join.GetTable();
+					EvdeFen.Sql.SqlTable sqlTable = AddAnonymousAlias(table2);
 					if (!object.ReferenceEquals(table2, sqlTable))
 					{
-						CData.Sql.SqlJoin joinNew = new CData.Sql.SqlJoin(join.GetJoinType(), sqlTable, join.GetCondition(), join.IsEach(), join.HasOuter());
+						EvdeFen.Sql.SqlJoin joinNew = new EvdeFen.Sql.SqlJoin(join.GetJoinType(), sqlTable, join.GetCondition(), join.IsEach(), join.HasOuter());
 						table = ConditionRewriter.J(table, join, joinNew);
 					}
 					join = sqlTable.GetJoin();
@@ -52,11 +52,11 @@ namespace SapHana.Metadata
 		/// Gives subquery and nested-join tables an alias when AliasChecker.G rejects their current
 		/// one; other tables are returned unchanged.
 		/// </summary>
-		private CData.Sql.SqlTable AddAnonymousAlias(CData.Sql.SqlTable table)
+		private EvdeFen.Sql.SqlTable AddAnonymousAlias(EvdeFen.Sql.SqlTable table)
 		{
 			if (table.IsNestedQueryTable() && !AliasChecker.G(table.GetAlias()))
 			{
-				table = CData.Sql.SqlTable.CreateBuilder(null, null, table.GetName()).SetAlias(AnonymousAliasPrefix + table.GetAlias()).SetJoin(table.GetJoin())
+				table = EvdeFen.Sql.SqlTable.CreateBuilder(null, null, table.GetName()).SetAlias(AnonymousAliasPrefix + table.GetAlias()).SetJoin(table.GetJoin())
 					.SetNestedJoin(null)
 					.SetQuery(table.GetQuery())
 					.SetTableValueFunction(null)
@@ -66,7 +66,7 @@ namespace SapHana.Metadata
 			}
 			if (table.IsNestedJoinTable() && !AliasChecker.G(table.GetAlias()))
 			{
-				table = CData.Sql.SqlTable.CreateBuilder(null, null, table.GetName()).SetAlias(AnonymousAliasPrefix + table.GetAlias()).SetJoin(table.GetJoin())
+				table = EvdeFen.Sql.SqlTable.CreateBuilder(null, null, table.GetName()).SetAlias(AnonymousAliasPrefix + table.GetAlias()).SetJoin(table.GetJoin())
 					.SetNestedJoin(table.GetNestedJoin())
 					.SetQuery(null)
 					.SetTableValueFunction(null)

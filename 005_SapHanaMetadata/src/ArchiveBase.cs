@@ -13,7 +13,7 @@ namespace SapHana.Metadata
 
 		protected internal string basePath = "";
 
-		protected internal ObjectList entries = new ObjectList();
+		protected internal ObjectList r = new ObjectList();
 
 		protected internal bool[] entrySkipped = new bool[0];
 
@@ -40,7 +40,7 @@ namespace SapHana.Metadata
 
 		public virtual ObjectList GetEntries()
 		{
-			return entries;
+			return r;
 		}
 
 		public override void ExtractTo(string path)
@@ -63,10 +63,10 @@ namespace SapHana.Metadata
 
 		protected internal void ResetEntryStates()
 		{
-			for (int index = 0; index < entries.Count; index++)
+			for (int index = 0; index < r.Count; index++)
 			{
-				((EntryBase)entries[index]).n(-1L);
-				((EntryBase)entries[index]).s(-1L);
+				((EntryBase)r[index]).n(-1L);
+				((EntryBase)r[index]).s(-1L);
 			}
 		}
 
@@ -243,31 +243,31 @@ namespace SapHana.Metadata
 
 		protected internal bool ShouldSkipEntry(int index)
 		{
-			if (((EntryBase)entries[index]).PK().Equals(""))
+			if (((EntryBase)r[index]).PK().Equals(""))
 			{
 				return false;
 			}
-			if ((extractFlags & ((EntryBase)entries[index]).i()) != 0)
+			if ((extractFlags & ((EntryBase)r[index]).i()) != 0)
 			{
 				return true;
 			}
 			if (!hfd.Equals(""))
 			{
-				string entryPath = new FileHandle(((EntryBase)entries[index]).PK()).XS();
+				string entryPath = new FileHandle(((EntryBase)r[index]).PK()).XS();
 				string excludedPath = new FileHandle(hfd).XS();
 				if (entryPath.Equals(excludedPath))
 				{
 					return true;
 				}
 			}
-			return MatchesAnyPattern(((EntryBase)entries[index]).PK(), excludedPaths, true);
+			return MatchesAnyPattern(((EntryBase)r[index]).PK(), excludedPaths, true);
 		}
 
 		protected internal bool ValidateInputFile(string fileName, int index)
 		{
-			if (((EntryBase)entries[index]).PC() != null)
+			if (((EntryBase)r[index]).PC() != null)
 			{
-				if (((EntryBase)entries[index]).F().Length == 0)
+				if (((EntryBase)r[index]).F().Length == 0)
 				{
 					throw new ArchiveException(124, "Must specify a compressed name when using the InputStream functionality.");
 				}
@@ -309,15 +309,15 @@ namespace SapHana.Metadata
 			base.H();
 			hfb = 0L;
 			hfc = 0L;
-			if (entrySkipped.Length < entries.Count)
+			if (entrySkipped.Length < r.Count)
 			{
-				entrySkipped = new bool[entries.Count];
+				entrySkipped = new bool[r.Count];
 			}
-			for (int index = 0; index < entries.Count; index++)
+			for (int index = 0; index < r.Count; index++)
 			{
-				if (((EntryBase)entries[index]).F().Equals(""))
+				if (((EntryBase)r[index]).F().Equals(""))
 				{
-					((EntryBase)entries[index]).P(RV(((EntryBase)entries[index]).PK()));
+					((EntryBase)r[index]).P(RV(((EntryBase)r[index]).PK()));
 				}
 				bool skip = ShouldSkipEntry(index);
 				entrySkipped[index] = !skip;
@@ -325,13 +325,13 @@ namespace SapHana.Metadata
 				{
 					continue;
 				}
-				if (((EntryBase)entries[index]).PC() != null)
+				if (((EntryBase)r[index]).PC() != null)
 				{
-					hfc += ((EntryBase)entries[index]).PC().i.Length;
+					hfc += ((EntryBase)r[index]).PC().i.Length;
 				}
 				else
 				{
-					hfc += ((EntryBase)entries[index]).PP();
+					hfc += ((EntryBase)r[index]).PP();
 				}
 			}
 			return true;
@@ -354,7 +354,7 @@ namespace SapHana.Metadata
 		private void ProcessEntries(bool selectedOnly)
 		{
 			O = 3;
-			for (int index = 0; index < entries.Count; index++)
+			for (int index = 0; index < r.Count; index++)
 			{
 				if (hen)
 				{
@@ -367,24 +367,24 @@ namespace SapHana.Metadata
 				if (!StringUtil2.fL(basePath) && !hfa && !IsEntryInsideBasePath(index))
 				{
 					skip[0] = true;
-					K("File has relative path outside the root folder.", 136, index, ((EntryBase)entries[index]).PK(), true);
+					K("File has relative path outside the root folder.", 136, index, ((EntryBase)r[index]).PK(), true);
 				}
 				D(index, skip);
-				if (!skip[0] && (((EntryBase)entries[index]).i() & extractFlags) == 0)
+				if (!skip[0] && (((EntryBase)r[index]).i() & extractFlags) == 0)
 				{
-					OnEntryBegin(index);
+					ApplyEntryPassword(index);
 					try
 					{
 						if (IsTestMode())
 						{
-							((EntryBase)entries[index]).X(RV(((EntryBase)entries[index]).PK()));
+							((EntryBase)r[index]).X(RV(((EntryBase)r[index]).PK()));
 						}
 						ExtractEntryAt(index);
 					}
 					catch (ArchiveException ex)
 					{
 						O = 1;
-						G(ex.L(), ex.H(), index, ((EntryBase)entries[index]).PK());
+						G(ex.L(), ex.H(), index, ((EntryBase)r[index]).PK());
 						O = 3;
 					}
 					Qz(index);
@@ -395,7 +395,7 @@ namespace SapHana.Metadata
 
 		private bool IsEntryInsideBasePath(int index)
 		{
-			string text = ((EntryBase)entries[index]).PK();
+			string text = ((EntryBase)r[index]).PK();
 			if (!StringUtil2.fL(text))
 			{
 				text = basePath + text;
@@ -406,7 +406,7 @@ namespace SapHana.Metadata
 
 		protected internal bool IsEntryInsideCwd(int index)
 		{
-			string text = ((EntryBase)entries[index]).F();
+			string text = ((EntryBase)r[index]).F();
 			if (!StringUtil2.fL(text))
 			{
 				text = "./" + text;
@@ -438,7 +438,7 @@ namespace SapHana.Metadata
 			}
 		}
 
-		protected internal virtual void OnEntryBegin(int index)
+		protected internal virtual void ApplyEntryPassword(int index)
 		{
 		}
 
@@ -460,24 +460,24 @@ namespace SapHana.Metadata
 				hfc = 0L;
 				if (selectedOnly)
 				{
-					if (entrySkipped.Length < entries.Count)
+					if (entrySkipped.Length < r.Count)
 					{
-						entrySkipped = new bool[entries.Count];
+						entrySkipped = new bool[r.Count];
 					}
-					for (int index = 0; index < entries.Count; index++)
+					for (int index = 0; index < r.Count; index++)
 					{
-						entrySkipped[index] = MatchesAnyPattern(((EntryBase)entries[index]).F(), patterns, false) && !MatchesAnyPattern(((EntryBase)entries[index]).F(), excludedPaths, false);
+						entrySkipped[index] = MatchesAnyPattern(((EntryBase)r[index]).F(), patterns, false) && !MatchesAnyPattern(((EntryBase)r[index]).F(), excludedPaths, false);
 						if (entrySkipped[index])
 						{
-							hfc += ((EntryBase)entries[index]).PP();
+							hfc += ((EntryBase)r[index]).PP();
 						}
 					}
 				}
 				else
 				{
-					for (int index = 0; index < entries.Count; index++)
+					for (int index = 0; index < r.Count; index++)
 					{
-						hfc += ((EntryBase)entries[index]).PP();
+						hfc += ((EntryBase)r[index]).PP();
 					}
 				}
 				ProcessEntries(selectedOnly);
@@ -485,7 +485,7 @@ namespace SapHana.Metadata
 			}
 			catch (Exception ex)
 			{
-				entries.Clear();
+				r.Clear();
 				base.H();
 				R(ex);
 			}
@@ -528,10 +528,10 @@ namespace SapHana.Metadata
 				{
 					entryName += "/";
 				}
-				((EntryBase)entries[entries.Count - 1]).P(entryName);
-				((EntryBase)entries[entries.Count - 1]).X(path);
+				((EntryBase)r[r.Count - 1]).P(entryName);
+				((EntryBase)r[r.Count - 1]).X(path);
 				int attributes = K(file, isDirectory);
-				((EntryBase)entries[entries.Count - 1]).R(new ErrorCodeInfo(attributes).O());
+				((EntryBase)r[r.Count - 1]).R(new ErrorCodeInfo(attributes).O());
 			}
 			if (!isDirectory || !recurse)
 			{
@@ -552,7 +552,7 @@ namespace SapHana.Metadata
 
 		protected internal virtual void AddNewEntry()
 		{
-			entries.Add(new EntryBase());
+			r.Add(new EntryBase());
 		}
 
 		private static string AppendSeparator(string path)
@@ -630,9 +630,9 @@ namespace SapHana.Metadata
 		private ObjectList GetEntryPaths()
 		{
 			ObjectList paths = new ObjectList();
-			for (int index = 0; index < entries.Count; index++)
+			for (int index = 0; index < r.Count; index++)
 			{
-				paths.Add(new FileHandle(((EntryBase)entries[index]).PK()).XS());
+				paths.Add(new FileHandle(((EntryBase)r[index]).PK()).XS());
 			}
 			return paths;
 		}
@@ -666,7 +666,7 @@ namespace SapHana.Metadata
 		public virtual void Reset()
 		{
 			ExtractTo("");
-			entries.Clear();
+			r.Clear();
 			SetExtractFlags(0);
 			z(false);
 			QR(false);

@@ -34,7 +34,7 @@ namespace SapHana.Metadata
                 bool flag = false;
                 for (int j = 0; j < folder.FileIndices.v(); j++)
                 {
-                    if (updater.Vp(folder.FileIndices.P(j)))
+                    if (updater.NeedsUpdate(folder.FileIndices.P(j)))
                     {
                         flag = true;
                         break;
@@ -57,17 +57,17 @@ namespace SapHana.Metadata
             {
                 throw new ArchiveException("The file is not empty:" + file.Name);
             }
-            if (!updater.Vp(index))
+            if (!updater.NeedsUpdate(index))
             {
                 return;
             }
-            updater.xj(index, file.IsDirectory);
+            updater.OpenItemStream(index, file.IsDirectory);
             if (!file.IsDirectory)
             {
                 byte[] bs = new byte[0];
-                updater.Sx(index, bs, 0, 0);
+                updater.WriteData(index, bs, 0, 0);
             }
-            updater.xM(index, -1);
+            updater.FinishItem(index, -1);
         }
 
         public void Close()

@@ -68,7 +68,7 @@ namespace SapHana.Metadata
                     string text = defaultPassword;
                     if (!ignoreUpdater && updater != null)
                     {
-                        text = updater.Vw(folderIndex);
+                        text = updater.GetItemName(folderIndex);
                     }
                     if (text != null && text.Length > 0)
                     {
@@ -79,7 +79,7 @@ namespace SapHana.Metadata
                             byte[] binary = null;
                             if (!ignoreUpdater && updater != null)
                             {
-                                binary = updater.Vf(text);
+                                binary = updater.LoadBytes(text);
                             }
                             if (binary != null && binary.Length != 0)
                             {
@@ -97,7 +97,7 @@ namespace SapHana.Metadata
                                 }
                                 if (!ignoreUpdater && updater != null)
                                 {
-                                    updater.xS(text, aesCoder.ValidateOutputs());
+                                    updater.StoreBytes(text, aesCoder.ValidateOutputs());
                                 }
                             }
                         }

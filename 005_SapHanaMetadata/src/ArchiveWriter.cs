@@ -34,6 +34,8 @@ namespace SapHana.Metadata {
 
 		internal IArchiveWriter ActiveWriter;
 
+		private IPasswordProvider hew;
+
 		public void WriteData(byte[] buffer, int offset, int count) {
 			u(buffer, count, hfd, hfb);
 		}
@@ -101,7 +103,7 @@ namespace SapHana.Metadata {
 			return r;
 		}
 
-		protected internal override void AddEntry() {
+		protected internal override void AddNewEntry() {
 			r.Add(new ArchiveEntry());
 		}
 
@@ -143,12 +145,12 @@ namespace SapHana.Metadata {
 			return GenerateUniqueKeys;
 		}
 
-		public override void SetArchiveFileName(string fileName) {
-			base.SetArchiveFileName(fileName);
+		public override void ExtractTo(string fileName) {
+			base.ExtractTo(fileName);
 			archiveData = null;
 		}
 
-		protected internal override string ProcessOption(ArgumentReader option) {
+		protected internal override string GetProperty(ArgumentReader option) {
 			if (option.L("StartingOffset")) {
 				if (option.J()) {
 					return string.Concat(GetStartingOffset());
@@ -257,7 +259,7 @@ namespace SapHana.Metadata {
 				}
 				useIbm437 = option.A();
 			} else {
-				return base.ProcessOption(option);
+				return base.GetProperty(option);
 			}
 			return "";
 		}
@@ -326,7 +328,7 @@ namespace SapHana.Metadata {
 			header.SetExternalAttributes(attributes);
 			header.SetComment(comment);
 			header.SetUtf8(IsMarkedAsText());
-			if (Ph(path) || (attributes & 16) == 16) {
+			if (DirectoryExists(path) || (attributes & 16) == 16) {
 				header.SetCompressionMethod(0);
 				header.SetVersionNeeded(10);
 				header.SetCompressedSize(0L);
@@ -435,9 +437,9 @@ namespace SapHana.Metadata {
 
 		protected internal virtual void WriteEntryAt(int index, IArchiveWriter writer) {
 			bool[] skip = new bool[] {
-				i(((EntryBase)r[index]).PK(), index)
+				ValidateInputFile(((EntryBase)r[index]).PK(), index)
 			};
-			if (!PP(index)) {
+			if (!IsEntryInsideCwd(index)) {
 				skip[0] = true;
 				K("File has relative path outside the root folder.", 136, index, ((EntryBase)r[index]).F(), true);
 			}
@@ -449,7 +451,7 @@ namespace SapHana.Metadata {
 			string entryPassword;
 			string[] passwordHolder;
 			EntryHeader header;
-			if (((EntryBase)r[index]).PC() == null && Ph(((EntryBase)r[index]).PK())) {
+			if (((EntryBase)r[index]).PC() == null && DirectoryExists(((EntryBase)r[index]).PK())) {
 				int directoryAttributes = K(new FileHandle(((EntryBase)r[index]).PK()), true);
 				((EntryBase)r[index]).R(directoryAttributes);
 			}
@@ -495,10 +497,10 @@ namespace SapHana.Metadata {
 			return encoder;
 		}
 
-		public override void Execute() {
+		public void Execute() {
 			try {
 				if (writeState == StateIdle) {
-					if (!El()) {
+					if (!ValidateAll()) {
 						return;
 					}
 					((ComponentBase)this).O = 2;
@@ -535,11 +537,11 @@ namespace SapHana.Metadata {
 						writeState = StateOpen;
 					}
 				} else {
-					base.i();
+					base.CheckEntries();
 				}
 				for (int index = 0;
 				index < r.Count; index++) {
-					if (hec[index] && !hen) {
+					if (entrySkipped[index] && !hen) {
 						WriteEntryAt(index, ActiveWriter);
 					}
 				}
@@ -600,7 +602,7 @@ namespace SapHana.Metadata {
 			for (int index = 0;
 			index < reader.EntryCount; index++) {
 				EntryHeader header = reader.GetEntry(index);
-				AddEntry();
+				AddNewEntry();
 				((EntryBase)r.u(index)).C(DateConverter.y(header.GetModifiedTime()));
 				((EntryBase)r[index]).P(RQ(header.GetFileName()).Replace('\u00A0', 'á'));
 				((EntryBase)r[index]).X(Ro(header.GetFileName()).Replace('\u00A0', 'á'));
@@ -618,7 +620,7 @@ namespace SapHana.Metadata {
 			entriesLoaded = true;
 		}
 
-		public override void OpenArchive() {
+		public override void PrepareOperation() {
 			if (L()) {
 				i(125, "Component is busy.");
 			}
@@ -654,11 +656,11 @@ namespace SapHana.Metadata {
 			}
 		}
 
-		protected internal override void FlushModel() {
+		protected internal override void InitializeExtraction() {
 			Model.Resume();
 		}
 
-		protected internal override void FinishModel() {
+		protected internal override void FinalizeExtraction() {
 			Model.Suspend();
 		}
 
@@ -668,19 +670,19 @@ namespace SapHana.Metadata {
 			}
 		}
 
-		protected internal override void ExtractEntry(int index) {
+		protected internal override void ExtractEntryAt(int index) {
 			try {
 				if ((Model.GetEntry(index).GetExternalAttributes() & 16) != 0) {
 					if (((EntryBase)r[index]).PK().Length > 0 && k && ((EntryBase)r[index]).Pl() == null) {
-						string directory = base.T + ((EntryBase)r[index]).PK();
+						string directory = basePath + ((EntryBase)r[index]).PK();
 						if (!new FileHandle(directory).C() && !new FileHandle(directory).XC()) {
 							i(113, "Failed to create necessary directories.");
 						}
 					}
 				} else {
-					bool extracted = i(((EntryBase)r[index]).PK(), ((EntryBase)r[index]).F(), Model.OpenEntry(index), Model.GetEntry(index).GetModifiedTime(), index, ((EntryBase)r[index]).Pl());
+					bool extracted = WriteEntry(((EntryBase)r[index]).PK(), ((EntryBase)r[index]).F(), Model.OpenEntry(index), Model.GetEntry(index).GetModifiedTime(), index, ((EntryBase)r[index]).Pl());
 					if (((EntryBase)r[index]).Pl() == null & extracted && !hen && k && !((EntryBase)r[index]).PK().Equals("")) {
-						P(new FileHandle(base.T + ((EntryBase)r[index]).PK()), ((EntryBase)r[index]).i());
+						P(new FileHandle(basePath + ((EntryBase)r[index]).PK()), ((EntryBase)r[index]).i());
 					}
 				}
 			} catch (System.IO.IOException ioEx) {
@@ -696,14 +698,14 @@ namespace SapHana.Metadata {
 					}
 					((EntryBase)r[index]).di(passwordHolder[0]);
 					ApplyEntryPassword(index);
-					ExtractEntry(index);
+					ExtractEntryAt(index);
 				} else {
 					throw ex;
 				}
 			}
 		}
 
-		protected internal override void CloseArchive() {
+		public override void Cleanup() {
 			if (Model != null) {
 				CloseModel();
 			}
@@ -725,7 +727,7 @@ namespace SapHana.Metadata {
 		public bool VerifyEntry(int index) {
 			bool valid = true;
 			if (!entriesLoaded) {
-				OpenArchive();
+				PrepareOperation();
 			}
 			try {
 				Model.Resume();

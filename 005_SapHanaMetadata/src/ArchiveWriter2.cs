@@ -30,7 +30,7 @@ namespace SapHana.Metadata
 			this.writer = writer;
 			// The start is captured before the header is written, because Finish patches fields
 			// relative to this position.
-			segmentStart = writer.GetPosition();
+			segmentStart = writer.GetLength();
 			WriteHeader();
 		}
 
@@ -193,8 +193,8 @@ namespace SapHana.Metadata
 		{
 			// Call this only after the last part is added: the length and part count are patched
 			// in here once, so anything written afterwards is not reflected.
-			byte[] buffer = writer.GetBuffer();
-			int segmentLength = writer.GetPosition() - segmentStart;
+			byte[] buffer = writer.GetBytes();
+			int segmentLength = writer.GetLength() - segmentStart;
 			// The segment length counts from the position captured before the header, so it
 			// includes the header; if the position moved from 100 to 340, the value written is
 			// 240.

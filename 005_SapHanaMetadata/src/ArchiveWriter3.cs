@@ -102,7 +102,7 @@ namespace SapHana.Metadata {
 				// The next-header offset moves past the packed header bytes, so the start header
 				// points at the small plain header that describes them.
 				for (int index = 0; index < (int)(long)m_SubBlockHeadersList.v(); ++index) {
-					nextHeaderOffset += (long)m_SubBlockHeadersList.K(index).W;
+					nextHeaderOffset += (long)m_SubBlockHeadersList.K(index).Size;
 				}
 			}
 			headerBytes = headerBuffer.u();
@@ -314,7 +314,7 @@ namespace SapHana.Metadata {
 			}
 			long packedTotal = 0L;
 			for (int i = 0; i < m_SubBlockHeadersList.v(); ++i) {
-				packedTotal += (long)m_SubBlockHeadersList.K(i).W;
+				packedTotal += (long)m_SubBlockHeadersList.K(i).Size;
 			}
 			long result = packedTotal;
 			this.WriteByte(1);
@@ -716,7 +716,7 @@ namespace SapHana.Metadata {
 			WriteNumber((long)mSubBlockHeadersList.v());
 			this.WriteByte(9);
 			for (int i = 0; i < mSubBlockHeadersList.v(); i++) {
-				WriteNumber(mSubBlockHeadersList.K(i).W);
+				WriteNumber(mSubBlockHeadersList.K(i).Size);
 			}
 			this.WriteByte(0);
 		}
@@ -905,12 +905,12 @@ namespace SapHana.Metadata {
 			if (skip) {
 				((ComponentBase)this.archive).P(this.archive.F() + entry.PP());
 			}
-			if (((ArchiveBase)this.archive).v()) {
+			if (((ArchiveBase)this.archive).IsTestMode()) {
 				entry.X(this.archive.RV(entry.PK()));
 			}
 			if (testMode) {
-				if (entry.PK().Length > 0 && this.archive.t()) {
-					string path = ((ArchiveBase)this.archive).H() + entry.PK();
+				if (entry.PK().Length > 0 && this.archive.k) {
+					string path = ((ArchiveBase)this.archive).GetBasePath() + entry.PK();
 					if (!new FileHandle(path).C() && !new FileHandle(path).XC()) {
 						this.archive.i(113, "Failed to create necessary directories.");
 						return null;
@@ -936,8 +936,8 @@ namespace SapHana.Metadata {
 
 		private FileHandle GetTargetFile(int index) {
 			string path = ((ZipEntry)this.archive.GetEntries()[index]).PK();
-			if (!path.Equals("") && this.archive.t()) {
-				path = ((ArchiveBase)this.archive).H() + path;
+			if (!path.Equals("") && this.archive.k) {
+				path = ((ArchiveBase)this.archive).GetBasePath() + path;
 			}
 			this.archive.QP(path);
 			string[] pathHolder = new string[1];
@@ -1024,7 +1024,7 @@ namespace SapHana.Metadata {
 			this.archive.Qz(index);
 		}
 
-		public string GetArchiveName(int index) {
+		public string GetItemName(int index) {
 			return this.archive.GetArchiveComment();
 		}
 
@@ -1285,10 +1285,10 @@ namespace SapHana.Metadata {
 		public void ValidateOutputs() {
 			for (int i = 0; i < this.outStreams.v(); i++) {
 				IOutputStream output = this.outStreams.GetFolderAt(i);
-				long expected = output.Vl();
+				long expected = output.GetLength();
 				// A stream that declares an expected length must have received at least that many
 				// bytes.
-				if (expected > 0L && output.Vc() < expected) {
+				if (expected > 0L && output.GetWrittenCount() < expected) {
 					throw new ArchiveException("Code error");
 				}
 			}
@@ -1368,8 +1368,8 @@ namespace SapHana.Metadata {
 		}
 
 		public override void Code() {
-			long inSize = GetInStream(0).Vl();
-			long outSize = GetOutStream(0).Vl();
+			long inSize = GetInStream(0).GetLength();
+			long outSize = GetOutStream(0).GetLength();
 			try {
 				var decoder = new LzmaDecoderCore();
 				if (this.coderProperties != null && this.coderProperties.Length != 0) {
@@ -1387,12 +1387,12 @@ namespace SapHana.Metadata {
 
 		public override void SetInStream(int index, IInputStream stream) {
 			base.SetInStream(index, stream);
-			this.inStream = stream.VT();
+			this.inStream = stream.AsReadStream();
 		}
 
 		public override void SetOutStream(int index, IOutputStream stream) {
 			base.SetOutStream(index, stream);
-			this.outStream = stream.Vp();
+			this.outStream = stream.AsWriteStream();
 		}
 	}
 
@@ -1418,17 +1418,17 @@ namespace SapHana.Metadata {
 
 		public override void SetInStream(int index, IInputStream stream) {
 			base.SetInStream(index, stream);
-			this.inStream = stream.VT();
+			this.inStream = stream.AsReadStream();
 		}
 
 		public override void SetOutStream(int index, IOutputStream stream) {
 			base.SetOutStream(index, stream);
-			this.outStream = stream.Vp();
+			this.outStream = stream.AsWriteStream();
 		}
 
 		public override void Code() {
-			long inSize = GetInStream(0).Vl();
-			long outSize = GetOutStream(0).Vl();
+			long inSize = GetInStream(0).GetLength();
+			long outSize = GetOutStream(0).GetLength();
 			// An output size of 0 is passed to the encoder as -1, meaning the size is unknown.
 			if (outSize == 0L) {
 				outSize = -1L;

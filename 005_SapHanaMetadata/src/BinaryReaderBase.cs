@@ -213,7 +213,7 @@ namespace SapHana.Metadata
             }
             mask = 281474976710656L;
             digits[0] = (byte)((ulong)(high & mask) >> 48);
-            text = new uK(digits).ToString();
+            text = new BigNumber(digits).ToString();
             textLength = text.Length;
             if (scale < textLength)
             {

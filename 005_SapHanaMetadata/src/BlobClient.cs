@@ -209,7 +209,7 @@ namespace SapHana.Metadata {
       base.ResetRequest();
       Reset();
     }
-    protected internal override string ReadProperty(ArgumentReader property) {
+    protected internal override string HandleProperty(ArgumentReader property) {
       if (property.L("APIVersion")) {
         if (property.J()) {
           return GetApiVersion();
@@ -482,13 +482,13 @@ namespace SapHana.Metadata {
       }
       else if (property.L("LogLevel")) {
         if (property.J()) {
-          return base.ReadProperty(property);
+          return base.HandleProperty(property);
         }
         oauth.GetOAuthProperty(property);
-        return base.ReadProperty(property);
+        return base.HandleProperty(property);
       }
       else {
-        return base.ReadProperty(property);
+        return base.HandleProperty(property);
       }
       return "";
     }
@@ -853,7 +853,7 @@ namespace SapHana.Metadata {
         this.X(url.i(), 5, dee.D());
       }
       finally { ddl = false;
-        this.ResetState(); };
+        this.FinishRequest(); };
     }
     private void AddMetadataHeaders(ObjectList entries) {
       MetadataEntry entry;
@@ -1199,7 +1199,7 @@ namespace SapHana.Metadata {
     }
     private void ReadMetadataHeaders(ObjectList entries) {
       TextBuffer name = new TextBuffer();
-      ObjectList headers = ku();
+      ObjectList headers = GetRequestHeaders();
       int index;
       for (index = 0; index < headers.Count; index++) {
         HeaderField header = (HeaderField)headers[index];
@@ -1229,7 +1229,7 @@ namespace SapHana.Metadata {
       this.Ag("blockid", encodedId.i());
       this.AA("x-ms-lease-id", leaseId.i());
       if (data != null) {
-        this.SendBody(url.i(), 5, data.e(), data.y(), false);
+        this.SendRequest(url.i(), 5, data.e(), data.y(), false);
       }
       else {
         this.UploadData(url.i(), false);
@@ -1259,7 +1259,7 @@ namespace SapHana.Metadata {
       try {
         this.Oe(size);
         if (inMemory) {
-          this.SendBody(url, 5, uploadData.e(), uploadData.y(), false);
+          this.SendRequest(url, 5, uploadData.e(), uploadData.y(), false);
           return;
         }
         this.signer.L(size);
@@ -1316,7 +1316,7 @@ namespace SapHana.Metadata {
         if (spooled) {
           this.OO(spoolPath.i());
         }
-        ResetState();
+        FinishRequest();
       }
     }
     private void CheckContainer() {
@@ -1324,7 +1324,7 @@ namespace SapHana.Metadata {
         throw new ArchiveException(604, "The Container property must be set before calling this method.");
       }
     }
-    protected internal override void WriteBlockStream(BufferState data, long size) {
+    protected internal override void UploadChunk(BufferState data, long size) {
       bool previousAutoAddBlocks = autoAddBlocks;
       bool previousEncodeBlockIds = encodeBlockIds;
       // Blocks written by the upload loop must always be encoded and recorded in the block list,
@@ -1452,7 +1452,7 @@ namespace SapHana.Metadata {
       // key signing.
       if (authorizationOverride.u() == 0) {
         if (this.P(oauth.GetAccessToken()) > 0) {
-          base.lh(oauth.GetAccessToken());
+          base.SetAuthorization(oauth.GetAccessToken());
           return;
         }
         TextBuffer methodName = new TextBuffer();
@@ -1460,10 +1460,10 @@ namespace SapHana.Metadata {
         this.m(method, methodName);
         signer.O(accountName.i(), accountKey.i());
         signer.O(methodName.i(), url, ddk, ddf, authorization);
-        base.lh(authorization.i());
+        base.SetAuthorization(authorization.i());
         return;
       }
-      base.lh(authorizationOverride.i());
+      base.SetAuthorization(authorizationOverride.i());
     }
     private void SetHeaderString() {
       TextBuffer headers = new TextBuffer();
@@ -1476,9 +1476,9 @@ namespace SapHana.Metadata {
         headers.H(header.L());
         headers.H("\r\n");
       }
-      base.pf(headers.i());
+      base.SetOtherHeaders(headers.i());
     }
-    protected internal override void SendBody(string url, int method, byte[] data, int length, bool flag) {
+    protected internal override void SendRequest(string url, int method, byte[] data, int length, bool flag) {
       // A negative length means the whole array is sent.
       if (length < 0) {
         length = data.Length;
@@ -1487,7 +1487,7 @@ namespace SapHana.Metadata {
       // authorization value are set, because those take priority in SetAuthorization.
       if (oauth.HasAccessToken() && oauth.IsAutomaticRefresh() && authorizationOverride.u() == 0 && accountKey.u() == 0) {
         oauth.Authorize(false);
-        base.lh(oauth.GetAccessToken());
+        base.SetAuthorization(oauth.GetAccessToken());
       }
       try {
         TextBuffer requestUrl = new TextBuffer();
@@ -1499,8 +1499,8 @@ namespace SapHana.Metadata {
         }
         this.SetAuthorization(method, requestUrl.i());
         this.SetHeaderString();
-        base.vA(requestUrl.i());
-        this.s(data, 0, length);
+        base.SetUrl(requestUrl.i());
+        this.SetPostDataRange(data, 0, length);
         this.s(method, flag);
       }
       finally {
@@ -1510,15 +1510,15 @@ namespace SapHana.Metadata {
           this.xW();
         }
         this.xy();
-        this.ResetState();
+        this.FinishRequest();
       }
     }
-    protected internal override void ResetState() {
-      base.ResetState();
-      base.lh("");
-      base.pw("");
-      base.pf("");
-      base.lE("");
+    protected internal override void FinishRequest() {
+      base.FinishRequest();
+      base.SetAuthorization("");
+      base.SetContentType("");
+      base.SetOtherHeaders("");
+      base.SetRedirectUrl("");
     }
     protected internal override void ThrowOnError() {
       string errorCode = this.Oa("x-ms-error-code");
@@ -1530,7 +1530,7 @@ namespace SapHana.Metadata {
       try {
         message.O("Server Error [%s]: ", new object[] {
           errorCode});
-        message.H(this.vq(jR()));
+        message.H(this.vq(GetStatusLine()));
       }
       catch (System.Exception ) {
       }
@@ -1543,7 +1543,7 @@ namespace SapHana.Metadata {
         throw new ArchiveException(600, message.i());
       }
     }
-    protected internal override void ParseErrorResponse(TextBuffer response) {
+    protected internal override void HandleError(TextBuffer response) {
       TextBuffer message = new TextBuffer();
       this.O();
       // If the error body cannot be read, this returns without throwing.
@@ -1596,9 +1596,9 @@ namespace SapHana.Metadata {
         eventSink.OnContainerProperties(name, etag, lastModified, leased, publicAccess);
       }
     }
-    public override void OnPageRanges(int first, int last, bool[] cleared) {
+    public override void NotifyStatus(int first, int last, bool[] cleared) {
       if (eventSink != null) {
-        eventSink.OnPageRanges(first, last, cleared);
+        eventSink.NotifyStatus(first, last, cleared);
       }
     }
     public void OnMetadata(string container, string blob, string snapshotId, string name, string value) {

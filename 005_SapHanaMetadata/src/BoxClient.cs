@@ -80,8 +80,8 @@ namespace SapHana.Metadata
             this.thumbnailFormat = 0;
             this.thumbnailSize = 0;
 
-            this.pw("application/json");
-            this.Jo(1);
+            this.SetContentType("application/json");
+            this.SetFollowRedirects(1);
             this.accountLimits.i();
             this.createLinkExpiration.B();
             this.createLinkPassword.B();
@@ -112,15 +112,15 @@ namespace SapHana.Metadata
             this.oauth.ConfigureRequest("https://app.box.com/api/oauth2/authorize", "https://api.box.com/oauth2/token", "");
         }
 
-        public override void SetAccessToken(String token)
+        public override void SetAuthorization(String token)
         {
             // The token is kept locally as well as in the base class, so SendRequest can tell a
             // directly set token from one supplied by OAuth.
             this.accessToken.u(token);
-            base.SetAccessToken(token);
+            base.SetAuthorization(token);
         }
 
-        public override String GetAccessToken()
+        public override String GetAuthorization()
         {
             return this.accessToken.i();
         }
@@ -538,7 +538,7 @@ namespace SapHana.Metadata
             this.BuildResourceUrl("", resourceId, url);
             // The caller's headers are saved, because If-Match is set just for this request and
             // must not leak into later ones.
-            savedHeaders.u(this.xS());
+            savedHeaders.u(this.GetOtherHeaders());
             try
             {
                 // A trashed item is deleted through its /trash path, which removes it permanently
@@ -558,13 +558,13 @@ namespace SapHana.Metadata
                     // Folders are deleted together with their contents.
                     this.Ag("recursive", "true");
                 }
-                this.pf(headers.i());
+                this.SetOtherHeaders(headers.i());
                 this.X(url.i(), 6, "");
             }
             finally
             {
-                this.pf(savedHeaders.i());
-                this.ResetRequestState();
+                this.SetOtherHeaders(savedHeaders.i());
+                this.FinishRequest();
             }
         }
 
@@ -739,8 +739,8 @@ namespace SapHana.Metadata
                 // onward. The caller's headers are restored in finally.
                 if (this.Y > 0L)
                 {
-                    headers.u(this.xS());
-                    savedHeaders.u(this.xS());
+                    headers.u(this.GetOtherHeaders());
+                    savedHeaders.u(this.GetOtherHeaders());
                     // The Range line is kept on its own line after any existing headers.
                     if (headers.u() > 0 && !headers.Hl("\r\n"))
                     {
@@ -749,7 +749,7 @@ namespace SapHana.Metadata
                     headers.H("Range: bytes=");
                     headers.i(this.Y);
                     headers.H("-\r\n");
-                    this.pf(headers.i());
+                    this.SetOtherHeaders(headers.i());
                 }
                 // This is cleared by ResetRequestState after the request, so it applies only to
                 // this download.
@@ -759,7 +759,7 @@ namespace SapHana.Metadata
             }
             finally
             {
-                this.pf(savedHeaders.i());
+                this.SetOtherHeaders(savedHeaders.i());
                 this.xv();
             }
             // The body is handled only after headers and state are restored, so failures here do
@@ -840,7 +840,7 @@ namespace SapHana.Metadata
             finally
             {
                 this.keepRequestState = false;
-                this.ResetRequestState();
+                this.FinishRequest();
             }
             this.ParseResource("/json", item);
         }
@@ -1372,7 +1372,7 @@ namespace SapHana.Metadata
             // Session creation and the requests that follow send only their own parameters. Extra
             // user parameters would be rejected or misapplied by the upload endpoints.
             this.skipExtraParams = true;
-            this.pw("application/json");
+            this.SetContentType("application/json");
             this.X(url, 2, body);
             this.ParseUploadSession();
         }
@@ -1383,7 +1383,7 @@ namespace SapHana.Metadata
             this.AL(this.resumeUrl.i(), "ResumeURL must be set before attempting to retrieve list of already uploaded fragments.");
             url.u(this.resumeUrl.i());
             url.H("/parts");
-            this.pw("");
+            this.SetContentType("");
             parts.B();
             TextBuffer buffer = new TextBuffer();
             do
@@ -1464,8 +1464,8 @@ namespace SapHana.Metadata
             TextBuffer savedHeaders = new TextBuffer();
             try
             {
-                savedContentType.u(this.xM());
-                savedHeaders.u(this.xS());
+                savedContentType.u(this.GetContentType());
+                savedHeaders.u(this.GetOtherHeaders());
                 this.xW();
                 // While ddl is true, SendRequest skips xW after each request, so state prepared
                 // for the multi-request upload survives until this method's finally block.
@@ -1541,8 +1541,8 @@ namespace SapHana.Metadata
                     {
                         headers.C("If-Match: %s\r\n", new Object[1] { item.H() });
                     }
-                    this.pf(headers.i());
-                    this.pw("application/json");
+                    this.SetOtherHeaders(headers.i());
+                    this.SetContentType("application/json");
                     // The hash buffer is reused to receive the parts list. This is only possible
                     // because its digest has already been formatted into the headers above.
                     this.ListUploadedParts(hash);
@@ -1582,10 +1582,10 @@ namespace SapHana.Metadata
                 }
                 // The caller's content type, headers and streaming flag are restored whatever path
                 // the upload took.
-                this.pw(savedContentType.i());
-                this.pf(savedHeaders.i());
+                this.SetContentType(savedContentType.i());
+                this.SetOtherHeaders(savedHeaders.i());
                 this.ddl = false;
-                this.ResetRequestState();
+                this.FinishRequest();
                 this.SH(streamed);
             }
         }
@@ -1655,7 +1655,7 @@ namespace SapHana.Metadata
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
             this.BuildResourceUrl("", item.e(), url);
-            savedHeaders.u(this.xS());
+            savedHeaders.u(this.GetOtherHeaders());
             // With an etag, the update fails if the item changed since it was read.
             if (this.P(item.H()) > 0)
             {
@@ -1664,7 +1664,7 @@ namespace SapHana.Metadata
             try
             {
                 this.skipExtraParams = true;
-                this.pf(headers.i());
+                this.SetOtherHeaders(headers.i());
                 // The response carries the default fields, so callers can parse the updated item
                 // from it.
                 this.Ag("fields", this.defaultResourceFields.i());
@@ -1672,8 +1672,8 @@ namespace SapHana.Metadata
             }
             finally
             {
-                this.pf(savedHeaders.i());
-                this.ResetRequestState();
+                this.SetOtherHeaders(savedHeaders.i());
+                this.FinishRequest();
             }
         }
 
@@ -1748,8 +1748,8 @@ namespace SapHana.Metadata
                 // The boundary generated by the multipart builder must appear in the content type,
                 // or the server cannot split the parts.
                 contentType.O("multipart/form-data; boundary=\"%s\"", new Object[1] { this.multipart.SH() });
-                this.pw(contentType.i());
-                this.pf(headers.i());
+                this.SetContentType(contentType.i());
+                this.SetOtherHeaders(headers.i());
                 this.skipExtraParams = true;
                 if (useTempFile)
                 {
@@ -1788,8 +1788,8 @@ namespace SapHana.Metadata
             // 0, a 1048576-byte chunk and a total of 5000000, the header is "bytes
             // 0-1048575/5000000". The end is inclusive, which is why 1 is subtracted.
             headers.O("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new Object[] { Y, Y + chunk.y() - 1, totalSize, hash.i() });
-            pf(headers.i());
-            pw("application/octet-stream");
+            SetOtherHeaders(headers.i());
+            SetContentType("application/octet-stream");
             SendRequest(resumeUrl.i(), 5, chunk.e(), chunk.y(), true);
             // Y advances by exactly the bytes sent, so the next chunk's range starts one past this
             // one's end. In the example above, the next chunk starts at 1048576. Y must not be
@@ -1866,7 +1866,7 @@ namespace SapHana.Metadata
                 {
                     this.oauth.Authorize(false);
                 }
-                base.SetAccessToken(this.oauth.GetAccessToken());
+                base.SetAuthorization(this.oauth.GetAccessToken());
             }
             TextBuffer requestUrl = new TextBuffer();
             TextBuffer savedContentType = new TextBuffer();
@@ -1877,30 +1877,30 @@ namespace SapHana.Metadata
                 // was changed.
                 if (this.clearContentType)
                 {
-                    savedContentType.u(this.xM());
-                    this.pw("");
+                    savedContentType.u(this.GetContentType());
+                    this.SetContentType("");
                 }
                 this.BuildRequestUrl(url, requestUrl);
-                this.vA(requestUrl.i());
-                this.s(body, 0, length);
+                this.SetUrl(requestUrl.i());
+                this.SetPostDataRange(body, 0, length);
                 this.s(method, handleResponse);
             }
             finally
             {
                 if (savedContentType.u() > 0)
                 {
-                    this.pw(savedContentType.i());
+                    this.SetContentType(savedContentType.i());
                 }
                 if (!this.ddl)
                 {
                     this.xW();
                 }
                 this.xy();
-                this.ResetRequestState();
+                this.FinishRequest();
             }
         }
 
-        protected override internal void ResetRequestState()
+        protected override internal void FinishRequest()
         {
             // While keepRequestState is set, nothing is reset between requests. Everything set for
             // the call is kept until the caller clears the flag.
@@ -1908,11 +1908,11 @@ namespace SapHana.Metadata
             {
                 this.clearContentType = false;
                 this.skipExtraParams = false;
-                base.ResetRequestState();
+                base.FinishRequest();
             }
         }
 
-        protected override internal void ThrowOnError(TextBuffer response)
+        protected override internal void HandleError(TextBuffer response)
         {
             TextBuffer message = new TextBuffer();
             base.BeginInputObject();

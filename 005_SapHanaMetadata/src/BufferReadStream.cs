@@ -5,7 +5,7 @@ namespace SapHana.Metadata
     /// <summary>
     /// Read-only, forward-only Stream view over a TempFileBuffer, for codecs that expect a Stream.
     /// </summary>
-    internal sealed class BufferReadStream : Stream
+    internal sealed class BufferReadStream : ContentStream
     {
         private TempFileBuffer buffer;
 

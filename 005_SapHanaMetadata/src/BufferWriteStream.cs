@@ -6,7 +6,7 @@ namespace SapHana.Metadata
     /// Write-only, forward-only Stream view over a TempFileBuffer, for codecs that write to a
     /// Stream.
     /// </summary>
-    internal sealed class BufferWriteStream : Stream
+    internal sealed class BufferWriteStream : ContentStream
 	{
         private TempFileBuffer buffer;
 

@@ -11,7 +11,7 @@ namespace SapHana.Metadata
             buffer = new PendingBuffer();
         }
 
-        public override void WriteSegment(byte[] data, int offset, int count)
+        public override void WriteBytes(byte[] data, int offset, int count)
         {
             try
             {
@@ -19,7 +19,7 @@ namespace SapHana.Metadata
             }
             catch (Exception ex)
             {
-                i(ex);
+                ThrowWriteError(ex);
             }
         }
 
@@ -28,12 +28,12 @@ namespace SapHana.Metadata
             return (int)buffer.A();
         }
 
-        public override byte[] ToArray()
+        public override byte[] GetBytes()
         {
             return buffer.e();
         }
 
-        public override void Reset()
+        public override void Clear()
         {
             buffer.W();
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using System.Data.CData.Sql;
+using EvdeFen.Sql;
 
 namespace SapHana.Metadata {
 	internal class AzureOAuth : OAuthBase {
@@ -177,6 +177,25 @@ namespace SapHana.Metadata {
 		}
 		public void ProcessTokenRequest(RequestContext context, OperationParams parameters) {
 			this.AddTokenParams(context, parameters, new OAuth2Operation());
+		}
+		/// <summary>
+		/// Refreshes an access token with the refresh token given ("oauthrefreshtoken") at the
+		/// refresh token URL (or the access token URL) of these settings.
+		/// </summary>
+		public virtual OAuthManager.ITokenSource ExchangeRefreshToken(System.Collections.IDictionary parameters) {
+			string url = StringUtil.Sy(this.RefreshTokenUrl, this.AccessTokenUrl);
+			if (StringUtil.aYV(url)) {
+				throw new EvaluationException("RefreshOAuthAccessToken", "No token URL is set to refresh the access token with.");
+			}
+			OperationParams request = new OperationParams();
+			request.Ik("granttype", "REFRESH");
+			request.Ik("OAuthAccessTokenUrl", url);
+			request.Ik("refresh_token", (string)parameters["oauthrefreshtoken"]);
+			request.Ik("client_id", this.ClientId);
+			request.Ik("client_secret", this.ClientSecret);
+			RequestContext context = new RequestContext();
+			context.IS(new OAuth2Operation(), request);
+			return new OAuthManager.ResponseTokenSource(context.Outputs.Mr(0));
 		}
 		protected internal virtual void ReadConnectionSettings(RequestContext context, OperationParams parameters) {
 			IDataConnection connection = (IDataConnection)context.ZT("connection");
@@ -439,8 +458,8 @@ namespace SapHana.Metadata {
 		public void ExecuteCopy(RequestContext context) {
 			this.Context = context;
 			this.SourceIsFile = false;
-			this.Force = ParamParser.G(context.Zj("force"));
-			this.Recurse = ParamParser.G(context.Zj("recurse"));
+			this.Force = AuthModeChecker.G(context.Zj("force"));
+			this.Recurse = AuthModeChecker.G(context.Zj("recurse"));
 			string source, destination;
 			DirectoryFileService fileService;
 			try {
@@ -600,7 +619,7 @@ namespace SapHana.Metadata {
 			} catch (System.IO.IOException ex) {
 				throw new EvaluationException("file:create", FileCommandHelper.GetExceptionMessage(ex));
 			}
-			this.force = ParamParser.G(context.Zj("force"));
+			this.force = AuthModeChecker.G(context.Zj("force"));
 			if (fileName == null || fileName.Equals("") || fileName.Equals(".")) {
 				FileCommandHelper.ThrowError("The file name specified \"" + fileName + "\" is not a valid file name.");
 			}

@@ -1,3 +1,4 @@
+using System;
 using EvdeFen.Sql;
 namespace SapHana.Metadata {
   internal   abstract   class   CachedQueryBase   :   QueryStatementBase
@@ -18,10 +19,10 @@ namespace SapHana.Metadata {
       // The source checks apply only when bit 2 of the flags is set.
       if   (  (  this.abo   (   )    &   2	)    >   0   )   {
         if   (  this.U   ==   null	)   {
-          throw   ErrorCodeFactory.R(  240	)   ;
+          throw   HanaErrorFactory.CreateException(  240	)   ;
         }
         if   (   !this.U.i(   )   )   {
-          throw   ErrorCodeFactory.R(  201	)   ;
+          throw   HanaErrorFactory.CreateException(  201	)   ;
         }
       }
     }

@@ -320,9 +320,9 @@ namespace SapHana.Metadata {
 		public void Authorize2() {
 			AL(applicationKeyId.i(), "The ApplicationKeyId property must be set before calling this method.");
 			AL(applicationKey.i(), "The ApplicationKey property must be set before calling this method.");
-			JL(0);
-			base.fM(applicationKeyId.i());
-			base.fS(applicationKey.i());
+			SetAuthMode(0);
+			base.SetUserName(applicationKeyId.i());
+			base.SetPassword(applicationKey.i());
 			requestKind = -1;
 			X("https://api.backblazeb2.com/b2api/v2/b2_authorize_account", 1, "");
 			ParseAuthorizationResponse();
@@ -360,7 +360,7 @@ namespace SapHana.Metadata {
 			}
 			finally {
 				ddl = false;
-				ClearRequestState();
+				FinishRequest();
 			}
 		}
 		public string CopyFile(string srcFileId, string destBucketId, string destFileName) {
@@ -442,7 +442,7 @@ namespace SapHana.Metadata {
 			}
 			finally {
 				ddl = false;
-				ClearRequestState();
+				FinishRequest();
 			}
 		}
 		public void DeleteFileVersion(string fileId) {
@@ -451,7 +451,7 @@ namespace SapHana.Metadata {
 			try {
 				ddl = true;
 				xW();
-				FileInfo info = new FileInfo();
+				CloudFileInfo info = new CloudFileInfo();
 				TextBuffer url = new TextBuffer();
 				GetFileInfo(fileId, info);
 				BuildApiUrl("b2_delete_file_version", url);
@@ -461,7 +461,7 @@ namespace SapHana.Metadata {
 			}
 			finally {
 				ddl = false;
-				ClearRequestState();
+				FinishRequest();
 			}
 		}
 		/// <summary>
@@ -563,7 +563,7 @@ namespace SapHana.Metadata {
 				GetUploadUrl(bucketId, false, uploadUrl, uploadToken);
 				encoded.HC(fileName);
 				B("X-Bz-File-Name", encoded.i());
-				pw(contentType.u() > 0 ? contentType.i() : "b2/x-auto");
+				SetContentType(contentType.u() > 0 ? contentType.i() : "b2/x-auto");
 				AA("X-Bz-Info-src_last_modified_millis", clientModifiedTime.i());
 				FileInfoEntry entry = null;
 				for (int i = 0; i < fileInfoEntries.Count; i++) {
@@ -579,7 +579,7 @@ namespace SapHana.Metadata {
 			}
 			finally {
 				ddl = false;
-				ClearRequestState();
+				FinishRequest();
 			}
 			base.SetContent("/json/fileId");
 			return base.GetText();
@@ -621,7 +621,7 @@ namespace SapHana.Metadata {
 			try {
 				Ol(true);
 				Oq(true);
-				lh(token);
+				SetAuthorization(token);
 				s(url, 1, "", false);
 			}
 			finally {
@@ -650,7 +650,7 @@ namespace SapHana.Metadata {
 		private void ComputeSha1(string path, BufferState data, TextBuffer result) {
 			I("sha1", path, data, content, false, false, result);
 		}
-		private void GetFileInfo(string fileId, FileInfo info) {
+		private void GetFileInfo(string fileId, CloudFileInfo info) {
 			TextBuffer url = new TextBuffer();
 			BuildApiUrl("b2_get_file_info", url);
 			Ag("fileId", fileId);
@@ -871,7 +871,7 @@ namespace SapHana.Metadata {
 			for (int i = 1; i <= count; i++) {
 				AppendIndex("/json/files", i);
 				path.u(GetXPath());
-				FileInfo file = new FileInfo();
+				CloudFileInfo file = new CloudFileInfo();
 				ParseFileInfo(path.i(), file);
 				files.Add(file);
 				NotifyFile(file.D(), file.W(), file.P(), file.PK(), file.i(), file.B(), file.C(), file.F(), file.y());
@@ -881,7 +881,7 @@ namespace SapHana.Metadata {
 				}
 			}
 		}
-		private void ParseFileInfo(string path, FileInfo file) {
+		private void ParseFileInfo(string path, CloudFileInfo file) {
 			if (HasCombinedPath(path, "/bucketId")) {
 				file.i(base.GetText());
 			}
@@ -940,7 +940,7 @@ namespace SapHana.Metadata {
 				path.u(GetXPath());
 				PartInfo part = new PartInfo();
 				if (HasCombinedPath(path.i(), "/uploadTimestamp")) {
-					part.H(ReadLong());
+					part.B(ReadLong());
 				}
 				if (HasCombinedPath(path.i(), "/contentMd5") && !IsNullLiteral()) {
 					part.L(base.GetText());
@@ -1017,7 +1017,7 @@ namespace SapHana.Metadata {
 				if (tempCreated) {
 					OO(tempFile.i());
 				}
-				ClearRequestState();
+				FinishRequest();
 			}
 		}
 		private void UploadContent(string url, string token, bool hashContent) {
@@ -1041,7 +1041,7 @@ namespace SapHana.Metadata {
 				Oe(size);
 				ComputeSha1(tempFile.i(), null, ddt);
 				B("X-Bz-Content-Sha1", ddt.i());
-				lh(token);
+				SetAuthorization(token);
 				if (Oy(tempFile.i())) {
 					SendRequest(url, 2, content.e(), content.y(), true);
 				}
@@ -1061,7 +1061,7 @@ namespace SapHana.Metadata {
 		/// or a busy service) gets exactly one retry, with a freshly requested part URL and token.
 		/// Any other error, or a second failure, propagates.
 		/// </summary>
-		protected internal override void UploadPart(BufferState part, long offset) {
+		protected internal override void UploadChunk(BufferState part, long offset) {
 			TextBuffer sha1 = new TextBuffer();
 			try {
 				// The SHA-1 is worked out once before the first try, so the retry reuses it rather
@@ -1076,13 +1076,13 @@ namespace SapHana.Metadata {
 				// Set while retrying so that ClearRequestState keeps the base state and only drops
 				// headers and query parameters before the part URL is fetched again.
 				retryingPart = true;
-				ClearRequestState();
+				FinishRequest();
 				GetUploadUrl(multipartFileId.i(), true, partUploadUrl, partUploadToken);
 				UploadPartContent(part, sha1.i());
 			}
 			finally {
 				retryingPart = false;
-				ClearRequestState();
+				FinishRequest();
 			}
 		}
 		/// <summary>
@@ -1092,7 +1092,7 @@ namespace SapHana.Metadata {
 		/// </summary>
 		private void UploadPartContent(BufferState part, string sha1) {
 			requestKind = 3;
-			lh(partUploadToken.i());
+			SetAuthorization(partUploadToken.i());
 			i("X-Bz-Part-Number", nextPartNumber);
 			B("X-Bz-Content-Sha1", sha1);
 			SendRequest(partUploadUrl.i(), 2, part.e(), part.y(), true);
@@ -1184,7 +1184,7 @@ namespace SapHana.Metadata {
 				headers.H(header.L());
 				headers.H("\r\n");
 			}
-			pf(headers.i());
+			SetOtherHeaders(headers.i());
 		}
 		/// <summary>
 		/// Sends one request with the method code and body; a negative length means the whole data
@@ -1201,13 +1201,13 @@ namespace SapHana.Metadata {
 				// kinds set their own token beforehand, and the kind is read again by
 				// ThrowServiceError to decide which token to drop.
 				if (requestKind == 0) {
-					lh(authToken.i());
+					SetAuthorization(authToken.i());
 				}
 				BuildRequestUrl(url, requestUrl);
 				ReadResponseHeaders();
 				ApplyRequestHeaders();
-				vA(requestUrl.i());
-				s(data, 0, length);
+				SetUrl(requestUrl.i());
+				SetPostDataRange(data, 0, length);
 				s(method, flag);
 			}
 			finally {
@@ -1217,24 +1217,24 @@ namespace SapHana.Metadata {
 					xW();
 				}
 				xy();
-				ClearRequestState();
+				FinishRequest();
 			}
 		}
-		protected internal override void ClearRequestState() {
+		protected internal override void FinishRequest() {
 			requestKind = 0;
 			if (retryingPart) {
 				ddf.Clear();
 				queryParameters.Clear();
 			}
 			else {
-				base.ClearRequestState();
+				base.FinishRequest();
 			}
-			fM("");
-			fS("");
-			lh("");
-			pw("");
-			pf("");
-			lE("");
+			SetUserName("");
+			SetPassword("");
+			SetAuthorization("");
+			SetContentType("");
+			SetOtherHeaders("");
+			SetRedirectUrl("");
 		}
 		/// <summary>
 		/// Maps a service error body to an exception code. An auth-token error gives 700 and clears
@@ -1243,7 +1243,7 @@ namespace SapHana.Metadata {
 		/// URL and token so the next attempt fetches new ones. A busy service also gives 702,
 		/// unauthorized or unsupported gives 603, and everything else gives 600.
 		/// </summary>
-		protected internal override void ThrowServiceError(TextBuffer response) {
+		protected internal override void HandleError(TextBuffer response) {
 			TextBuffer message = new TextBuffer();
 			base.BeginInputObject();
 			try {
@@ -1305,9 +1305,9 @@ namespace SapHana.Metadata {
 				sink.NotifyFile(value1, value2, value3, value4, value5, value6, value7, value8, value9);
 			}
 		}
-		public override void NotifyChunkStatus(int value1, int value2, bool[] flags) {
+		public override void NotifyStatus(int value1, int value2, bool[] flags) {
 			if (sink != null) {
-				sink.NotifyChunkStatus(value1, value2, flags);
+				sink.NotifyStatus(value1, value2, flags);
 			}
 		}
 		public void NotifyFileInfoEntry(string ownerName, string ownerId, string name, string value) {

@@ -85,11 +85,11 @@ namespace SapHana.Metadata {
 			pending--;
 			limit--;
 			consumed++;
-			// Pending starts at -1 after Reset, so the first Advance takes it to -2 and marks
-			// every block with state 1 unless SetPending gave it a positive count first.
+			// Pending starts at -1 after Reset, so the first Advance takes it to -2 and blocks
+			// every block on reason 1 (window consumed) unless SetPending gave it a positive count first.
 			if (pending <= 0L) {
 				for (int i = 0; i < blocks.Count; i++) {
-					 GetBlock(i).SetState(1);
+					 GetBlock(i).UpdateBlockState(1);
 				}
 			}
 		}
@@ -114,7 +114,7 @@ namespace SapHana.Metadata {
 		}
 
 		public void AddRecord(Record b) {
-			b.SetId(NextId());
+			b.SetDeliveryId(NextId());
 			records.Add(b);
 		}
 
@@ -137,7 +137,7 @@ namespace SapHana.Metadata {
 			for (int i = 0; i < records.Count; i++) {
 				Record obj;
 				obj = (Record)(records[i]);
-				if (obj.GetId() == b) {
+				if (obj.GetDeliveryId() == b) {
 					return obj;
 				}
 			}

@@ -12,34 +12,34 @@ namespace SapHana.Metadata
 		{
 		}
 
-		public override void Apply(CData.Sql.SqlStatement sqlstatement, CData.Sql.IDataMetadata idatametadata)
+		public override void Apply(EvdeFen.Sql.SqlStatement sqlstatement, EvdeFen.Sql.IDataMetadata idatametadata)
 		{
-			if (!(sqlstatement is CData.Sql.SqlQueryStatement))
+			if (!(sqlstatement is EvdeFen.Sql.SqlQueryStatement))
 			{
 				return;
 			}
-			if (sqlstatement is CData.Sql.SqlSelectUnionStatement)
+			if (sqlstatement is EvdeFen.Sql.SqlSelectUnionStatement)
 			{
-				Apply(((CData.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetLeft(), idatametadata);
-				Apply(((CData.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetRight(), idatametadata);
+				Apply(((EvdeFen.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetLeft(), idatametadata);
+				Apply(((EvdeFen.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetRight(), idatametadata);
 				return;
 			}
 			sqlstatement.Accept(new TableReferenceVisitor(this, Errors, idatametadata));
-			CData.Sql.SqlSelectStatement sqlSelectStatement = (CData.Sql.SqlSelectStatement)(object)sqlstatement;
-			CData.Sql.SqlCollection<CData.Sql.SqlColumn> sqlCollection = new CData.Sql.SqlCollection<CData.Sql.SqlColumn>();
+			EvdeFen.Sql.SqlSelectStatement sqlSelectStatement = (EvdeFen.Sql.SqlSelectStatement)(object)sqlstatement;
+			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> sqlCollection = new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>();
 			int num = 0;
-			foreach (CData.Sql.SqlColumn column in sqlSelectStatement.GetColumns())
+			foreach (EvdeFen.Sql.SqlColumn column in sqlSelectStatement.GetColumns())
 			{
 				if (column.HasAlias())
 				{
 					sqlCollection.Add(column);
 				}
-				else if (column is CData.Sql.SqlFormulaColumn)
+				else if (column is EvdeFen.Sql.SqlFormulaColumn)
 				{
 					// Numbering counts only formula columns, so the third column may be c1 if it
 					// is the first formula.
 					num++;
-					sqlCollection.Add(new CData.Sql.SqlFormulaColumn(column.GetColumnName(), "c" + num, ((CData.Sql.SqlFormulaColumn)(object)column).GetParameters(), ((CData.Sql.SqlFormulaColumn)(object)column).GetOverClause()));
+					sqlCollection.Add(new EvdeFen.Sql.SqlFormulaColumn(column.GetColumnName(), "c" + num, ((EvdeFen.Sql.SqlFormulaColumn)(object)column).GetParameters(), ((EvdeFen.Sql.SqlFormulaColumn)(object)column).GetOverClause()));
 				}
 				else
 				{

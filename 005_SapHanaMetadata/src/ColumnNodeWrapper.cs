@@ -9,26 +9,26 @@ namespace SapHana.Metadata
 		/// </summary>
 		public ColumnNodeWrapper(Op column) : base(column)
 		{
-			IExpression parent = ((IExpression)column).Yl();
+			IExpression parent = ((IExpression)column).GetInner();
 			column.Sa(this);
 			if (parent != null)
 			{
-				parent.ReplaceChild(column, this);
+				parent.UnifyWith(column, this);
 			}
 			this.column = column;
 		}
 		public override void Resolve(IExecutionContext context)
 		{
-			((IExpression)this.column).Resolve(context);
+			((IExpression)this.column).Attach(context);
 		}
 		/// <summary>
 		/// Until SetContext supplies arguments, the value is always ConstantValue.Null.
 		/// </summary>
-		public override IValue Yl(IArgumentList arguments)
+		public override IValue EvaluateOrCached(IArgumentList arguments)
 		{
 			if (this.arguments != null)
 			{
-				return base.Yl(this.arguments);
+				return base.EvaluateOrCached(this.arguments);
 			}
 			IValue result = ConstantValue.Null;
 			return result;
@@ -46,16 +46,16 @@ namespace SapHana.Metadata
 			return 
 			new ItemList3<ISqlNode>{this.column};
 		}
-		public override void ReplaceChild(ISqlNode oldChild, ISqlNode newChild)
+		public override void UnifyWith(ISqlNode oldChild, ISqlNode newChild)
 		{
 			if ((object)oldChild == (object)this.column && (newChild as Op) != null)
 			{
 				this.column = (Op)newChild;
 			}
 		}
-		public override IExpression Yl()
+		public override IExpression GetInner()
 		{
-			return base.Yl();
+			return base.GetInner();
 		}
 		public void SetContext(IArgumentList arguments)
 		{

@@ -52,7 +52,7 @@ namespace SapHana.Metadata {
         }
 
         public override void ExecuteCommand(String command) {
-            lock (((ConnectionContext)this).g) {
+            lock (((ConnectionContext)this).SyncRoot) {
                 // Captured before the mode is changed, so the finally block switches the mode back
                 // only when this call switched it.
                 bool restoreMode = !Ik() && bqi > 0;
@@ -120,7 +120,7 @@ namespace SapHana.Metadata {
         }
 
         private void WaitForExit() {
-            lock (((ConnectionContext)this).g) {
+            lock (((ConnectionContext)this).SyncRoot) {
                 // gtn is checked again after each xx() so a finished process is not mistaken for a
                 // disconnect.
                 while (!gtn) {

@@ -18,7 +18,7 @@ namespace SapHana.Metadata
 			}
 			protected virtual bool IsNullOperand(IValue left, IValue right)
 			{
-				return left.aw() || right.aw();
+				return left.IsNull() || right.IsNull();
 			}
 			public ConstantValue Evaluate(IValue left, IValue right)
 			{
@@ -31,7 +31,7 @@ namespace SapHana.Metadata
 				// side.
 				if (this.firstEvaluation)
 				{
-					this.adjustContext = (left.YE() == 5 && this.literalOperands[1]) || (right.YE() == 5 && this.literalOperands[0]);
+					this.adjustContext = (left.GetTypeCode() == 5 && this.literalOperands[1]) || (right.GetTypeCode() == 5 && this.literalOperands[0]);
 					this.firstEvaluation = false;
 				}
 				if (this.adjustContext)
@@ -68,7 +68,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (left.U(right, context) != 0)
+				if (left.CompareValue(right, context) != 0)
 				{
 					return Bu.u;
 				}
@@ -79,7 +79,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (left.U(right, context) != 0)
+				if (left.CompareValue(right, context) != 0)
 				{
 					return Bu.O;
 				}
@@ -90,7 +90,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (left.U(right, context) <= 0)
+				if (left.CompareValue(right, context) <= 0)
 				{
 					return Bu.u;
 				}
@@ -101,7 +101,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (left.U(right, context) < 0)
+				if (left.CompareValue(right, context) < 0)
 				{
 					return Bu.u;
 				}
@@ -112,7 +112,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (left.U(right, context) >= 0)
+				if (left.CompareValue(right, context) >= 0)
 				{
 					return Bu.u;
 				}
@@ -123,7 +123,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (left.U(right, context) > 0)
+				if (left.CompareValue(right, context) > 0)
 				{
 					return Bu.u;
 				}
@@ -205,19 +205,19 @@ namespace SapHana.Metadata
 				// Compare from the current right value.
 				if (right.IsLiteral())
 				{
-					IValue value = ((IExpression)right).Yl((IArgumentList)null);
+					IValue value = ((IExpression)right).EvaluateOrCached((IArgumentList)null);
 					this.CompilePattern(value);
 					this.patternFixed = true;
 				}
 			}
 			private void CompilePattern(IValue value)
 			{
-				if (value == null || value.aw())
+				if (value == null || value.IsNull())
 				{
 					this.pattern = null;
 					return;
 				}
-				string text = value.af().ToString();
+				string text = value.GetValue().ToString();
 				string expression = this.ToRegexPattern(text);
 				RegexOptions regexOptions = RegexOptions.Singleline;
 				// Case-insensitive matching follows the context setting read at compile time.
@@ -232,7 +232,7 @@ namespace SapHana.Metadata
 			/// </summary>
 			protected override bool IsNullOperand(IValue left, IValue right)
 			{
-				return left.aw();
+				return left.IsNull();
 			}
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
@@ -244,7 +244,7 @@ namespace SapHana.Metadata
 				{
 					return Bu.f;
 				}
-				if (!this.pattern.IsMatch(left.af().ToString()))
+				if (!this.pattern.IsMatch(left.GetValue().ToString()))
 				{
 					return Bu.u;
 				}
@@ -282,7 +282,7 @@ namespace SapHana.Metadata
 				{
 					while (enumerator.MoveNext())
 					{
-						if (enumerator.Current.U(value, context) == 0)
+						if (enumerator.Current.CompareValue(value, context) == 0)
 						{
 							return true;
 						}
@@ -292,7 +292,7 @@ namespace SapHana.Metadata
 			}
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (!left.aw() && this.ContainsValue(left, right, context))
+				if (!left.IsNull() && this.ContainsValue(left, right, context))
 				{
 					return Bu.O;
 				}
@@ -306,7 +306,7 @@ namespace SapHana.Metadata
 			/// </summary>
 			protected override bool IsNullOperand(IValue left, IValue right)
 			{
-				return right.aw();
+				return right.IsNull();
 			}
 			protected override bool ContainsValue(IValue value, IValue list, IExecutionContext context)
 			{
@@ -317,7 +317,7 @@ namespace SapHana.Metadata
 		{
 			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				if (!left.aw() && !this.ContainsValue(left, right, context))
+				if (!left.IsNull() && !this.ContainsValue(left, right, context))
 				{
 					return Bu.O;
 				}
@@ -427,15 +427,15 @@ namespace SapHana.Metadata
 		{
 			return this.comparisonType == EvdeFen.Sql.ComparisonType.IS;
 		}
-		public override void Resolve(IExecutionContext context)
+		public override void Attach(IExecutionContext context)
 		{
-			base.Resolve(context);
+			base.Attach(context);
 			this.operation.Initialize(context, this.i(), this.q());
 			// Without a join or null allowance, an operand flagged by YM settles the condition to
 			// Bu.O straight away.
 			if ((this.i().YM() || this.q().YM()) && ((!this.HasJoin()) && (!this.AllowsNull())))
 			{
-				this.YS(Bu.O);
+				this.SetCachedValue(Bu.O);
 			}
 		}
 		public override bool IsComposite()
@@ -491,11 +491,11 @@ namespace SapHana.Metadata
 						// instead of being sent.
 						if (handled && decomposer.m())
 						{
-							this.YS(Bu.O);
+							this.SetCachedValue(Bu.O);
 						}
 						else
 						{
-							if (!this.YQ(decomposer.G(OperationRank.Where)))
+							if (!this.HasAnySubscriber(decomposer.G(OperationRank.Where)))
 							{
 								handled = true;
 								knownResult = null;
@@ -549,11 +549,11 @@ namespace SapHana.Metadata
 					{
 						if (handled && decomposer.m())
 						{
-							this.YS(Bu.O);
+							this.SetCachedValue(Bu.O);
 						}
 						else
 						{
-							if (!this.YQ(decomposer.G(OperationRank.Where)))
+							if (!this.HasAnySubscriber(decomposer.G(OperationRank.Where)))
 							{
 								handled = true;
 								knownResult = null;
@@ -684,7 +684,7 @@ namespace SapHana.Metadata
 			{
 				try
 				{
-					IValue value = this.Yl((IArgumentList)null);
+					IValue value = this.EvaluateOrCached((IArgumentList)null);
 					result = new bool?(value == Bu.O);
 				}
 				catch (Exception)
@@ -703,23 +703,23 @@ namespace SapHana.Metadata
 			// the comparison can never be true.
 			if (constantNodes.Contains((IExpression)leftNode) && leftNode as KW != null)
 			{
-				IValue leftValue = ((IExpression)leftNode).Yl((IArgumentList)null);
-				if (leftValue.aw())
+				IValue leftValue = ((IExpression)leftNode).EvaluateOrCached((IArgumentList)null);
+				if (leftValue.IsNull())
 				{
 					return null;
 				}
-				left = new SqlValueExpression(new SqlValue(leftValue.YE(), leftValue.af(), null));
+				left = new SqlValueExpression(new SqlValue(leftValue.GetTypeCode(), leftValue.GetValue(), null));
 				criteria = null;
 			}
 			ISqlNode rightNode = this.q();
 			if (constantNodes.Contains((IExpression)rightNode) && rightNode as KW != null)
 			{
-				IValue rightValue = ((IExpression)rightNode).Yl((IArgumentList)null);
-				if (rightValue.aw())
+				IValue rightValue = ((IExpression)rightNode).EvaluateOrCached((IArgumentList)null);
+				if (rightValue.IsNull())
 				{
 					return null;
 				}
-				right = new SqlValueExpression(new SqlValue(rightValue.YE(), rightValue.af(), null));
+				right = new SqlValueExpression(new SqlValue(rightValue.GetTypeCode(), rightValue.GetValue(), null));
 				criteria = null;
 			}
 			if (criteria == null)

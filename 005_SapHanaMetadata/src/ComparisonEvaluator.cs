@@ -14,33 +14,33 @@ namespace SapHana.Metadata
 		/// Comparison types not handled here, such as unknown ones, evaluate to false rather than
 		/// throwing.
 		/// </summary>
-		public bool Evaluate(object left, object right, CData.Sql.ComparisonType comparison)
+		public bool Evaluate(object left, object right, EvdeFen.Sql.ComparisonType comparison)
 		{
 			switch (comparison)
 			{
-			case CData.Sql.ComparisonType.EQUAL:
+			case EvdeFen.Sql.ComparisonType.EQUAL:
 				return AreEqual(left, right);
-			case CData.Sql.ComparisonType.NOT_EQUAL:
+			case EvdeFen.Sql.ComparisonType.NOT_EQUAL:
 				return !AreEqual(left, right);
-			case CData.Sql.ComparisonType.BIGGER:
+			case EvdeFen.Sql.ComparisonType.BIGGER:
 				return IsGreater(left, right, false);
-			case CData.Sql.ComparisonType.BIGGER_EQUAL:
+			case EvdeFen.Sql.ComparisonType.BIGGER_EQUAL:
 				return IsGreater(left, right, true);
-			case CData.Sql.ComparisonType.SMALLER:
+			case EvdeFen.Sql.ComparisonType.SMALLER:
 				return IsLess(left, right, false);
-			case CData.Sql.ComparisonType.SMALLER_EQUAL:
+			case EvdeFen.Sql.ComparisonType.SMALLER_EQUAL:
 				return IsLess(left, right, true);
-			case CData.Sql.ComparisonType.IN:
+			case EvdeFen.Sql.ComparisonType.IN:
 				return IsIn(left, right);
-			case CData.Sql.ComparisonType.NOT_IN:
+			case EvdeFen.Sql.ComparisonType.NOT_IN:
 				return !IsIn(left, right);
-			case CData.Sql.ComparisonType.CONTAINS:
+			case EvdeFen.Sql.ComparisonType.CONTAINS:
 				return Contains(left, right);
-			case CData.Sql.ComparisonType.LIKE:
+			case EvdeFen.Sql.ComparisonType.LIKE:
 				return IsLike(left, right);
-			case CData.Sql.ComparisonType.IS:
+			case EvdeFen.Sql.ComparisonType.IS:
 				return IsMatch(left, right);
-			case CData.Sql.ComparisonType.IS_NOT:
+			case EvdeFen.Sql.ComparisonType.IS_NOT:
 				return !IsMatch(left, right);
 			default:
 				return false;

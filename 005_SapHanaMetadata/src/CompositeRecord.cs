@@ -16,7 +16,7 @@ namespace SapHana.Metadata
         /// </summary>
         public byte[] Serialize()
         {
-            var output = new PacketWriter();
+            var output = new PacketBuffer();
             output.SJ(Flags);
 
             var bytes = Body == null ? 0 : Body.Length;

@@ -22,10 +22,10 @@ namespace SapHana.Metadata {
             value = ReadBuffer[this.ReadPosition++] & 255;
             return value;
         }
-        public override int ReadArray(byte[] buffer) {
-            return ReadRange(buffer, 0, buffer.Length);
+        public override int Read(byte[] buffer) {
+            return Read(buffer, 0, buffer.Length);
         }
-        public override int ReadRange(byte[] buffer, int offset, int count) {
+        public override int Read(byte[] buffer, int offset, int count) {
             if (buffer == null) {
                 throw new System.NullReferenceException();
             }

@@ -12,14 +12,14 @@ namespace SapHana.Metadata {
         public CompressedDataPacket() {
             // Default codec is 1 (deflate) at level 4 until a header read or SetAlgorithm changes
             // it.
-            this.dp(8);
+            this.setPacketTag(8);
             algorithm = 1;
             compressionLevel = 4;
             Input = null;
             this.Output = null;
         }
         public byte GetAlgorithm() {
-            D();
+            checkData();
             return algorithm;
         }
         public void SetAlgorithm(byte value) {
@@ -27,25 +27,25 @@ namespace SapHana.Metadata {
                 algorithm = value;
                 // G is called only on a real change, so setting the same value leaves the packet
                 // state as it was.
-                this.G();
+                this.setDirty();
             }
         }
         public byte[] GetData() {
-            D();
+            checkData();
             return this.data.q();
         }
         public int GetDataLength() {
-            D();
+            checkData();
             return this.data.u();
         }
         public void SetData(byte[] buffer, int length) {
             this.data.K(buffer, length);
-            this.G();
+            this.setDirty();
         }
         public void SetLevel(int level) {
             compressionLevel = level;
         }
-        public override int GetFormatVersion() {
+        public override int GetFormatCode() {
             return 1;
         }
         /// <summary>
@@ -63,14 +63,14 @@ namespace SapHana.Metadata {
                     stream = new ZlibStream(stream);
                     break;
                 case 3:
-                    stream = new Bzip2Stream(stream, new Bzip2Decompressor(), 4096, 0, false);
+                    stream = new DeflateDecoderStream(stream, new Bzip2Decompressor(), 4096, 0, false);
                     break;
                 }
                 int count = 0;
                 byte[] buffer = new byte[65536];
-                // Reads in 64 KiB chunks until ReadRange returns 0 or -1, so an empty payload
+                // Reads in 64 KiB chunks until Yr returns 0 or -1, so an empty payload
                 // leaves target unchanged.
-                while ((count = stream.ReadRange(buffer, 0, buffer.Length)) > 0) {
+                while ((count = stream.Yr(buffer, 0, buffer.Length)) > 0) {
                     target.L(buffer, count);
                 }
                 stream.Close();
@@ -105,7 +105,7 @@ namespace SapHana.Metadata {
                     this.SetData(buffer, length);
                     return;
                 }
-                stream.WriteRange(buffer, 0, length);
+                stream.Write(buffer, 0, length);
                 // Close must come before reading memory so the codec flushes its trailing block
                 // into the result.
                 stream.Close();
@@ -119,7 +119,7 @@ namespace SapHana.Metadata {
         /// Streaming read path: the decoder is built lazily over this packet's own raw bytes on
         /// first call and reused afterwards.
         /// </summary>
-        protected internal override void FillInputBuffer() {
+        protected internal override void ProcessInput() {
             try {
                 int count;
                 if (Input == null) {
@@ -132,7 +132,7 @@ namespace SapHana.Metadata {
                         Input = new ZlibStream((ContentStream)source);
                         break;
                     case 3:
-                        Input = new Bzip2Stream(source, new Bzip2Decompressor(), 4096, 0, false);
+                        Input = new DeflateDecoderStream(source, new Bzip2Decompressor(), 4096, 0, false);
                         break;
                     case 0:
                         Input = source;
@@ -143,12 +143,12 @@ namespace SapHana.Metadata {
                 }
                 // Both positions are reset before reading, so a read of zero or end of stream
                 // leaves the buffer empty.
-                gde = 0;
-                p = 0;
+                outputPos = 0;
+                outputLen = 0;
                 // Fills up to 131072 bytes, the same size as the helper stream buffers.
-                count = Input.ReadRange(gdd, 0, 131072);
+                count = Input.Yr(outputBuffer, 0, 131072);
                 if (count > 0) {
-                    p = count;
+                    outputLen = count;
                 } else if (count < 0) {
                     Input.Close();
                 }
@@ -160,7 +160,7 @@ namespace SapHana.Metadata {
         /// Streaming write path: the encoder is built once and pushes compressed bytes back into
         /// this packet through CompressionOutputStream.
         /// </summary>
-        protected internal override void FlushOutput() {
+        protected internal override void FlushFullBlocks() {
             try {
                 if (this.Output == null) {
                     CompressionOutputStream sink = new CompressionOutputStream(this);
@@ -183,10 +183,10 @@ namespace SapHana.Metadata {
                         throw new ArchiveException(133, "Unsupported compression algorithm.");
                     }
                 }
-                this.Output.WriteRange(gdd, 0, p);
+                this.Output.Write(outputBuffer, 0, outputLen);
                 // Clearing p marks the shared buffer as consumed so the next fill starts at the
                 // beginning.
-                p = 0;
+                outputLen = 0;
             } catch (System.IO.IOException ex) {
                 throw new ArchiveException((System.Exception)ex, 133, "Decompress data failed.");
             }
@@ -194,18 +194,18 @@ namespace SapHana.Metadata {
         /// <summary>
         /// Assumes FlushOutput has run at least once; Close writes the codec trailer.
         /// </summary>
-        protected internal override void FinishOutput() {
+        protected internal override void FlushFinal() {
             try {
                 this.Output.Close();
             } catch (System.IO.IOException ex) {
                 throw new ArchiveException((System.Exception)ex, 133, "Decompress data failed.");
             }
         }
-        protected internal override void WritePayload(TextBuffer target) {
+        protected internal override void WriteBody(TextBuffer target) {
             // The one-byte algorithm id always precedes the body.
             PgpObjectBase.L(target, (int)algorithm, 1);
             // When P() is true the body is streamed elsewhere, so only the id is written here.
-            if (!P()) {
+            if (!isWritingDynamic()) {
                 // A non-streamed packet with no stored data is rejected with code 131 instead of
                 // being written empty.
                 if (this.data.u() <= 0) {
@@ -217,28 +217,28 @@ namespace SapHana.Metadata {
         /// <summary>
         /// Reads the id byte, then clears and reloads the remaining body into data.
         /// </summary>
-        protected internal override void ReadHeader() {
-            algorithm = (byte)df(1);
+        protected internal override void ReadBody() {
+            algorithm = (byte)readInt(1);
             this.data.B();
-            this.y(this.data, -1);
+            this.readRemaining(this.data, -1);
         }
         public override string ToString() {
             base.ToString();
-            gct.H("\r\n\tCompression Algorithm: ");
-            gct.H(PgpUtilities.kA(GetAlgorithm()));
-            gct.H("\r\n\tCompressed Data: ");
+            sb.H("\r\n\tCompression Algorithm: ");
+            sb.H(PgpUtilities.kA(GetAlgorithm()));
+            sb.H("\r\n\tCompressed Data: ");
             // Streamed content is not held here, so only a length is shown, and only when B()
             // holds.
-            if (B() || P()) {
-                gct.H("[Dynamic Data]");
-                if (B()) {
-                    gct.H(", len = ");
-                    gct.v(v());
+            if (isDynamic() || isWritingDynamic()) {
+                sb.H("[Dynamic Data]");
+                if (isDynamic()) {
+                    sb.H(", len = ");
+                    sb.v(getCurrentLen());
                 }
             } else {
-                PgpUtilities.KU(GetData(), GetDataLength(), gct);
+                PgpUtilities.KU(GetData(), GetDataLength(), sb);
             }
-            return gct.i();
+            return sb.i();
         }
     }
 }

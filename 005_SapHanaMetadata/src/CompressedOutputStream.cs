@@ -28,13 +28,13 @@ namespace SapHana.Metadata
             encoder.Compress(buffer, offset, count, final: false);
         }
 
-        public override void Finish()
+        public override void Close()
         {
             try
             {
                 // An empty final call tells the encoder to flush what it still holds; the writes
                 // never set final.
-                encoder.Compress(ConnectionContext.EmptyBuffer, 0, 0, final: true);
+                encoder.Compress(ConnectionContext.h, 0, 0, final: true);
             }
             catch (Exception e)
             {

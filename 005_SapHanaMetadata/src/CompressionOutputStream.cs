@@ -19,9 +19,9 @@ namespace SapHana.Metadata {
             WriteBuffer[this.WriteCount++] = (byte)(value & 255);
         }
         public override void WriteBytes(byte[] buffer) {
-            WriteRange(buffer, 0, buffer.Length);
+            Write(buffer, 0, buffer.Length);
         }
-        public override void WriteRange(byte[] buffer, int offset, int count) {
+        public override void Write(byte[] buffer, int offset, int count) {
             if (buffer == null) {
                 throw new System.NullReferenceException();
             }

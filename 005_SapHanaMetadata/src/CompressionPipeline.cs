@@ -43,7 +43,7 @@ namespace SapHana.Metadata {
 				}
 			}
 			if (count > 0) {
-				Sink.lQ(data, 0, count);
+				Sink.WriteData(data, 0, count);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace SapHana.Metadata {
 			}
 			int remaining = Encoder.EncodeWithHeader(outputBuffer, 0, outputBuffer.Length);
 			if (remaining > 0) {
-				Sink.lQ(outputBuffer, 0, remaining);
+				Sink.WriteData(outputBuffer, 0, remaining);
 			}
 			Sink.Vk();
 		}

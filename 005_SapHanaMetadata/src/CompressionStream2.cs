@@ -37,17 +37,17 @@ namespace SapHana.Metadata {
 		protected internal virtual void WriteTrailer() {
 		}
 
-		public override void WriteSingleByte(int value) {
+		public override void WriteByte(int value) {
 			byte[] data = new byte[1];
 			data[0] = (byte)value;
-			WriteRange(data, 0, 1);
+			Write(data, 0, 1);
 		}
 
 		public override void WriteBytes(byte[] data) {
-			WriteRange(data, 0, data.Length);
+			Write(data, 0, data.Length);
 		}
 
-		public override void WriteRange(byte[] data, int offset, int count) {
+		public override void Write(byte[] data, int offset, int count) {
 			if (IsClosed) {
 				throw new System.IO.IOException("Output stream was already closed.");
 			}

@@ -28,9 +28,9 @@ namespace SapHana.Metadata
 				return;
 			}
 			ISqlNode node = this.lookup.FindNode(expression);
-			if ((node != null) && (expression.Yl() != null) && (expression as ISqlNode) != null)
+			if ((node != null) && (expression.GetInner() != null) && (expression as ISqlNode) != null)
 			{
-				expression.Yl().ReplaceChild((ISqlNode)expression, node);
+				expression.GetInner().UnifyWith((ISqlNode)expression, node);
 			}
 		}
 		/// <summary>

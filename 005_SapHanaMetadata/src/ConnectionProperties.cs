@@ -9,7 +9,7 @@ namespace SapHana.Metadata {
 /// </summary>
 internal sealed class ConnectionProperties : ConnectionPropertiesBase {
 	/// <summary>
-	/// Null means the table has not been built yet. GetPropertyValues fills it on first call, and
+	/// Null means the table has not been built yet. GetPropertyRows fills it on first call, and
 	/// nothing here sets it back to null, so the strings are built at most once per object, apart
 	/// from the race noted at the build step.
 	/// </summary>
@@ -19,7 +19,7 @@ internal sealed class ConnectionProperties : ConnectionPropertiesBase {
 	/// Returns the whole catalog as one flat string array of 19-slot records. The first call builds
 	/// the array, and later calls return that same array without rebuilding it.
 	/// </summary>
-	public String[] GetPropertyValues() {
+	public override String[] GetPropertyRows() {
 		// Each property is a fixed run of 19 strings, placed one after another with no separator,
 		// so record k starts at index 19 * k. AuthScheme is record 0 and fills indexes 0 to 18.
 		// AutoCache is record 1, so its name is at 19, its type at 21 and its default at 22.
@@ -3436,7 +3436,7 @@ internal sealed class ConnectionProperties : ConnectionPropertiesBase {
 	
 	/// <summary>
 	/// This shared instance is created when the type is initialized, but its table is still built
-	/// lazily on the first GetPropertyValues call. Any ConnectionProperties made with new keeps its
+	/// lazily on the first GetPropertyRows call. Any ConnectionProperties made with new keeps its
 	/// own separate cache and builds its own array.
 	/// </summary>
 	public static ConnectionProperties Instance = new ConnectionProperties();

@@ -4,7 +4,7 @@ namespace SapHana.Metadata
     {
         private string[] propertyRows;
 
-        public string[] GetPropertyRows()
+        public override string[] GetPropertyRows()
         {
             if (this.propertyRows == null)
             {

@@ -8,7 +8,7 @@ namespace SapHana.Metadata {
 	/// </summary>
 	internal sealed class ConnectionPropertyCatalog2 : ConnectionPropertiesBase {
 		/// <summary>
-		/// Backing store for the catalog. It stays null until the first call to GetPropertyMetadata
+		/// Backing store for the catalog. It stays null until the first call to GetPropertyRows
 		/// and holds the flat array from then on.
 		/// </summary>
 		private string[] properties;
@@ -16,7 +16,7 @@ namespace SapHana.Metadata {
 		/// Gets the connection properties for the SAPHANA ADO.NET Provider.
 		/// </summary>
 		/// <returns>An array with the connection properties.</returns>
-		public string[] GetPropertyMetadata() {
+		public override string[] GetPropertyRows() {
 			// The array is built on the first call only. Every later call skips this block and
 			// returns the same array object, so callers share one instance. A write into an
 			// element changes what every later caller sees.

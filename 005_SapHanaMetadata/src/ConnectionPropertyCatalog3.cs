@@ -9,7 +9,7 @@ namespace SapHana.Metadata
     internal sealed class ConnectionPropertyCatalog3 : ConnectionPropertiesBase
     {
         /// <summary>
-        /// Holds the flat table, null until the first GetPropertyMetadata call. After that the same
+        /// Holds the flat table, null until the first GetPropertyRows call. After that the same
         /// array is returned every time, so a caller that writes into it changes the catalogue for
         /// all later callers on this instance.
         /// </summary>
@@ -20,7 +20,7 @@ namespace SapHana.Metadata
         /// k's default at index 19 * k + 3; for example, index 3 gives "Password" as the default of
         /// AuthScheme.
         /// </summary>
-        public string[] GetPropertyMetadata()
+        public override string[] GetPropertyRows()
         {
             // The table is built once per instance on the first call, and later calls skip this
             // allocation.
@@ -351,7 +351,7 @@ namespace SapHana.Metadata
 
         /// <summary>
         /// This shared instance is created when the type is initialized, but its table is still
-        /// built lazily on the first GetPropertyMetadata call. Instances made with new keep
+        /// built lazily on the first GetPropertyRows call. Instances made with new keep
         /// separate tables.
         /// </summary>
         public static ConnectionPropertyCatalog3 Instance = new ConnectionPropertyCatalog3();

@@ -15,7 +15,7 @@ namespace SapHana.Metadata
 		}
 		public virtual IValue Copy()
 		{
-			return new ConstantValue(this.af(), this.label, this.YE(), false);
+			return new ConstantValue(this.GetValue(), this.label, this.GetTypeCode(), false);
 		}
 		/// <summary>
 		/// Assign is ignored, so a shared constant such as Null or Zero cannot be overwritten.

@@ -17,13 +17,13 @@ using System;
 		/// Returns the number of bytes that can be read right now, as reported by the implementing
 		/// stage.
 		/// </summary>
-		public abstract int Available();
+		public override int Available() { return 0; }
 
 		/// <summary>
 		/// Returns the next byte, or -1 when the input is exhausted. Wrappers such as LoggingStream
 		/// rely on -1 as the end marker.
 		/// </summary>
-		public abstract int ReadByte();
+		public override int ReadByte() { byte[] one = new byte[1]; return Read(one, 0, 1) > 0 ? one[0] : -1; }
 
 		/// <summary>
 		/// Reads as many bytes as possible from the input and stores them in the user-provided buffer.
@@ -32,12 +32,12 @@ using System;
 		/// @param offset The offset from which to begin copying the bytes from the array.
 		/// @param length The maximum number of bytes to copy into the array.
 		/// @return The number of bytes that were actually read from the input connection.
-		public abstract int Read(byte[] array, int offset, int length);
+		public override int Read(byte[] array, int offset, int length) { throw new NotSupportedException(GetType().Name + " cannot be read."); }
 
 		/// <summary>
 		/// Closing a wrapping stage is expected to close the stage it wraps.
 		/// </summary>
-		public abstract void Close();
+		public override void Close() { base.Close(); }
 	}
 
 }

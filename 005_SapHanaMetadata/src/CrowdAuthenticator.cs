@@ -56,7 +56,7 @@ namespace SapHana.Metadata
             this.settings.K(idpToken, userToken); // SAMLRequest through HTTP GET is necessary
 
             HttpRequest httpMessage = new HttpRequest(this.settings);
-            string responseString = new OBj().X(httpMessage);
+            string responseString = new OBj().Get(httpMessage);
             // Cookies from this response are kept on the instance for the backend connection that
             // uses the SAML assertion.
             this.cookies = httpMessage.GetCookies(); // clone cookies for backend connection through SAML
@@ -78,7 +78,7 @@ namespace SapHana.Metadata
             HttpRequest httpMessage = new HttpRequest(this.settings);
             httpMessage.SetSourceUrl(json_builder.ToString());
 
-            string response = new OBj().A(httpMessage);
+            string response = new OBj().Post(httpMessage);
 
             // long.Parse throws when expiry-date is missing or not numeric, so a malformed session
             // response fails here.
@@ -108,7 +108,7 @@ namespace SapHana.Metadata
 
             HttpRequest httpMessage = new HttpRequest(this.settings);
 
-            string response = new OBj().X(httpMessage);
+            string response = new OBj().Get(httpMessage);
 
             return getTextFromJson(response, "name");
         }

@@ -13,7 +13,7 @@ namespace SapHana.Metadata {
             QR(Sink != null);
         }
         public void Reset2() {
-            Ek();
+            Reset();
             this.SetSink(null);
         }
         /// <summary>

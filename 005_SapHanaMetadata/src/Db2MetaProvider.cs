@@ -1,18 +1,18 @@
 using System;
 using System.Data;
-using CData.Sql;
+using EvdeFen.Sql;
 namespace SapHana.Metadata {
     internal partial class Db2MetaProvider : MetaDataProvider {
         private static object blobNull = null;
         private string catalogName = null;
         private bool isAs400 = false;
-        public Db2MetaProvider(CData.Sql.IDataConnection connection) : this(connection, false) {
+        public Db2MetaProvider(EvdeFen.Sql.IDataConnection connection) : this(connection, false) {
         }
-        public Db2MetaProvider(CData.Sql.IDataConnection connection, bool as400) : base(connection) {
+        public Db2MetaProvider(EvdeFen.Sql.IDataConnection connection, bool as400) : base(connection) {
             isAs400 = as400;
         }
-        public override CData.Sql.RebuildOptions GetRebuildOptions() {
-            CData.Sql.RebuildOptions options = base.GetRebuildOptions();
+        public override EvdeFen.Sql.RebuildOptions GetRebuildOptions() {
+            EvdeFen.Sql.RebuildOptions options = base.GetRebuildOptions();
             options.SetStoresLowercaseIdentifiers(StringUtil.St(R("storeslowercaseidentifiers"), false));
             options.SetStoresUpperCaseIdentifiers(StringUtil.St(R("storesuppercaseidentifiers"), false));
             return options;
@@ -36,26 +36,26 @@ namespace SapHana.Metadata {
         /// Only one catalog is reported: the database name taken from the connection when it was
         /// initialised. It is null if the connection was not opened.
         /// </summary>
-        public override CData.Sql.CatalogInfo[] GetCatalogs() {
+        public override EvdeFen.Sql.CatalogInfo[] GetCatalogs() {
             Tj();
             u("Invoking getCatalogs()", MetaDataProvider.anm);
             u("Single Catalog:" + catalogName, MetaDataProvider.anm);
-            return new CData.Sql.CatalogInfo[]{new CData.Sql.CatalogInfo(catalogName, null)};
+            return new EvdeFen.Sql.CatalogInfo[]{new EvdeFen.Sql.CatalogInfo(catalogName, null)};
         }
-        public override CData.Sql.SchemaInfo[] GetSchemas(string schema) {
+        public override EvdeFen.Sql.SchemaInfo[] GetSchemas(string schema) {
             Tj();
             schema = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(schema) : schema;
             u(StringUtil.Hx("Invoking getSchemas({0})", new string[]{schema}), MetaDataProvider.anm);
             // Any schema filter other than the connection's database name returns no schemas. A
             // null filter lists all of them, each tagged with the single catalog.
             if (schema != null && !StringUtil.SD(schema, catalogName)) {
-                return new CData.Sql.SchemaInfo[0];
+                return new EvdeFen.Sql.SchemaInfo[0];
             }
             DataTable schemaTable = aoz.GetSchema("Schemas");
-            CData.Sql.SchemaInfo[] schemas = new CData.Sql.SchemaInfo[schemaTable.Rows.Count];
+            EvdeFen.Sql.SchemaInfo[] schemas = new EvdeFen.Sql.SchemaInfo[schemaTable.Rows.Count];
             for (int i = 0; i < schemaTable.Rows.Count; i++) {
                 var row = schemaTable.Rows[i];
-                schemas[i] = new CData.Sql.SchemaInfo(catalogName, row["TABLE_SCHEMA"] as string, null);
+                schemas[i] = new EvdeFen.Sql.SchemaInfo(catalogName, row["TABLE_SCHEMA"] as string, null);
                 u(StringUtil.Hx("SchemaInfo Catalog:{0}, Schema:{1}", new string[]{schemas[i].GetCatalogName(), schemas[i].GetSchemaName()}), MetaDataProvider.anm);
             }
             u("Success getSchemas. SchemaCount:" + schemas.Length, MetaDataProvider.anm);
@@ -64,7 +64,7 @@ namespace SapHana.Metadata {
         internal override ItemList3<string> ReadPrimaryKeyNames(string catalog, string schema, string table) {
             return this.W(new SchemaRow(aoz.GetSchema("PrimaryKeys", new string[]{catalog, schema, QuoteIfMixedCase(table)})), catalog, schema, table);
         }
-        protected internal override CData.Sql.TableInfo[] GetTables(string catalog, string schema, bool tables) {
+        protected internal override EvdeFen.Sql.TableInfo[] GetTables(string catalog, string schema, bool tables) {
             SchemaRow rows = new SchemaRow(aoz.GetSchema("Tables", new string[]{catalog, schema, null, tables ? "TABLE" : "VIEW"}));
             return B(rows, catalog, schema, tables);
         }
@@ -74,7 +74,7 @@ namespace SapHana.Metadata {
         /// with hh(...) applied to each name. The schema filter is skipped when the schema is
         /// empty; the column argument is not used in the LUW query.
         /// </summary>
-        public override CData.Sql.ColumnInfo[] GetColumns(string catalog, string schema, string table, string column) {
+        public override EvdeFen.Sql.ColumnInfo[] GetColumns(string catalog, string schema, string table, string column) {
             Tj();
             // Names are upper-cased first when the server stores upper-case identifiers, so
             // unquoted lower-case input still matches the catalog.
@@ -97,7 +97,7 @@ namespace SapHana.Metadata {
             SchemaRow rows = v(sql.ToString(), parameters);
             return e(rows, null, catalog, schema, table);
         }
-        public override CData.Sql.ForeignKeyInfo[] GetForeignKeys(string catalog, string schema, string table, int direction) {
+        public override EvdeFen.Sql.ForeignKeyInfo[] GetForeignKeys(string catalog, string schema, string table, int direction) {
             Tj();
             catalog = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(catalog) : catalog;
             schema = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(schema) : schema;
@@ -114,7 +114,7 @@ namespace SapHana.Metadata {
             }
             return C(rows, schema, table);
         }
-        public override CData.Sql.PrimaryKeyInfo[] GetPrimaryKeys(string catalog, string schema, string table) {
+        public override EvdeFen.Sql.PrimaryKeyInfo[] GetPrimaryKeys(string catalog, string schema, string table) {
             catalog = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(catalog) : catalog;
             schema = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(schema) : schema;
             table = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(table) : table;
@@ -127,27 +127,27 @@ namespace SapHana.Metadata {
         /// hand as RENAME TABLE because the generic builder does not produce this form. Everything
         /// else goes through the dialect builder after the optional parser modifier has run.
         /// </summary>
-        public override string GenerateSql(CData.Sql.SqlStatement statement) {
+        public override string GenerateSql(EvdeFen.Sql.SqlStatement statement) {
             MetaDataProvider inner = t();
             if (inner != null) {
                 return inner.GenerateSql(statement);
             }
-            if (statement != null && statement is CData.Sql.SqlAlterTableStatement && ((CData.Sql.SqlAlterTableStatement)statement).GetAlterTableAction() is CData.Sql.ReNameTableAction) {
-                CData.Sql.ReNameTableAction rename = (CData.Sql.ReNameTableAction)((CData.Sql.SqlAlterTableStatement)statement).GetAlterTableAction();
-                return StringUtil.Hx("RENAME TABLE {0} TO {1}", new string[]{lj(((CData.Sql.SqlAlterTableStatement)statement).GetTable()), lj(rename.GetNameToTable())});
+            if (statement != null && statement is EvdeFen.Sql.SqlAlterTableStatement && ((EvdeFen.Sql.SqlAlterTableStatement)statement).GetAlterTableAction() is EvdeFen.Sql.ReNameTableAction) {
+                EvdeFen.Sql.ReNameTableAction rename = (EvdeFen.Sql.ReNameTableAction)((EvdeFen.Sql.SqlAlterTableStatement)statement).GetAlterTableAction();
+                return StringUtil.Hx("RENAME TABLE {0} TO {1}", new string[]{lj(((EvdeFen.Sql.SqlAlterTableStatement)statement).GetTable()), lj(rename.GetNameToTable())});
             }
-            CData.Sql.SqlParser parser = new CData.Sql.SqlParser(statement);
+            EvdeFen.Sql.SqlParser parser = new EvdeFen.Sql.SqlParser(statement);
             if (aoa != null) {
                 aoa.Modify(parser);
             }
-            CData.Sql.SqlBuilder builder = CData.Sql.SqlBuilder.CreateBuilder(new Db2Dialect(aow));
+            EvdeFen.Sql.SqlBuilder builder = EvdeFen.Sql.SqlBuilder.CreateBuilder(new Db2Dialect(aow));
             builder.SetBuildOptions(aow);
             return builder.Build(statement);
         }
         /// <summary>
         /// Options are copied before aql is cleared, so the caller's QueryOptions are not changed.
         /// </summary>
-        public override ResultWrapper WrapResultSet(CData.Sql.IResultSet resultSet, CData.Sql.SqlTable table, QueryOptions options) {
+        public override ResultWrapper WrapResultSet(EvdeFen.Sql.IResultSet resultSet, EvdeFen.Sql.SqlTable table, QueryOptions options) {
             QueryOptions copy = options.J();
             copy.aql = false;
             return base.WrapResultSet(resultSet, table, copy);
@@ -157,28 +157,28 @@ namespace SapHana.Metadata {
         /// lookup is treated as "does not exist", and then nothing is dropped. ignoreMissing is not
         /// read here.
         /// </summary>
-        public override void DropTableIfExists(CData.Sql.SqlTable table, bool ignoreMissing) {
+        public override void DropTableIfExists(EvdeFen.Sql.SqlTable table, bool ignoreMissing) {
             bool exists = false;
             try {
-                CData.Sql.ColumnInfo[] columns = GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName(), null);
+                EvdeFen.Sql.ColumnInfo[] columns = GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName(), null);
                 if (columns != null && columns.Length != 0) {
                     exists = true;
                 }
             } catch (Exception) {
             }
             if (exists) {
-                CData.Sql.SqlDropStatement drop = new CData.Sql.SqlDropStatement(null);
+                EvdeFen.Sql.SqlDropStatement drop = new EvdeFen.Sql.SqlDropStatement(null);
                 drop.SetTable(table);
-                CData.Sql.SqlBuilder builder = CData.Sql.SqlBuilder.CreateBuilder();
+                EvdeFen.Sql.SqlBuilder builder = EvdeFen.Sql.SqlBuilder.CreateBuilder();
                 builder.SetStatement(drop);
-                CData.Sql.SQLQuery query = new CData.Sql.SQLQuery(CData.Sql.SqlParser.Parse(builder.Build()));
-                CData.Sql.IDataStatement dataStatement = null;
-                CData.Sql.IResultSet resultSet = null;
+                EvdeFen.Sql.SQLQuery query = new EvdeFen.Sql.SQLQuery(EvdeFen.Sql.SqlParser.Parse(builder.Build()));
+                EvdeFen.Sql.IDataStatement dataStatement = null;
+                EvdeFen.Sql.IResultSet resultSet = null;
                 // Both handles are closed in reverse order of opening, and close errors are
                 // swallowed so they cannot mask an error from the DROP itself.
                 try {
                     dataStatement = CreateStatement(query);
-                    resultSet = ExecuteQuery(dataStatement, new CData.Sql.QueryParameterCollection());
+                    resultSet = ExecuteQuery(dataStatement, new EvdeFen.Sql.QueryParameterCollection());
                 } finally {
                     if (resultSet != null) {
                         try {
@@ -200,19 +200,19 @@ namespace SapHana.Metadata {
         /// throws. The key columns are those chosen by ColumnFilter.t against the options, in the
         /// target's column order.
         /// </summary>
-        public override void MergeTable(CData.Sql.SqlTable source, CData.Sql.SqlTable target, QueryOptions options) {
+        public override void MergeTable(EvdeFen.Sql.SqlTable source, EvdeFen.Sql.SqlTable target, QueryOptions options) {
             if (!isAs400 && !D()) {
                 throw new MetaException(MessageFormatter2.O("The merge operation is not supported in {0} data base.", new object[]{GetDialectName()}));
             }
             // Target names are first normalised with A(...) so the column lookup and the MERGE
             // both refer to the same identifier.
             string targetName = A(target.GetName());
-            CData.Sql.SqlTable targetTable = CData.Sql.SqlTable.CreateBuilder(A(target.GetCatalog()), A(target.GetSchema()), targetName).Build();
-            CData.Sql.ColumnInfo[] columns = GetColumns(targetTable.GetCatalog(), targetTable.GetSchema(), targetTable.GetName(), null);
+            EvdeFen.Sql.SqlTable targetTable = EvdeFen.Sql.SqlTable.CreateBuilder(A(target.GetCatalog()), A(target.GetSchema()), targetName).Build();
+            EvdeFen.Sql.ColumnInfo[] columns = GetColumns(targetTable.GetCatalog(), targetTable.GetSchema(), targetTable.GetName(), null);
             ItemList3<string> columnNames = new ItemList3<string>();
             ItemList3<int> keyIndexes = new ItemList3<int>();
             for (int i = 0, count = columns.Length; i < count; i++) {
-                CData.Sql.ColumnInfo column = columns[i];
+                EvdeFen.Sql.ColumnInfo column = columns[i];
                 columnNames.Add(column.GetColumnName());
                 if (ColumnFilter.t(column, options)) {
                     keyIndexes.Add(i);
@@ -223,23 +223,23 @@ namespace SapHana.Metadata {
                 keys[k] = keyIndexes.Mr(k);
             }
             string mergeSql = this.BuildMergeSql(lj(targetTable), lj(source), columnNames, keys);
-            PK(new CData.Sql.SQLQuery(new CData.Sql.SqlParser(mergeSql)), null);
+            PK(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser(mergeSql)), null);
         }
         /// <summary>
         /// Copies structure, including identity attributes, with CREATE TABLE ... LIKE. When
         /// dropExisting is set, the old target is dropped first and a missing target is tolerated.
         /// The table names are upper-cased only when the server stores upper-case identifiers.
         /// </summary>
-        public override CData.Sql.SqlTable CreateTableLike(CData.Sql.SqlTable source, CData.Sql.SqlTable target, bool dropExisting, QueryOptions options) {
+        public override EvdeFen.Sql.SqlTable CreateTableLike(EvdeFen.Sql.SqlTable source, EvdeFen.Sql.SqlTable target, bool dropExisting, QueryOptions options) {
             string targetName = A(target.GetName());
-            CData.Sql.SqlTable targetTable = CData.Sql.SqlTable.CreateBuilder(A(target.GetCatalog()), A(target.GetSchema()), targetName).Build();
+            EvdeFen.Sql.SqlTable targetTable = EvdeFen.Sql.SqlTable.CreateBuilder(A(target.GetCatalog()), A(target.GetSchema()), targetName).Build();
             string targetSql = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(lj(targetTable)) : lj(targetTable);
             string sourceSql = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(lj(source)) : lj(source);
             if (dropExisting) {
                 DropTableIgnoringMissing(targetTable);
             }
             string template = "CREATE TABLE {0} LIKE {1} INCLUDING IDENTITY COLUMN ATTRIBUTES";
-            PK(new CData.Sql.SQLQuery(new CData.Sql.SqlParser(StringUtil.Hx(template, new string[]{targetSql, sourceSql}))), null);
+            PK(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser(StringUtil.Hx(template, new string[]{targetSql, sourceSql}))), null);
             return targetTable;
         }
         /// <summary>
@@ -303,7 +303,7 @@ namespace SapHana.Metadata {
         /// defaults to 2000 when absent, and the catalog is always the connection's database name.
         /// The midrange variant uses the base reader.
         /// </summary>
-        protected internal override CData.Sql.ColumnInfo ReadColumnInfo(SchemaRow row, ItemList3<string> columns, string catalog, string schema, string table) {
+        protected internal override EvdeFen.Sql.ColumnInfo ReadColumnInfo(SchemaRow row, ItemList3<string> columns, string catalog, string schema, string table) {
             if (isAs400) {
                 return base.ReadColumnInfo(row, columns, catalog, schema, table);
             }
@@ -321,7 +321,7 @@ namespace SapHana.Metadata {
             bool isIdentity = StringUtil.St(row.v("identity"), false);
             bool isKey = row.X("keyseq", 0) > 0;
             int length = row.X("length", 2000);
-            return new CData.Sql.ColumnInfo(row.X("COLNO"), catalogName, tableSchema, tableName, columnName, dataType, 0, length, DefaultSizes.F(dataType, length), row.X("scale"), false, true, false, StringUtil.St(row.v("nulls"), false), false, isKey, isIdentity, null, null, extra);
+            return new EvdeFen.Sql.ColumnInfo(row.X("COLNO"), catalogName, tableSchema, tableName, columnName, dataType, 0, length, DefaultSizes.F(dataType, length), row.X("scale"), false, true, false, StringUtil.St(row.v("nulls"), false), false, isKey, isIdentity, null, null, extra);
         }
         /// <summary>
         /// Booleans bound to type 3 are sent as 1 or 0, because that type maps to SMALLINT in the
@@ -382,10 +382,10 @@ namespace SapHana.Metadata {
             }
             return 16;
         }
-        protected internal override CData.Sql.SpInfo ReadProcedureInfo(SchemaRow row, string catalog, string schema) {
-            return new CData.Sql.SpInfo(row.H("procedure_catalog", catalog), row.H("procedure_schema", schema), row.v("procedure_name"), row.v("procedure_type_name"), null, null);
+        protected internal override EvdeFen.Sql.SpInfo ReadProcedureInfo(SchemaRow row, string catalog, string schema) {
+            return new EvdeFen.Sql.SpInfo(row.H("procedure_catalog", catalog), row.H("procedure_schema", schema), row.v("procedure_name"), row.v("procedure_type_name"), null, null);
         }
-        protected internal override CData.Sql.SpParameterInfo ReadProcedureParameter(SchemaRow row, string catalog, string schema, string procedure) {
+        protected internal override EvdeFen.Sql.SpParameterInfo ReadProcedureParameter(SchemaRow row, string catalog, string schema, string procedure) {
             string procedureCatalog = row.H("procedure_catalog", catalog);
             string procedureSchema = row.H("procedure_schema", schema);
             string procedureName = row.H("procedure_name", procedure);
@@ -394,7 +394,7 @@ namespace SapHana.Metadata {
             int dataType = this.QN(typeName);
             int size = row.X("column_size", 2000);
             int direction = row.X("column_type", 0);
-            return new CData.Sql.SpParameterInfo(row.X("ordinal_position"), StringUtil.Hx("[{0}].[{1}].[{2}].[@{3}]", new string[]{procedureCatalog, procedureSchema, procedureName, columnName}), procedureCatalog, procedureSchema, procedureName, columnName, direction, dataType, size, DefaultSizes.F(dataType, size), row.X("numeric_scale"), false, false, MetaDataProvider.hY(dataType), null, null);
+            return new EvdeFen.Sql.SpParameterInfo(row.X("ordinal_position"), StringUtil.Hx("[{0}].[{1}].[{2}].[@{3}]", new string[]{procedureCatalog, procedureSchema, procedureName, columnName}), procedureCatalog, procedureSchema, procedureName, columnName, direction, dataType, size, DefaultSizes.F(dataType, size), row.X("numeric_scale"), false, false, MetaDataProvider.hY(dataType), null, null);
         }
         /// <summary>
         /// Wraps a name in double quotes only when it is non-empty, not already quoted and not all
@@ -414,7 +414,7 @@ namespace SapHana.Metadata {
         /// reused as the result alias.
         /// </summary>
         protected internal override string BuildMaxQuery(string column, string catalog, string schema, string table) {
-            string tableSql = lj(CData.Sql.SqlTable.CreateBuilder(catalog, schema, table).Build());
+            string tableSql = lj(EvdeFen.Sql.SqlTable.CreateBuilder(catalog, schema, table).Build());
             tableSql = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(tableSql) : tableSql;
             column = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(column) : column;
             return StringUtil.Hx("SELECT MAX({0}) AS {1} FROM {2}", new string[]{column, column, tableSql});
@@ -684,11 +684,11 @@ namespace SapHana.Metadata {
             mappings.Add(uuid);
             return mappings;
         }
-        protected internal override CData.Sql.ForeignKeyInfo ReadForeignKeyInfo(SchemaRow row, string schema, string table) {
-            return new CData.Sql.ForeignKeyInfo(row.A("KEY_SEQ"), catalogName, row.v("PKTABLE_SCHEMA"), row.v("PKTABLE_NAME"), row.v("PKCOLUMN_NAME"), catalogName, row.v("FKTABLE_SCHEMA"), row.v("FKTABLE_NAME"), row.v("FKCOLUMN_NAME"), row.v("PK_NAME"), row.v("FK_NAME"), row.X("DEFERRABILITY"), null);
+        protected internal override EvdeFen.Sql.ForeignKeyInfo ReadForeignKeyInfo(SchemaRow row, string schema, string table) {
+            return new EvdeFen.Sql.ForeignKeyInfo(row.A("KEY_SEQ"), catalogName, row.v("PKTABLE_SCHEMA"), row.v("PKTABLE_NAME"), row.v("PKCOLUMN_NAME"), catalogName, row.v("FKTABLE_SCHEMA"), row.v("FKTABLE_NAME"), row.v("FKCOLUMN_NAME"), row.v("PK_NAME"), row.v("FK_NAME"), row.X("DEFERRABILITY"), null);
         }
-        protected internal override CData.Sql.PrimaryKeyInfo ReadPrimaryKeyInfo(SchemaRow row, string schema, string table) {
-            return new CData.Sql.PrimaryKeyInfo(row.A("KEY_SEQ"), row.v("PK_NAME"), catalogName, row.v("TABLE_SCHEMA"), row.v("TABLE_NAME"), row.v("COLUMN_NAME"), null);
+        protected internal override EvdeFen.Sql.PrimaryKeyInfo ReadPrimaryKeyInfo(SchemaRow row, string schema, string table) {
+            return new EvdeFen.Sql.PrimaryKeyInfo(row.A("KEY_SEQ"), row.v("PK_NAME"), catalogName, row.v("TABLE_SCHEMA"), row.v("TABLE_NAME"), row.v("COLUMN_NAME"), null);
         }
         /// <summary>
         /// Builds one entry per field from the reader's schema table. Optional schema columns are
@@ -696,8 +696,8 @@ namespace SapHana.Metadata {
         /// reported, a column counts as nullable unless it is a key. Table names come from the
         /// statement only when its column count equals the field count.
         /// </summary>
-        protected internal override ItemList3<CData.Sql.MetaInfo> ReadMetaInfos(System.Data.IDataReader reader, CData.Sql.SqlStatement statement) {
-            ItemList3<CData.Sql.MetaInfo> infos = new ItemList3<CData.Sql.MetaInfo>();
+        protected internal override ItemList3<EvdeFen.Sql.MetaInfo> ReadMetaInfos(System.Data.IDataReader reader, EvdeFen.Sql.SqlStatement statement) {
+            ItemList3<EvdeFen.Sql.MetaInfo> infos = new ItemList3<EvdeFen.Sql.MetaInfo>();
             DataTable schemaTable = reader.GetSchemaTable();
             if (schemaTable == null) {
                 return infos;
@@ -717,7 +717,7 @@ namespace SapHana.Metadata {
                 string tableName = null;
                 string tableAlias = null;
                 if (statement != null && statement.GetColumns() != null && statement.GetColumns().Size() == fieldCount) {
-                    CData.Sql.SqlTable table = MetaDataProvider.xu(statement, i);
+                    EvdeFen.Sql.SqlTable table = MetaDataProvider.xu(statement, i);
                     if (table != null) {
                         tableName = table.GetName();
                         tableAlias = table.GetAlias();
@@ -733,7 +733,7 @@ namespace SapHana.Metadata {
                 ItemList3<string> extra = new ItemList3<string>();
                 extra.Add("SystemDataType");
                 extra.Add(clrType);
-                infos.Add(new CData.Sql.MetaInfo(schemaTable.Columns.IndexOf("Ordinal") > -1 ? MetaDataProvider.F(row["Ordinal"], ordinal) : ordinal, catalog, schema, tableName, tableAlias, columnName, columnName, dataType, 0, schemaTable.Columns.IndexOf("ColumnSize") > -1 ? MetaDataProvider.F(row["ColumnSize"], 0) : 0, schemaTable.Columns.IndexOf("NumericPrecision") > -1 ? MetaDataProvider.F(row["NumericPrecision"], 0) : 0, schemaTable.Columns.IndexOf("NumericScale") > -1 ? MetaDataProvider.F(row["NumericScale"], 0) : 0, false, false, false, schemaTable.Columns.IndexOf("IsNullable") > -1 ? MetaDataProvider.xx(row["IsNullable"], !isKey) : !isKey, schemaTable.Columns.IndexOf("IsReadOnly") > -1 ? MetaDataProvider.xx(row["IsReadOnly"], false) : false, isKey, schemaTable.Columns.IndexOf("IsAutoIncrement") > -1 ? MetaDataProvider.xx(row["IsAutoIncrement"], false) : false, null, null, extra));
+                infos.Add(new EvdeFen.Sql.MetaInfo(schemaTable.Columns.IndexOf("Ordinal") > -1 ? MetaDataProvider.F(row["Ordinal"], ordinal) : ordinal, catalog, schema, tableName, tableAlias, columnName, columnName, dataType, 0, schemaTable.Columns.IndexOf("ColumnSize") > -1 ? MetaDataProvider.F(row["ColumnSize"], 0) : 0, schemaTable.Columns.IndexOf("NumericPrecision") > -1 ? MetaDataProvider.F(row["NumericPrecision"], 0) : 0, schemaTable.Columns.IndexOf("NumericScale") > -1 ? MetaDataProvider.F(row["NumericScale"], 0) : 0, false, false, false, schemaTable.Columns.IndexOf("IsNullable") > -1 ? MetaDataProvider.xx(row["IsNullable"], !isKey) : !isKey, schemaTable.Columns.IndexOf("IsReadOnly") > -1 ? MetaDataProvider.xx(row["IsReadOnly"], false) : false, isKey, schemaTable.Columns.IndexOf("IsAutoIncrement") > -1 ? MetaDataProvider.xx(row["IsAutoIncrement"], false) : false, null, null, extra));
             }
             return infos;
         }
@@ -743,7 +743,7 @@ namespace SapHana.Metadata {
         /// quoted EXECUTE IMMEDIATE string, so a name containing a single quote would break the
         /// statement.
         /// </summary>
-        private void DropTableIgnoringMissing(CData.Sql.SqlTable table) {
+        private void DropTableIgnoringMissing(EvdeFen.Sql.SqlTable table) {
             string tableSql = lj(table);
             tableSql = aow.GetStoresUpperCaseIdentifiers() ? StringUtil.aYo(tableSql) : tableSql;
             TextBuilder block = new TextBuilder();
@@ -752,8 +752,8 @@ namespace SapHana.Metadata {
             block.acM("  BEGIN END;\n");
             block.acM("  EXECUTE IMMEDIATE 'DROP TABLE {0}';\n");
             block.acM("END\n");
-            CData.Sql.SQLQuery query = new CData.Sql.SQLQuery(new CData.Sql.SqlParser(StringUtil.Hx(block.ToString(), new string[]{tableSql})));
-            PK(query, new CData.Sql.QueryParameterCollection());
+            EvdeFen.Sql.SQLQuery query = new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser(StringUtil.Hx(block.ToString(), new string[]{tableSql})));
+            PK(query, new EvdeFen.Sql.QueryParameterCollection());
         }
         /// <summary>
         /// Runs a probe that only the LUW server answers. If it fails, a second probe checks the
@@ -763,10 +763,10 @@ namespace SapHana.Metadata {
         private void DetectAs400() {
             if (aoz != null) {
                 try {
-                    v("SELECT SERVICE_LEVEL FROM TABLE(SYSPROC.ENV_GET_INST_INFO())", new CData.Sql.QueryParameterCollection());
+                    v("SELECT SERVICE_LEVEL FROM TABLE(SYSPROC.ENV_GET_INST_INFO())", new EvdeFen.Sql.QueryParameterCollection());
                 } catch (Exception db2Error) {
                     try {
-                        v("SELECT * FROM QSYS2.TABLES WHERE 1 = 0", new CData.Sql.QueryParameterCollection());
+                        v("SELECT * FROM QSYS2.TABLES WHERE 1 = 0", new EvdeFen.Sql.QueryParameterCollection());
                         isAs400 = true;
                     } catch (Exception) {
                         throw db2Error;
@@ -906,19 +906,19 @@ namespace SapHana.Metadata {
             /// index with -1 for not found. For example, INDEXOF('abc','c') becomes
             /// LOCATE('c','abc') - 1, which is 3 - 1 = 2.
             /// </summary>
-            protected override CData.Sql.SqlExpression Visit(CData.Sql.SqlExpression expression) {
-                if (expression is CData.Sql.SqlFormulaColumn) {
-                    CData.Sql.SqlFormulaColumn formula = (CData.Sql.SqlFormulaColumn) expression;
+            protected override EvdeFen.Sql.SqlExpression Visit(EvdeFen.Sql.SqlExpression expression) {
+                if (expression is EvdeFen.Sql.SqlFormulaColumn) {
+                    EvdeFen.Sql.SqlFormulaColumn formula = (EvdeFen.Sql.SqlFormulaColumn) expression;
                     if (StringUtil.SD(formula.GetColumnName(), "INDEXOF")) {
-                        CData.Sql.SqlCollection<CData.Sql.SqlExpression> parameters = formula.GetParameters();
-                        CData.Sql.SqlExpression first = parameters.Get(0);
-                        CData.Sql.SqlExpression second = parameters.Get(1);
+                        EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlExpression> parameters = formula.GetParameters();
+                        EvdeFen.Sql.SqlExpression first = parameters.Get(0);
+                        EvdeFen.Sql.SqlExpression second = parameters.Get(1);
                         // The swap changes the original formula's parameter collection in place.
                         // That collection is then reused for the LOCATE node.
                         parameters.Set(0, second);
                         parameters.Set(1, first);
-                        CData.Sql.SqlFormulaColumn locate = new CData.Sql.SqlFormulaColumn("LOCATE", formula.GetAlias(), parameters, formula.HasAlias(), formula.GetOverClause());
-                        return new CData.Sql.SqlOperationExpression(CData.Sql.SqlOperationType.MINUS, locate, new CData.Sql.SqlValueExpression(CData.Sql.SqlValueType.NUMBER, "1"));
+                        EvdeFen.Sql.SqlFormulaColumn locate = new EvdeFen.Sql.SqlFormulaColumn("LOCATE", formula.GetAlias(), parameters, formula.HasAlias(), formula.GetOverClause());
+                        return new EvdeFen.Sql.SqlOperationExpression(EvdeFen.Sql.SqlOperationType.MINUS, locate, new EvdeFen.Sql.SqlValueExpression(EvdeFen.Sql.SqlValueType.NUMBER, "1"));
                     }
                 }
                 return base.Visit(expression);
@@ -928,17 +928,17 @@ namespace SapHana.Metadata {
             /// columns. The result is wrapped in an operation column so the column slot keeps a
             /// column type.
             /// </summary>
-            protected override CData.Sql.SqlColumn Visit(CData.Sql.SqlColumn column) {
-                if (column is CData.Sql.SqlFormulaColumn) {
-                    CData.Sql.SqlFormulaColumn formula = (CData.Sql.SqlFormulaColumn) column;
+            protected override EvdeFen.Sql.SqlColumn Visit(EvdeFen.Sql.SqlColumn column) {
+                if (column is EvdeFen.Sql.SqlFormulaColumn) {
+                    EvdeFen.Sql.SqlFormulaColumn formula = (EvdeFen.Sql.SqlFormulaColumn) column;
                     if (StringUtil.SD(formula.GetColumnName(), "INDEXOF")) {
-                        CData.Sql.SqlCollection<CData.Sql.SqlExpression> parameters = formula.GetParameters();
-                        CData.Sql.SqlExpression first = parameters.Get(0);
-                        CData.Sql.SqlExpression second = parameters.Get(1);
+                        EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlExpression> parameters = formula.GetParameters();
+                        EvdeFen.Sql.SqlExpression first = parameters.Get(0);
+                        EvdeFen.Sql.SqlExpression second = parameters.Get(1);
                         parameters.Set(0, second);
                         parameters.Set(1, first);
-                        CData.Sql.SqlFormulaColumn locate = new CData.Sql.SqlFormulaColumn("LOCATE", formula.GetAlias(), parameters, formula.HasAlias(), formula.GetOverClause());
-                        return new CData.Sql.SqlOperationColumn(new CData.Sql.SqlOperationExpression(CData.Sql.SqlOperationType.MINUS, locate, new CData.Sql.SqlValueExpression(CData.Sql.SqlValueType.NUMBER, "1")));
+                        EvdeFen.Sql.SqlFormulaColumn locate = new EvdeFen.Sql.SqlFormulaColumn("LOCATE", formula.GetAlias(), parameters, formula.HasAlias(), formula.GetOverClause());
+                        return new EvdeFen.Sql.SqlOperationColumn(new EvdeFen.Sql.SqlOperationExpression(EvdeFen.Sql.SqlOperationType.MINUS, locate, new EvdeFen.Sql.SqlValueExpression(EvdeFen.Sql.SqlValueType.NUMBER, "1")));
                     }
                 }
                 return base.Visit(column);

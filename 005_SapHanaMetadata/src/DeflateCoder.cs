@@ -44,7 +44,7 @@ namespace SapHana.Metadata
                 int num;
                 while ((num = input.Read(array, 0, 4096)) > 0)
                 {
-                    stream.WriteRange(array, 0, num);
+                    stream.Write(array, 0, num);
                 }
             }
             finally

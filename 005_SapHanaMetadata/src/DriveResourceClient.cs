@@ -75,7 +75,7 @@ namespace SapHana.Metadata {
 			transferOwnership = false;
 			useDomainAdminAccess = false;
 			reservedLimit = -1;
-			pw("application/json");
+			SetContentType("application/json");
 			requestParameters.J();
 			pendingItems.Clear();
 			pagedResources.Clear();
@@ -108,12 +108,12 @@ namespace SapHana.Metadata {
 				"https://www.googleapis.com/auth/drive");
 		}
 
-		public override void SetRootUrl(string url) {
+		public override void SetAuthorization(string url) {
 			this.rootUrl.u(url);
-			base.SetRootUrl(url);
+			base.SetAuthorization(url);
 		}
 
-		public override string GetRootUrl()
+		public override string GetAuthorization()
 		{
 			return this.rootUrl.i();
 		}
@@ -566,20 +566,20 @@ namespace SapHana.Metadata {
 					path.H("/revisions/");
 					path.HC(revisionId.i());
 				} if(base.Y > 0L) {
-					headers.u(xS());
-					savedHeaders.u(xS());
+					headers.u(GetOtherHeaders());
+					savedHeaders.u(GetOtherHeaders());
 					if(headers.u() > 0 && !headers.Hl("\r\n")) {
 						headers.H("\r\n");
 					}
 					headers.H("Range: bytes=");
 					headers.i(base.Y);
 					headers.H("-\r\n");
-					pf(headers.i());
+					SetOtherHeaders(headers.i());
 				}
 				C(true, size);
 				s(path.i(), 1, "", false);
 			} finally {
-				pf(savedHeaders.i());
+				SetOtherHeaders(savedHeaders.i());
 				this.xv();
 			}
 			D(contentBuffer, true);
@@ -822,7 +822,7 @@ namespace SapHana.Metadata {
 		{
 			TextBuffer range = new TextBuffer();
 			TextBuffer status = new TextBuffer();
-			status.u(jR());
+			status.u(GetStatusLine());
 			if(status.Hb("308") > 0) {
 				range.u(Oa("Range"));
 				if(range.u() > 0) {
@@ -841,8 +841,8 @@ namespace SapHana.Metadata {
 			TextBuffer path = new TextBuffer();
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
-			savedHeaders.u(xS());
-			headers.u(xS());
+			savedHeaders.u(GetOtherHeaders());
+			headers.u(GetOtherHeaders());
 			if(headers.u() > 0 && !headers.Hl("\r\n")) {
 				headers.H("\r\n");
 			} if(dda) {
@@ -862,11 +862,11 @@ namespace SapHana.Metadata {
 			}
 			this.Ag("supportsAllDrives", "true");
 			this.Ag("uploadType", "resumable");
-			pf(headers.i());
+			SetOtherHeaders(headers.i());
 			try {
 				s(path.i(), P(resourceId) == 0 ? 2 : 7, base.outputWriter.L(), false);
 			} finally {
-				pf(savedHeaders.i());
+				SetOtherHeaders(savedHeaders.i());
 			}
 			resumeUrl.u(Oa("Location"));
 			if(resumeUrl.u() == 0) {
@@ -893,10 +893,10 @@ namespace SapHana.Metadata {
 			}
 			TextBuffer savedContentType = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
-			int savedMode = kj();
+			int savedMode = GetFollowRedirects();
 			try {
-				savedContentType.u(this.xM());
-				savedHeaders.u(xS());
+				savedContentType.u(this.GetContentType());
+				savedHeaders.u(GetOtherHeaders());
 				this.xW();
 				ddl = true;
 				if(isUpdate) {
@@ -921,9 +921,9 @@ namespace SapHana.Metadata {
 					return;
 				} if(!dda || base.Y <= 0L) {
 					CreateUploadSession(length, mimeType, isUpdate ? item.C() : "");
-				} pw(mimeType);
+				} SetContentType(mimeType);
 				if(dda) {
-					Jo(0);
+					SetFollowRedirects(0);
 					m(length, contentBuffer, tempFile.i());
 					return;
 				}
@@ -931,11 +931,11 @@ namespace SapHana.Metadata {
 			} finally {
 				if(usesTempFile) {
 					this.OO(tempFile.i());
-				} pw(savedContentType.i());
-				pf(savedHeaders.i());
-				Jo(savedMode);
+				} SetContentType(savedContentType.i());
+				SetOtherHeaders(savedHeaders.i());
+				SetFollowRedirects(savedMode);
 				ddl = false;
-				EndRequest();
+				FinishRequest();
 			}
 		}
 
@@ -1092,7 +1092,7 @@ namespace SapHana.Metadata {
 			headers.C('/');
 			headers.i(total);
 			headers.H("\r\n");
-			pf(headers.i());
+			SetOtherHeaders(headers.i());
 		}
 
 		private void MergeQueryArguments()
@@ -1193,27 +1193,27 @@ namespace SapHana.Metadata {
 			if(this.oauth.HasAccessToken() && this.rootUrl.u() == 0) {
 				if(this.oauth.IsAutomaticRefresh())
 				{ this.oauth.Authorize(false); }
-				base.SetRootUrl(this.oauth.GetAccessToken());
+				base.SetAuthorization(this.oauth.GetAccessToken());
 			} TextBuffer fullUrl = new TextBuffer();
 			try {
 				BuildUrl(url, fullUrl);
-				base.vA(fullUrl.i());
-				s(data, 0, length);
+				base.SetUrl(fullUrl.i());
+				SetPostDataRange(data, 0, length);
 				s(method, flag);
 			} finally {
 				if(!ddl) {
 					this.xW();
 				} xy();
-				EndRequest();
+				FinishRequest();
 			}
 		}
 
-		protected internal override void EndRequest()
+		protected internal override void FinishRequest()
 		{
 			if(!this.keepRequestOpen)
 			{
 				useRawUrl = false;
-				base.EndRequest();
+				base.FinishRequest();
 			}
 		}
 

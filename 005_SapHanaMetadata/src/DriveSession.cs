@@ -81,9 +81,9 @@ namespace SapHana.Metadata
 			maxResults = -1;
 			renameIfExists = false;
 			
-			pw("application/json");
+			SetContentType("application/json");
 			
-			Jo(1);
+			SetFollowRedirects(1);
 			
 			token.B();
 			conflictBehavior.B();
@@ -117,13 +117,13 @@ namespace SapHana.Metadata
 			oauth.ConfigureRequest("https://login.microsoftonline.com/common/oauth2/v2.0/authorize", "https://login.microsoftonline.com/common/oauth2/v2.0/token", "");
 		}
 		
-		public override void SetAccessToken(string value)
+		public override void SetAuthorization(string value)
 		{
 			accessToken.u(value);
-			base.SetAccessToken(value);
+			base.SetAuthorization(value);
 		}
 
-		public override string GetAccessToken()
+		public override string GetAuthorization()
 		{
 			return accessToken.i();
 		}
@@ -825,11 +825,11 @@ namespace SapHana.Metadata
 			
 			// The caller's headers are saved so the extra "Prefer" header is dropped after this
 			// one request, even if it throws.
-			savedHeaders.u(xS());
+			savedHeaders.u(GetOtherHeaders());
 			
 			if(copy)
 			{
-				headers.u(xS());
+				headers.u(GetOtherHeaders());
 				
 				if(headers.u() > 0 && !headers.Hl("\r\n"))
 				{
@@ -894,14 +894,14 @@ namespace SapHana.Metadata
 			
 			try
 			{
-				pf(headers.i());
+				SetOtherHeaders(headers.i());
 				// Method code 2 is used for copy and 7 for move. A move is a PATCH of the item's
 				// parent reference and name.
 				X(url.i(), (copy ? 2 : 7), outputWriter.L());
 			}
 			finally
 			{
-				pf(savedHeaders.i());
+				SetOtherHeaders(savedHeaders.i());
 			}
 			
 			if(copy)
@@ -930,8 +930,8 @@ namespace SapHana.Metadata
 				// range is set. The original headers are restored in finally.
 				if(Y > 0 || U.u() > 0)
 				{
-					headers.u(xS());
-					savedHeaders.u(xS());
+					headers.u(GetOtherHeaders());
+					savedHeaders.u(GetOtherHeaders());
 					
 					if(headers.u() > 0 && !headers.Hl("\r\n"))
 					{
@@ -944,7 +944,7 @@ namespace SapHana.Metadata
 					headers.m(range.q());
 					headers.H("\r\n");
 					
-					pf(headers.i());
+					SetOtherHeaders(headers.i());
 				}
 			
 				C(true, size);
@@ -952,7 +952,7 @@ namespace SapHana.Metadata
 			}
 			finally
 			{
-				pf(savedHeaders.i());
+				SetOtherHeaders(savedHeaders.i());
 				
 				xv();
 			}
@@ -1411,9 +1411,9 @@ namespace SapHana.Metadata
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
 			
-			savedHeaders.u(xS());
+			savedHeaders.u(GetOtherHeaders());
 			
-			headers.u(xS());
+			headers.u(GetOtherHeaders());
 			
 			if(headers.u() > 0 && !headers.Hl("\r\n"))
 			{
@@ -1462,12 +1462,12 @@ namespace SapHana.Metadata
 
 			try
 			{
-				pf(headers.i());
+				SetOtherHeaders(headers.i());
 				X(url.i(), 2, outputWriter.L());
 			}
 			finally
 			{
-				pf(savedHeaders.i());
+				SetOtherHeaders(savedHeaders.i());
 			}
 			
 			if(!TryReadPath("/json/expirationDateTime", uploadExpDate) || !TryReadPath("/json/uploadUrl", uploadUrl))
@@ -1539,12 +1539,12 @@ namespace SapHana.Metadata
 			
 			TextBuffer savedContentType = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
-			int savedMode = kj();
+			int savedMode = GetFollowRedirects();
 			
 			try
 			{
-				savedContentType.u(xM());
-				savedHeaders.u(xS());
+				savedContentType.u(GetContentType());
+				savedHeaders.u(GetOtherHeaders());
 				
 				// `ddl` keeps `SendRequest` from clearing state between the session-creation call
 				// and the chunk calls. The finally block restores headers, content type and mode
@@ -1561,7 +1561,7 @@ namespace SapHana.Metadata
 					
 					UpdateConflictBehavior();
 					Ag("@microsoft.graph.conflictBehavior", conflictBehavior.i());
-					pw("application/octet-stream");
+					SetContentType("application/octet-stream");
 					
 					try
 					{
@@ -1580,11 +1580,11 @@ namespace SapHana.Metadata
 						CreateUploadSession(item, isNew);
 					}
 					
-					pw("application/octet-stream");
+					SetContentType("application/octet-stream");
 					
 					if(dda)
 					{
-						Jo(0);
+						SetFollowRedirects(0);
 						m(size, contentBuffer, tempPath.i());
 					}
 					else
@@ -1600,13 +1600,13 @@ namespace SapHana.Metadata
 					OO(tempPath.i());
 				}
 				
-				pw(savedContentType.i());
-				pf(savedHeaders.i());
-				Jo(savedMode);
+				SetContentType(savedContentType.i());
+				SetOtherHeaders(savedHeaders.i());
+				SetFollowRedirects(savedMode);
 				
 				ddl = false;
 				
-				Finish();
+				FinishRequest();
 			}
 		}
 
@@ -1625,9 +1625,9 @@ namespace SapHana.Metadata
 			TextBuffer savedHeaders = new TextBuffer();
 			TextBuffer parent = new TextBuffer();
 			
-			savedHeaders.u(xS());
+			savedHeaders.u(GetOtherHeaders());
 			
-			headers.u(xS());
+			headers.u(GetOtherHeaders());
 			
 			if(headers.u() > 0 && !headers.Hl("\r\n"))
 			{
@@ -1688,12 +1688,12 @@ namespace SapHana.Metadata
 			
 			try
 			{
-				pf(headers.i());
+				SetOtherHeaders(headers.i());
 				X(url.i(), 7, outputWriter.L());
 			}
 			finally
 			{
-				pf(savedHeaders.i());
+				SetOtherHeaders(savedHeaders.i());
 			}
 			
 			if(clientCreatedTime.u() > 0)
@@ -1762,7 +1762,7 @@ namespace SapHana.Metadata
 			
 			TextBuffer status = new TextBuffer();
 			
-			status.u(jR());
+			status.u(GetStatusLine());
 			
 			if(status.Ho("202"))
 			{
@@ -1782,7 +1782,7 @@ namespace SapHana.Metadata
 			header.i(total);
 			header.H("\r\n");
 			
-			pf(header.i());
+			SetOtherHeaders(header.i());
 		}
 		
 		private void BuildRequestUrl(String path, TextBuffer url)
@@ -1886,7 +1886,7 @@ namespace SapHana.Metadata
 				{
 					oauth.Authorize(false);
 				}
-				base.SetAccessToken(oauth.GetAccessToken());
+				base.SetAuthorization(oauth.GetAccessToken());
 			}
 			
 			TextBuffer fullUrl = new TextBuffer();
@@ -1898,21 +1898,21 @@ namespace SapHana.Metadata
 				// An empty saved token means nothing is restored.
 				if(omitAuthorization)
 				{
-					savedToken.u(base.GetAccessToken());
-					base.SetAccessToken("");
+					savedToken.u(base.GetAuthorization());
+					base.SetAuthorization("");
 				}
 				
 				BuildRequestUrl(url, fullUrl);
 				
-				vA(fullUrl.i());
-				s(body, 0, length);
+				SetUrl(fullUrl.i());
+				SetPostDataRange(body, 0, length);
 				s(method, option);
 			}
 			finally
 			{
 				if(savedToken.u() > 0)
 				{
-					base.SetAccessToken(savedToken.i());
+					base.SetAuthorization(savedToken.i());
 				}
 				
 				if(!ddl)
@@ -1922,14 +1922,14 @@ namespace SapHana.Metadata
 
 				xy();
 				
-				Finish();
+				FinishRequest();
 			}
 		}
-		protected internal override void Finish()
+		protected internal override void FinishRequest()
 		{
 			unescapeQuery = omitAuthorization = isAbsoluteUrl = isLinkUrl = false;
 			
-			base.Finish();
+			base.FinishRequest();
 		}
 		
 		protected internal override void HandleError(TextBuffer response)
@@ -1982,11 +1982,11 @@ namespace SapHana.Metadata
 			}
 		}
 
-		public override void OnRangeChanged(int first, int count, Boolean[] flags)
+		public override void NotifyStatus(int first, int count, Boolean[] flags)
 		{
 			if(listener != null)
 			{
-				listener.OnRangeChanged(first, count, flags);
+				listener.NotifyStatus(first, count, flags);
 			}
 		}
 		

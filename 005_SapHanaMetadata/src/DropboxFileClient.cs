@@ -81,7 +81,7 @@ namespace SapHana.Metadata {
 			this.thumbnailFormat = 0;
 			this.thumbnailMode = 0;
 			this.thumbnailSize = 1;
-			this.pw("application/json");
+			this.SetContentType("application/json");
 			this.accountInfo.Reset();
 			this.folderPath.B();
 			this.createLinkExpiration.B();
@@ -104,12 +104,12 @@ namespace SapHana.Metadata {
 			this.oauth.ConfigureRequest("https://www.dropbox.com/oauth2/authorize", "https://api.dropboxapi.com/oauth2/token", "");
 		}
 
-		public override void lh(string value) {
+		public override void SetAuthorization(string value) {
 			this.authorization.u(value);
-			base.lh(value);
+			base.SetAuthorization(value);
 		}
 
-		public override string wS() {
+		public override string GetAuthorization() {
 			return this.authorization.i();
 		}
 		public string GetFolderPath() {
@@ -674,21 +674,21 @@ namespace SapHana.Metadata {
 			try {
 				this.Ol(allowResume);
 				if (this.Y > 0L) {
-					headers.u(this.xS());
-					originalHeaders.u(this.xS());
+					headers.u(this.GetOtherHeaders());
+					originalHeaders.u(this.GetOtherHeaders());
 					if (headers.u() > 0 && !headers.Hl("\r\n")) {
 						headers.H("\r\n");
 					}
 					headers.H("Range: bytes=");
 					headers.i(this.Y);
 					headers.H("-\r\n");
-					this.pf(headers.i());
+					this.SetOtherHeaders(headers.i());
 				}
 				this.suppressContentType = true;
 				this.Oq(allowResume);
 				this.s(url, 2, "", false);
 			} finally {
-				this.pf(originalHeaders.i());
+				this.SetOtherHeaders(originalHeaders.i());
 				this.xv();
 			}
 			this.D(this.transferBuffer, allowResume);
@@ -1069,19 +1069,19 @@ namespace SapHana.Metadata {
 			TextBuffer headers = new TextBuffer();
 			// The content type, headers and the Jo setting are saved so the finally block can
 			// restore them after the upload switches to application/octet-stream.
-			int previousSetting = this.kj();
+			int previousSetting = this.GetFollowRedirects();
 			try {
-				contentType.u(this.xM());
-				headers.u(this.xS());
+				contentType.u(this.GetContentType());
+				headers.u(this.GetOtherHeaders());
 				this.xW();
-				this.pw("application/octet-stream");
+				this.SetContentType("application/octet-stream");
 				this.ddl = true;
 				TextBuffer argument = new TextBuffer();
 				// In resumable mode, the chunks are sent through jN, and the commit then goes to
 				// upload_session/finish with the total length as the offset. The session id is
 				// cleared only after the commit succeeds.
 				if (length > 0L && this.dda) {
-					this.Jo(0);
+					this.SetFollowRedirects(0);
 					this.m(length, this.transferBuffer, localPath.i());
 					this.BuildUploadArgument(path, mode, length, argument);
 					this.Ag("arg", argument.i());
@@ -1096,18 +1096,18 @@ namespace SapHana.Metadata {
 				if (usesLocalCopy) {
 					this.OO(localPath.i());
 				}
-				this.pw(contentType.i());
-				this.pf(headers.i());
-				this.Jo(previousSetting);
+				this.SetContentType(contentType.i());
+				this.SetOtherHeaders(headers.i());
+				this.SetFollowRedirects(previousSetting);
 				this.ddl = false;
-				this.wa();
+				this.FinishRequest();
 			}
 		}
 		private void SendUpload(long length, string localPath) {
 			try {
 				this.Oe(length);
 				if (this.Oy(localPath)) {
-					this.T("https://content.dropboxapi.com/2/files/upload", 2, this.transferBuffer.e(), this.transferBuffer.y(), true);
+					this.SendRequest("https://content.dropboxapi.com/2/files/upload", 2, this.transferBuffer.e(), this.transferBuffer.y(), true);
 				} else {
 					this.X("https://content.dropboxapi.com/2/files/upload", 2, "");
 				}
@@ -1120,7 +1120,7 @@ namespace SapHana.Metadata {
 		/// opens the session and stores the id the server returns. Later chunks append at offset Y,
 		/// and Y then advances by the chunk length.
 		/// </summary>
-		protected internal override void jN(BufferState buffer, long offset) {
+		protected internal override void UploadChunk(BufferState buffer, long offset) {
 			bool isFirst = this.uploadSessionId.u() == 0;
 			if (!isFirst) {
 				TextBuffer argument = new TextBuffer();
@@ -1131,7 +1131,7 @@ namespace SapHana.Metadata {
 				});
 				this.Ag("arg", argument.i());
 			}
-			this.T(isFirst ? "https://content.dropboxapi.com/2/files/upload_session/start" : "https://content.dropboxapi.com/2/files/upload_session/append_v2", 2, buffer.e(), buffer.y(), isFirst);
+			this.SendRequest(isFirst ? "https://content.dropboxapi.com/2/files/upload_session/start" : "https://content.dropboxapi.com/2/files/upload_session/append_v2", 2, buffer.e(), buffer.y(), isFirst);
 			if (isFirst) {
 				if (!this.PathExists("/json/session_id")) {
 					throw new ArchiveException(600, "Failed to create upload session.");
@@ -1193,7 +1193,7 @@ namespace SapHana.Metadata {
 		/// <summary>
 		/// A negative length means the whole data array is sent.
 		/// </summary>
-		protected internal override void T(string url, int method, byte[] data, int length, bool expectResponse) {
+		protected internal override void SendRequest(string url, int method, byte[] data, int length, bool expectResponse) {
 			if (length < 0) {
 				length = data.Length;
 			}
@@ -1204,7 +1204,7 @@ namespace SapHana.Metadata {
 				if (this.oauth.IsAutomaticRefresh()) {
 					this.oauth.Authorize(false);
 				}
-				base.lh(this.oauth.GetAccessToken());
+				base.SetAuthorization(this.oauth.GetAccessToken());
 			}
 			TextBuffer requestUrl = new TextBuffer();
 			TextBuffer savedAuthorization = new TextBuffer();
@@ -1214,23 +1214,23 @@ namespace SapHana.Metadata {
 				// request. The finally block restores them, but only when the saved value was not
 				// empty.
 				if (this.suppressAuthorization) {
-					savedAuthorization.u(base.wS());
-					base.lh("");
+					savedAuthorization.u(base.GetAuthorization());
+					base.SetAuthorization("");
 				}
 				if (this.suppressContentType) {
-					savedContentType.u(this.xM());
-					this.pw("");
+					savedContentType.u(this.GetContentType());
+					this.SetContentType("");
 				}
 				this.BuildUrl(url, requestUrl);
-				this.vA(requestUrl.i());
-				this.s(data, 0, length);
+				this.SetUrl(requestUrl.i());
+				this.SetPostDataRange(data, 0, length);
 				this.s(method, expectResponse);
 			} finally {
 				if (savedAuthorization.u() > 0) {
-					base.lh(savedAuthorization.i());
+					base.SetAuthorization(savedAuthorization.i());
 				}
 				if (savedContentType.u() > 0) {
-					this.pw(savedContentType.i());
+					this.SetContentType(savedContentType.i());
 				}
 				// During an upload, ddl is set so that the request headers survive each chunk
 				// request; Upload clears them itself afterwards.
@@ -1238,21 +1238,21 @@ namespace SapHana.Metadata {
 					this.xW();
 				}
 				this.xy();
-				this.wa();
+				this.FinishRequest();
 			}
 		}
-		protected internal override void wa() {
+		protected internal override void FinishRequest() {
 			this.suppressAuthorization = false;
 			this.suppressContentType = false;
 			this.skipQueryParameters = false;
-			base.wa();
+			base.FinishRequest();
 		}
 		/// <summary>
 		/// Turns an error response into an exception. The error tag is always included, followed by
 		/// user_message if present, otherwise by error_summary. Any parse failure falls back to a
 		/// fixed message.
 		/// </summary>
-		protected internal override void lN(TextBuffer response) {
+		protected internal override void HandleError(TextBuffer response) {
 			TextBuffer message = new TextBuffer();
 			base.BeginInputObject();
 			try {
@@ -1287,19 +1287,19 @@ namespace SapHana.Metadata {
 			}
 			throw new ArchiveException(600, message.i());
 		}
-		public override void Yc(int eventId, int value, bool[] result) {
+		public override void NotifyStatus(int eventId, int value, bool[] result) {
 			if (this.eventSink != null) {
-				this.eventSink.Yc(eventId, value, result);
+				this.eventSink.NotifyStatus(eventId, value, result);
 			}
 		}
 		public void ForwardEntryEvent(string id, string name, string path, int entryType, string modifiedTime, long size, int permission, string revision, string contentHash, bool isDeleted) {
 			if (this.eventSink != null) {
-				this.eventSink.b(id, name, path, entryType, modifiedTime, size, permission, revision, contentHash, isDeleted);
+				this.eventSink.ForwardEntryEvent(id, name, path, entryType, modifiedTime, size, permission, revision, contentHash, isDeleted);
 			}
 		}
 		public void ForwardFolderEvent(string id, string name, string path, string parentId, int accessType, int memberCount, string url) {
 			if (this.eventSink != null) {
-				this.eventSink.M(id, name, path, parentId, accessType, memberCount, url);
+				this.eventSink.ForwardFolderEvent(id, name, path, parentId, accessType, memberCount, url);
 			}
 		}
 	}

@@ -520,9 +520,9 @@ namespace SapHana.Metadata
 			if (definition.Ng() > GetElementCount())
 			{
 				ElementDefinition elementDefinition = definition.L(GetElementCount());
-				if (!elementDefinition.J())
+				if (elementDefinition.IsRequired())
 				{
-					string text2 = "Data Element " + elementDefinition.i() + " is required, but it's missing.";
+					string text2 = "Data Element " + elementDefinition.GetName() + " is required, but it's missing.";
 					reporter.l(10, text2, GetPosition(), GetSegmentId(), "000", "8", "1", GetElementCount() + 1, GetStartOffset(GetElementCount() + 1), GetEndOffset(GetElementCount() + 1));
 				}
 			}
@@ -541,9 +541,9 @@ namespace SapHana.Metadata
 			if (segmentDefinition.Ng() > GetElementCount())
 			{
 				ElementDefinition elementDefinition = segmentDefinition.L(GetElementCount());
-				if (!elementDefinition.J())
+				if (elementDefinition.IsRequired())
 				{
-					string text = "Data Element " + elementDefinition.i() + " is required, but it's missing.";
+					string text = "Data Element " + elementDefinition.GetName() + " is required, but it's missing.";
 					reporter.l(10, text, GetPosition(), GetSegmentId(), "000", "8", "1", GetElementCount() + 1, GetStartOffset(GetElementCount() + 1), GetEndOffset(GetElementCount() + 1));
 				}
 			}
@@ -602,7 +602,7 @@ namespace SapHana.Metadata
 				ElementDefinition elementDefinition = compositeDefinition.u(i);
 				if (elementDefinition != null)
 				{
-					if (elementDefinition.G())
+					if (elementDefinition.HasComponents())
 					{
 						ValidateComposite(segment, reporter, (ComponentDefinition)elementDefinition, i + 1, (ElementCollection)component);
 						continue;
@@ -619,9 +619,9 @@ namespace SapHana.Metadata
 			if (compositeDefinition.i() > components.F())
 			{
 				ElementDefinition missing = compositeDefinition.u(components.F());
-				if (!missing.J())
+				if (missing.IsRequired())
 				{
-					string text2 = "Component " + missing.i() + " is required, but it's missing.";
+					string text2 = "Component " + missing.GetName() + " is required, but it's missing.";
 					reporter.l(13, text2, segment.GetPosition(), segment.GetSegmentId(), "000", "8", "1", elementIndex, segment.GetStartOffset(elementIndex), segment.GetEndOffset(elementIndex));
 				}
 			}

@@ -1211,9 +1211,9 @@ namespace SapHana.Metadata {
 
       for (int index = 0; index < definition.Ng(); index++) {
         ElementDefinition element = definition.L(index);
-        if (element.rM() == 1) {
+        if (!element.HasComponents()) {
           AppendField(xml, childPrefix, indent, newLine, (FieldDefinition)(object)element);
-        } else if (element.rM() == 2) {
+        } else if (element.HasComponents()) {
           AppendComposite(xml, childPrefix, indent, newLine, (ComponentDefinition)(object)element);
         }
       }
@@ -1247,7 +1247,7 @@ namespace SapHana.Metadata {
     }
 
     private void AppendComposite(System.Text.StringBuilder xml, string prefix, string indent, string newLine, ComponentDefinition composite) {
-      string name = EdiUtil.H(RenameElement(useSchemaId && this.P(composite.y()) > 0 ? composite.y() : ((ElementDefinition)composite).i()));
+      string name = EdiUtil.H(RenameElement(useSchemaId && this.P(composite.y()) > 0 ? composite.y() : ((ElementDefinition)composite).GetName()));
       if (name.Length <= 0) {
         return;
       }
@@ -1257,7 +1257,7 @@ namespace SapHana.Metadata {
       xml.Append(newLine);
       for (int index = 0; index < composite.i(); index++) {
         ElementDefinition element = composite.u(index);
-        if (element.G()) {
+        if (element.HasComponents()) {
           AppendComposite(xml, prefix + indent, indent, newLine, (ComponentDefinition)(object)element);
         } else {
           AppendField(xml, prefix + indent, indent, newLine, (FieldDefinition)(object)element);
@@ -1297,7 +1297,7 @@ namespace SapHana.Metadata {
       return sample.ToString();
     }
 
-    public void StartInterchange(EdiSegment segment) {
+    public void OnInterchangeHeader(EdiSegment segment) {
       currentSegment = segment;
       this.openEnvelopes = this.openEnvelopes | 1;
       FieldWriterBase target = this.writer.Rn();
@@ -1328,7 +1328,7 @@ namespace SapHana.Metadata {
       this.WriteInterchangeHeader(segment);
     }
 
-    public void EndInterchange(EdiSegment segment) {
+    public void OnInterchangeTrailer(EdiSegment segment) {
       FieldWriterBase grammar = Rn();
       // This close must run before bit 1 is cleared and before the interchange trailer is written.
       // Otherwise the synthetic group would end after its enclosing interchange.
@@ -1356,14 +1356,14 @@ namespace SapHana.Metadata {
       this.WriteInterchangeTrailer(segment);
     }
 
-    public void StartFunctionalGroup(EdiSegment segment) {
+    public void OnControlSegment(EdiSegment segment) {
       currentSegment = segment;
       this.openEnvelopes = this.openEnvelopes | 2;
       string header = Rn().RenderName(segment);
       RaiseDataEvent(segment.GetSegmentId(), header, parser.GetRawText());
       this.WriteGroupHeader(segment);
     }
-    public void EndFunctionalGroup(EdiSegment segment) {
+    public void OnDataSegment(EdiSegment segment) {
       currentSegment = segment;
       this.openEnvelopes &= ~2;
       FieldWriterBase grammar = Rn();
@@ -1378,7 +1378,7 @@ namespace SapHana.Metadata {
       WriteGroupTrailer(segment);
     }
 
-    public void StartTransaction(EdiSegment segment) {
+    public void OnGroupHeader(EdiSegment segment) {
       FieldWriterBase grammar = Rn();
       // With AlwaysOutputFunctionalGroup set, a transaction that arrives with no group open gets a
       // synthetic group. Bit 2 is set here so that the next transaction does not open a second
@@ -1410,7 +1410,7 @@ namespace SapHana.Metadata {
       WriteTransactionHeader(segment);
     }
 
-    public void EndTransaction(EdiSegment segment) {
+    public void OnGroupTrailer(EdiSegment segment) {
       currentSegment = segment;
       this.openEnvelopes &= ~4;
       FieldWriterBase grammar = Rn();
@@ -1425,7 +1425,7 @@ namespace SapHana.Metadata {
       WriteTransactionTrailer(segment);
     }
 
-    public void BeginLoop(string name) {
+    public void OnPendingTag(string name) {
       RaiseLoopStart(name);
       this.WriteLoopStart(name);
       // The loop name is added after the start is written, so that the loop's own start is not
@@ -1434,13 +1434,13 @@ namespace SapHana.Metadata {
       loopPath.Add((object)name);
     }
 
-    public void EndLoop() {
+    public void OnLoopExit() {
       RaiseLoopEnd();
       WriteLoopEnd();
       loopPath.RemoveAt(loopPath.Count - 1);
     }
 
-    public void ProcessSegment(EdiSegment segment) {
+    public void AcceptSegment(EdiSegment segment) {
       currentSegment = segment;
       RaiseTriggerEvent(segment.GetSegmentId(), segment.GetDisplayName(), segment.GetRawValue(), parser.GetRawText());
       this.WriteDataSegment(segment);
@@ -1452,7 +1452,7 @@ namespace SapHana.Metadata {
     public void HandleIgnoredSegment(EdiSegment segment) {
     }
 
-    public void LoadSchema(FieldWriterBase grammar, string schemaId) {
+    public void StartSchemaMatch(FieldWriterBase grammar, string schemaId) {
       ElementNode schema = this.vL(schemaId);
       if (schema == null) {
         // When the schema is not cached, the listener is notified so that it can supply it. The
@@ -1464,7 +1464,7 @@ namespace SapHana.Metadata {
       parser.SetSchema(schema);
     }
 
-    public void WriteOutput(byte[] data) {
+    public void OnDataWritten(byte[] data) {
       if (outputStream != null) {
         try {
           outputStream.ww(data);
@@ -1496,7 +1496,7 @@ namespace SapHana.Metadata {
       }
     }
 
-    public virtual void RaiseErrorNoCode(int code, string message, int position, string segmentId, string elementPosition, string componentPosition, int elementIndex) {
+    public virtual void NotifyError(int code, string message, int position, string segmentId, string elementPosition, string componentPosition, int elementIndex) {
       if (listener != null) {
         listener.j(code, message, position, segmentId, "000", elementPosition, componentPosition, elementIndex);
       }

@@ -550,7 +550,7 @@ namespace SapHana.Metadata {
         WriteString(tag);
       }
       if (GetStandard() == 6 && CompareText(name, "*") != 0) {
-        jsonWriter.StartObject();
+        jsonWriter.SC();
         jsonWriter.WriteHeader(loopContainerName, "Loop", 2);
         jsonWriter.WriteText(name);
         jsonWriter.CloseHeader();
@@ -574,7 +574,7 @@ namespace SapHana.Metadata {
       }
       if (GetStandard() == 6 && CompareText(name, "*") != 0) {
         jsonWriter.CloseLoop();
-        jsonWriter.EndObject();
+        jsonWriter.Se();
       }
     }
 
@@ -766,10 +766,10 @@ namespace SapHana.Metadata {
         ElementDefinition cur = currentSegment.GetElementDefinition(elementIndex);
         // Advances through the segment's element definitions until one matches the element's
         // definition, so skipped optional positions are left empty.
-        while (!cur.Matches(range)) {
+        while (!EdiUtil.SameText(cur.GetName(), range.GetName())) {
           elementIndex++;
           if (elementIndex >= schema.GetElementCount())
-            EdiUtil.UnknownNameError(element.GetName());
+            throw EdiUtil.UnknownNameError(element.GetName());
 
           cur = currentSegment.GetElementDefinition(elementIndex);
         }
@@ -890,7 +890,7 @@ namespace SapHana.Metadata {
       }
       // The JSON writer is rebuilt on every reset so no half-written JSON structure from an
       // earlier document survives.
-      jsonWriter = new JsonWriter2(listener, ((ConnectionContext)this).Settings);
+      jsonWriter = new JsonWriter2(listener, ((ConnectionContext)this).SyncRoot);
     }
 
     private void ResetCounters()

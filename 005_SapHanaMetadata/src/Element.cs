@@ -587,13 +587,13 @@ namespace SapHana.Metadata
 			{
 				return false;
 			}
-			if (!XmlTextParser.C(s[0]))
+			if (!XmlTextParser.IsNameStart(s[0]))
 			{
 				return false;
 			}
 			for (int i=1; i<s.Length; i++)
 			{
-				if (!XmlTextParser.e(s[i]))
+				if (!XmlTextParser.IsNamePart(s[i]))
 				{
 					return false;
 				}
@@ -727,7 +727,7 @@ namespace SapHana.Metadata
 				if (!attr.n())
 				{
 					attr.H(true);
-					Write(" ");
+					Write(" xmlns");
 					if (attr.X().Length > 0)
 					{
 						Write(":" + attr.X());

@@ -63,7 +63,7 @@ namespace SapHana.Metadata {
 					encoderStream = CreateEncoderStream(buffer);
 				}
 				if (pendingInput != null && pendingInput.Length != 0) {
-					encoderStream.WriteRange(pendingInput, 0, pendingInput.Length);
+					encoderStream.Write(pendingInput, 0, pendingInput.Length);
 					pendingInput = null;
 				}
 				if (finish) {

@@ -190,11 +190,11 @@ namespace SapHana.Metadata {
 
         public ILogger GetLogger() => inner.GetLogger();
 
-        public void OnMessage(int level, string message) {}
+        public void OnConnected(int level, string message) {}
 
-        public void OnEvent(string name, int level, string message) {}
+        public void OnConnectionStatus(string name, int level, string message) {}
 
-        public void OnRawData(byte[] data, bool last) {}
+        public void DispatchData(byte[] data, bool last) {}
 
         public void OnDisconnected(int level, string message) {
             // Recorded so that a later error without a disconnect in its chain can still trigger
@@ -202,13 +202,13 @@ namespace SapHana.Metadata {
             lastDisconnect = new dBK("ClusterConnection", "Connection disconnected.");
         }
 
-        public void OnWarning(int level, string message) {}
+        public void OnError(int level, string message) {}
 
-        public void OnReset() {}
+        public void OnReady() {}
 
-        public void OnPacket(byte[] data, string first, string second, string third, bool[] flags) {}
+        public void OnServerAuthentication(byte[] data, string first, string second, string third, bool[] flags) {}
 
-        public void OnNotice(string message) {}
+        public void OnSslStatus(string message) {}
 
         /// <summary>
         /// Tries each other server in ring order, starting after the current one, and stops at the

@@ -89,7 +89,7 @@ namespace SapHana.Metadata
             while (!hasLimit || written < limit)
             {
                 int num2 = 131072 - num;
-                int num3 = this.inStreams.L(0).Read(buffer, num, num2);
+                int num3 = this.inStreams.GetStreamAt(0).Read(buffer, num, num2);
                 if (num3 < 0)
                 {
                     num3 = 0;

@@ -1,7 +1,7 @@
 using EvdeFen.Sql;
 
 namespace SapHana.Metadata {
-    sealed class FormulaColumn : up, dd, IExpression, IColumnSource {
+    sealed class FormulaColumn : AggregateColumn, dd, IExpression, IColumnSource {
         private ISqlVisitor groupRows;
         private IExpression groupExpression = null;
         private OE<OC, IArgumentList> orderedRows;
@@ -15,7 +15,7 @@ namespace SapHana.Metadata {
 
         public FormulaColumn(SqlFormulaColumn f, IExpression i) : base(f, i) {
             if (f.GetParameters() == null || f.GetParameters().Size() == 0) {
-                x(null, new xT(SqlValueExpression.GetTrueValueInstance(), this, ""));
+                UnifyWith(null, new xT(SqlValueExpression.GetTrueValueInstance(), this, ""));
             }
         }
 
@@ -28,44 +28,44 @@ namespace SapHana.Metadata {
         }
 
         /// <summary>
-        /// The value that aE returns for a null row comes from the source row at sourceIndex.
+        /// The value that ResolveValue returns for a null row comes from the source row at sourceIndex.
         /// </summary>
         private void SetState(IArgumentList src, IArgumentList trg, int v, bool p, int diffs) {
-            f(trg, ah(), false);
+            BindContext(trg, GetMaxLength(), false);
             sourceValue = src.Mr(sourceIndex);
             changeLevel = v;
             rowCopied = p;
             divisionCount = diffs;
-            Yl(null);
+            EvaluateOrCached(null);
         }
 
         public IValue AddRow(IArgumentList r1, IArgumentList r2, int level) {
-            Ya(level);
-            f(r2, level, true);
-            return Yl(r1);
+            SetFrameStart(level);
+            BindContext(r2, level, true);
+            return EvaluateOrCached(r1);
         }
 
         public void Register(IArgumentList q, int divisions) {
-            // Without grouping or ordering, every row shares defaultRow's value in column ah().
+            // Without grouping or ordering, every row shares defaultRow's value in column GetMaxLength().
             if (groupExpression == null && orderExpression == null) {
-                i();
+                EnableAggregation();
                 if (defaultRow == null)
                     defaultRow = q;
                 SetState(q, defaultRow, 0, false, divisions);
-                ReplaceAt(q, ah(), defaultRow.Mr(ah()));
+                ReplaceAt(q, GetMaxLength(), defaultRow.Mr(GetMaxLength()));
                 return;
             }
             if (groupExpression != null) {
                 bool first = orderExpression == null;
-                i();
-                OK ok = groupExpression.Yb(q) as OK;
+                EnableAggregation();
+                OK ok = groupExpression.EvaluateWithArgs(q) as OK;
                 ok.Yk(true);
                 IArgumentList trg = groupRows.Mo(ok);
                 // The first row of a group is stored as the group's target, and its counter starts
                 // at 0.
                 if (trg == null) {
-                    q.Yp(0);
-                    groupRows.ak(ok, (OL)q);
+                    q.SetEndIndex(0);
+                    groupRows.ak(ok, (ArgumentList)q);
                     if (first) {
                         SetState(q, q, 0, true, divisions);
                     }
@@ -73,28 +73,28 @@ namespace SapHana.Metadata {
                 }
                 else if (first) {
                     SetState(q, trg, 0, false, divisions);
-                    ReplaceAt(q, ah(), trg.Mr(ah()));
+                    ReplaceAt(q, GetMaxLength(), trg.Mr(GetMaxLength()));
                 }
                 // Counts the rows in each group.
-                trg.Yp(trg.Yg() + 1);
+                trg.SetEndIndex(trg.GetEndIndex() + 1);
             }
 
             if (orderExpression != null) {
-                OC oc = orderExpression.Yb(q) as OC;
+                OC oc = orderExpression.EvaluateWithArgs(q) as OC;
                 oc.Yk(false);
                 orderedRows.ao(oc, q);
             }
         }
 
         public ItemList3<IArgumentList> ResolveGroups(IExecutionContext p) {
-            i();
+            EnableAggregation();
             if (orderExpression == null) {
                 if (groupExpression == null) {
-                    Yb(defaultRow);
+                    EvaluateWithArgs(defaultRow);
                     return null;
                 }
-                foreach (OL l in groupRows.Sa()) {
-                    Yb(l as IArgumentList);
+                foreach (ArgumentList l in groupRows.Sa()) {
+                    EvaluateWithArgs(l as IArgumentList);
                 }
                 groupRows.Clear();
                 return null;
@@ -137,59 +137,59 @@ namespace SapHana.Metadata {
                     if (c != 0) {
                         ArgumentNode b;
                         if (groupExpression != null) {
-                            OK common = groupExpression.Yb(r) as OK;
+                            OK common = groupExpression.EvaluateWithArgs(r) as OK;
                             common.Yk(true);
                             IArgumentList newDir = groupRows.Mo(common);
                             if (newDir != lastGroup) {
                                 lastGroup = newDir;
                                 changed = true;
-                                lastDiv = newDir.Yg();
+                                lastDiv = newDir.GetEndIndex();
                             }
                         }
-                        // prev.Yr() stands in for prev from here on. The value is copied with H()
+                        // prev.Clone() stands in for prev from here on. The value is copied with Clone()
                         // before the replacement.
-                        prev = prev.Yr();
-                        b = ((ArgumentNode)(prev.Mr(ah()))).H();
-                        Yb(prev);
+                        prev = prev.Clone();
+                        b = ((ArgumentNode)(prev.Mr(GetMaxLength()))).Clone();
+                        EvaluateWithArgs(prev);
                         if (changed) { // copied on write
-                            // On a group switch, the copy gets m() and the change level is forced
+                            // On a group switch, the copy gets Reset() and the change level is forced
                             // to 1.
-                            b.m();
+                            b.Reset();
                             c = 1;
                         }
-                        ReplaceAt(prev, ah(), b);
+                        ReplaceAt(prev, GetMaxLength(), b);
                     }
                     SetState(r, prev, c, changed, lastDiv);
-                    amb = ((ArgumentNode)(prev.Mr(ah())));
-                    if (!X())
-                        amb = amb.H();
-                    ReplaceAt(r, ah(), amb);
+                    amb = ((ArgumentNode)(prev.Mr(GetMaxLength())));
+                    if (!IsAggregatorReady())
+                        amb = amb.Clone();
+                    ReplaceAt(r, GetMaxLength(), amb);
                 }
             }
 
             // The last pending row has not been passed to Yb in the loop, so it is passed here.
             if (prev != null) { // register lastly saved
-                Yb(prev);
+                EvaluateWithArgs(prev);
             }
             orderedRows.Clear();
             return ret;
         }
 
         public bool IsSpecialColumn() {
-            return StringHelper.J(YQ(), su.T) || StringHelper.J(YQ(), su.N) || StringHelper.J(YQ(), su.g) || StringHelper.J(YQ(), su.C) || StringHelper.J(YQ(), su.s);
+            return StringHelper.J(GetName(), su.T) || StringHelper.J(GetName(), su.N) || StringHelper.J(GetName(), su.g) || StringHelper.J(GetName(), su.C) || StringHelper.J(GetName(), su.s);
         }
 
         override
-        public ItemList3<ISqlNode> ao() {
-            return base.ao();
+        public ItemList3<ISqlNode> GetChildren() {
+            return base.GetChildren();
         }
 
         override
-        public void ah(IExecutionContext p) {
-            base.ah(p);
-            ItemList3<ISqlNode> a = K();
+        public void Attach(IExecutionContext p) {
+            base.Attach(p);
+            ItemList3<ISqlNode> a = GetChildren2();
             if (a != null) {
-                // Works from a copy of K()'s list, because x(ov, null) is called for each entry
+                // Works from a copy of GetChildren2()'s list, because UnifyWith(ov, null) is called for each entry
                 // while looping.
                 ItemList3<ISqlNode> a1 = new ItemList3<ISqlNode>(); // make a copy
                 a1.v(a);
@@ -203,58 +203,58 @@ namespace SapHana.Metadata {
                             orderedRows = new xF<OC, IArgumentList>(p);
                             orderExpression = ov;
                         }
-                        x(ov, null);
+                        UnifyWith(ov, null);
                     }
                 }
             }
-            L(groupExpression, orderExpression);
-            m();
+            RegisterSource(groupExpression, orderExpression);
+            DisableAggregation();
         }
 
         override
-        protected ItemList3<IValue> aV(IArgumentList q) {
+        protected ItemList3<IValue> ResolveChildValues(IArgumentList q) {
             return null;
         }
         override
-        protected IValue aZ(IArgumentList q) {
-            return base.aZ(q);
+        protected IValue Evaluate(IArgumentList q) {
+            return base.Evaluate(q);
         }
         override
-        protected IValue aE(IArgumentList q) {
+        protected IValue ResolveValue(IArgumentList q) {
             if (q != null)
-                return base.aE(q);
+                return base.ResolveValue(q);
             return sourceValue;
         }
         override
-        protected int ax() {
+        protected int GetFrameStart() {
             return changeLevel;
         }
         override
-        protected bool aI() {
+        protected bool IsFrameExclusive() {
             return rowCopied;
         }
         override
-        protected int ak() {
+        protected int GetFrameEnd() {
             return divisionCount;
         }
 
         public void SetSelectedIndex(ItemList3<IExpression> columns) {
             if (columns.Sl() > 0) {
                 // Only the first selected column supplies the source index.
-                sourceIndex = columns.Mr(0).ah();
+                sourceIndex = columns.Mr(0).GetMaxLength();
             }
         }
 
-        public override bool ar() {
+        public override bool InnerIsWindowed() {
             return false;
         }
 
-        public override bool Yx() {
+        public override bool InnerIsNullable() {
             return false;
         }
 
         override
-        public bool YI() {
+        public bool InnerIsOrdered() {
             return true;
         }
     }

@@ -112,7 +112,7 @@ namespace SapHana.Metadata
 		private bool checkTotalEntry = true;
 		private string currentMulti = "";
 		private string virtualhost = "";
-		public byte[] rawDirListData = ConnectionContext.EmptyBytes;
+		public byte[] rawDirListData = ConnectionContext.h;
 
 		/// <summary>
 		/// Overloaded constructor.
@@ -154,8 +154,8 @@ namespace SapHana.Metadata
 			// create new
 			dataSocket = new TransferSession(this, SyncRoot);
 
-			SetRemotePort(21);
-			SetConnectionMode(ConnectionContext.DefaultMode);
+			qc(21);
+			ConnectMode = ConnectionContext.DefaultMode;
 			// set asynchronous mode
 			SetAsynchronous(true);
 
@@ -332,7 +332,7 @@ namespace SapHana.Metadata
 			if (!StringUtil2.IsNullOrEmpty(URLDecode(urlPW)))
 				SetPassword(URLDecode(urlPW));
 			base.SetRemoteHost(URLDecode(szHost));
-			SetRemotePort(nPort);
+			qc(nPort);
 			SetRemoteDirectory(URLDecode(szPaths));
 			SetRemoteFile(URLDecode(szFile));
 			if (szMode.Equals("i")) SetTransferType(2);
@@ -450,7 +450,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Requests the session to be reinitialized.
 		/// </summary>
-		public override void RequestClose()
+		public override void ResetToDefaults()
 		{
 			this.DoAction(ActionReinitialize);
 		}
@@ -458,7 +458,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Stops the current action.
 		/// </summary>
-		public override void AbortCurrentAction()
+		public override void StopSession()
 		{
 			ResetAction();
 		}
@@ -470,7 +470,7 @@ namespace SapHana.Metadata
 		{
 			if (!IsConnected())
 			{
-				this.ForwardMessage(2, "Connecting to FTP server at " + GetRemoteHost() + ":" + GetRemotePort() + ".");
+				this.ReportProgress(2, "Connecting to FTP server at " + GetRemoteHost() + ":" + Jp() + ".");
 				SetConnecting(true);
 				doConnect();
 			}
@@ -479,7 +479,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Reads or writes a named configuration setting.
 		/// </summary>
-		protected internal override string ApplySetting(ArgumentReader args)
+		protected internal override string GetOrSetOption(ArgumentReader args)
 		{
 			if (args.Matches("BlockConnectOnPASV") || args.Matches("ConnectDIFirst"))
 			{
@@ -801,7 +801,7 @@ namespace SapHana.Metadata
 				}
 				else
 				{
-					return base.ApplySetting(args);
+					return base.GetOrSetOption(args);
 				}
 			}
 
@@ -814,8 +814,8 @@ namespace SapHana.Metadata
 		public override void ResetLocalFile(string path)
 		{
 			base.ResetLocalFile(path);
-			if (LocalFilePath.Length != 0)
-				uploadStream = null;
+			if (M.Length != 0)
+				cfh = null;
 		}
 
 		/// <summary>
@@ -875,7 +875,7 @@ namespace SapHana.Metadata
 			{
 				if (dataSocket != null)
 				{
-					dataSocket.ChangeState(value);
+					dataSocket.SetSendTimeout(value);
 				}
 				base.SetSendTimeout(value);
 			}
@@ -911,7 +911,7 @@ namespace SapHana.Metadata
 		private void initFTP()
 		{
 			// Reset instance variables
-			user = password = account = LocalFilePath = remotePath = remoteFile = "";
+			user = password = account = M = remotePath = remoteFile = "";
 			bCalculatePercentDone = true;
 			myPreserveFileTime = false;
 			bUseGracefullyShutDownSSL = false;
@@ -1049,7 +1049,7 @@ namespace SapHana.Metadata
 				for (int i = 0; i < arg.Length; i++) m += "*";
 			}
 
-			this.ForwardMessage(0, m);
+			this.ReportProgress(0, m);
 
 			bReplyReceived = false;
 
@@ -1089,7 +1089,7 @@ namespace SapHana.Metadata
 			while (!bDone)
 			{
 				WaitForLine();
-				this.ForwardMessage(1, ReplyLine);
+				this.ReportProgress(1, ReplyLine);
 
 				if (ReplyLine.Length == 0)
 				{
@@ -1388,16 +1388,16 @@ namespace SapHana.Metadata
 			while (!dataSocket.IsIdle())
 			{
 				this.DoEvents();
-				dataSocket.RunAction(20);
+				dataSocket.ProcessLoop(20);
 			}
-			dataSocket.ResetState();
+			dataSocket.ResetInput();
 			if (this.GetSslStartMode() == SslNone || bDIUseClear)
 			{
-				dataSocket.SetSslStartMode(SslNone);
+				dataSocket.pW(SslNone);
 			}
 			else
 			{
-				dataSocket.SetSslStartMode(SslExplicit);
+				dataSocket.pW(SslExplicit);
 				dataSocket.SetProxyType(GetProxyType());
 				dataSocket.SetProxyHost(GetProxyHost());
 				dataSocket.SetProxyPort(GetProxyPort());
@@ -1413,11 +1413,11 @@ namespace SapHana.Metadata
 				dataSocket.SetSslCertStoreType(GetSslCertStoreType());
 				dataSocket.SetSslCertSubject(GetSslCertSubject());
 				dataSocket.SetSslCertPassword(this.GetSslCertPassword());
-				dataSocket.SetSslProvider(GetSslProvider());
+				dataSocket.SetSslProvider(JJ());
 				dataSocket.SetSslVersion(GetSslVersion());
 			}
 			dataSocket.SetIsClient(true);
-			dataSocket.SetSocketTimeout(base.GetSocketTimeout());
+			dataSocket.po(base.xl());
 			bool useEpsv = bUseEPSV;
 			bool useEprt = bUseEPRT;
 			if (this.IsIPv6())
@@ -1431,7 +1431,7 @@ namespace SapHana.Metadata
 			}
 			dataSocket.ToggleLineSplit(useModeZ, zCompressionLevel);
 			dataSocket.SetLocalPort(localPort);
-			dataSocket.ChangeState(GetSendTimeout());
+			dataSocket.SetSendTimeout(GetSendTimeout());
 			try
 			{
 				if (bUsePASV)
@@ -1446,7 +1446,7 @@ namespace SapHana.Metadata
 					}
 					if (ReplyLine[0] == '2' && ReplyLine[1] == '2')
 					{
-						if (proxyConnection == null)
+						if (cgd == null)
 						{
 							dataSocket.SetProxyConnection(null);
 						}
@@ -1454,7 +1454,7 @@ namespace SapHana.Metadata
 						{
 							try
 							{
-								dataSocket.SetProxyConnection((TcpConnection)proxyConnection.Clone());
+								dataSocket.SetProxyConnection((TcpConnection)cgd.Clone());
 							}
 							catch (Exception)
 							{
@@ -1540,12 +1540,12 @@ namespace SapHana.Metadata
 								host = StringUtil2.JoinRange(".", pasvParts, 0, 4);
 							}
 						}
-						if (dataSocket.IsSslEnabled() && IsReusePiSslSession() && host.Equals(GetRemoteAddress()) && !GetRemoteHost().Equals(GetRemoteAddress()))
+						if (dataSocket.ye() && IsReusePiSslSession() && host.Equals(Jo()) && !GetRemoteHost().Equals(Jo()))
 						{
 							dataSocket.SetRemoteHostOverride(GetRemoteHost());
 						}
 						dataSocket.SetRemoteHost(host);
-						dataSocket.SetRemotePort(port);
+						dataSocket.qc(port);
 						setDataLogFile(port, null, false);
 						try
 						{
@@ -1553,7 +1553,7 @@ namespace SapHana.Metadata
 						}
 						catch (ArchiveException ex2)
 						{
-							this.ForwardError(ex2.GetCode(), "Could not open a connection bound to a specific interface, trying INADDR_ANY.");
+							this.OnError(ex2.GetCode(), "Could not open a connection bound to a specific interface, trying INADDR_ANY.");
 							dataSocket.SetLocalHost("");
 							dataSocket.Begin();
 						}
@@ -1567,7 +1567,7 @@ namespace SapHana.Metadata
 					}
 					else
 					{
-						this.ForwardError(141, "Unexpected server reply.");
+						this.OnError(141, "Unexpected server reply.");
 					}
 				}
 				else
@@ -1620,15 +1620,15 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Runs an action and dispatches queued events on the owning thread.
 		/// </summary>
-		internal override void RunAction(int action)
+		internal override void ProcessLoop(int action)
 		{
 			try
 			{
-				base.RunAction(action);
+				base.ProcessLoop(action);
 			}
 			finally
 			{
-				if (ReaderFactory.CurrentThread() == ownerThread && !dirLock.IsIdle())
+				if (ReaderFactory.CurrentThread() == bqm && !dirLock.IsIdle())
 				{
 					dirLock.Dispatch();
 				}
@@ -1681,9 +1681,9 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Resets the failure state.
 		/// </summary>
-		internal override void ResetFailure()
+		internal override void OnSslDisabled()
 		{
-			cia = 3;
+			SslMode = 3;
 		}
 
 		/// <summary>
@@ -1691,7 +1691,7 @@ namespace SapHana.Metadata
 		/// </summary>
 		private void doConnect()
 		{
-			OpenConnection();
+			ka();
 			bool sentAuth = false;
 			bool sentHost = false;
 			int sslStartMode = this.GetSslStartMode();
@@ -1699,7 +1699,7 @@ namespace SapHana.Metadata
 			{
 				case SslAutomatic:
 				case SslExplicit:
-					if (sslStartMode == SslAutomatic && GetRemotePort() != 21)
+					if (sslStartMode == SslAutomatic && Jp() != 21)
 					{
 						NegotiateSsl();
 						break;
@@ -1753,7 +1753,7 @@ namespace SapHana.Metadata
 				{
 					WaitForLine();
 					AdvanceLine(false);
-					this.ForwardMessage(1, ReplyLine);
+					this.ReportProgress(1, ReplyLine);
 				}
 				while ((ReplyLine.Length == 0) ||
 					(bMultiLine && (!Char.IsDigit(ReplyLine[0]))));
@@ -1817,7 +1817,7 @@ namespace SapHana.Metadata
 			{
 				if (!IsConnected())
 				{
-					this.ForwardMessage(2, "Connecting to FTP server at " + GetRemoteHost() + ":" + GetRemotePort() + ".");
+					this.ReportProgress(2, "Connecting to FTP server at " + GetRemoteHost() + ":" + Jp() + ".");
 					SetConnecting(true);
 					doConnect();
 					return;
@@ -1882,13 +1882,13 @@ namespace SapHana.Metadata
 						{
 							byte[] abor = new byte[] { 255, 244, 255, 242 };
 							SetOutOfBand(true);
-							SendRawBytes(abor);
+							SendRaw(abor);
 							sendCommand("ABOR", null, false, false);
 							abortSent = true;
 						}
 						catch (ArchiveException ex1)
 						{
-							this.ForwardError(141, "Failed to send ABOR command: " + ArchiveException.Describe(ex1));
+							this.OnError(141, "Failed to send ABOR command: " + ArchiveException.Describe(ex1));
 							action = ActionReset;  // don't attempt to abort anymore
 						}
 					}
@@ -1929,7 +1929,7 @@ namespace SapHana.Metadata
 					this.initSocket();
 					return;
 				}
-				this.ResetState();
+				this.ResetInput();
 			}
 
 			if (!IsConnected() && action != ActionLogon && action != ActionLogoff)
@@ -1940,11 +1940,11 @@ namespace SapHana.Metadata
 			uploadSource = null;
 			downloadTarget = null;
 			localFile = null;
-			if (LocalFilePath.Length > 0)
+			if (M.Length > 0)
 			{
-				localFile = new FileHandle(LocalFilePath);
+				localFile = new FileHandle(M);
 			}
-			closeStreams = base.AutoCloseStreams;
+			closeStreams = base.kc();
 			myStartByte = 0L;
 			try
 			{
@@ -1981,7 +1981,7 @@ namespace SapHana.Metadata
 							}
 							else if (bUseProtWhenImplicit)
 							{
-								if (this.GetSslStartMode() == SslImplicit || this.GetSslStartMode() == SslAutomatic && GetRemotePort() != 21)
+								if (this.GetSslStartMode() == SslImplicit || this.GetSslStartMode() == SslAutomatic && Jp() != 21)
 								{
 									this.sendCommand("PBSZ 0");
 									this.sendCommand("PROT P");
@@ -2028,14 +2028,14 @@ namespace SapHana.Metadata
 								{
 									if (ex.GetCode() == 301)
 									{
-										this.ForwardMessage(2, "Forcing disconnection from FTP server.");
+										this.ReportProgress(2, "Forcing disconnection from FTP server.");
 									}
-									SetLastError(ex);
+									wT(ex);
 								}
 							}
 							finally
 							{
-								if (bStopSSLBeforeDisconnecting && sslStatus == 3)
+								if (bStopSSLBeforeDisconnecting && chy == 3)
 								{
 									StopSsl();
 								}
@@ -2068,13 +2068,13 @@ namespace SapHana.Metadata
 							{
 								downloadTarget = downloadStream;
 							}
-							transferProgress[1].ExpectedLength = 0L;
+							cfn[1].i = 0L;
 							if (bCalculatePercentDone)
 							{
 								try
 								{
 									this.sendCommand("SIZE", remoteFile);
-									transferProgress[1].ExpectedLength = long.Parse(StringUtil2.SliceFrom(ReplyLine, 4));
+									cfn[1].i = long.Parse(StringUtil2.SliceFrom(ReplyLine, 4));
 								}
 								catch (ArchiveException)
 								{
@@ -2100,26 +2100,26 @@ namespace SapHana.Metadata
 							{
 								throw new ArchiveException(146, "Please specify a remote file for upload.");
 							}
-							if (localFile == null && uploadStream == null)
+							if (localFile == null && cfh == null)
 							{
 								throw new ArchiveException(145, "Please specify a local file for upload.");
 							}
-							uploadSource = uploadStream;
-							transferProgress[1].ExpectedLength = 0L;
+							uploadSource = cfh;
+							cfn[1].i = 0L;
 							if (uploadSource == null)
 							{
 								uploadSource = new StreamWrapper(new FileContentStream(localFile));
 								closeStreams = true;
 								if (bCalculatePercentDone)
 								{
-									transferProgress[0].ExpectedLength = localFile.Length();
+									cfn[0].i = localFile.Length();
 								}
 							}
 							else if (bCalculatePercentDone)
 							{
 								try
 								{
-									transferProgress[0].ExpectedLength = uploadStream.GetLength();
+									cfn[0].i = cfh.GetLength();
 								}
 								catch (IOException)
 								{
@@ -2263,7 +2263,7 @@ namespace SapHana.Metadata
 			{
 				ftpError = TakeLastError();
 			}
-			SetLastError(null);
+			wT(null);
 
 			try
 			{
@@ -2340,7 +2340,7 @@ namespace SapHana.Metadata
 				}
 				catch (Exception ex2)
 				{
-					this.ForwardError(142, "Failed to preserve file time. Error: " + ArchiveException.Describe(ex2));
+					this.OnError(142, "Failed to preserve file time. Error: " + ArchiveException.Describe(ex2));
 				}
 			}
 
@@ -2361,7 +2361,7 @@ namespace SapHana.Metadata
 			{
 				ftpError = TakeLastError();
 			}
-			SetLastError(null);
+			wT(null);
 
 			try
 			{
@@ -2389,8 +2389,8 @@ namespace SapHana.Metadata
 			{
 				ConnectIfNeeded(false);
 			}
-			SetLastError(ftpError);
-			NotifyDone();
+			wT(ftpError);
+			CheckPendingError();
 		}
 
 		/// <summary>
@@ -2547,55 +2547,21 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Posts log lines to the user application.
 		/// </summary>
-		public override void ForwardLogLine(string text, int level, string module, string extra)
+		public override void OnConnectionLog(string text, int level, string module, string extra)
 		{
 			if (myEvent != null)
 				myEvent.OnLog(text, level, module);
 		}
 
 		/// <summary>
-		/// Posts the end of a transfer to the user application.
+		/// Posts the start of a transfer to the user application.
 		/// </summary>
-		public override void ForwardStatus(int i)
+		public override void OnStartTransfer(int i)
 		{
-			if (bSynchronizeDIEvents && ownerThread != null &&
-				(ReaderFactory.CurrentThread() != ownerThread))
+			if (bSynchronizeDIEvents && bqm != null &&
+				(ReaderFactory.CurrentThread() != bqm))
 			{
 				dirLock.QueueProgress(i);
-				waitForDispatch();
-				return;
-			}
-			if (myEvent != null)
-				myEvent.OnEndTransfer(i);
-		}
-
-		/// <summary>
-		/// Posts the transfer status to user application.
-		/// </summary>
-		public override void ForwardData(int i, long transferredBytes, byte[] b)
-		{
-			if (bSynchronizeDIEvents && ownerThread != null &&
-				(ReaderFactory.CurrentThread() != ownerThread))
-			{
-				dirLock.QueueChunk(i, transferredBytes, b);
-				waitForDispatch();
-				return;
-			}
-			if (myEvent != null)
-				myEvent.OnTransfer(i,
-					transferredBytes, bCalculatePercentDone ?
-					transferProgress[i].GetPercent(transferredBytes) : 0, b);
-		}
-
-		/// <summary>
-		/// Posts the starting transfer message to the user application.
-		/// </summary>
-		public override void ForwardEvent(int i)
-		{
-			if (bSynchronizeDIEvents && ownerThread != null &&
-				(ReaderFactory.CurrentThread() != ownerThread))
-			{
-				dirLock.QueueFinish(i);
 				waitForDispatch();
 				return;
 			}
@@ -2604,9 +2570,43 @@ namespace SapHana.Metadata
 		}
 
 		/// <summary>
+		/// Posts the transfer status to user application.
+		/// </summary>
+		public override void OnTransferData(int i, long transferredBytes, byte[] b)
+		{
+			if (bSynchronizeDIEvents && bqm != null &&
+				(ReaderFactory.CurrentThread() != bqm))
+			{
+				dirLock.QueueChunk(i, transferredBytes, b);
+				waitForDispatch();
+				return;
+			}
+			if (myEvent != null)
+				myEvent.OnTransfer(i,
+					transferredBytes, bCalculatePercentDone ?
+					cfn[i].m(transferredBytes) : 0, b);
+		}
+
+		/// <summary>
+		/// Posts the end of a transfer to the user application.
+		/// </summary>
+		public override void OnEndTransfer(int i)
+		{
+			if (bSynchronizeDIEvents && bqm != null &&
+				(ReaderFactory.CurrentThread() != bqm))
+			{
+				dirLock.QueueFinish(i);
+				waitForDispatch();
+				return;
+			}
+			if (myEvent != null)
+				myEvent.OnEndTransfer(i);
+		}
+
+		/// <summary>
 		/// Posts the error message to the user application.
 		/// </summary>
-		public override void ForwardError(int ec, string msg)
+		public override void OnError(int ec, string msg)
 		{
 			if (myEvent != null)
 				myEvent.OnError(ec, msg);
@@ -2615,7 +2615,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Posts the status messages to the user application.
 		/// </summary>
-		public override void ForwardMessage(int direction, string msg)
+		public override void ReportProgress(int direction, string msg)
 		{
 			if (myEvent != null)
 				myEvent.OnPITrail(direction, msg);
@@ -2627,8 +2627,8 @@ namespace SapHana.Metadata
 		public void AddListEntry(string line, string name, bool isDir,
 			long size, string date)
 		{
-			if (bSynchronizeDIEvents && ownerThread != null &&
-				(ReaderFactory.CurrentThread() != ownerThread))
+			if (bSynchronizeDIEvents && bqm != null &&
+				(ReaderFactory.CurrentThread() != bqm))
 			{
 				dirLock.QueueRequest(line, name, isDir, size, date);
 				waitForDispatch();

@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of an authenticator object.
@@ -53,7 +53,7 @@ namespace SapHana.Metadata
             PacketReader reader = new PacketReader(reply);
             reader.ReadToRowsPart();
 
-            ClientInfoPart connectInfo = (ClientInfoPart)reader.Headers.Mr(0).I.Mr(0);
+            ClientInfoPart connectInfo = (ClientInfoPart)reader.Headers.Mr(0).Parts.Mr(0);
             if (connectInfo.GetEnabled())
             {
                 session.SetLastTransactionId(reader.GetPacketHash().L);
@@ -63,7 +63,7 @@ namespace SapHana.Metadata
 
             session.Disconnect();
 
-            CData.Sql.ILogger logger = session.GetLogger();
+            EvdeFen.Sql.ILogger logger = session.GetLogger();
             if (logger != null)
             {
                 logger.Log(LogLevel.Info, string.Empty, "Redirect to {0}:{1}, Database: {2}.", new string[]

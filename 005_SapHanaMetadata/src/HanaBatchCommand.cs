@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a batch executor object.
@@ -82,7 +82,7 @@ namespace SapHana.Metadata
 
             for (int count = 0; count < numberOfSql; count++)
             {
-                ResultIdsPart number = (ResultIdsPart)reader.Headers.Mr(count).q(12);
+                ResultIdsPart number = (ResultIdsPart)reader.Headers.Mr(count).FindPart(12);
                 rowCountArray[count] = (number != null ? number.GetResultIds() : new[] {-1})[0];
             }
 

@@ -1,4 +1,4 @@
-using CData.Sql;
+using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {

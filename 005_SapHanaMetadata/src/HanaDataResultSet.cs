@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
     using System;
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a select result set.
@@ -15,7 +15,7 @@ namespace SapHana.Metadata
         /// <summary>
         /// The meta data.
         /// </summary>
-		private CData.Sql.ColumnInfo[] metadata;
+		private EvdeFen.Sql.ColumnInfo[] metadata;
 		/// <summary>
 		/// The value converter.
 		/// </summary>
@@ -27,7 +27,7 @@ namespace SapHana.Metadata
         /// <summary>
         /// The warnings.
         /// </summary>
-        private ItemList3<CData.Sql.SQLWarning> warnings;
+        private ItemList3<EvdeFen.Sql.SQLWarning> warnings;
         /// <summary>
         /// The reply reader.
         /// </summary>
@@ -58,7 +58,7 @@ namespace SapHana.Metadata
         /// <param name="rowsAffected">
         /// The rows affected.
         /// </param>
-        public HanaDataResultSet(ResultCursor cursor, HanaSession session, PacketReader reader, CData.Sql.ColumnInfo[] metadata, ResultSetMode mode, int rowsAffected)
+        public HanaDataResultSet(ResultCursor cursor, HanaSession session, PacketReader reader, EvdeFen.Sql.ColumnInfo[] metadata, ResultSetMode mode, int rowsAffected)
         {
             this.cursor = cursor;
             this.session = session;
@@ -150,7 +150,7 @@ namespace SapHana.Metadata
         /// <returns>
         /// The columns in the result set.
         /// </returns>
-        public CData.Sql.ColumnInfo[] GetMetadata()
+        public EvdeFen.Sql.ColumnInfo[] GetMetadata()
         {
             return this.metadata;
         }
@@ -263,9 +263,9 @@ namespace SapHana.Metadata
         /// <returns>
         /// List of all SQLWarning objects associated with this result set.
         /// </returns>
-        public System.Collections.Generic.List<CData.Sql.SQLWarning> GetWarnings()
+        public System.Collections.Generic.List<EvdeFen.Sql.SQLWarning> GetWarnings()
         {
-            return (System.Collections.Generic.List<CData.Sql.SQLWarning>)this.warnings;
+            return (System.Collections.Generic.List<EvdeFen.Sql.SQLWarning>)this.warnings;
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a prepared statement object.
@@ -228,7 +228,7 @@ namespace SapHana.Metadata
                 this.resultMetadata = PartLocator.FindStatementInfoPart(reader);
             }
 
-            CData.Sql.ColumnInfo[] resultSetMetadata = new CData.Sql.ColumnInfo[] { };
+            EvdeFen.Sql.ColumnInfo[] resultSetMetadata = new EvdeFen.Sql.ColumnInfo[] { };
             if (this.resultMetadata != null && this.resultMetadata.Finish() != null)
             {
                 resultSetMetadata = MetadataProvider.ToColumnInfos(this.resultMetadata.Finish());

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
     using System;
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a batched insert object.
@@ -107,7 +107,7 @@ namespace SapHana.Metadata
         /// <param name="values">
         /// The converted values.
         /// </param>
-        public void BindParameters(CData.Sql.QueryParameterCollection parameters, ConvertedParameter[] values)
+        public void BindParameters(EvdeFen.Sql.QueryParameterCollection parameters, ConvertedParameter[] values)
         {
             object[] rowValues;
 

@@ -28,7 +28,7 @@ namespace SapHana.Metadata {
 	/// = 45. The returned array is the cached array itself, not a copy, so any change a caller
 	/// makes to it is seen by every later caller.
 	/// </summary>
-	public string[] GetPropertyRows() {
+	public override string[] GetPropertyRows() {
       // The array is built only on the first call; later calls skip this block and return the
       // cached array.
       if ( propertyRows == null ) {

@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a direct executor object.
@@ -67,7 +67,7 @@ namespace SapHana.Metadata
 
             FieldDescriptorsPart descriptors = PartLocator.FindStatementInfoPart(reader);
 
-            CData.Sql.ColumnInfo[] resultSetMetadata = new CData.Sql.ColumnInfo[] { };
+            EvdeFen.Sql.ColumnInfo[] resultSetMetadata = new EvdeFen.Sql.ColumnInfo[] { };
             if (descriptors != null)
             {
                 resultSetMetadata = MetadataProvider.ToColumnInfos(descriptors.Finish());

@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a SAML authenticator object.
@@ -33,7 +33,7 @@ namespace SapHana.Metadata
         {
             OktaAuthenticator authenticator = new OktaAuthenticator(this.connection);
 
-            CData.Sql.ILogger logger = this.connection.GetLogger();
+            EvdeFen.Sql.ILogger logger = this.connection.GetLogger();
             if (logger != null)
             {
                 authenticator.GetAssertion(null);

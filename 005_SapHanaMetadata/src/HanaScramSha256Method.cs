@@ -85,8 +85,8 @@ namespace SapHana.Metadata
 
             for (int index = 0; index < count; index++)
             {
-                int length = value.r();
-                byte[] field = value.aN(length);
+                int length = value.ReadByte();
+                byte[] field = value.ReadByteArray(length);
 
                 if (index == 0)
                 {

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
     using System;
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of a HANA session object.
@@ -75,7 +75,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// The underlying data connection.
 		/// </summary>
-		private CData.Sql.IDataConnection dataConnection;
+		private EvdeFen.Sql.IDataConnection dataConnection;
         /// <summary>
         /// The buffer pool.
         /// </summary>
@@ -429,7 +429,7 @@ namespace SapHana.Metadata
         /// <param name="connection">
         /// The connection.
         /// </param>
-        public void SetDataConnection(CData.Sql.IDataConnection connection)
+        public void SetDataConnection(EvdeFen.Sql.IDataConnection connection)
         {
             dataConnection = connection;
         }
@@ -548,7 +548,7 @@ namespace SapHana.Metadata
             BlockingPacketBuffer initReply = new BlockingPacketBuffer();
             connection.Q(initReply);
 
-            this.router.Send(writer.ToArray());
+            this.router.Send(writer.GetBytes());
             initReply.Read(8, this.settings.Timeout);
         }
 

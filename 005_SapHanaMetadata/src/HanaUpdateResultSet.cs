@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-    using CData.Sql;
+    using EvdeFen.Sql;
 
     /// <summary>
     /// Provides an abstraction of an update result set.
@@ -92,9 +92,9 @@ namespace SapHana.Metadata
         /// <returns>
         /// The columns in the result set.
         /// </returns>
-        public CData.Sql.ColumnInfo[] GetMetadata()
+        public EvdeFen.Sql.ColumnInfo[] GetMetadata()
         {
-            return new CData.Sql.ColumnInfo[] {};
+            return new EvdeFen.Sql.ColumnInfo[] {};
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace SapHana.Metadata
         /// <param name="watcher">
         /// The watcher.
         /// </param>
-        public void AddNextPageWatcher(CData.Sql.INextPageWatcher watcher)
+        public void AddNextPageWatcher(EvdeFen.Sql.INextPageWatcher watcher)
         {
 
         }
@@ -187,9 +187,9 @@ namespace SapHana.Metadata
         /// <returns>
         /// List of all SQLWarning objects associated with this result set.
         /// </returns>
-        public System.Collections.Generic.List<CData.Sql.SQLWarning> GetWarnings()
+        public System.Collections.Generic.List<EvdeFen.Sql.SQLWarning> GetWarnings()
         {
-            return (System.Collections.Generic.List<CData.Sql.SQLWarning>)this.warnings;
+            return (System.Collections.Generic.List<EvdeFen.Sql.SQLWarning>)this.warnings;
         }
 
         /// <summary>

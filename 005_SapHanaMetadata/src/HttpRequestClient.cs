@@ -213,7 +213,7 @@ namespace SapHana.Metadata
 
       secureHeaderFields = "";
 
-      urlCodec = new DigestCalculator(null, ((ConnectionContext)this).g);
+      urlCodec = new DigestCalculator(null, ((ConnectionContext)this).SyncRoot);
       urlCodec.R(3);
       urlCodec.G('&', true);
 
@@ -223,12 +223,12 @@ namespace SapHana.Metadata
 
       ResetRequestState();
 
-      kerberos = new KerberosAuth(eventSink, ((ConnectionContext)this).g, this);
+      kerberos = new KerberosAuth(eventSink, ((ConnectionContext)this).SyncRoot, this);
       logLevel = 1;
       lastDataSize = 0;
     }
 
-    public override void ResetOnReconnect()
+    public override void ResetToDefaults()
     {
       ResetState();
     }
@@ -246,7 +246,7 @@ namespace SapHana.Metadata
       base.ProcessPending();
     }
 
-    public override void ReleaseResources(bool disposing)
+    public override void Release(bool disposing)
     {
       if (urlCodec != null)
         urlCodec.Dispose();
@@ -263,12 +263,12 @@ namespace SapHana.Metadata
       if (http3 != null)
         http3.uf();
 
-      base.ReleaseResources(disposing);
+      base.Release(disposing);
     }
 
     public override void SetKeepAlive(bool value)
     {
-      if (Ik())
+      if (IsConnected())
         throw new ArchiveException(143, "KeepAlive cannot be set while connected.");
       keepAlive = value;
     }
@@ -386,7 +386,7 @@ namespace SapHana.Metadata
 
     public virtual void SetRequestStream(ContentStream stream)
     {
-      O(stream);
+      SetReceiveStream(stream);
       if (stream != null) base.M = "";
     }
 
@@ -575,14 +575,14 @@ namespace SapHana.Metadata
       if (proxy.J().Length > 0 && proxy.i(StringUtil2.Kh(scheme, HttpsScheme)) != 3 && !hostIsLocal)
       {
         cgd.W(0);
-        wj(proxy.J());
+        SetRemoteHost(proxy.J());
         qc(proxy.i());
         viaProxySuffix = " via proxy server '" +
                          proxy.J() + ":" + proxy.i() + "' with credentials '" + proxy.uO() + "\\" + MaskPassword(proxy.H()) + "' (" + proxy.O() + ")";
       }
       else
       {
-        wj(host);
+        SetRemoteHost(host);
         qc(port);
       }
 
@@ -647,7 +647,7 @@ namespace SapHana.Metadata
     {
       lastMethod = method;
       bool defaultPortUsed = (port == 80);
-      if (yx() != 3) defaultPortUsed = (port == 443);
+      if (GetSslStartMode() != 3) defaultPortUsed = (port == 443);
 
       CharBuilder dr = new CharBuilder();
       if (withRequestLine)
@@ -1132,7 +1132,7 @@ namespace SapHana.Metadata
 
       negotiatedVersion = httpVersion;
 
-      if (!Ik()) base.q("");
+      if (!IsConnected()) base.SetLocalHost("");
 
       LogDebug("UsePlatformHTTPClient: " + usePlatformClient.ToString(), "Info");
       LogDebug("UseInternalSecurityAPI: " + (httpVersion.Equals("3.0") || base.u()).ToString(), "Info");
@@ -1153,7 +1153,7 @@ namespace SapHana.Metadata
       requestHeaders.Clear();
       responseHeaderBuffer.q();
 
-      if (!Ik())
+      if (!IsConnected())
         PrepareConnection(method);
       else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetUrl());
 
@@ -1167,7 +1167,7 @@ namespace SapHana.Metadata
         return;
       }
 
-      if (!Ik())
+      if (!IsConnected())
       {
         while (Js())
         {
@@ -1279,14 +1279,14 @@ namespace SapHana.Metadata
       requestHeaders.Clear();
       responseHeaderBuffer.q();
 
-      if (!Ik())
+      if (!IsConnected())
         PrepareConnection(method);
       else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetUrl());
 
       if (customMethod.Length > 0)
         method = customMethod;
 
-      if (!Ik())
+      if (!IsConnected())
       {
         if (JJ() != 1) { hpm |= 4; }
         try
@@ -1387,7 +1387,7 @@ namespace SapHana.Metadata
 
         fV(true);
         // Wait until this HTTP request is completed to return
-        while (Ik() && ResponseState != 4) ProcessPending();
+        while (IsConnected() && ResponseState != 4) ProcessPending();
       }
       catch (Exception e)
       {
@@ -1408,19 +1408,19 @@ namespace SapHana.Metadata
       }
     }
 
-    public override bool Ik()
+    public override bool IsConnected()
     {
       if (httpVersion.Equals("3.0"))
         return http3.H();
-      return base.Ik();
+      return base.IsConnected();
     }
 
-    public override void wQ(bool aa)
+    public override void ConnectIfNeeded(bool aa)
     {
       if (httpVersion.Equals("3.0"))
         http3.u(aa);
       else
-        base.wQ(aa);
+        base.ConnectIfNeeded(aa);
     }
 
     public void NotifyRequestText(string text)
@@ -1444,7 +1444,7 @@ namespace SapHana.Metadata
       requestHeaders.Clear();
       responseHeaderBuffer.q();
 
-      if (!Ik())
+      if (!IsConnected())
         PrepareConnection(method);
       else LogInfo("Already Connected. Sending Request: " + method + " (HTTP " + httpVersion + ") to " + GetUrl());
 
@@ -1454,7 +1454,7 @@ namespace SapHana.Metadata
       if (!ye())
         throw new ArchiveException(166, "Plaintext URLs are not supported over HTTP/3.");
 
-      if (!Ik())
+      if (!IsConnected())
       {
         http3.i();
         LogDebug("Remote Host IP: " + http3.v(), "Info");
@@ -1515,7 +1515,7 @@ namespace SapHana.Metadata
         LogTrace("Request Sent", "Info");
         fV(true);
         // Wait until this HTTP request is completed to return
-        while (Ik() && ResponseState != 4) ProcessPending();
+        while (IsConnected() && ResponseState != 4) ProcessPending();
       }
       catch (Exception ex)
       {
@@ -1662,7 +1662,7 @@ namespace SapHana.Metadata
         cfy.gf(true);
         ResponseState = 0;
         StartReceive(true, 0);
-        while (Ik() && ResponseState == 0)
+        while (IsConnected() && ResponseState == 0)
         {
           LogTrace("Response Received", "Info");
           statusLine = G(0, yf());
@@ -1682,22 +1682,22 @@ namespace SapHana.Metadata
             qY(ConnectionContext.h);
             fV(true);
             // Wait until this HTTP request is completed to return
-            while (Ik() && ResponseState == 2) ProcessPending();
-            throw new ArchiveException(163, "Http protocol error. Cannot parse response code in \"" + cig + "\".");
+            while (IsConnected() && ResponseState == 2) ProcessPending();
+            throw new ArchiveException(163, "Http protocol error. Cannot parse response code in \"" + ReplyLine + "\".");
           }
-          statusLine = cig;
+          statusLine = ReplyLine;
           responseHeaderBuffer.q();
           requestHeaders.Clear();
           ResponseState = 1;
           fV(true);
           // Wait until the headers are read
-          while (Ik() && ResponseState == 1) ProcessPending();
+          while (IsConnected() && ResponseState == 1) ProcessPending();
         }
 
         if (sendError == null && hpk != null) throw hpk;
 
         // Wait until this HTTP request is completed to return
-        while (Ik())
+        while (IsConnected())
         {
           if (ResponseState == 3 || (currentMethod == 3 && ResponseState == 2))
             break;
@@ -1952,7 +1952,7 @@ namespace SapHana.Metadata
         catch (ArchiveException e)
         {
           gV(e);
-          try { wQ(false); }
+          try { ConnectIfNeeded(false); }
           catch (ArchiveException) { }
           wT(e);
         }
@@ -2782,7 +2782,7 @@ namespace SapHana.Metadata
           // Ensure that no operation is outstanding
           if (disconnect)
           {
-            while (Ik() || (cgd != null && cgd.t()))
+            while (IsConnected() || (cgd != null && cgd.t()))
             {
               ProcessPending();
             }
@@ -2802,7 +2802,7 @@ namespace SapHana.Metadata
         compressor.W();
         kS();
       }
-      base.km();
+      base.CheckPendingError();
     }
 
     public virtual string GetUrl()
@@ -3154,7 +3154,7 @@ namespace SapHana.Metadata
         effectiveMode = 4;
       }
 
-      if (!Ik())
+      if (!IsConnected())
         challengeToken = "";
 
       switch (effectiveMode)
@@ -3366,7 +3366,7 @@ namespace SapHana.Metadata
       httpVersion = value != null ? value : "";
       ValidateHttpVersion(value);
       if (httpVersion.Equals("2.0"))
-        base.lr("ALPNExtension=h2");
+        base.ApplySetting("ALPNExtension=h2");
       if (httpVersion.Equals("3.0") && http3 == null)
         http3 = new Http3Session(this);
     }
@@ -3494,7 +3494,7 @@ namespace SapHana.Metadata
 
     private string GetKerberosSecurityData()
     {
-      XmlTextParser parser = new XmlTextParser(null, ((ConnectionContext)this).g);
+      XmlTextParser parser = new XmlTextParser(null, ((ConnectionContext)this).SyncRoot);
       parser.SetBuildDom(true);
 
       contentType = " application/soap+xml; charset=utf-8";
@@ -3605,7 +3605,7 @@ namespace SapHana.Metadata
       ssp.v(yT());
       ssp.m(true);
 
-      XmlTextParser parser = new XmlTextParser(null, ((ConnectionContext)this).g);
+      XmlTextParser parser = new XmlTextParser(null, ((ConnectionContext)this).SyncRoot);
       parser.SetBuildDom(true);
 
       string reqSpnegoToken = StringUtil2.Rb(ssp.i("NTLM", user, "", password, "", ConnectionContext.h, null));
@@ -3886,8 +3886,8 @@ namespace SapHana.Metadata
       }
       else if (cfg1.L("LocalFile"))
       {
-        if (cfg1.J()) return kb();
-        wM(cfg1.q());
+        if (cfg1.J()) return GetLocalFile();
+        ResetLocalFile(cfg1.q());
       }
       else if (cfg1.L("MaxHTTPCookies"))
       {
@@ -4226,7 +4226,7 @@ namespace SapHana.Metadata
       }
     }
 
-    public override void OnConnected(string remoteHost, int remotePort, string description, string detail)
+    public override void OnConnectionLog(string remoteHost, int remotePort, string description, string detail)
     {
       if (eventSink != null)
       {
@@ -4234,7 +4234,7 @@ namespace SapHana.Metadata
       }
     }
 
-    public override void OnStatus(int code, string description)
+    public override void OnConnectResult(int code, string description)
     {
       if (eventSink != null)
       {

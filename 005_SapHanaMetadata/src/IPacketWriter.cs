@@ -299,11 +299,11 @@ namespace SapHana.Metadata
 
     public abstract void WriteBytes(byte[] data, int offset, int count);
 
-    public abstract int GetPosition();
+    public abstract int GetLength();
 
     public abstract byte[] GetBytes();
 
-    public abstract void Flush();
+    public abstract void Clear();
 
     protected PacketWriter()
     {
@@ -313,7 +313,7 @@ namespace SapHana.Metadata
     /// <summary>
     /// Only the low 8 bits are written; 256 is written as 0.
     /// </summary>
-    public void WriteByte(int value)
+    public void ac(int value)
     {
       this.buffer[0] = (byte) (value & (int) byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 1);
@@ -363,7 +363,7 @@ namespace SapHana.Metadata
       this.WriteBytes(this.buffer, 0, 8);
     }
 
-    public void WriteInt16(int value)
+    public void aQ(int value)
     {
       this.buffer[0] = (byte) (value & (int) byte.MaxValue);
       this.buffer[1] = (byte) (value >> 8 & (int) byte.MaxValue);
@@ -378,7 +378,7 @@ namespace SapHana.Metadata
       this.WriteBytes(this.buffer, 0, 3);
     }
 
-    public void WriteInt32(int value)
+    public void aT(int value)
     {
       this.buffer[0] = (byte) (value & (int) byte.MaxValue);
       this.buffer[1] = (byte) (value >> 8 & (int) byte.MaxValue);
@@ -387,7 +387,7 @@ namespace SapHana.Metadata
       this.WriteBytes(this.buffer, 0, 4);
     }
 
-    public void WriteInt64(long value)
+    public void ap(long value)
     {
       this.buffer[0] = (byte) (value & (long) byte.MaxValue);
       this.buffer[1] = (byte) (value >> 8 & (long) byte.MaxValue);
@@ -400,7 +400,7 @@ namespace SapHana.Metadata
       this.WriteBytes(this.buffer, 0, 8);
     }
 
-    public void WriteRaw(byte[] data)
+    public void ar(byte[] data)
     {
       this.WriteBytes(data, 0, data.Length);
     }
@@ -409,10 +409,10 @@ namespace SapHana.Metadata
     /// Returns the number of encoded bytes written, which can differ from value.Length for
     /// multi-byte encodings.
     /// </summary>
-    public int WriteString(string value, Encoding encoding)
+    public int T(string value, Encoding encoding)
     {
       byte[] encoded = PacketWriter.EncodeString(value, encoding);
-      this.WriteRaw(encoded);
+      this.ar(encoded);
       return encoded.Length;
     }
 
@@ -424,29 +424,29 @@ namespace SapHana.Metadata
     {
       byte[] raw = PacketWriter.SingleToBytes(value);
       byte[] bytes = PacketWriter.ReverseBytes(raw);
-      this.WriteRaw(bytes);
+      this.ar(bytes);
     }
 
     /// <summary>
     /// Writes the bytes in host order, unchanged.
     /// </summary>
-    public void WriteSingle(float value)
+    public void ag(float value)
     {
       byte[] raw = PacketWriter.SingleToBytes(value);
-      this.WriteRaw(raw);
+      this.ar(raw);
     }
 
     public void WriteDoubleBigEndian(double value)
     {
       byte[] raw = PacketWriter.DoubleToBytes(value);
       byte[] bytes = PacketWriter.ReverseBytes(raw);
-      this.WriteRaw(bytes);
+      this.ar(bytes);
     }
 
-    public void WriteDouble(double value)
+    public void aU(double value)
     {
       byte[] raw = PacketWriter.DoubleToBytes(value);
-      this.WriteRaw(raw);
+      this.ar(raw);
     }
 
     public static byte[] SingleToBytes(float value)

@@ -23,7 +23,7 @@ namespace SapHana.Metadata
 
         public byte[] ToBytes()
         {
-            var output = new PacketWriter();
+            var output = new PacketBuffer();
             output.SB(Id);
 
             // A null payload is written as length zero with no bytes, so it reads back as an empty

@@ -71,10 +71,10 @@ namespace SapHana.Metadata
 			Reset();
 			// Applied after Reset so the grammar handed to the parser sees preserveWhitespace
 			// already cleared to false.
-			ApplyControlLevel(0);
+			US(0);
 		}
 
-		protected internal override string HandlePropertyRequest(ArgumentReader request)
+		protected internal override string ApplyConfigurationSetting(ArgumentReader request)
 		{
 			if (request.L("Encoding"))
 			{
@@ -269,7 +269,7 @@ namespace SapHana.Metadata
 						}
 					}
 					// Names not matched anywhere in this method are passed to the base handler.
-					return base.HandlePropertyRequest(request);
+					return base.ApplyConfigurationSetting(request);
 				}
 			}
 			return "";
@@ -476,9 +476,9 @@ namespace SapHana.Metadata
 			parser.SetTerminatorOverride(value);
 		}
 
-		public override void ApplyControlLevel(int level)
+		public override void US(int level)
 		{
-			base.ApplyControlLevel(level);
+			base.US(level);
 			FieldWriterBase grammar = Rn();
 			// The cast to LoopSpec is made only when the grammar length is 2; other grammars do
 			// not receive the whitespace flag.
@@ -649,7 +649,7 @@ namespace SapHana.Metadata
 			return EdiUtil.B(segment.GetElement(0).G());
 		}
 
-		public void BeginInterchange(EdiSegment segment)
+		public void OnInterchangeHeader(EdiSegment segment)
 		{
 			currentSegment = segment;
 			// Bit values: 1 means interchange open, 2 group open, 4 transaction open. The matching
@@ -736,7 +736,7 @@ namespace SapHana.Metadata
 			return translator.GetOutput();
 		}
 
-		public void EndInterchange(EdiSegment segment)
+		public void OnInterchangeTrailer(EdiSegment segment)
 		{
 			currentSegment = segment;
 			envelopeState &= -2;
@@ -760,7 +760,7 @@ namespace SapHana.Metadata
 			NotifyInterchangeEnd(segment.GetSegmentId(), text, parser.GetRawText());
 		}
 
-		public void BeginGroup(EdiSegment segment)
+		public void OnControlSegment(EdiSegment segment)
 		{
 			currentSegment = segment;
 			envelopeState |= 2;
@@ -790,7 +790,7 @@ namespace SapHana.Metadata
 			NotifyGroupBegin(segment.GetSegmentId(), text, parser.GetRawText());
 		}
 
-		public void EndGroup(EdiSegment segment)
+		public void OnDataSegment(EdiSegment segment)
 		{
 			currentSegment = segment;
 			envelopeState &= -3;
@@ -812,7 +812,7 @@ namespace SapHana.Metadata
 			NotifyGroupEnd(segment.GetSegmentId(), text, GetCount(segment), parser.GetRawText());
 		}
 
-		public void BeginTransaction(EdiSegment segment)
+		public void OnGroupHeader(EdiSegment segment)
 		{
 			currentSegment = segment;
 			envelopeState |= 4;
@@ -830,7 +830,7 @@ namespace SapHana.Metadata
 			NotifyTransactionBegin(segment.GetSegmentId(), text, text2, parser.GetRawText());
 		}
 
-		public void EndTransaction(EdiSegment segment)
+		public void OnGroupTrailer(EdiSegment segment)
 		{
 			currentSegment = segment;
 			envelopeState &= -5;
@@ -852,7 +852,7 @@ namespace SapHana.Metadata
 			NotifyTransactionEnd(segment.GetSegmentId(), text, GetCount(segment), parser.GetRawText());
 		}
 
-		public void BeginLoop(string name)
+		public void OnPendingTag(string name)
 		{
 			if (IsBuildingDom())
 			{
@@ -865,7 +865,7 @@ namespace SapHana.Metadata
 			NotifyLoopBegin(name);
 		}
 
-		public void EndLoop()
+		public void OnLoopExit()
 		{
 			if (IsBuildingDom())
 			{
@@ -874,7 +874,7 @@ namespace SapHana.Metadata
 			NotifyLoopEnd();
 		}
 
-		public void AddSegment(EdiSegment segment)
+		public void AcceptSegment(EdiSegment segment)
 		{
 			currentSegment = segment;
 			if (IsBuildingDom())
@@ -893,7 +893,7 @@ namespace SapHana.Metadata
 		{
 		}
 
-		public void LoadSchema(FieldWriterBase grammar, string transactionType)
+		public void StartSchemaMatch(FieldWriterBase grammar, string transactionType)
 		{
 			// On a miss the listener gets the chance to provide the schema, and the lookup is
 			// retried once.
@@ -929,7 +929,7 @@ namespace SapHana.Metadata
 			}
 		}
 
-		public override void ReportElementError(int code, string message, int position, string segmentId, string loopId, string errorType, string errorCode, int elementIndex, int startOffset, int endOffset)
+		public override void ForwardEvent(int code, string message, int position, string segmentId, string loopId, string errorType, string errorCode, int elementIndex, int startOffset, int endOffset)
 		{
 			if (listener != null)
 			{

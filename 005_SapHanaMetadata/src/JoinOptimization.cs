@@ -264,19 +264,19 @@ namespace SapHana.Metadata {
         public abstract EvdeFen.Sql.SqlJoin CreateJoin();
 
         public ConditionalJoinBase(string name, IExpression operand, EvdeFen.Sql.SqlConditionNode condition) : base(name, operand) {
-            this.Yc(condition);
+            this.AddSubscriber(condition);
             this.condition = condition;
         }
 
         /// <summary>
         /// A null alias becomes an empty string so the metadata always carries a name.
         /// </summary>
-        protected override EvdeFen.Sql.ColumnInfo BuildColumnInfo(int index, int option) {
-            string alias = this.aN();
+        protected override EvdeFen.Sql.ColumnInfo CreateColumnInfo(int index, int option) {
+            string alias = this.GetDisplayName();
             if (alias == null) {
                 alias = "";
             }
-            return new EvdeFen.Sql.MetaInfo(index, "", "", alias, alias, YQ(), aV(), 3, 0, 1, 0, 0, false, false, false, true, true, false, false, null, null, null);
+            return new EvdeFen.Sql.MetaInfo(index, "", "", alias, alias, GetName(), GetAlias(), 3, 0, 1, 0, 0, false, false, false, true, true, false, false, null, null, null);
         }
         public EvdeFen.Sql.SqlConditionNode GetCondition() {
             return this.condition;
@@ -578,11 +578,11 @@ namespace SapHana.Metadata {
             this.context = context;
             IExpression operand = this.i();
             if (operand != null) {
-                this.YS(operand.Yc());
+                this.YS(operand.GetCachedValue());
             }
         }
 
-        protected override IValue ApplyNegation(IValue value) {
+        protected override IValue jh(IValue value) {
             // A null input is handled before the comparison and gets its own result, not a plain
             // true or false.
             if (value.IsNull()) {
@@ -620,8 +620,8 @@ namespace SapHana.Metadata {
             return null;
         }
 
-        protected override IValue ApplyNegationOuter(IValue value) {
-            return this.ApplyNegation(value);
+        protected override IValue jZ(IValue value) {
+            return this.jh(value);
         }
     }
 }

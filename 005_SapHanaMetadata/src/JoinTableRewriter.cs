@@ -13,18 +13,18 @@ namespace SapHana.Metadata
 		{
 		}
 
-		public override void Apply(CData.Sql.SqlStatement sqlstatement, CData.Sql.IDataMetadata idatametadata)
+		public override void Apply(EvdeFen.Sql.SqlStatement sqlstatement, EvdeFen.Sql.IDataMetadata idatametadata)
 		{
-			if (sqlstatement is CData.Sql.SqlQueryStatement)
+			if (sqlstatement is EvdeFen.Sql.SqlQueryStatement)
 			{
-				if (sqlstatement is CData.Sql.SqlSelectUnionStatement)
+				if (sqlstatement is EvdeFen.Sql.SqlSelectUnionStatement)
 				{
 					// A union is processed by rewriting each side independently.
-					Apply(((CData.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetLeft(), idatametadata);
-					Apply(((CData.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetRight(), idatametadata);
+					Apply(((EvdeFen.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetLeft(), idatametadata);
+					Apply(((EvdeFen.Sql.SqlSelectUnionStatement)(object)sqlstatement).GetRight(), idatametadata);
 					return;
 				}
-				CData.Sql.SqlSelectStatement sqlSelectStatement = (CData.Sql.SqlSelectStatement)(object)sqlstatement;
+				EvdeFen.Sql.SqlSelectStatement sqlSelectStatement = (EvdeFen.Sql.SqlSelectStatement)(object)sqlstatement;
 				sqlstatement.Accept(new TableReferenceVisitor(this, Errors, idatametadata));
 				// Without metadata, with no FROM table, or with a table-valued function, there is
 				// nothing to qualify.
@@ -32,17 +32,17 @@ namespace SapHana.Metadata
 				{
 					return;
 				}
-				CData.Sql.SqlTable sqlTable = QualifyTable(sqlSelectStatement.GetTable(), idatametadata);
-				CData.Sql.SqlJoin join = sqlTable.GetJoin();
+				EvdeFen.Sql.SqlTable sqlTable = QualifyTable(sqlSelectStatement.GetTable(), idatametadata);
+				EvdeFen.Sql.SqlJoin join = sqlTable.GetJoin();
 				while (join != null)
 				{
-					CData.Sql.SqlTable table = join.GetTable();
-					CData.Sql.SqlTable sqlTable3 = QualifyTable(table, idatametadata);
+					EvdeFen.Sql.SqlTable table = join.GetTable();
+					EvdeFen.Sql.SqlTable sqlTable3 = QualifyTable(table, idatametadata);
 					// Rebuilds the join only when qualification produced a new table; unchanged
 					// tables keep the original join chain.
 					if (!object.ReferenceEquals(table, sqlTable3))
 					{
-						CData.Sql.SqlJoin next = new CData.Sql.SqlJoin(join.GetJoinType(), sqlTable3, join.GetCondition(), join.IsEach(), join.HasOuter());
+						EvdeFen.Sql.SqlJoin next = new EvdeFen.Sql.SqlJoin(join.GetJoinType(), sqlTable3, join.GetCondition(), join.IsEach(), join.HasOuter());
 						sqlTable = ConditionRewriter.J(sqlTable, join, next);
 					}
 					// Continues from the new table's join, since the rewritten chain hangs off it.
@@ -52,13 +52,13 @@ namespace SapHana.Metadata
 			}
 			else
 			{
-				if (!(sqlstatement is CData.Sql.SqlXsertStatement) && !(sqlstatement is CData.Sql.SqlUpdateStatement) && !(sqlstatement is CData.Sql.SqlDeleteStatement))
+				if (!(sqlstatement is EvdeFen.Sql.SqlXsertStatement) && !(sqlstatement is EvdeFen.Sql.SqlUpdateStatement) && !(sqlstatement is EvdeFen.Sql.SqlDeleteStatement))
 				{
 					return;
 				}
 				sqlstatement.SetTable(QualifyTable(sqlstatement.GetTable(), idatametadata));
 				// Insert, update and delete may carry a SELECT, which is qualified recursively.
-				CData.Sql.SqlQueryStatement sqlQueryStatement = ((!(sqlstatement is CData.Sql.SqlXsertStatement)) ? ((!(sqlstatement is CData.Sql.SqlUpdateStatement)) ? ((CData.Sql.SqlQueryStatement)((CData.Sql.SqlDeleteStatement)sqlstatement).GetSelect()) : ((CData.Sql.SqlQueryStatement)((CData.Sql.SqlUpdateStatement)sqlstatement).GetSelect())) : ((CData.Sql.SqlQueryStatement)((CData.Sql.SqlXsertStatement)sqlstatement).GetSelect()));
+				EvdeFen.Sql.SqlQueryStatement sqlQueryStatement = ((!(sqlstatement is EvdeFen.Sql.SqlXsertStatement)) ? ((!(sqlstatement is EvdeFen.Sql.SqlUpdateStatement)) ? ((EvdeFen.Sql.SqlQueryStatement)((EvdeFen.Sql.SqlDeleteStatement)sqlstatement).GetSelect()) : ((EvdeFen.Sql.SqlQueryStatement)((EvdeFen.Sql.SqlUpdateStatement)sqlstatement).GetSelect())) : ((EvdeFen.Sql.SqlQueryStatement)((EvdeFen.Sql.SqlXsertStatement)sqlstatement).GetSelect()));
 				if (sqlQueryStatement != null)
 				{
 					Apply(sqlQueryStatement, idatametadata);
@@ -66,19 +66,19 @@ namespace SapHana.Metadata
 			}
 		}
 
-		private CData.Sql.SqlTable QualifyTable(CData.Sql.SqlTable table, CData.Sql.IDataMetadata metadata)
+		private EvdeFen.Sql.SqlTable QualifyTable(EvdeFen.Sql.SqlTable table, EvdeFen.Sql.IDataMetadata metadata)
 		{
 			if (table.IsNestedJoinTable())
 			{
 				// A nested join is wrapped in a temporary SELECT so Apply can qualify its tables,
 				// then unwrapped.
-				CData.Sql.SqlSelectStatement sqlSelectStatement = new CData.Sql.SqlSelectStatement(null);
+				EvdeFen.Sql.SqlSelectStatement sqlSelectStatement = new EvdeFen.Sql.SqlSelectStatement(null);
 				sqlSelectStatement.SetTable(table.GetNestedJoin());
-				sqlSelectStatement.SetColumns(new CData.Sql.SqlCollection<CData.Sql.SqlColumn>());
+				sqlSelectStatement.SetColumns(new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>());
 				Apply(sqlSelectStatement, metadata);
 				if (!object.ReferenceEquals(table.GetNestedJoin(), sqlSelectStatement.GetTable()))
 				{
-					table = CData.Sql.SqlTable.CreateBuilder(null, null, null).SetAlias(table.GetAlias()).SetJoin(table.GetJoin())
+					table = EvdeFen.Sql.SqlTable.CreateBuilder(null, null, null).SetAlias(table.GetAlias()).SetJoin(table.GetJoin())
 						.SetNestedJoin(sqlSelectStatement.GetTable())
 						.SetQuery(null)
 						.SetTableValueFunction(null)
@@ -108,7 +108,7 @@ namespace SapHana.Metadata
 			{
 				text2 = metadata.GetDefaultSchema();
 			}
-			return CData.Sql.SqlTable.CreateBuilder(text, text2, table.GetName())
+			return EvdeFen.Sql.SqlTable.CreateBuilder(text, text2, table.GetName())
 				.SetAlias(table.GetAlias())
 				.SetJoin(table.GetJoin())
 				.Build();

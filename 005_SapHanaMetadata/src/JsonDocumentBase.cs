@@ -27,7 +27,7 @@ namespace SapHana.Metadata
 
     public ObjectList GetNodes()
     {
-      return inputBuffer.GetChildren();
+      return inputBuffer.C();
     }
 
     public int GetNodeCount()
@@ -52,7 +52,7 @@ namespace SapHana.Metadata
 
     public void SetContent(string path)
     {
-      inputBuffer.SetXPath(path);
+      inputBuffer.uT(path);
     }
 
     public string GetSubTree()
@@ -62,7 +62,7 @@ namespace SapHana.Metadata
 
     public string GetText()
     {
-      return inputBuffer.GetText();
+      return inputBuffer.A();
     }
 
     /// <summary>
@@ -153,20 +153,20 @@ namespace SapHana.Metadata
       if (response.GetLength() == 0)
         return;
 
-      inputBuffer.SetInput(response.GetText());
+      inputBuffer.u(response.GetText());
 
-      inputBuffer.Parse();
+      inputBuffer.SL();
 
       // After parsing, the position starts at the document root so relative reads begin from a
       // known place.
-      inputBuffer.SetXPath("/json");
+      inputBuffer.uT("/json");
     }
 
     internal void BeginOutputObject()
     {
       outputWriter.Reset();
       outputWriter.SetFormatted(true);
-      outputWriter.SetMode(3);
+      outputWriter.uv(3);
     }
 
     /// <summary>
@@ -176,15 +176,15 @@ namespace SapHana.Metadata
     internal void WriteArrayField(string name, StringList values, int valueType)
     {
       if (name != null &&
-          TextLength(name) > 0)
-        outputWriter.WriteName(name);
+          P(name) > 0)
+        outputWriter.uH(name);
 
-      outputWriter.BeginArray();
+      outputWriter.SK();
 
       for (int i = 0; i < values.GetCount(); i++)
-        outputWriter.WriteValue(values.Get(i), valueType);
+        outputWriter.H(values.Get(i), valueType);
 
-      outputWriter.EndArray();
+      outputWriter.SO();
     }
 
     /// <summary>
@@ -194,7 +194,7 @@ namespace SapHana.Metadata
     internal void WriteArrayIfAny(string name, StringList values, int valueType)
     {
       if (name == null ||
-          TextLength(name) <= 0 ||
+          P(name) <= 0 ||
           values == null ||
           values.GetCount() == 0)
         return;
@@ -204,7 +204,7 @@ namespace SapHana.Metadata
 
     internal void WriteStringPair(string name, string value)
     {
-      outputWriter.WriteProperty(name, value, 2);
+      outputWriter.P(name, value, 2);
     }
 
     /// <summary>
@@ -213,34 +213,34 @@ namespace SapHana.Metadata
     internal void WriteFieldIfPresent(string name, string value, int valueType)
     {
       if (name == null ||
-          TextLength(name) <= 0 ||
+          P(name) <= 0 ||
           value == null ||
-          TextLength(value) <= 0)
+          P(value) <= 0)
         return;
 
-      outputWriter.WriteProperty(name, value, valueType);
+      outputWriter.P(name, value, valueType);
     }
 
     internal void WriteBool(string name, bool value)
     {
-      outputWriter.WriteProperty(name, value ? "true" : "false", 4);
+      outputWriter.P(name, value ? "true" : "false", 4);
     }
 
     internal void WriteInt(string name, int value)
     {
-      outputWriter.WriteProperty(name, value.ToString(), 3);
+      outputWriter.P(name, value.ToString(), 3);
     }
 
     internal void WriteLong(string name, long value)
     {
-      outputWriter.WriteProperty(name, value.ToString(), 3);
+      outputWriter.P(name, value.ToString(), 3);
     }
 
     internal void BeginInputObject()
     {
       inputBuffer.Reset();
       inputBuffer.SetFormatted(true);
-      inputBuffer.SetMode(3);
+      inputBuffer.uv(3);
     }
 
     /// <summary>
@@ -262,13 +262,13 @@ namespace SapHana.Metadata
       }
       finally
       {
-        inputBuffer.SetNavigationFlag(back_up);
+        inputBuffer.uS(back_up);
       }
     }
 
     internal bool IsTrueLiteral()
     {
-      return CompareText("true", GetText()) == 0;
+      return v("true", GetText()) == 0;
     }
 
     /// <summary>
@@ -289,7 +289,7 @@ namespace SapHana.Metadata
 
     internal bool IsNullLiteral()
     {
-      return CompareText("null", GetText()) == 0;
+      return v("null", GetText()) == 0;
     }
 
     internal void AppendPath(string path, string suffix)
@@ -336,8 +336,8 @@ namespace SapHana.Metadata
         if (IsNullLiteral() == true)
           return false;
 
-      result.SetText(inputBuffer.GetText());
-      inputBuffer.SetXPath(savedPath);
+      result.SetText(inputBuffer.A());
+      inputBuffer.uT(savedPath);
 
       return true;
     }

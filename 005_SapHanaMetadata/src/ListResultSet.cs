@@ -19,7 +19,7 @@ namespace SapHana.Metadata
 		/// </summary>
 		private int rowsAffected = -1;
 
-		public ListResultSet(ConnectionWrapper connection, CData.Sql.ColumnInfo[] metadata, ItemList<ValueList> data)
+		public ListResultSet(ConnectionWrapper connection, EvdeFen.Sql.ColumnInfo[] metadata, ItemList<ValueList> data)
 			: base(connection, null)
 		{
 			jor = metadata;
@@ -32,7 +32,7 @@ namespace SapHana.Metadata
 		public ListResultSet(ConnectionWrapper connection, int rowsAffectedCount)
 			: base(connection, null)
 		{
-			jor = new CData.Sql.ColumnInfo[0];
+			jor = new EvdeFen.Sql.ColumnInfo[0];
 			rowsAffected = rowsAffectedCount;
 		}
 
@@ -99,7 +99,7 @@ namespace SapHana.Metadata
 			}
 		}
 
-		public override CData.Sql.ColumnInfo[] GetMetadata()
+		public override EvdeFen.Sql.ColumnInfo[] GetMetadata()
 		{
 			return jor;
 		}
@@ -129,7 +129,7 @@ namespace SapHana.Metadata
 			return rowsAffected;
 		}
 
-		public override void AddNextPageWatcher(CData.Sql.INextPageWatcher nextPageWatcher)
+		public override void AddNextPageWatcher(EvdeFen.Sql.INextPageWatcher nextPageWatcher)
 		{
 		}
 
@@ -154,7 +154,7 @@ namespace SapHana.Metadata
 			{
 				return obj;
 			}
-			CData.Sql.ColumnInfo columnInfo = jor[columnIndex];
+			EvdeFen.Sql.ColumnInfo columnInfo = jor[columnIndex];
 			// No conversion when none is requested or the column already has the requested type.
 			if (dataType == -99 || dataType == jor[columnIndex].GetDataType())
 			{

@@ -87,7 +87,7 @@ namespace SapHana.Metadata
     public void SetRootPath(string path)
     {
       m(true);
-      lV(5242880);
+      SetFragmentSize(5242880);
       UploadFile(path);
     }
 

@@ -21,11 +21,11 @@ namespace SapHana.Metadata
 		{
 			return this.logicOperator;
 		}
-		public override void Resolve(IExecutionContext context)
+		public override void Attach(IExecutionContext context)
 		{
-			base.Resolve(context);
-			IValue left = ((IExpression)this.i()).Yc();
-			IValue right = ((IExpression)this.q()).Yc();
+			base.Attach(context);
+			IValue left = ((IExpression)this.i()).GetCachedValue();
+			IValue right = ((IExpression)this.q()).GetCachedValue();
 			if (left == null && right == null)
 			{
 				return;
@@ -33,7 +33,7 @@ namespace SapHana.Metadata
 			if (left != null && right != null)
 			{
 				// Both sides are known, so the result is folded now by Combine.
-				this.YS(this.Combine(left, right));
+				this.SetCachedValue(this.Combine(left, right));
 				return;
 			}
 			IValue known = (left != null) ? left : right;
@@ -44,7 +44,7 @@ namespace SapHana.Metadata
 			{
 				return;
 			}
-			this.YS(known);
+			this.SetCachedValue(known);
 		}
 		/// <summary>
 		/// AND and OR map to Bu.P and Bu.K. Any other operator trips the contract and yields Bu.f.

@@ -655,9 +655,7 @@ namespace SapHana.Metadata {
         ColumnInfo2 result = results[i];
          
         string remarks = (result.tableName != null) ? result.tableName : "";
-        // The arguments are passed as (typeId, scale, precision) while GetPrecisionAndScale names
-        // them (sqlType, length, scale).
-        int[] prec_scale = GetPrecisionAndScale(result.typeId, result.scale, result.precision);
+        int[] prec_scale = GetPrecisionAndScale(result.typeId, result.precision, result.scale);
         
         ItemList3<string> nativeTypeMetadata = new ItemList3<string>();
         nativeTypeMetadata.Add("SystemDataType");

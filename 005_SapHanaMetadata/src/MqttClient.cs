@@ -204,7 +204,7 @@ namespace SapHana.Metadata
         public void ToggleConnection(bool connect)
 		{
 			if (connect) ConnectTo(GetServerUri(), Jp());
-			else if (IsConnected()) SendDisconnect();
+			else if (IsConnected()) Logout();
 		}
 		/// <summary>
 		/// Gets the client name.
@@ -328,7 +328,7 @@ namespace SapHana.Metadata
 		/// </summary>
 		/// <param name="qt">Connection property.</param>
 		/// <returns>The property value.</returns>
-		protected internal override string HandleSetting(ArgumentReader qt)
+		protected internal override string GetOrSetOption(ArgumentReader qt)
 		{
 			if (qt.L("ProtocolVersion"))
 			{ // uint8
@@ -385,9 +385,9 @@ namespace SapHana.Metadata
 			else if (qt.L("LogLevel"))
 			{ // int
 				if (qt.J())
-					return "" + xc();
+					return "" + GetLogLevel();
 				else
-					pk(qt.H());
+					SetLogLevel(qt.H());
 			}
 			else if (qt.L("AutoReconnect"))
 			{ // bool
@@ -634,7 +634,7 @@ namespace SapHana.Metadata
 			{
 				// Settings not handled here go to the web-socket transport or the base connection,
 				// depending on the URL scheme.
-				return isWebSocket ? client.lr(qt) : base.HandleSetting(qt);
+				return isWebSocket ? client.lr(qt) : base.GetOrSetOption(qt);
 			}
 			return "";
 		}
@@ -709,7 +709,7 @@ namespace SapHana.Metadata
         public override void CloseConnection()
 		{
 			// Disconnect errors are ignored so the cleanup call below always runs.
-			lock (((ConnectionContext)this).g)
+			lock (((ConnectionContext)this).SyncRoot)
 			{
 				try
 				{
@@ -724,7 +724,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Connects to the session.
 		/// </summary>
-        public override void ConnectDefault()
+        public override void Connect()
 		{
 			ConnectTo(GetServerUri(), Jp());
 		}
@@ -743,7 +743,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Disconnects from the session.
 		/// </summary>
-        public override void SendDisconnect()
+        public override void Logout()
 		{
 			autoReconnectEnabled = false;
 			PerformAction(ACTION_DISCONNECT, CreateDisconnectPacket());
@@ -770,7 +770,7 @@ namespace SapHana.Metadata
         /// </summary>
         /// <param name="incoming">The incoming bytes.</param>
         /// <param name="requestAlias">Not used.</param>
-        public override void OnBytesReceived(byte[] incoming, bool requestAlias)
+        public override void ProcessResponseData(byte[] incoming, bool requestAlias)
 		{
 			// Append to the existing, yet-to-be-processed bytes (if any).
 			incomingByteBuffer.m(incoming);
@@ -863,7 +863,7 @@ namespace SapHana.Metadata
 		/// <summary>
 		/// Fires a log event.
 		/// </summary>
-        public override void OnDiagnostic(int logLevel, string message, string eventName)
+        public override void NotifyLog(int logLevel, string message, string eventName)
 		{
 			if (mqttEvents != null)
 			{
@@ -982,11 +982,11 @@ namespace SapHana.Metadata
 		{
 			// The lock is released once up front, then the wait polls in GENERAL_MIN_DELAY (20 ms)
 			// steps until the queue empties or stops.
-			ReaderFactory.v(((ConnectionContext)this).g);
+			ReaderFactory.v(((ConnectionContext)this).SyncRoot);
 			while (hpk == null
 				&& !outgoingProcessor.q())
 			{
-				ReaderFactory.m(((ConnectionContext)this).g, GENERAL_MIN_DELAY);
+				ReaderFactory.m(((ConnectionContext)this).SyncRoot, GENERAL_MIN_DELAY);
 			}
 		}
 		/// <summary>
@@ -1022,7 +1022,7 @@ namespace SapHana.Metadata
 			}
 
 			// Re-acquire the exclusive lock for bookkeeping tasks.
-			lock (((ConnectionContext)this).g)
+			lock (((ConnectionContext)this).SyncRoot)
 			{
 				if (IsConnected())
 				{
@@ -1065,7 +1065,7 @@ namespace SapHana.Metadata
 						 * assume the connection is dead, and disconnect. */
 						if (pingSentAt > 0 && ((time - pingSentAt) > (GetKeepAliveInterval() * 1000)))
 						{
-							SendDisconnect();
+							Logout();
 							throw new ArchiveException(FUNCTION_TIMED_OUT,
 								"MQTT server failed to send PINGRESP within " + GetKeepAliveInterval() + " seconds.");
 						}
@@ -1096,7 +1096,7 @@ namespace SapHana.Metadata
 		/// </summary>
         private void PerformAction(int action, MqttPacket initPkt)
 		{
-			lock (((ConnectionContext)this).g)
+			lock (((ConnectionContext)this).SyncRoot)
 			{
 				CheckTransport();
 				switch (action)
@@ -1131,7 +1131,7 @@ namespace SapHana.Metadata
 							// with Conn_TCP_CLOSED.
 							while (!IsConnected())
 							{
-								this.xx();
+								this.DoEvents();
 								if(!IsSocketConnected()) 
 								{
 									throw new ArchiveException(Conn_TCP_CLOSED, "Connection dropped by remote host.");
@@ -1193,7 +1193,7 @@ namespace SapHana.Metadata
 							{// With a blocking timeout, wait until all queued messages are acknowledged
 								while (outgoingPackets.Count > 0)
 								{
-									this.xx();
+									this.DoEvents();
 								}
 							}
 						}
@@ -1220,7 +1220,7 @@ namespace SapHana.Metadata
 						{
 							while (outgoingCustomPackets.Count > 0)
 							{
-								this.xx();
+								this.DoEvents();
 							}
 						}
 						break;
@@ -1235,7 +1235,7 @@ namespace SapHana.Metadata
 						{
 							while (outgoingCustomPackets.Count > 0)
 							{
-								this.xx();
+								this.DoEvents();
 							}
 						}
 						break;
@@ -1250,7 +1250,7 @@ namespace SapHana.Metadata
 		/// <param name="pkt">The packet to send.</param>
         private void SendPacket(MqttPacket pkt)
 		{
-			lock (((ConnectionContext)this).g)
+			lock (((ConnectionContext)this).SyncRoot)
 			{
 				// Send out the leftover bytes as quickly as we can.
 				if (outgoingBuffer.u() > 0)
@@ -1311,7 +1311,7 @@ namespace SapHana.Metadata
 			}
 			TracePacket(incoming, false);
 
-			lock (((ConnectionContext)this).g)
+			lock (((ConnectionContext)this).SyncRoot)
 			{
 				try
 				{
@@ -1674,7 +1674,7 @@ namespace SapHana.Metadata
 					}
 
 					// This runs only when the packet was handled without an exception.
-					ReaderFactory.v(((ConnectionContext)this).g);
+					ReaderFactory.v(((ConnectionContext)this).SyncRoot);
 				}
 				catch (ArchiveException e)
 				{
@@ -1706,9 +1706,7 @@ namespace SapHana.Metadata
 			{
 				if (ex.H() == Error_Operation_Would_Block && GetBytesSent() > 0)
 				{
-					// The three-argument append is called here with a length of total minus sent.
-					// In SendPacket it gets the full packet length.
-					outgoingBuffer.J(retainBytes, GetBytesSent(), retainBytes.Length - GetBytesSent());
+					outgoingBuffer.J(retainBytes, GetBytesSent(), retainBytes.Length);
 					LogInfo("Successfully sent " + GetBytesSent() + " leftover bytes; " + outgoingBuffer.u() + " bytes still remain.");
 					outgoingState = SEND_BLOCKED;
 				}
@@ -1730,7 +1728,7 @@ namespace SapHana.Metadata
 			// Send as much of the buffer contents as possible.
 			while(outgoingPackets.Count > 0)
 			{
-				this.xx();
+				this.DoEvents();
 			}
 			LogInfo("Successfully resent outgoing messages.");
 		}
@@ -2767,9 +2765,9 @@ namespace SapHana.Metadata
 			{
 				if (auto)
 				{
-					base.wj(GetServerUri());
+					base.SetRemoteHost(GetServerUri());
 				}
-				base.wQ(auto);
+				base.ConnectIfNeeded(auto);
 			}
 		}
 
@@ -2785,7 +2783,7 @@ namespace SapHana.Metadata
 			}
 			else
 			{
-				ql(data);
+				SendRaw(data);
 			}
 		}
 
@@ -2809,7 +2807,7 @@ namespace SapHana.Metadata
 			}
 			else
 			{
-				base.xT();
+				base.CheckPendingError();
 			}
 		}
 
@@ -2821,7 +2819,7 @@ namespace SapHana.Metadata
 		private void TracePacket(MqttPacket packet, bool outgoing)
 		{
 			// Packet traces are built only at log level 3 or higher.
-			if (xc() < LOG_LEVEL_PACKET)
+			if (GetLogLevel() < LOG_LEVEL_PACKET)
 				return; // Don't spend time building a string that is not going to be used
 			
 			TextBuffer buf = new TextBuffer();
@@ -2831,7 +2829,7 @@ namespace SapHana.Metadata
 			int packetType = packetBytes[0] >> 4 & 0x0F;
 			buf.O("[MQTT] %s packet type (%d) %s.\r\n", new object[]{(outgoing ? "Outgoing" : "Incoming"), packetType, MqttPacket.v(packetType)});
 			buf.HF(packetBytes);
-			OnDiagnostic(LOG_LEVEL_PACKET, buf.i(), "Packet");
+			NotifyLog(LOG_LEVEL_PACKET, buf.i(), "Packet");
 		}  
 
 		/// <summary>
@@ -2869,8 +2867,8 @@ namespace SapHana.Metadata
 		private void Log(int logLevel, String message, String eventType)
 		{
 			// Messages more verbose than the current log level are dropped.
-			if (logLevel > xc()) return; // Ignore logging at a greater verbosity.					
-			OnDiagnostic(logLevel, message, eventType);
+			if (logLevel > GetLogLevel()) return; // Ignore logging at a greater verbosity.					
+			NotifyLog(logLevel, message, eventType);
 		}
 
 		// Names of the publication states.

@@ -7,9 +7,9 @@ namespace SapHana.Metadata
 	/// Presents a list of result sets as one forward/backward cursor, moving to the next set when
 	/// the current one is exhausted.
 	/// </summary>
-	internal class MultiResultSet : CData.Sql.IResultSet
+	internal class MultiResultSet : EvdeFen.Sql.IResultSet
 	{
-		private ItemList<CData.Sql.IResultSet> resultSets = new ItemList<CData.Sql.IResultSet>();
+		private ItemList<EvdeFen.Sql.IResultSet> resultSets = new ItemList<EvdeFen.Sql.IResultSet>();
 
 		/// <summary>
 		/// Overall row position across all sets; -1 means no row has been read yet, which GetValue
@@ -19,7 +19,7 @@ namespace SapHana.Metadata
 
 		private int currentIndex = 0;
 
-		private CData.Sql.IResultSet MoveToNextResultSet()
+		private EvdeFen.Sql.IResultSet MoveToNextResultSet()
 		{
 			// Advances currentIndex and returns the newly current set, or null at the end without
 			// moving.
@@ -30,7 +30,7 @@ namespace SapHana.Metadata
 			return null;
 		}
 
-		private CData.Sql.IResultSet MoveToPreviousResultSet()
+		private EvdeFen.Sql.IResultSet MoveToPreviousResultSet()
 		{
 			if (currentIndex - 1 >= 0)
 			{
@@ -46,7 +46,7 @@ namespace SapHana.Metadata
 				bool flag = resultSets.W(currentIndex).Previous();
 				if (!flag)
 				{
-					CData.Sql.IResultSet resultSet;
+					EvdeFen.Sql.IResultSet resultSet;
 					// Keeps stepping back through earlier sets until one yields a row; empty sets
 					// are skipped.
 					while ((resultSet = MoveToPreviousResultSet()) != null && !(flag = resultSet.Previous()))
@@ -73,7 +73,7 @@ namespace SapHana.Metadata
 				bool flag = resultSets.i() > 0 && resultSets.W(currentIndex).Next();
 				if (!flag)
 				{
-					CData.Sql.IResultSet resultSet;
+					EvdeFen.Sql.IResultSet resultSet;
 					while ((resultSet = MoveToNextResultSet()) != null && !(flag = resultSet.Next()))
 					{
 					}
@@ -118,7 +118,7 @@ namespace SapHana.Metadata
 				{
 					while (enumerator.MoveNext())
 					{
-						CData.Sql.IResultSet resultSet = (CData.Sql.IResultSet)enumerator.Current;
+						EvdeFen.Sql.IResultSet resultSet = (EvdeFen.Sql.IResultSet)enumerator.Current;
 						resultSet.Close();
 					}
 				}
@@ -136,12 +136,12 @@ namespace SapHana.Metadata
 			}
 		}
 
-		public CData.Sql.ColumnInfo[] GetMetadata()
+		public EvdeFen.Sql.ColumnInfo[] GetMetadata()
 		{
 			try
 			{
 				// With no result sets, an empty metadata array is returned.
-				return (resultSets.i() <= 0) ? new CData.Sql.MetaInfo[0] : resultSets.W(currentIndex).GetMetadata();
+				return (resultSets.i() <= 0) ? new EvdeFen.Sql.MetaInfo[0] : resultSets.W(currentIndex).GetMetadata();
 			}
 			catch (Exception ex)
 			{
@@ -192,7 +192,7 @@ namespace SapHana.Metadata
 			return resultSets.W(currentIndex).GetRowsAffected();
 		}
 
-		public void AddNextPageWatcher(CData.Sql.INextPageWatcher nextPageWatcher)
+		public void AddNextPageWatcher(EvdeFen.Sql.INextPageWatcher nextPageWatcher)
 		{
 		}
 	}

@@ -20,63 +20,63 @@ namespace SapHana.Metadata {
 			top = -1;
 		}
 
-		public bool IsEmpty() {
+		public bool L() {
 			return top < 0;
 		}
 
-		public int Depth() {
+		public int v() {
 			return top + 1;
 		}
 
-		public void Push(string c) {
+		public void L(string c) {
 			cursors.Add(new NodeCursor(c, formatOutput, suppressEmpty));
 			top++;
 		}
 
-		public void Pop() {
-			// Pop, CurrentIsDone, CurrentName and CurrentRendered need at least one cursor.
+		public void J() {
+			// J, t, q and G need at least one cursor.
 			cursors.W(top).Finish();
 			cursors.m(top);
 			top--;
 		}
 
-		public bool CurrentIsDone() {
+		public bool t() {
 			return cursors.W(top).IsDone();
 		}
 
-		public string CurrentName() {
+		public string q() {
 			return cursors.W(top).GetText();
 		}
 
-		public string CurrentRendered() {
+		public string G() {
 			return cursors.W(top).ToString();
 		}
 
-		public void OpenFragmentInAll(string c) {
+		public void v(string c) {
 			for (int i = 0; i <= top; i++) {
 				cursors.W(i).OpenFragment(c);
 			}
 		}
 
-		public void AscendAll() {
+		public void A() {
 			for (int i = 0; i <= top; i++) {
 				cursors.W(i).Ascend();
 			}
 		}
 
-		public void OpenSegmentInAll(string c) {
+		public void J(string c) {
 			for (int i = 0; i <= top; i++) {
 				cursors.W(i).OpenSegment(c);
 			}
 		}
 
-		public void AscendSegmentAll() {
+		public void H() {
 			for (int i = 0; i <= top; i++) {
 				cursors.W(i).AscendSegment();
 			}
 		}
 
-		public void AddLeafInAll(string key, string w) {
+		public void L(string key, string w) {
 			for (int i = 0; i <= top; i++) {
 				cursors.W(i).AddLeaf(key, w);
 			}

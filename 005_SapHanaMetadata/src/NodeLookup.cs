@@ -6,7 +6,7 @@ namespace SapHana.Metadata
 		private static string BuildKey(IExpression expression)
 		{
 			// The key is case-insensitive. For example, alias "T" and column "Id" give "t->id".
-			return (expression.GetTableAlias() + "->" + expression.aV()).ToLower();
+			return (expression.GetTableAlias() + "->" + expression.GetAlias()).ToLower();
 		}
 		public ColumnNodeWrapper FindNode(IExpression expression)
 		{

@@ -745,7 +745,7 @@ namespace SapHana.Metadata {
       }
     }
 
-    public OAuthManager.ITokenSource ExchangeRefreshToken(IDictionary eq) {
+    public override OAuthManager.ITokenSource ExchangeRefreshToken(IDictionary eq) {
       HeaderDictionary parameters = (HeaderDictionary)eq;
       // The refresh context is removed before the request is sent.
       eq.Remove((object)"oauthrefreshcontext");

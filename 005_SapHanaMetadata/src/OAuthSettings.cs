@@ -479,7 +479,7 @@ namespace SapHana.Metadata
     public override void NotifyStatus(string message)
     {
       if (httpClient != null)
-        httpClient.NotifyStatus("[OAuth] " + message);
+        httpClient.NotifyRequestText("[OAuth] " + message);
     }
 
     private HttpRequestClient httpClient = null;
@@ -487,7 +487,7 @@ namespace SapHana.Metadata
     private string accessToken;
     private bool refreshRequired;
     private bool automaticRefresh = true;
-    private byte[] certStore = ConnectionContext.EmptyBytes;
+    private byte[] certStore = ConnectionContext.h;
     private string certStorePassword = "";
     private int certStoreType = 0;
     private string certSubject = "";

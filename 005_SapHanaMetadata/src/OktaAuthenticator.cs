@@ -232,7 +232,7 @@ namespace SapHana.Metadata
 
             try
             {
-                string response = new OBr().m(httpMessage, method);
+                string response = new OBr().Send(httpMessage, method);
                 return response;
             }
             finally

@@ -57,7 +57,7 @@ namespace SapHana.Metadata
                 builder.L("/json/subdomain", subdomain, OOh<ScopeNode>.igb);
                 hmessage.SetSourceUrl(builder.ToString());
 
-                string response = new OBr().A(hmessage);
+                string response = new OBr().Post(hmessage);
                 JsonParser parser = new JsonParser();
                 parser.F(true);
                 parser.L(response);
@@ -91,7 +91,7 @@ namespace SapHana.Metadata
             {
                 hmessage.SetSourceUrl("{\"grant_type\":\"client_credentials\"}");
 
-                string response = new OBr().A(hmessage);
+                string response = new OBr().Post(hmessage);
                 JsonParser parser = new JsonParser();
                 parser.F(true);
                 parser.L(response);

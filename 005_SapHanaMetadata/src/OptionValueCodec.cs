@@ -85,7 +85,7 @@ namespace SapHana.Metadata
                         count = 8;
                         break;
                     case 7:
-                        writer.af((double)value);
+                        writer.aU((double)value);
                         count = 8;
                         break;
                     case 28:

@@ -83,7 +83,7 @@ namespace SapHana.Metadata
                 if (flag2)
                 {
                     int value = StringUtil.Se(this.session.GetCurrentSchema(), 1);
-                    segment.AddFullRecord(value, this.session.GetSettings().kmu, this.session.GetSettings().G, value, this.session.GetSettings().kmu, this.session.GetSettings().G);
+                    segment.AddFullRecord(value, this.session.GetSettings().Server, this.session.GetSettings().Port, value, this.session.GetSettings().Server, this.session.GetSettings().Port);
                     this.session.SetAutoCommit(false);
                 }
                 bool flag3 = this.session.GetSessionId() != null;

@@ -30,9 +30,9 @@ namespace SapHana.Metadata
         /// The reader must be positioned at the start of the reply, because the 32-byte header is
         /// read right here.
         /// </summary>
-        public PacketReader(BinaryReaderBase reader)
+        public PacketReader(IPacketReader reader)
         {
-            this.reader = reader;
+            this.reader = (BinaryReaderBase)reader;
             this.reader.ReadInto(this.headerBytes, 0, 32);
             this.responseHeader = ResponseHeader.Parse(this.headerBytes, 0, this.headerBytes.Length);
         }

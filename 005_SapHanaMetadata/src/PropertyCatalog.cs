@@ -12,7 +12,7 @@ namespace SapHana.Metadata
 	internal sealed class PropertyCatalog : ConnectionPropertiesBase
 	{
 		/// <summary>
-		/// Stays null until the first call to GetPropertyEntries. After that it holds the one array
+		/// Stays null until the first call to GetPropertyRows. After that it holds the one array
 		/// that every later call returns for this instance.
 		/// </summary>
 		private string[] propertyEntries;
@@ -30,7 +30,7 @@ namespace SapHana.Metadata
         /// placeholder text, 18 a last flag. An empty string in any slot stands for "not set",
         /// never for null, so callers must test for "" rather than null.
         /// </summary>
-        public string[] GetPropertyEntries()
+        public override string[] GetPropertyRows()
         {
             // The array is built only when the field is still null. Every call after the first
             // skips the literal and returns the stored reference.
@@ -3459,7 +3459,7 @@ namespace SapHana.Metadata
         }
 
         /// <summary>
-        /// The constructor does no work. The catalog is not built until GetPropertyEntries is first
+        /// The constructor does no work. The catalog is not built until GetPropertyRows is first
         /// called, so creating an instance costs nothing.
         /// </summary>
         public PropertyCatalog()

@@ -9,7 +9,7 @@ namespace SapHana.Metadata {
     /// </summary>
     internal sealed class PropertyMetadataProvider : ConnectionPropertiesBase {
         /// <summary>
-        /// Null until the first GetPropertyDescriptors call. From then on it holds the same array
+        /// Null until the first GetPropertyRows call. From then on it holds the same array
         /// for the life of this object.
         /// </summary>
         private string[] propertyDescriptors;
@@ -19,7 +19,7 @@ namespace SapHana.Metadata {
         /// and field offset, not by name. The array is handed out as is, not copied, so every
         /// caller gets the same instance. A write into it changes what all later callers read.
         /// </summary>
-        public string[] GetPropertyDescriptors() {
+        public override string[] GetPropertyRows() {
             // The catalog is built at most once per object. Nothing in this class sets the field
             // back to null, so every later call skips straight to the return.
             if((null == propertyDescriptors)) {
@@ -3462,7 +3462,7 @@ namespace SapHana.Metadata {
                         "",
                         "WebServerTimeout",
                         "",
-                        ""
+                        "", ""
                 };
             }
 
@@ -3472,7 +3472,7 @@ namespace SapHana.Metadata {
         }
 
         /// <summary>
-        /// Builds nothing. The catalog is created on the first GetPropertyDescriptors call, so
+        /// Builds nothing. The catalog is created on the first GetPropertyRows call, so
         /// constructing Instance during type initialization does not allocate the large array.
         /// </summary>
         public PropertyMetadataProvider() {

@@ -175,15 +175,15 @@ protected internal static string SendRequest (DataConnection dataConnection ,Req
 HttpRequest request =new HttpRequest (settings ,true );
 request .SetSourceUrl (body );
 try {
-string response =new OBr ().m (request ,method );
+string response =new OBr ().Send (request ,method );
 // Any .ASPXAUTH cookie in a response updates the session token, so every request through this
 // method can refresh the session.
 if (request .GetCookies ()!=null ){
 string cookie =(string )request .GetCookies ().A (".ASPXAUTH");
 if (!StringUtil .aYV (cookie )){
-OBN parsed =OBN .K (".ASPXAUTH=" +cookie );
-if (parsed !=null &&!StringUtil .aYV (parsed .W ())){
-sessionToken .SetToken (parsed .W (),parsed .O ());
+Cookie parsed =Cookie .O (".ASPXAUTH=" +cookie );
+if (parsed !=null &&!StringUtil .aYV (parsed .G ())){
+sessionToken .SetToken (parsed .G (),parsed .s ());
 }
 }
 }
@@ -453,7 +453,7 @@ else {
 currentRow .Add (value );
 }
 }
-public void EndRow (){
+public void CommitRecord (){
 try {
 if (!this .headerRead ){
 headers =new AttributeTable ();

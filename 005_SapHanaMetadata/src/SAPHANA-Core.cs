@@ -238,7 +238,7 @@ namespace SapHana.Metadata
 				}
 				if (ValueCapture != null)
 				{
-					ValueCapture.abr(CurrentPath);
+					ValueCapture.BeginCapture(CurrentPath);
 				}
 				CurrentValue = null;
 			}
@@ -256,7 +256,7 @@ namespace SapHana.Metadata
 			}
 			if (ValueCapture != null)
 			{
-				ValueCapture.Ih(CurrentPath, CurrentValue);
+				ValueCapture.EndCapture(CurrentPath, CurrentValue);
 			}
 			c = this.ResolveCurrentPath(c);
 			bool m = false;
@@ -1020,7 +1020,7 @@ namespace SapHana.Metadata
 			// always keeps its name.
 			if ("{".Equals(a.i(c - 1)) && StringUtil.aYV(e))
 			{
-				return ScopeNode.i;
+				return ScopeNode.EmptyName;
 			}
 			return e;
 		}
@@ -1188,7 +1188,7 @@ namespace SapHana.Metadata
 				{
 					CurrentValue = a;
 				}
-				if (!Nesting.IsEmpty())
+				if (!Nesting.L())
 				{
 					PendingRawValue = a;
 				}
@@ -1258,9 +1258,9 @@ namespace SapHana.Metadata
 							// Nesting tracking starts only for the first filtered container that
 							// sits two levels inside an array; later containers are recorded by
 							// the Nesting tracker rather than starting a new entry.
-							if (Nesting.IsEmpty() && JsonStreamBase.IsNestedInArray(Parser, Parser.H() - 1))
+							if (Nesting.L() && JsonStreamBase.IsNestedInArray(Parser, Parser.H() - 1))
 							{
-								Nesting.Push(c);
+								Nesting.L(c);
 								ColumnIndex++;
 							}
 							if (!IsColumnMode)
@@ -1273,15 +1273,15 @@ namespace SapHana.Metadata
 					{
 						IsArrayPending = true;
 					}
-					if (!Nesting.IsEmpty())
+					if (!Nesting.L())
 					{
 						if (ArrayOpened)
 						{
-							Nesting.OpenFragmentInAll(JsonStreamBase.ResolveElementName(Parser, Parser.H() - 2, null));
+							Nesting.v(JsonStreamBase.ResolveElementName(Parser, Parser.H() - 2, null));
 						}
 						else if (ObjectOpened)
 						{
-							Nesting.OpenSegmentInAll(JsonStreamBase.ResolveElementName(Parser, Parser.H() - 2, null));
+							Nesting.J(JsonStreamBase.ResolveElementName(Parser, Parser.H() - 2, null));
 						}
 					}
 				}
@@ -1304,33 +1304,33 @@ namespace SapHana.Metadata
 			string m;
 			try
 			{
-				if (!Nesting.IsEmpty())
+				if (!Nesting.L())
 				{
 					if (a.Equals("]"))
 					{
-						Nesting.AscendAll();
-						if (Nesting.CurrentIsDone())
+						Nesting.A();
+						if (Nesting.t())
 						{
-							TryEmitColumn(Nesting.CurrentName(), Nesting.CurrentRendered());
-							Nesting.Pop();
+							TryEmitColumn(Nesting.q(), Nesting.G());
+							Nesting.J();
 							return;
 						}
 					}
 					else if (a.Equals("}"))
 					{
-						Nesting.AscendSegmentAll();
-						if (Nesting.CurrentIsDone())
+						Nesting.H();
+						if (Nesting.t())
 						{
-							TryEmitColumn(Nesting.CurrentName(), Nesting.CurrentRendered());
-							Nesting.Pop();
+							TryEmitColumn(Nesting.q(), Nesting.G());
+							Nesting.J();
 							return;
 						}
 					}
 					else if (StringUtil.aYV(a) || (Parser.B() != 0 && Parser.B() != 1))
 					{
-						if (!Nesting.CurrentIsDone())
+						if (!Nesting.t())
 						{
-							Nesting.AddLeafInAll(a, PendingRawValue);
+							Nesting.L(a, PendingRawValue);
 						}
 					}
 				}
@@ -1423,7 +1423,7 @@ namespace SapHana.Metadata
 						base.Failure = t;
 					}
 				}
-				else if (RowBuilder.q() && (Nesting.IsEmpty() || Nesting.CurrentIsDone()))
+				else if (RowBuilder.q() && (Nesting.L() || Nesting.t()))
 				{
 					ColumnIndex++;
 				}
@@ -1467,9 +1467,9 @@ namespace SapHana.Metadata
 			}
 			try
 			{
-				if (ValidateMarkup() && !Nesting.IsEmpty())
+				if (ValidateMarkup() && !Nesting.L())
 				{
-					Nesting.Pop();
+					Nesting.J();
 				}
 			}
 			catch (System.Exception z)
@@ -1539,7 +1539,7 @@ namespace SapHana.Metadata
 				RowBuilder.i(a, (string)ColumnNameMap.A(a), c);
 				return true;
 			}
-			if (RowBuilder.q() && (Nesting.IsEmpty() || Nesting.CurrentIsDone()))
+			if (RowBuilder.q() && (Nesting.L() || Nesting.t()))
 			{
 				if (!IsColumnMode)
 				{

@@ -154,7 +154,7 @@ namespace SapHana.Metadata
         {
             lock (lockObject)
             {
-                buffer.WriteSegment(b, off, len);
+                buffer.WriteBytes(b, off, len);
                 StringUtil.NotifyAll(lockObject);
                 return true;
             }
@@ -170,7 +170,7 @@ namespace SapHana.Metadata
             {
                 if (buffer.GetLength() >= bytesToRead)
                 {
-                    return buffer.ToArray();
+                    return buffer.GetBytes();
                 }
                 long time = BufferUtils.CurrentTimeMillis();
                 // A timeout of 0 or less waits with no limit; waking every 100 ms lets the
@@ -194,7 +194,7 @@ namespace SapHana.Metadata
                     }
                     throw new IOException(ErrorMessages.Format("Failed to parse the reply packet, {0}", "Not enough bytes."));
                 }
-                return buffer.ToArray();
+                return buffer.GetBytes();
             }
         }
     }

@@ -853,7 +853,7 @@ namespace SapHana.Metadata {
             }
         }
     }
-    sealed class ElementDefinition : BaseErrorInfo {
+    class ElementDefinition : BaseErrorInfo {
         private string id = "";
         private string name = "";
         private string description = "";

@@ -1457,6 +1457,11 @@ namespace SapHana.Metadata
             return deliveryCount;
         }
 
+        public long GetId()
+        {
+            return localHandle;
+        }
+
         public long GetRemoteHandle()
         {
             return remoteHandle;

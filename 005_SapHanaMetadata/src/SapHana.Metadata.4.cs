@@ -3,7 +3,7 @@ using System.IO;
 
 namespace SapHana.Metadata
 {
-    internal sealed class WindowStream : Stream, IInputStream
+    internal sealed class WindowStream : ContentStream, IInputStream
     {
         internal ArchiveStream source;
 
@@ -75,7 +75,7 @@ namespace SapHana.Metadata
             }
         }
 
-        public long GetRelativePosition()
+        public long GetWrittenCount()
         {
             return cursor - start;
         }
@@ -84,12 +84,12 @@ namespace SapHana.Metadata
         {
         }
 
-        public long GetTotalLength()
+        public long GetLength()
         {
             return end - start;
         }
 
-        public ContentStream ToByteStream()
+        public ContentStream AsReadStream()
         {
             return (ContentStream)(Stream)this;
         }
@@ -142,7 +142,7 @@ namespace SapHana.Metadata
         }
     }
 
-    internal sealed class ChunkedWriteStream : Stream, IOutputStream
+    internal sealed class ChunkedWriteStream : ContentStream, IOutputStream
     {
         private ArchiveUpdateBase updater;
 
@@ -207,7 +207,7 @@ namespace SapHana.Metadata
                     // stream.
                     crc.i(buffer, (uint)position, (uint)(int)chunk);
                     int entryIndex = folder.FileIndices.P(fileIndex);
-                    updater.Sx(entryIndex, buffer, position, (int)chunk);
+                    updater.WriteData(entryIndex, buffer, position, (int)chunk);
                     position += (int)chunk;
                     entryWritten += chunk;
                     totalWritten += chunk;
@@ -241,7 +241,7 @@ namespace SapHana.Metadata
             int entryIndex = folder.FileIndices.P(fileIndex);
             FileTimeInfo info = entryTable.H(entryIndex);
             entrySize = info.Size;
-            entryStream = updater.xj(entryIndex, info.IsDirectory);
+            entryStream = updater.OpenItemStream(entryIndex, info.IsDirectory);
             entryOpen = true;
         }
 
@@ -252,7 +252,7 @@ namespace SapHana.Metadata
         private void CloseEntry()
         {
             int entryIndex = folder.FileIndices.P(fileIndex);
-            updater.xM(entryIndex, (int)crc.q());
+            updater.FinishItem(entryIndex, (int)crc.q());
             entryStream = null;
             fileIndex++;
             entryWritten = 0L;
@@ -293,27 +293,27 @@ namespace SapHana.Metadata
             entryOpen = false;
         }
 
-        public long GetDeclaredLength()
+        public long GetLength()
         {
             return declaredLength;
         }
 
-        public void SetDeclaredLength(long length)
+        public void SetReportedLength(long length)
         {
             declaredLength = length;
         }
 
-        public ContentStream ToByteStream()
+        public ContentStream AsWriteStream()
         {
             return (ContentStream)(Stream)this;
         }
 
-        public int GetStartDisk()
+        public int GetChecksum()
         {
             return 0;
         }
 
-        public long GetTotalWritten()
+        public long GetWrittenCount()
         {
             return totalWritten;
         }
@@ -328,11 +328,11 @@ namespace SapHana.Metadata
 
         public override bool CanWrite => true;
 
-        public override long Length => GetDeclaredLength();
+        public override long Length => GetLength();
 
         public override long Position
         {
-            get => GetTotalWritten();
+            get => GetWrittenCount();
 
             set
             {
@@ -355,7 +355,7 @@ namespace SapHana.Metadata
         }
     }
 
-    internal sealed class ChainedReadStream : Stream, IInputStream, IEntryLookup
+    internal sealed class ChainedReadStream : ContentStream, IInputStream, IEntryLookup
     {
         private Folder folder;
 
@@ -441,7 +441,7 @@ namespace SapHana.Metadata
                     if (read > 0)
                     {
                         result = read;
-                        context.lS(buffer, offset, result);
+                        context.SkipBytes(buffer, offset, result);
                         break;
                     }
                 }
@@ -485,17 +485,17 @@ namespace SapHana.Metadata
             entryRead = 0L;
         }
 
-        public long GetTotalRead()
+        public long GetWrittenCount()
         {
             return totalRead;
         }
 
-        public long GetDeclaredTotal()
+        public long GetLength()
         {
             return declaredTotal;
         }
 
-        public ContentStream ToByteStream()
+        public ContentStream AsReadStream()
         {
             return (ContentStream)(Stream)this;
         }
@@ -519,7 +519,7 @@ namespace SapHana.Metadata
                 }
                 else
                 {
-                    currentStream = context.Vk(info.Crc);
+                    currentStream = context.GetStream(info.Crc);
                 }
 
                 if (currentStream != null)
@@ -543,11 +543,11 @@ namespace SapHana.Metadata
         {
         }
 
-        public override long Length => GetDeclaredTotal();
+        public override long Length => GetLength();
 
         public override long Position
         {
-            get => GetTotalRead();
+            get => GetWrittenCount();
 
             set
             {
@@ -580,7 +580,7 @@ namespace SapHana.Metadata
         }
     }
 
-    internal sealed class BufferedOutputStream : Stream, IOutputStream
+    internal sealed class BufferedOutputStream : ContentStream, IOutputStream
     {
         private bool wrapsStream;
 
@@ -616,22 +616,22 @@ namespace SapHana.Metadata
             context = archiveContext;
         }
 
-        public long GetDeclaredLength()
+        public long GetLength()
         {
             return declaredLength;
         }
 
-        public void SetDeclaredLength(long length)
+        public void SetReportedLength(long length)
         {
             declaredLength = length;
         }
 
-        public ContentStream ToByteStream()
+        public ContentStream AsWriteStream()
         {
             return (ContentStream)(Stream)this;
         }
 
-        public int GetCrcValue()
+        public int GetChecksum()
         {
             return (int)crc.q();
         }
@@ -713,7 +713,7 @@ namespace SapHana.Metadata
                 crc.i(buffer, 0u, (uint)bufferCount);
                 if (context != null)
                 {
-                    context.lM(buffer, 0, bufferCount);
+                    context.ProcessBytes(buffer, 0, bufferCount);
                 }
 
                 bufferCount = 0;
@@ -730,7 +730,7 @@ namespace SapHana.Metadata
 
         public override bool CanWrite => true;
 
-        public override long Length => GetDeclaredLength();
+        public override long Length => GetLength();
 
         public override long Position
         {
@@ -1930,7 +1930,7 @@ namespace SapHana.Metadata
         {
             bool[] handled = new bool[1];
             handled[0] = recoverable;
-            errorSink.Yr(error.L(), 0, entryIndex, archivePath, handled);
+            errorSink.OnEntry(error.L(), 0, entryIndex, archivePath, handled);
             if (!handled[0])
             {
                 throw error;
@@ -2077,7 +2077,7 @@ namespace SapHana.Metadata
                 case 98:
                     return new DeflateDecoderStream(stream, new PpmdDecompressor(entry.GetCompressedSize()), 4096, (int)(entry.GetCrc32() & 0xFFFFFFFFu), checkCrc);
                 case 12:
-                    return new Bzip2Stream(stream, new Bzip2Decompressor(), 4096, (int)(entry.GetCrc32() & 0xFFFFFFFFu), checkCrc);
+                    return new DeflateDecoderStream(stream, new Bzip2Decompressor(), 4096, (int)(entry.GetCrc32() & 0xFFFFFFFFu), checkCrc);
                 default:
                     throw new ArchiveException(199, "Unsupported compression method");
             }
@@ -2195,7 +2195,7 @@ namespace SapHana.Metadata
             }
         }
 
-        public override int xk()
+        public override int ReadByte()
         {
             int value = innerStream.xk();
             if (value == -1)
@@ -2212,7 +2212,7 @@ namespace SapHana.Metadata
         /// Each key update uses the plain byte just produced, so bytes must be decrypted strictly
         /// in sequence.
         /// </summary>
-        public override int Yr(byte[] buffer, int offset, int count)
+        public override int Read(byte[] buffer, int offset, int count)
         {
             int read = innerStream.Yr(buffer, offset, count);
             for (int i = 0; i < read; i++)

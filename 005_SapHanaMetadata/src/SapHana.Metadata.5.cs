@@ -810,7 +810,7 @@ namespace SapHana.Metadata {
 
     public void AppendText(System.String text) {
       try {
-        engine.P(xyK.i(text, engine.kU()));
+        engine.P(StringUtil2.GetBytes(text, engine.kU()));
       } catch(ArchiveException ex) {
         throw new ComponentException(ex);
       }

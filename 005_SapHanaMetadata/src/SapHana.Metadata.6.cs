@@ -1088,7 +1088,7 @@ namespace SapHana.Metadata {
 			}
 		}
 
-		public void ProcessChars(char[] cbuf, int off, int end) {
+		public void WriteBlock(char[] cbuf, int off, int end) {
 			if (cbuf != null) {
 				for (int i = off; i < end; i++) {
 					ProcessChar(cbuf[i]);
@@ -1102,20 +1102,20 @@ namespace SapHana.Metadata {
 
 		private void StartSection(string section) {
 			if (listener != null) {
-				listener.abo(section);
+				listener.OpenSection(section);
 			}
 		}
 
 
 		private void EndSection() {
 			if (listener != null) {
-				listener.Zb();
+				listener.CloseSection();
 			}
 		}
 
 		private void StartTag(string tag) {
 			if (listener != null) {
-				listener.abg(tag);
+				listener.PushSectionName(tag);
 
 				currentTag = tag;
 			}
@@ -1123,7 +1123,7 @@ namespace SapHana.Metadata {
 
 		private void SetTagValue(string tagValue) {
 			if (listener != null) {
-				listener.abU(tagValue);
+				listener.AddRelation(tagValue);
 			}
 		}
 

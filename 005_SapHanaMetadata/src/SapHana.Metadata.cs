@@ -396,7 +396,7 @@ namespace SapHana.Metadata {
 			}
 			public object GetRowValue(int columnIdx) {
 				if (thisRowIdx < results.Sl()) {
-					return results.Mr(thisRowIdx).Mr(columnIdx).af();
+					return results.Mr(thisRowIdx).Mr(columnIdx).GetValue();
 				}
 				return null;
 			}

@@ -11,14 +11,14 @@ namespace SapHana.Metadata {
 		/// The copy starts from the same initial value and takes over the current value, so
 		/// resetting the copy later brings back the initial value.
 		/// </summary>
-		public override ArgumentNode ap() {
+		public override ArgumentNode CreateInstance() {
 			CopyableValue r = new CopyableValue(initialValue);
-			r.ad(af());
+			r.AddValue(GetValue());
 			return r;
 		}
 
-		protected override void aT() {
-			ad(initialValue);
+		protected override void ResetState() {
+			AddValue(initialValue);
 		}
 	}
 }

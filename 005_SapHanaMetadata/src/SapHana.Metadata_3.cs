@@ -32,26 +32,26 @@ namespace SapHana.Metadata {
         }
         public override void YY(int depth) {
             if (this.Yl() != null) {
-                this.Yl().YY(depth);
+                this.Yl().SetFrameEnd(depth);
             }
         }
         protected override IValue jh(IValue value) {
             // Null values are skipped and are never recorded as seen.
-            if (value == null || value.aw()) {
+            if (value == null || value.IsNull()) {
                 return skipValue;
             }
             // Seen values are kept separately for each argument-list instance, so the same value
             // can pass once for each instance.
-            IArgumentList args = this.Yl() != null && this.Yl().ar() ? ((xr)this.Yl()).Ya() : noArguments;
+            IArgumentList args = this.Yl() != null && this.Yl().InnerIsWindowed() ? ((xr)this.Yl()).GetContext() : noArguments;
             if (!seenByArguments.ContainsKey(args.GetInstanceId())) {
                 seenByArguments.v(args.GetInstanceId(), (new IndexMap<Object, Object>()));
             }
             IndexMap<object, object> seen = seenByArguments.i(args.GetInstanceId());
-            if (seen.ContainsKey(value.af())) {
+            if (seen.ContainsKey(value.GetValue())) {
                 return skipValue;
             }
             else {
-                seen.v(value.af(), skipValue);
+                seen.v(value.GetValue(), skipValue);
             }
             return value;
         }

@@ -30,20 +30,20 @@ namespace SapHana.Metadata
 		private string extraHeader = "";
 		public string transactionId = "";
 		private ObjectList headers = new ObjectList();
-		private byte[] signatureBytes = ConnectionContext.EmptyBytes;
-		public byte[] payloadBytes = ConnectionContext.EmptyBytes;
+		private byte[] signatureBytes = ConnectionContext.h;
+		public byte[] payloadBytes = ConnectionContext.h;
 		public string outputFile = "";
 		private bool contentFilenameSet = true;
 		private bool enabled = true;
 		public string logFileNameSuffix = "";
-		private byte[] receiptBytes = ConnectionContext.EmptyBytes;
+		private byte[] receiptBytes = ConnectionContext.h;
 		private string extraName = "";
 		private string extraValue = "";
 		private string extraType = "";
 		private X12DefaultConfig defaultConfig = new X12DefaultConfig();
 		private string extraInfo = "";
 		protected internal string contentFilename = "";
-		protected internal byte[] contentBytes = ConnectionContext.EmptyBytes;
+		protected internal byte[] contentBytes = ConnectionContext.h;
 		private string timeFormat = "yyyyMMddHHmmss";
 		private string timeQualifier = "";
 		private string logOptions = "status,errors";
@@ -129,7 +129,7 @@ namespace SapHana.Metadata
 		
 		public void WriteData(byte[] c)
 		{
-			this.pgpProcessor.SetData(c);
+			this.pgpProcessor.SetInputMessage(c);
 		}
 		
 		public void WriteFileBytes(byte[] c)

@@ -299,7 +299,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(0, (ILogModule)LogCategory.PV.L(connectionId), diF.e(ex));
+                        logger.Log(0, (ILogModule)LogCategory.PV.L(connectionId), XmlParseException.e(ex));
                     }
                 }
             }
@@ -352,7 +352,7 @@ namespace SapHana.Metadata
             {
                 try
                 {
-                    streamHandler.a(data, 0, connection.L());
+                    streamHandler.Write(data, 0, connection.L());
                 }
                 catch (Exception ex)
                 {

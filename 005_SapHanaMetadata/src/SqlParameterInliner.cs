@@ -10,15 +10,15 @@ internal   class   SqlParameterInliner
   /// back unchanged. Any failure is rethrown as an EvaluationException tagged "Resolver".
   /// </summary>
   public   virtual   string   ResolveParameters   (  string  sql,   EvdeFen.Sql.QueryParameterCollection   parameters  ) {
-    SqlTokenizer   tokenizer   =   new   SqlTokenizer   (sql);
+    SqlTokenizer2   tokenizer   =   new   SqlTokenizer2   (sql);
     TextBuilder   result   =   new   TextBuilder   (  );
     // Positional counter for "?" markers; it starts at 1 so the first "?" matches a parameter
     // named "1" or "@1".
     int   index   =   1;
     if   (parameters   !=   null   &&   parameters  .   Size   (  )   >   0	)   {
-    while   (  !   tokenizer  .   EOF   (  )  )   {
+    while   (  !   tokenizer  .   IsEnd   (  )  )   {
     try   {
-      SqlToken   token   =   tokenizer  .   NextToken   (  )  ;
+      SqlToken   token   =   tokenizer  .   ReadToken   (  )  ;
       if   (  token  .   IsParameter   (  )  )   {
         string   name   =   token  .   Value  ;
         QueryParameter   parameter   =   FindParameter   (  index  ,   name  ,   parameters  )  ;
@@ -30,7 +30,7 @@ internal   class   SqlParameterInliner
         // We need to drop the parameter name from the query text before
         // adding in the serialized query parameter.
         int   nameLength   =   token  .   Value  .   Length  ;
-        string   text   =   tokenizer  .   GetStatementText   (  )  ;
+        string   text   =   tokenizer  .   GetPendingText   (  )  ;
         // The statement text ends with the parameter token, so cutting its length off the end
         // keeps only the SQL that came before it. For example, "a = @p" with the 2-character "@p"
         // keeps "a = ".
@@ -38,19 +38,19 @@ internal   class   SqlParameterInliner
         result  .   acM   (  FormatParameterValue   (  parameter  )  )  ;
         // Keeps a single space after the inlined value when the source had whitespace right after
         // the token, so the value does not run into the next word.
-        if   (  result  .   R   (  )   >   0	&&   tokenizer  .   CurrentPosition   (  )   <   sql  .   Length   &&   char  .   IsWhiteSpace   (  sql   [  tokenizer  .   CurrentPosition   (  )]  )  )   {
+        if   (  result  .   R   (  )   >   0	&&   tokenizer  .   GetPosition   (  )   <   sql  .   Length   &&   char  .   IsWhiteSpace   (  sql   [  tokenizer  .   GetPosition   (  )]  )  )   {
           result  .   acM   (  " "  )  ;
         }
         // Moves the tokenizer start to here, so the next statement text begins after this
         // parameter and no text is copied twice.
-        tokenizer  .   MarkStart   (  )  ;
+        tokenizer  .   MarkSegmentStart   (  )  ;
       }
     }   catch   (  Exception   ex  )   {
       throw   new   EvaluationException   (  "Resolver"  ,   ex  .   Message  ,   ex  )  ;
     }
     }
     // Appends whatever SQL follows the last parameter.
-    result  .   acM   (  tokenizer  .   GetStatementText   (  )  )  ;
+    result  .   acM   (  tokenizer  .   GetPendingText   (  )  )  ;
     return   result  .   ToString   (  )  ;
     }
     return   sql  ;

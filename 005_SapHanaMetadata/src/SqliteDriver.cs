@@ -221,7 +221,7 @@ namespace SapHana.Metadata
 		}
 	}
 
-	internal class RecordBatchInserter : RecordWriterBase
+	internal class RecordBatchInserter
 	{
 		internal DbCommandRunner executor;
 

@@ -358,7 +358,7 @@ namespace SapHana.Metadata
             {
                 try
                 {
-                    streamHandler.a(data, 0, data.Length);
+                    streamHandler.Write(data, 0, data.Length);
                 }
                 catch (Exception ex)
                 {
@@ -498,7 +498,7 @@ namespace SapHana.Metadata
                 }
                 try
                 {
-                    owner.streamHandler.a(data, offset, count);
+                    owner.streamHandler.Write(data, offset, count);
                 }
                 catch (Exception ex)
                 {
@@ -550,7 +550,7 @@ namespace SapHana.Metadata
                 {
                     if (owner.logger != null)
                     {
-                        owner.logger.Log(0, (ILogModule)LogCategory.PC.L(owner.logModule), diF.e(ex));
+                        owner.logger.Log(0, (ILogModule)LogCategory.PC.L(owner.logModule), XmlParseException.e(ex));
                     }
                 }
                 owner.sslPolicy.ValidateCertificate(owner.logger, certEncoded, tls, accept);

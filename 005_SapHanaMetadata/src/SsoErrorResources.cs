@@ -23,7 +23,7 @@ namespace SapHana.Metadata
         /// Looks up a replacement message only for the MessageFormatter.K locale; when there is
         /// none, or it is empty, the original text is returned.
         /// </summary>
-        public string LocalizeMessage(string locale, string message)
+        public string Localize(string locale, string message)
         {
             string result = message;
             if (locale.Equals(MessageFormatter.K))

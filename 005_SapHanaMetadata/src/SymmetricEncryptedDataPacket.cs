@@ -283,7 +283,7 @@ namespace SapHana.Metadata
 			writeOutput(processed.toBytes(), processed.getLength());
 		}
 
-		protected internal override void CopyOutput(TextBuffer output)
+		protected internal override void WriteBody(TextBuffer output)
 		{
 			// A fixed-length packet with no encrypted body is an error; a dynamic packet may still
 			// be empty at this point.

@@ -251,7 +251,7 @@ namespace SapHana.Metadata
 			decryptedData.clear();
 		}
 
-		protected internal override void CopyOutput(TextBuffer output)
+		protected internal override void WriteBody(TextBuffer output)
 		{
 			PgpObjectBase.writeInt(output, version, 1);
 			if (!isWritingDynamic() && encryptedData.getLength() <= 0)
@@ -261,7 +261,7 @@ namespace SapHana.Metadata
 			output.append(encryptedData.toBytes(), encryptedData.getLength());
 		}
 
-		protected internal override void ReadVersionAndBody()
+		protected internal override void ReadBody()
 		{
 			version = readInt(1);
 			if (version == 1)

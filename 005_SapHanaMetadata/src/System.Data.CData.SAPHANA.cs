@@ -63,6 +63,10 @@ namespace SapHana.Metadata {
         bool deleteOutputOnError;
         bool interrupted;
         int keySelectionMethod;
+        string provider = "";
+        int providerType;
+        bool verifyHeaders;
+        bool validateParams;
         IPgpEventListener listener = null;
         public PgpProcessor(object owner, object config) : base(config) {
             if (owner is IPgpEventListener) {
@@ -213,8 +217,44 @@ namespace SapHana.Metadata {
                 PgpUtilities.KG(value, detachedSignatureData);
             }
         }
-        public void SetLogLevel(int value) {
+        public override int GetLogLevel() {
+            return logLevel;
+        }
+        public override void SetLogLevel(int value) {
             logLevel = value;
+        }
+        /// <summary>
+        /// The secure exchange's settings PGPProvider, PGPProviderType, VerifyHeaders and
+        /// ValidatePGPParams: kept here and read back; the processing itself is always this class's.
+        /// </summary>
+        public string GetProvider() {
+            return provider;
+        }
+        public void SetProvider(string value) {
+            provider = value ?? "";
+        }
+        public int GetProviderType() {
+            return providerType;
+        }
+        public void SetProviderType(int value) {
+            providerType = value;
+        }
+        public bool IsVerifyHeaders() {
+            return verifyHeaders;
+        }
+        public void SetVerifyHeaders(bool value) {
+            verifyHeaders = value;
+        }
+        public bool IsValidateParams() {
+            return validateParams;
+        }
+        public void SetValidateParams(bool value) {
+            validateParams = value;
+        }
+        /// <summary>The bytes of the file to process: they replace any input file path.</summary>
+        public void SetFileBytes(byte[] value) {
+            inputFile.B();
+            inputMessage.P(value);
         }
         public void Encrypt() {
             Process(2);
@@ -231,7 +271,7 @@ namespace SapHana.Metadata {
         public void VerifyDetached() {
             Process(6);
         }
-        protected internal override string ReadOrWriteSetting(ArgumentReader request) {
+        protected internal override string ApplyConfigurationSetting(ArgumentReader request) {
             if (request.L("DetachedSignatureData") && !request.J()) {
                 AddDetachedSignature(request.q());
             } else if (request.L("VersionHeader")) {
@@ -380,7 +420,7 @@ namespace SapHana.Metadata {
                 }
                 PgpUtilities.W(request.A());
             } else {
-                return base.ReadOrWriteSetting(request);
+                return base.ApplyConfigurationSetting(request);
             }
             return "";
         }
@@ -515,7 +555,7 @@ namespace SapHana.Metadata {
                     message.H(pgpZipDir.i());
                     message.H("\" to ");
                     if (inputFile.u() > 0) {
-                        pgpZip.Eh(inputFile.i());
+                        pgpZip.ExtractTo(inputFile.i());
                         message.H("\"");
                         message.H(inputFile.i());
                         message.H("\"");
@@ -525,7 +565,7 @@ namespace SapHana.Metadata {
                         message.H("memory");
                     }
                     LogInfo(message.i());
-                    pgpZip.Pi(pgpZipDir.i());
+                    pgpZip.AddFromList(pgpZipDir.i());
                     pgpZip.SaveArchive();
                     LogInfo("Finished compressing PGPZip files");
                 }
@@ -626,10 +666,10 @@ namespace SapHana.Metadata {
                 if (currentOperation == 5 || currentOperation == 6 || currentOperation == 7) {
                     pgpZip.Reset2();
                     pgpZip.D(overwrite);
-                    pgpZip.C(pgpZipDir.i());
+                    pgpZip.SetBasePath(pgpZipDir.i());
                     message.u("Starting to extract PGPZip files from ");
                     if (outputFile.u() > 0) {
-                        pgpZip.Eh(outputFile.i());
+                        pgpZip.ExtractTo(outputFile.i());
                         message.H("\"");
                         message.H(outputFile.i());
                         message.H("\"");
@@ -642,13 +682,13 @@ namespace SapHana.Metadata {
                     message.H("\"");
                     bool opened = false;
                     try {
-                        pgpZip.Open();
+                        pgpZip.PrepareOperation();
                         opened = true;
                     } catch (ArchiveException) {
                     }
                     if (opened) {
                         LogInfo(message.i());
-                        pgpZip.Ex();
+                        pgpZip.Verify();
                         LogInfo("Finished extracting PGPZip files");
                     }
                 }
@@ -670,7 +710,7 @@ namespace SapHana.Metadata {
                     byte hash = 0;
                     bool hasSigningKey = false;
                     for (int count = signingKeys.Count, index = 0; index < count; index++) {
-                        PacketHeader key = (PacketHeader) signingKeys[index];
+                        PgpKey key = (PgpKey) signingKeys[index];
                         if (key.q()) {
                             hasSigningKey = true;
                             if (autoSelectSignatureHash) {
@@ -703,7 +743,7 @@ namespace SapHana.Metadata {
             if (encrypt) {
                 byte cipher = 0;
                 for (int count = encryptionKeys.Count, index = 0; index < count; index++) {
-                    PacketHeader key = (PacketHeader) encryptionKeys[index];
+                    PgpKey key = (PgpKey) encryptionKeys[index];
                     if (key.G() || key.q()) {
                         if (autoSelectEncryption) {
                             buffer.B();
@@ -979,7 +1019,7 @@ namespace SapHana.Metadata {
                     PgpEncryptedKeyPacket keyPacket = (PgpEncryptedKeyPacket) candidate;
                     keyId.B();
                     PgpUtilities.KU(keyPacket.F(), 8, keyId);
-                    PacketHeader key = null;
+                    PgpKey key = null;
                     key = FindDecryptionKey(keyId.i(), false);
                     if (key != null) {
                         key.Hm(this);
@@ -1003,7 +1043,7 @@ namespace SapHana.Metadata {
                     PgpEncryptedKeyPacket keyPacket = (PgpEncryptedKeyPacket) candidate;
                     keyId.B();
                     PgpUtilities.KU(keyPacket.F(), 8, keyId);
-                    PacketHeader key = null;
+                    PgpKey key = null;
                     key = FindDecryptionKey(keyId.i(), true);
                     if (key != null) {
                         key.Hm(this);
@@ -1122,7 +1162,7 @@ namespace SapHana.Metadata {
             PgpUtilities.KU(signature.z(), 8, keyId);
             OnSignatureInfo(keyId.i(), PgpUtilities.kX(signature.i()), PgpUtilities.kF(signature.X()));
             int result = 2;
-            PacketHeader key = null;
+            PgpKey key = null;
             key = FindVerificationKey(keyId.i());
             if (key != null) {
                 bool valid = key.u(signature, keyId.i(), hash);
@@ -1491,7 +1531,7 @@ namespace SapHana.Metadata {
                     PgpEncryptedKeyPacket keyPacket = (PgpEncryptedKeyPacket) candidate;
                     keyId.B();
                     PgpUtilities.KU(keyPacket.F(), 8, keyId);
-                    PacketHeader key = null;
+                    PgpKey key = null;
                     key = FindDecryptionKey(keyId.i(), false);
                     if (key != null) {
                         key.Hm(this);
@@ -1515,7 +1555,7 @@ namespace SapHana.Metadata {
                     PgpEncryptedKeyPacket keyPacket = (PgpEncryptedKeyPacket) candidate;
                     keyId.B();
                     PgpUtilities.KU(keyPacket.F(), 8, keyId);
-                    PacketHeader key = null;
+                    PgpKey key = null;
                     key = FindDecryptionKey(keyId.i(), true);
                     if (key != null) {
                         key.Hm(this);
@@ -1795,7 +1835,7 @@ namespace SapHana.Metadata {
             byte hashAlgorithm = PgpUtilities.jR(GetEffectiveSignatureHash());
             int signerCount = 0;
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 if (key.q()) {
                     signerCount++;
                     if (onePass) {
@@ -1946,7 +1986,7 @@ namespace SapHana.Metadata {
             ObjectList hashes = new ObjectList();
             TextBuffer activeFlags = new TextBuffer();
             for (int index = 0; index < keys.Count; index++) {
-                if (((PacketHeader) keys[index]).q()) {
+                if (((PgpKey) keys[index]).q()) {
                     PgpCipherState hash = PgpUtilities.C(hashAlgorithm);
                     activeFlags.F(1);
                     hashes.Add(hash);
@@ -1983,7 +2023,7 @@ namespace SapHana.Metadata {
                 throw new ArchiveException(cryptoError);
             }
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 if (key.q()) {
                     KeyPacket signature = new KeyPacket();
                     key.Hm(this);
@@ -2048,7 +2088,7 @@ namespace SapHana.Metadata {
             int signerCount = 0;
             output.Add(literal);
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 if (key.q()) {
                     PgpOnePassSignaturePacket onePass = new PgpOnePassSignaturePacket();
                     key.O(hashAlgorithm, onePass, keySelectionMethod);
@@ -2118,7 +2158,7 @@ namespace SapHana.Metadata {
                 ObjectList keys = encryptionKeys;
                 int recipientCount = 0;
                 for (int index = 0; index < keys.Count; index++) {
-                    PacketHeader key = (PacketHeader) keys[index];
+                    PgpKey key = (PgpKey) keys[index];
                     if (key.G() || key.q()) {
                         recipientCount++;
                         PgpEncryptedKeyPacket keyPacket = new PgpEncryptedKeyPacket();
@@ -2133,17 +2173,17 @@ namespace SapHana.Metadata {
                 }
             }
         }
-        PacketHeader FindVerificationKey(string keyId) {
+        PgpKey FindVerificationKey(string keyId) {
             ObjectList keys = recipientKeys;
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 if (key.Hb(keyId) && key.vv() != null) {
                     return key;
                 }
             }
             TextBuffer pattern = new TextBuffer();
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 pattern.u(key.L());
                 if (pattern.HQ("*")) {
                     key = key.W(keyId);
@@ -2154,10 +2194,10 @@ namespace SapHana.Metadata {
             }
             return null;
         }
-        PacketHeader FindDecryptionKey(string keyId, bool allowWildcard) {
+        PgpKey FindDecryptionKey(string keyId, bool allowWildcard) {
             ObjectList keys = signingKeys;
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 if (key.q() && key.Hb(keyId)) {
                     return key;
                 }
@@ -2167,7 +2207,7 @@ namespace SapHana.Metadata {
             }
             TextBuffer pattern = new TextBuffer();
             for (int index = 0; index < keys.Count; index++) {
-                PacketHeader key = (PacketHeader) keys[index];
+                PgpKey key = (PgpKey) keys[index];
                 pattern.u(key.L());
                 if (pattern.HQ("*")) {
                     key = key.W(keyId);
@@ -2381,37 +2421,37 @@ namespace SapHana.Metadata {
         }
         public override void OnError(int code, string description) {
             if (listener != null) {
-                listener.jd(code, description);
+                listener.ReportError(code, description);
             }
         }
         public void NotifyPassphrase(string user, string keyId, string[] result) {
             if (listener != null) {
-                listener.Sg(user, keyId, result);
+                listener.LogWithArgs(user, keyId, result);
             }
         }
         public void NotifyRecipient(string keyId, string keyAlgorithm) {
             if (listener != null) {
-                listener.lf(keyId, keyAlgorithm);
+                listener.LogWarning(keyId, keyAlgorithm);
             }
         }
         public void NotifySignature(string keyId, string hashAlgorithm, string keyAlgorithm) {
             if (listener != null) {
-                listener.SU(keyId, hashAlgorithm, keyAlgorithm);
+                listener.LogError(keyId, hashAlgorithm, keyAlgorithm);
             }
         }
         public void NotifySignatureResult(string keyId, int result) {
             if (listener != null) {
-                listener.lx(keyId, result);
+                listener.LogElement(keyId, result);
             }
         }
         public void NotifyMessage(string message) {
             if (listener != null) {
-                listener.UV(message);
+                listener.LogEntry(message);
             }
         }
         public void NotifyProgress(long position, int percent, int kind, bool[] flags) {
             if (listener != null) {
-                listener.jQ(position, percent, kind, flags);
+                listener.LogRepeats(position, percent, kind, flags);
             }
         }
     }

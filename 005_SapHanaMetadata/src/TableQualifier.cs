@@ -34,7 +34,7 @@ namespace SapHana.Metadata {
           SqlSelectStatement select = (SqlSelectStatement)statement;
           // The visitor runs before the metadata check, so nested parts of the statement are
           // visited even when no metadata is given.
-          dds visitor = new dds(this, base.Errors, metadata);
+          TableReferenceVisitor visitor = new TableReferenceVisitor(this, base.Errors, metadata);
           statement.Accept(visitor);
           if (metadata == null) {
             return;

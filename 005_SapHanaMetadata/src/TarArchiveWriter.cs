@@ -101,6 +101,8 @@ namespace SapHana.Metadata {
 		/// </summary>
 		internal ObjectList entries;
 
+		private ArchiveSettings hew;
+
 		public TarArchiveWriter(object a, object c) : base(c) {
 			if (a is ArchiveSettings) {
 				hew = (ArchiveSettings)a;
@@ -113,9 +115,9 @@ namespace SapHana.Metadata {
 		/// Releases the streams and deletes the temp files.
 		/// </summary>
 		/// <param name="a"></param>
-		public override void Dispose(bool a) {
+		public override void Close2(bool a) {
 			try {
-				ReleaseStreams("");
+				ExtractTo("");
 			} catch (Exception) {
 			}
 			foreach (FileHandle aa in tempFiles) {
@@ -131,7 +133,7 @@ namespace SapHana.Metadata {
 		/// <param name="a">The data to write.</param>
 		/// <param name="c">The offset.</param>
 		/// <param name="l">The length of bytes to write.</param>
-		public void Write(byte[] a, int c, int l) {
+		public void WriteData(byte[] a, int c, int l) {
 			// Call WriteToProgressEvent.
 			// Bytes written = l (since the internal tar method accumulates the received bytes).
 			u(a, l, hfd, hfb);
@@ -413,7 +415,7 @@ namespace SapHana.Metadata {
 		/// <summary>
 		/// Processes elements that have been opened for processing.
 		/// </summary>
-		protected internal override void BeginOperation() {
+		protected internal override void FinalizeExtraction() {
 			if (gzipMode || bzip2Mode) {
 				// Processing any opened elements
 				elementsOpened = true;
@@ -443,7 +445,7 @@ namespace SapHana.Metadata {
 		/// Opens the folder to process. Does nothing if OpenElements has already been called
 		/// and ProcessElements hasn't been called since.
 		/// </summary>
-		protected internal override void OpenStreamForRead() {
+		protected internal override void InitializeExtraction() {
 			closedByBegin = false;
 			if (elementsOpened) {
 				return;
@@ -587,9 +589,9 @@ namespace SapHana.Metadata {
 				return;
 			}
 
-			bool[] am = { i(w, a) };
+			bool[] am = { ValidateInputFile(w, a) };
 			// Entries whose path leaves the root are always skipped, even if i() allowed them.
-			if (!PP(a)) {
+			if (!IsEntryInsideCwd(a)) {
 				// Force the entry to be skipped.
 				am[0] = true;
 				K("File has relative path outside the root folder.", 136, a, ((EntryBase)r[a]).F(), true);
@@ -718,14 +720,14 @@ namespace SapHana.Metadata {
 		/// <summary>
 		/// Writes the selected entries to the tar archive.
 		/// </summary>
-		public override void SaveArchive() {
+		public void SaveArchive() {
 			if (L()) {
 				i(125, "Component is busy.");
 			}
 
 			ContentStream a = null;
 			try {
-				if (!El()) {
+				if (!ValidateAll()) {
 					return;
 				}
 				// O=2 marks the component busy for the rest of the save, and finally resets it to
@@ -761,7 +763,7 @@ namespace SapHana.Metadata {
 				ContentStream l = a;
 				// Write each selected entry.
 				for (int w = 0; w < r.Count; w++) {
-					if (!hec[w] || hen) {
+					if (!entrySkipped[w] || hen) {
 						continue;
 					}
 					WriteEntry(w, l);
@@ -806,7 +808,7 @@ namespace SapHana.Metadata {
 				try {
 					new FileHandle(hfd).J();
 				} catch (Exception) { }
-				Ek();
+				Reset();
 			}
 
 		}
@@ -893,7 +895,7 @@ namespace SapHana.Metadata {
 				compressor.PrepareInput();
 				compressor.SetResultFileName(tempArchivePath);
 				compressor.ExtractArchive();
-				compressor.ReleaseStreams("");
+				compressor.ExtractTo("");
 				compressor = null;
 			} else if (bzip2Mode) {
 				// bunzip
@@ -903,7 +905,7 @@ namespace SapHana.Metadata {
 				bzipWriter.B();
 				bzipWriter.H(tempArchivePath);
 				bzipWriter.i();
-				bzipWriter.ReleaseStreams("");
+				bzipWriter.ExtractTo("");
 				bzipWriter = null;
 			}
 			// This rethrows an exception raised during a progress callback and held in
@@ -923,7 +925,7 @@ namespace SapHana.Metadata {
 			}
 
 			try {
-				base.O();
+				base.ResetEntryStates();
 				H();
 				W(a);
 				hfd = "";
@@ -1185,7 +1187,7 @@ namespace SapHana.Metadata {
 		/// <summary>
 		/// Opens the archive and reads the list of its entries.
 		/// </summary>
-		public override void Open() {
+		public override void PrepareOperation() {
 			hen = false;
 			if (L()) {
 				i(125, "Component is busy.");
@@ -1231,7 +1233,7 @@ namespace SapHana.Metadata {
 		/// Overrides the Config method.
 		/// </summary>
 		/// <param name="a">The config string.</param>
-		protected internal override string HandleOption(ArgumentReader a) {
+		protected internal override string GetProperty(ArgumentReader a) {
 			if (a.L("setfilepermissions")) {
 				if (a.J()) {
 					return FilePermissionsEnabled() + "";
@@ -1295,7 +1297,7 @@ namespace SapHana.Metadata {
 				SetInvalidCharReplacement(a.G());
 				return "";
 			}
-			return base.HandleOption(a);
+			return base.GetProperty(a);
 		}
 
 		/// <summary>
@@ -1310,10 +1312,10 @@ namespace SapHana.Metadata {
 		/// Extracts the file at the given index.
 		/// </summary>
 		/// <param name="a">The index of the file to extract.</param>
-		protected internal override void ExtractEntry(int a) {
+		protected internal override void ExtractEntryAt(int a) {
 			TarHeader c = (TarHeader)entries[a];
 			if (c.j) {
-				FileHandle w = new FileHandle(T + ((TarEntry)r[a]).PK());
+				FileHandle w = new FileHandle(basePath + ((TarEntry)r[a]).PK());
 				w.XC();
 				if (!w.XV()) {
 					this.i(113, "Failed to create necessary directories.");
@@ -1328,7 +1330,7 @@ namespace SapHana.Metadata {
 				// The entry data is read in place from the archive, starting at H and c.r bytes
 				// long.
 				ContentStream l = new StreamSlice(archiveStream, c.H, c.r);
-				i(((TarEntry)r[a]).PK(), ((TarEntry)r[a]).F(), l, c.V * 1000, a, null);
+				WriteEntry(((TarEntry)r[a]).PK(), ((TarEntry)r[a]).F(), l, c.V * 1000, a, null);
 			}
 			if (setFilePermissions) {
 				ApplyFilePermissions(a);
@@ -1338,7 +1340,7 @@ namespace SapHana.Metadata {
 		/// <summary>
 		/// Closes the current raf.
 		/// </summary>
-		protected internal  override void Reset() {
+		public override void Cleanup() {
 			if (archiveStream != null) {
 				CloseStream();
 			}

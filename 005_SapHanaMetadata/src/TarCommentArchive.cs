@@ -16,6 +16,8 @@ namespace SapHana.Metadata {
 		/// </summary>
 		private string fileName = "";
 
+		private CommentSettings hew;
+
 		/// <summary>
 		/// Dummy array for an OutputStream.
 		/// </summary>
@@ -38,7 +40,7 @@ namespace SapHana.Metadata {
 		/// <param name="a">The data.</param>
 		/// <param name="c">The offset.</param>
 		/// <param name="l">The length.</param>
-		public void Write(byte[] a, int c, int l) {
+		public void WriteData(byte[] a, int c, int l) {
 			// Only the length is passed on, so the offset c is not used.
 			u(a, l, hfd, hfb);
 		}
@@ -55,7 +57,7 @@ namespace SapHana.Metadata {
 			fileName = Ro(a);
 		}
 
-		protected internal override string HandleOption(ArgumentReader a) {
+		protected internal override string GetProperty(ArgumentReader a) {
 			if (a.L("writetoprogressevent")) {
 				if (a.J()) {
 					return vv() + "";
@@ -72,7 +74,7 @@ namespace SapHana.Metadata {
 				fileComment = a.G();
 				return "";
 			}
-			return base.HandleOption(a);
+			return base.GetProperty(a);
 		}
 
 		protected internal  override void Reset() {}

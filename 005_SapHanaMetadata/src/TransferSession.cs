@@ -97,9 +97,9 @@ namespace SapHana.Metadata
 
         public void ClearFinished () { activating = false;}
 
-        public override void ChangeState(int iTimeOut)
+        public override void SetSendTimeout(int iTimeOut)
         {
-            base.ChangeState(iTimeOut);
+            base.SetSendTimeout(iTimeOut);
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace SapHana.Metadata
 
         protected internal override bool IsNotPaused()
         {
-            return !Ik();
+            return !IsConnected();
         }
 
         // This gets called when the data connection gets activated
@@ -250,12 +250,12 @@ namespace SapHana.Metadata
             // When the data peer matches one session address but not the other and the control SSL
             // session is reused, the other session address is recorded instead of the socket's
             // own.
-            if (sIp.Equals(this.session.Jo()) && !sIp.Equals(this.session.kw()) && this.session.IsReusePiSslSession())
+            if (sIp.Equals(this.session.Jo()) && !sIp.Equals(this.session.GetRemoteHost()) && this.session.IsReusePiSslSession())
             {
-                wj(this.session.kw());
+                SetRemoteHost(this.session.GetRemoteHost());
             }
             else
-                wj(sIp);
+                SetRemoteHost(sIp);
                 
             qc(ReaderFactory.L(socket));		    // Get the data connection remote port
 
@@ -269,13 +269,13 @@ namespace SapHana.Metadata
         }
 
         // Callback that implements the send, receive behaviours
-        public override void RunLocalRead(int iStatus, string sMessage)
+        public override void OnConnectResult(int iStatus, string sMessage)
         {
             // While activation is in progress, this waits for the connection to come up.
-            while(activating && Ik())
-                this.xx();
+            while(activating && IsConnected())
+                this.DoEvents();
             
-            if(!Ik())
+            if(!IsConnected())
             {
                 // A failed status with no connection resets the mode, so a later close or data
                 // event is not taken for a transfer in progress.
@@ -286,7 +286,7 @@ namespace SapHana.Metadata
             }
             
             // This branch runs only once, because chy is set to 2 before returning.
-            if(this.yx()==2 && chy == 0)
+            if(this.GetSslStartMode()==2 && chy == 0)
             {
                 chy = 2;
                 this.pA(0);
@@ -299,7 +299,7 @@ namespace SapHana.Metadata
                 {
                     try
                     {
-                        session.ForwardStatus(0);
+                        session.OnStartTransfer(0);
                         
                         // A size of zero from GT falls back to a 64 KB buffer.
                         byte[] bufArray = new byte[(GT() == 0 ? 65536 : GT())];
@@ -311,7 +311,7 @@ namespace SapHana.Metadata
                         {
                             while( (iCount = reader.Yr(bufArray,0,bufArray.Length)) > 0 )
                             {
-                                if(!Ik()) 
+                                if(!IsConnected()) 
                                     break ;
                 
                                 if(compressor != null)
@@ -329,7 +329,7 @@ namespace SapHana.Metadata
                                 
                                 // In follow mode the progress offset is sent as -1, since the
                                 // total is not known while the file is still growing.
-                                session.ForwardData(0,follow ? -1L : bytesDone,ConnectionContext.h);
+                                session.OnTransferData(0,follow ? -1L : bytesDone,ConnectionContext.h);
                                 
                                 // The idle timer restarts after every chunk read, so the follow
                                 // timeout counts from the last data seen.
@@ -340,7 +340,7 @@ namespace SapHana.Metadata
                             // timer reports a positive value.
                             bolInTimeOut = (follow && iCount <= 0 && t.v( DateTimeFormatter.P() ) > 0 );
                             if(bolInTimeOut) 
-                                session.xx();
+                                session.DoEvents();
                         }
                         while( bolInTimeOut );
                         
@@ -354,31 +354,31 @@ namespace SapHana.Metadata
                     }
                     catch(System.Exception e)
                     {
-                        this.session.ForwardError(303,e.Message);
+                        this.session.OnError(303,e.Message);
                         return;
                     }
                     finally
                     {
                         // The finish event and the connection close run on every exit path,
                         // including after a read error.
-                        this.session.ForwardEvent(0); // Let the controlling process know we've finished sending
+                        this.session.OnEndTransfer(0); // Let the controlling process know we've finished sending
                         s(false,false); // Close command connection if not keepalive
                     }
                 }
 
                 // The timeout is switched to the data connection value before data starts, so the
                 // start cannot hang on the wrong timeout.
-                session.ForwardStatus(1);			// Set the time out to the data connection time out
+                session.OnStartTransfer(1);			// Set the time out to the data connection time out
                 fV (true);			// Start the data after we set the TimeOut so it doesn't hang
             }
         }
         
-        public override void OnClosed(int iStatus, string sMessage)
+        public override void OnConnectionLost(int iStatus, string sMessage)
         {
             // A send has already reported finishing in its own finally block, so only receive
             // modes report it here.
             if(state != SESSION_MODE_SEND_START)
-                this.session.ForwardEvent(1);
+                this.session.OnEndTransfer(1);
 
             if ( compressor != null )
             {
@@ -390,7 +390,7 @@ namespace SapHana.Metadata
         }
         
         // Receive callback
-        public override void OnData(byte[] bufArray, bool RN)
+        public override void ProcessResponseData(byte[] bufArray, bool RN)
         {
             // Incoming data is decoded before it is counted, so bytesDone tracks the decoded
             // length.
@@ -405,7 +405,7 @@ namespace SapHana.Metadata
                     try
                     {
                         writer.Yh(bufArray,0,bufArray.Length);
-                        this.session.ForwardData(1,bytesDone,ConnectionContext.h);
+                        this.session.OnTransferData(1,bytesDone,ConnectionContext.h);
                     }
                     catch (IOException e)
                     {
@@ -418,7 +418,7 @@ namespace SapHana.Metadata
                     break;
                     
                 case SESSION_MODE_RECV_DIR:			// Get directory listing and store for later.
-                    this.session.ForwardData(1,bytesDone,bufArray);
+                    this.session.OnTransferData(1,bytesDone,bufArray);
                     break;
                     
                 case 4:
@@ -434,9 +434,9 @@ namespace SapHana.Metadata
             }
         }
         
-        public override void ReportFailure(int i, string s)
+        public override void OnError(int i, string s)
         {
-            session.ForwardError(i,"[DI] "+s);
+            session.OnError(i,"[DI] "+s);
         }
         
         public override void ReportProgress(int i)
@@ -445,7 +445,7 @@ namespace SapHana.Metadata
             base.ReportProgress(i);
         }
         
-        public override void ReportMessage(string msg)
+        public override void Tb(string msg)
         {
             session.Tb("[DI] "+msg);
         }

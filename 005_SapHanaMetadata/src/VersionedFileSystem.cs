@@ -301,7 +301,7 @@ namespace SapHana.Metadata
       TextBuffer id;
       id = new TextBuffer();
       m(true);
-      lV(5242880);
+      SetFragmentSize(5242880);
       ResolveId(path, id, false);
       if (id.u() > 0)
       {

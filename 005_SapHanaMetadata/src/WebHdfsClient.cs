@@ -35,7 +35,7 @@ namespace SapHana.Metadata
             authMechanism = 0;
             this.readLength = -1;
             recursiveDelete = true;
-            JL(3);
+            SetAuthMode(3);
             createPermission.B();
             cursor.Reset();
             pathPrefix.B();
@@ -274,7 +274,7 @@ namespace SapHana.Metadata
                     Aq("length", this.readLength);
                 }
                 Oq(true);
-                Jo(1);
+                SetFollowRedirects(1);
                 s(url.i(), 1, "", false);
             }
             finally
@@ -510,7 +510,7 @@ namespace SapHana.Metadata
                 Oe(length);
                 if (hasData)
                 {
-                    SendRequestBody(location.i(), method, dataBuffer.e(), dataBuffer.y(), true);
+                    SendRequest(location.i(), method, dataBuffer.e(), dataBuffer.y(), true);
                 }
                 else
                 {
@@ -545,36 +545,36 @@ namespace SapHana.Metadata
             // instead, as BuildRequestUrl does.
             if (authMechanism == 0 || authMechanism == 1)
             {
-                JL(3);
+                SetAuthMode(3);
                 return;
             }
             if (authMechanism == 5)
             {
                 // Mechanism 5 uses the path prefix and does not pass the user name or the
                 // impersonated user.
-                JL(6);
-                base.lh(pathPrefix.i());
+                SetAuthMode(6);
+                base.SetAuthorization(pathPrefix.i());
                 return;
             }
             if (authMechanism == 2)
             {
-                JL(0);
+                SetAuthMode(0);
             }
             else if (authMechanism == 3)
             {
-                JL(4);
+                SetAuthMode(4);
             }
             else if (authMechanism == 4)
             {
-                JL(5);
+                SetAuthMode(5);
             }
             else
             {
                 // Cannot be reached while SetAuthMechanism limits the value to 0 through 5.
                 throw new ArchiveException(202, "Unknown AuthMechanism.");
             }
-            base.fM(userName.i());
-            base.fS(doAsUser.i());
+            base.SetUserName(userName.i());
+            base.SetPassword(doAsUser.i());
         }
 
         private void AddCustomParameters(bool skipExisting)
@@ -648,7 +648,7 @@ namespace SapHana.Metadata
             }
         }
 
-        protected internal override void SendRequestBody(string url, int method, byte[] data, int length, bool flag)
+        protected internal override void SendRequest(string url, int method, byte[] data, int length, bool flag)
         {
             // A negative length means the whole array is sent.
             if (length < 0)
@@ -660,9 +660,9 @@ namespace SapHana.Metadata
             {
                 BuildRequestUrl(url, requestUrl);
                 // A URL that is already encoded is marked so it is not encoded a second time.
-                lr(StringUtil2.UR(requestUrl.i()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
-                base.vA(requestUrl.i());
-                s(data, 0, length);
+                ApplySetting(StringUtil2.UR(requestUrl.i()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
+                base.SetUrl(requestUrl.i());
+                SetPostDataRange(data, 0, length);
                 s(method, flag);
             }
             finally
@@ -682,11 +682,11 @@ namespace SapHana.Metadata
             // Clearing the flag here means each redirect URL skips the query rebuild for one
             // request only.
             this.useRedirectUrl = false;
-            Jo(0);
+            SetFollowRedirects(0);
             base.FinishRequest();
         }
 
-        protected internal override void ThrowRemoteError(TextBuffer response)
+        protected internal override void HandleError(TextBuffer response)
         {
             TextBuffer message = new TextBuffer();
             base.BeginInputObject();

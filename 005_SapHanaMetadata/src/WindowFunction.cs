@@ -66,7 +66,7 @@ namespace SapHana.Metadata
         {
             // A null current value, or one for which aw() is true, skips Evaluate and returns the
             // stored argument itself. SetArgument must have run first, or null is returned.
-            if (current == null || current.aw())
+            if (current == null || current.IsNull())
                 return argument;
 
             return Evaluate(argument, current, values, position, flag, count);

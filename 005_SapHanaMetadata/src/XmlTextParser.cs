@@ -455,15 +455,15 @@ namespace SapHana.Metadata
 					while (enumerator.MoveNext())
 					{
 						ElementName comp = (ElementName)enumerator.Current;
-						if (comp.I.Equals(prefix) && comp.G.Equals(""))
+						if (comp.Prefix.Equals(prefix) && comp.NamespaceUri.Equals(""))
 						{
-							comp.G = ns;
+							comp.NamespaceUri = ns;
 						}
 					}
 				}
 				else
 				{
-					this.namespaceManager.kj(namespaceAttribute);
+					this.namespaceManager.Add(namespaceAttribute);
 				}
 			}
 		}
@@ -594,7 +594,7 @@ namespace SapHana.Metadata
 			this.entityStart = 0;
 			this.entityEnd = 0;
 			this.openElements.Clear();
-			this.namespaceManager.P();
+			this.namespaceManager.Reset();
 			this.rootNode = null;
 			this.currentNode = null;
 			this.attributes.Clear();
@@ -1572,19 +1572,19 @@ namespace SapHana.Metadata
 		/// </summary>
 		private void BeginElementName()
 		{
-			this.elementName = this.nameTable.R(this.buffer, this.markStart, this.markEnd);
+			this.elementName = this.nameTable.Atomize(this.buffer, this.markStart, this.markEnd);
 			this.markStart = this.position;
 			this.attributeName = "";
 			if (this.balanceTracking)
 			{
-				this.namespaceManager.i();
+				this.namespaceManager.BeginScope();
 				this.openElements.Add(this.elementName);
 			}
 		}// BeginElementName
 
 		private void EndAttributeName()
 		{
-			this.attributeName = this.nameTable.R(this.buffer, this.markStart, this.markEnd);
+			this.attributeName = this.nameTable.Atomize(this.buffer, this.markStart, this.markEnd);
 			this.markStart = this.position;
 		}// EndAttributeName
 
@@ -1607,7 +1607,7 @@ namespace SapHana.Metadata
 				{
 					this.namespaceList.Add(namespaceAttribute);
 				}
-				this.namespaceManager.kj(namespaceAttribute);
+				this.namespaceManager.Add(namespaceAttribute);
 				for (int i = 0; i < this.attributes.Count; i++)
 				{
 					AttributeEntry2 attribute = (AttributeEntry2)this.attributes[i];
@@ -1633,7 +1633,7 @@ namespace SapHana.Metadata
 				{
 					comp = new ElementName(this.attributeName);
 				}
-				this.AddAttribute(comp.P, comp.G, comp.I, this.GetTextContent());
+				this.AddAttribute(comp.LocalName, comp.NamespaceUri, comp.Prefix, this.GetTextContent());
 			}
 			this.attributeName = "";
 			this.markStart = this.position;
@@ -1664,7 +1664,7 @@ namespace SapHana.Metadata
 				{
 					comp = new ElementName(this.useRawNames ? this.elementName : this.StripPrefix(this.elementName));
 				}
-				this.OnStartElementBegin(comp.G, comp.P, this.elementName, initial);
+				this.OnStartElementBegin(comp.NamespaceUri, comp.LocalName, this.elementName, initial);
 				if (this.buildDom)
 				{
 					// The node records elementOffset (its '<') and the current position (just
@@ -1697,7 +1697,7 @@ namespace SapHana.Metadata
 			this.FlushText(0);
 			// A self-closing tag reuses the start tag's name. An end tag reads its name from
 			// markStart..markEnd.
-			string schema = initial ? this.elementName : this.nameTable.R(this.buffer, this.markStart, this.markEnd);
+			string schema = initial ? this.elementName : this.nameTable.Atomize(this.buffer, this.markStart, this.markEnd);
 			if (this.inScript && StringUtil2.Kh(schema, "SCRIPT"))
 			{
 				this.inScript = false;
@@ -1742,7 +1742,7 @@ namespace SapHana.Metadata
 					}
 				}
 				node = this.currentNode == null ? null : this.currentNode.Ro();
-				this.OnStartElementEnd(comp.G, comp.P, schema, initial);
+				this.OnStartElementEnd(comp.NamespaceUri, comp.LocalName, schema, initial);
 				if (this.buildDom && node != null)
 				{
 					this.currentNode = node;
@@ -1756,7 +1756,7 @@ namespace SapHana.Metadata
 						throw new ArchiveException(201, "Unbalanced element tag: " + schema);
 					}
 					this.openElements.RemoveAt(this.openElements.Count - 1);
-					IList<NamespaceBinding> dif = this.namespaceManager.K();
+					IList<NamespaceBinding> dif = this.namespaceManager.Current();
 					if (dif != null)
 					{
 						NamespaceBinding n = null;
@@ -1766,7 +1766,7 @@ namespace SapHana.Metadata
 							this.OnNamespaceEnd(n.W());
 						}
 					}
-					this.namespaceManager.B();
+					this.namespaceManager.EndScope();
 				}
 			}
 			else
@@ -1880,7 +1880,7 @@ namespace SapHana.Metadata
 				{
 					throw new ArchiveException(201, "Unbalanced element tag: " + schema);
 				}
-				if (comp.h.Equals(schema))
+				if (comp.FullName.Equals(schema))
 				{
 					this.elementNameStack.Pop();
 				}
@@ -1913,7 +1913,7 @@ namespace SapHana.Metadata
 
 		private string LookupElementNamespace(string prefix)
 		{
-			NamespaceBinding n = this.namespaceManager.kM(prefix);
+			NamespaceBinding n = this.namespaceManager.FindByName(prefix);
 			if (n == null)
 			{
 				string errMsg = "Unknown element prefix (can't find namespace).";
@@ -1933,7 +1933,7 @@ namespace SapHana.Metadata
 			{
 				return "";
 			}
-			NamespaceBinding nsA = this.namespaceManager.kM(prefix);
+			NamespaceBinding nsA = this.namespaceManager.FindByName(prefix);
 			if (nsA == null)
 			{
 				string errMsg = "Unknown attribute prefix (can't find namespace).";
@@ -2688,7 +2688,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.wg(data);
+				this.handler.WriteText(data);
 			}
 		}// OnText
 
@@ -2696,7 +2696,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.Mk(prefix, uri);
+				this.handler.OnXmlDeclaration(prefix, uri);
 			}
 		}// OnNamespaceDecl
 
@@ -2704,7 +2704,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.wU(prefix);
+				this.handler.OnDocumentEnd(prefix);
 			}
 		}// OnNamespaceEnd
 
@@ -2712,7 +2712,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.wr(data);
+				this.handler.WriteRaw(data);
 			}
 		}// OnWhitespace
 
@@ -2725,7 +2725,7 @@ namespace SapHana.Metadata
 			if (this.handler != null)
 			{
 				string[] replacementText = new string[1]{sb.C()};
-				this.handler.Mo(entity, replacementText);
+				this.handler.ResolveEntity(entity, replacementText);
 				sb.i(0);
 				sb.hS(replacementText[0]);
 			}
@@ -2735,7 +2735,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.aV(tagName, fullName, xpathName, emptyElemTag);
+				this.handler.WriteStartElement(tagName, fullName, xpathName, emptyElemTag);
 			}
 		}// OnStartElementBegin
 
@@ -2743,7 +2743,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.ah(tagName, fullName, xpathName, emptyElemTag);
+				this.handler.WriteEndElement(tagName, fullName, xpathName, emptyElemTag);
 			}
 		}// OnStartElementEnd
 
@@ -2755,7 +2755,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.wN(name);
+				this.handler.WriteProcessingInstruction(name);
 			}
 		}// OnXmlDecl
 
@@ -2763,7 +2763,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.wd(name);
+				this.handler.WriteComment(name);
 			}
 		}// OnComment
 
@@ -2771,7 +2771,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.Mg(targetData, data);
+				this.handler.WriteEvdeFen(targetData, data);
 			}
 		}// OnCData
 
@@ -2779,7 +2779,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.wE(data);
+				this.handler.WriteDeclaration(data);
 			}
 		}// OnDoctype
 
@@ -2787,7 +2787,7 @@ namespace SapHana.Metadata
 		{
 			if (this.handler != null)
 			{
-				this.handler.jd(code, desc);
+				this.handler.ReportError(code, desc);
 			}
 		}// OnError
 	}// XmlTextParser

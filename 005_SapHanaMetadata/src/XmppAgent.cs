@@ -112,18 +112,18 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     }
   }
 
-  public override void ResetSession() {
+  public override void ResetToDefaults() {
     ResetState();
   }
 
-  public override void AttachHandler(object handler) {
+  public override void installDispService(object handler) {
     if (handler is IXmppEventSink) {
       events = (IXmppEventSink)handler;
     }
-    base.AttachHandler(handler);
+    base.installDispService(handler);
   }
 
-  public override void ReleaseResources(bool disposing) {
+  public override void Release(bool disposing) {
     if (outputParser != null) {
       outputParser.Dispose();
     }
@@ -136,7 +136,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     if (htmlParser != null) {
       htmlParser.Dispose();
     }
-    base.ReleaseResources(disposing);
+    base.Release(disposing);
   }
 
   public string GetAuthorizationIdentity() {
@@ -286,7 +286,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
   }
 
   public void SetPortNumber(int value) {
-    SetPort(value);
+    qc(value);
   }
 
   public void SetPendingStatus(string value) {
@@ -308,7 +308,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     return localFile;
   }
 
-  public override void SetLocalFile(string value) {
+  public override void ResetLocalFile(string value) {
     localFile = value;
   }
 
@@ -339,7 +339,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     return roster.Count;
   }
 
-  protected internal override string ProcessSetting(ArgumentReader setting) {
+  protected internal override string GetOrSetOption(ArgumentReader setting) {
     if (setting.Is("MessageXML")) {
       if (setting.IsGet()) {
         return GetStanzaXml();
@@ -449,12 +449,12 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       }
     }
     else {
-      return base.ProcessSetting(setting);
+      return base.GetOrSetOption(setting);
     }
     return "";
   }
 
-  public override void ReauthenticateSession() {
+  public override void Connect() {
     LoginWithCredentials(GetUserName(), GetPassword());
   }
 
@@ -475,10 +475,10 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
   private void Initialize() {
     SetResource("IPWorks XMPP Agent");
     SetKeepAlive(true);
-    SetTimeout(20);
+    po(20);
     ConnectMode = 2;
     SetHostName("");
-    SetSslStartMode(3);
+    pW(3);
     SetPortNumber(5222);
     ResetState();
   }
@@ -510,13 +510,13 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     compressionMethods.Truncate(0);
   }
 
-  public override void ConnectOrDisconnect(bool connect) {
+  public override void ConnectIfNeeded(bool connect) {
     if (connect) {
       RunLoginSequence();
       return;
     }
     if (IsConnected()) {
-      base.ConnectOrDisconnect(false);
+      base.ConnectIfNeeded(false);
     }
   }
 
@@ -525,18 +525,18 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       try {
         ResetState();
         ConnectAttempts = 0;
-        bool implicitSsl = GetSslStartMode() == 1 || GetSslStartMode() == 0 && GetPort() != 5222;
+        bool implicitSsl = GetSslStartMode() == 1 || GetSslStartMode() == 0 && Jp() != 5222;
         ReportProgress(2, "Connecting to server.");
         connectState = implicitSsl ? 1 : 0;
-        Connect(true, true);
+        s(true, true);
         int sslMode = GetSslStartMode();
-        if (sslMode == 1 || sslMode == 0 && GetPort() != 5222) {
-          StartImplicitSsl();
+        if (sslMode == 1 || sslMode == 0 && Jp() != 5222) {
+          NegotiateSsl();
         }
         ReportProgress(2, "Opening XML streams.");
         OpenXmlStreams();
         sslMode = GetSslStartMode();
-        if (sslMode == 2 || sslMode == 0 && GetPort() == 5222) {
+        if (sslMode == 2 || sslMode == 0 && Jp() == 5222) {
           if (tlsAvailable) {
             NegotiateStartTls();
           }
@@ -564,7 +564,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
         ReportProgress(2, "Login complete.");
       }
       finally {
-        EndOperation();
+        EndAction();
       }
     }
   }
@@ -581,7 +581,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
         finally {
           base.Logout();
           while (IsConnected()) {
-            WaitForEvents();
+            DoEvents();
           }
           IdleTime = 0L;
         }
@@ -595,7 +595,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     streamOpen = true;
     lock (SyncRoot) {
       while (!streamHeaderReceived || !featuresReceived) {
-        WaitForEvents();
+        DoEvents();
       }
     }
   }
@@ -718,16 +718,16 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
         if (challenge.Equals("=")) {
           challenge = "";
         }
-        string token = ComputeAuthToken("NTLM", GetUserName(), GetPassword(), GetServerHost(), challenge);
+        string token = u("NTLM", GetUserName(), GetPassword(), GetServerHost(), challenge);
         SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + token + "</response>", NtlmReplies, NtlmReplyNamespaces, false);
       }
     }
     else if (StringUtil2.EqualsIgnoreCase(method, "SASL/GSSAPI")) {
-      string spn = GetServicePrincipalName();
+      string spn = kQ();
       if (spn == null || spn.Length == 0) {
         spn = "XMPP/" + GetRemoteHost();
       }
-      string token = ComputeAuthToken("Kerberos", GetUserName(), GetPassword(), spn, "");
+      string token = u("Kerberos", GetUserName(), GetPassword(), spn, "");
       SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='GSSAPI'>" + token + "</auth>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
       if (IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
         SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>=</response>", GssapiReplies, GssapiReplyNamespaces, false);
@@ -760,7 +760,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='CRAM-MD5'></auth>", CramReplies, CramReplyNamespaces, false);
       while (IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
         string challenge = stanzaParser.GetNodeText();
-        byte[] hash = ConnectionContext.EmptyBytes;
+        byte[] hash = ConnectionContext.h;
         try {
           KeyedHashAlgorithm hmac = CryptoHelper2.CreateKeyedHash("hmacmd5");
           CryptoHelper2.SetKey(hmac, StringUtil2.ToBytes(GetPassword()));
@@ -893,7 +893,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       transfer.OpenForRead(localFile, sendStream, sendName);
     }
     catch (IOException e) {
-      transfer.Cancel(TransferContext);
+      transfer.Cancel(SyncRoot);
       throw new ArchiveException(611, "Cannot send file: " + e.Message);
     }
     accept = new bool[] { true };
@@ -937,7 +937,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
 
   private void CancelTransfers() {
     for (int i = 0; i < transfers.Count; i++) {
-      ((FileTransfer)transfers[i]).Cancel(TransferContext);
+      ((FileTransfer)transfers[i]).Cancel(SyncRoot);
     }
     transfers.Clear();
   }
@@ -985,7 +985,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       ExpectResponse(elements, namespaces);
       Send(xml);
       while (awaitingResponse && IsConnected()) {
-        WaitForEvents();
+        DoEvents();
       }
     }
     if (!IsConnected() && elements != StreamErrorElements && namespaces != StreamNamespaces) {
@@ -1049,8 +1049,8 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       message = (message.Length > 0 ? message + ": " : "") + stanzaParser.GetNodeText();
       stanzaParser.ValidateXPath("..");
     }
-    SetPendingError(new ArchiveException(code, message));
-    FireErrorEvent(PendingError);
+    wT(new ArchiveException(code, message));
+    gV(hpk);
     if (throwNow) {
       CheckPendingError();
     }
@@ -1094,7 +1094,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     if (throwNow) {
       throw error;
     }
-    FireErrorEvent(error);
+    gV(error);
   }
 
   private void ParseStreamFeatures() {
@@ -1162,7 +1162,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
   private void NegotiateStartTls() {
     SendAndWait("<starttls xmlns='urn:ietf:params:xml:ns:xmpp-tls'/>", "proceed", "urn:ietf:params:xml:ns:xmpp-tls", false);
     ReportProgress(2, "Starting TLS negotiation.");
-    StartSslNegotiation();
+    NegotiateSsl();
     ReportProgress(2, "TLS negotiation succeeded. Reopening XML streams.");
     ResetState();
     OpenXmlStreams();
@@ -1362,7 +1362,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       int read = transfer.Read(buffer);
       if (read > 0) {
         bool[] cancel = new bool[1];
-        NotifyTransferChunk(transfer.Direction, transfer.SessionId, transfer.FileName, transfer.Transferred, transfer.GetPercentDone(), ConnectionContext.EmptyBytes, cancel);
+        NotifyTransferChunk(transfer.Direction, transfer.SessionId, transfer.FileName, transfer.Transferred, transfer.GetPercentDone(), ConnectionContext.h, cancel);
         if (cancel[0]) {
           CloseTransfer(transfer, to, false, true);
           return;
@@ -1406,7 +1406,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     else if (IsElement("data")) {
       byte[] data = StringUtil2.Base64Decode(stanzaParser.GetNodeText());
       bool[] cancel = new bool[1];
-      NotifyTransferChunk(transfer.Direction, transfer.SessionId, transfer.FileName, transfer.Transferred + data.Length, transfer.GetPercentDone(transfer.Transferred + data.Length), transfer.Stream == null ? data : ConnectionContext.EmptyBytes, cancel);
+      NotifyTransferChunk(transfer.Direction, transfer.SessionId, transfer.FileName, transfer.Transferred + data.Length, transfer.GetPercentDone(transfer.Transferred + data.Length), transfer.Stream == null ? data : ConnectionContext.h, cancel);
       if (cancel[0]) {
         SendIqError(id, from, "not-acceptable");
         CloseTransfer(transfer, from, false, false);
@@ -1447,7 +1447,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       catch (ArchiveException) {
       }
       try {
-        transfer.Close(TransferContext);
+        transfer.Close(SyncRoot);
       }
       catch (IOException e) {
         success = false;
@@ -1651,7 +1651,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     return StringUtil2.BytesToText(bytes);
   }
 
-  public override void ProcessReceivedBytes(byte[] data, bool last) {
+  public override void ProcessResponseData(byte[] data, bool last) {
     try {
       if (compressor != null) {
         data = compressor.Process(data, 0, data.Length);
@@ -1659,7 +1659,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       inputParser.WriteText(TextEncoding.Decode(data));
     }
     catch (ArchiveException e) {
-      SetPendingError(e);
+      wT(e);
     }
   }
 
@@ -1728,15 +1728,15 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
       }
       else if (StringUtil2.EqualsIgnoreCase(uri, "stream:stream")) {
         string message = "XML data is invalid: encountered unknown root element tag \"" + stanzaParser.GetNodeValue() + "\".";
-        SetPendingError(new ArchiveException(603, message));
+        wT(new ArchiveException(603, message));
       }
     }
     catch (ArchiveException e) {
       if (expected) {
-        SetPendingError(e);
+        wT(e);
       }
       else {
-        FireErrorEvent(e);
+        gV(e);
       }
     }
     if (awaitingResponse & expected) {
@@ -1752,13 +1752,13 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     }
   }
 
-  public override void ReportTransferStatus(string message, int code, string description, string detail) {
+  public override void OnConnectionLog(string message, int code, string description, string detail) {
     if (events != null) {
       events.FireStatus(message, code, description);
     }
   }
 
-  public override void ReportStatusChange(int code, string description) {
+  public override void OnConnectResult(int code, string description) {
     if (code == 0) {
       switch (connectState) {
       case 0:
@@ -1779,7 +1779,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     }
   }
 
-  public override void ReportDisconnect(int code, string description) {
+  public override void OnConnectionLost(int code, string description) {
     if (compressor != null) {
       compressor.Close();
       compressor = null;
@@ -1789,7 +1789,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
     }
   }
 
-  public override void NotifyEnd() {
+  public override void OnDrained() {
     if (events != null) {
       events.FireEnd();
     }

@@ -29,7 +29,7 @@ public class EnvioJobTests
         InserirValidado(11, """{"variables":{"cpfPaciente":"12345678909","uuid1":"a1","exames":[{"codigoTuss":"40304361"}]}}""");
         InserirValidado(14, """{"variables":{}}""", "G");
 
-        StandIns.RodarAte(envio::worker_resultado_envio.Program.CriarHost([]), () => Status(11) != "V");
+        StandIns.RodarAte(envio::worker_resultado_envio.Program.CriarHost([]), () => Arquivos(11) == 0 || Status(11) == "E");
 
         Assert.Equal("P", Status(11));
         Assert.Equal(0, Arquivos(11));

@@ -19,7 +19,7 @@ public class ResultadoJobTests
         _s.Banco.Execute("INSERT INTO arquivo_fenretix (ap_rsp_pac, ap_rsp_num, ap_tipo, ap_arquivo) VALUES (1, 2, 'J', 'antigo')");
 
         StandIns.RodarAte(worker_resultado.Program.CriarHost([]),
-            () => Envelope(100, "L") != null && Envelope(101, "I") != null && Envelope(102, "L") != null);
+            () => Envelope(100, "L") != null && Envelope(101, "I") != null && Envelope(102, "L") is string j && j != "antigo");
 
         var lab = Envelope(100, "L");
         Assert.Contains("HEMOGRAMA", lab);
@@ -27,6 +27,6 @@ public class ResultadoJobTests
         Assert.Contains("Radiografia de torax", Envelope(101, "I"));
         Assert.Equal(1, _s.Contar("SELECT COUNT(*) FROM res_fenretix WHERE rsp_osm_num = 102"));
         Assert.Equal(1, _s.Contar("SELECT COUNT(*) FROM arquivo_fenretix WHERE ap_rsp_pac = 1 AND ap_rsp_num = 2"));
-        Assert.NotEqual("antigo", Envelope(102, "L"));
+        Assert.Contains("HEMOGRAMA", Envelope(102, "L"));
     }
 }

@@ -1,0 +1,7 @@
+namespace SapHana.Metadata
+{
+	/// <summary>Base of the column converters.</summary>
+	internal abstract class ConverterBase
+	{
+	}
+}

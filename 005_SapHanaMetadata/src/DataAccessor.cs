@@ -1,0 +1,14 @@
+using EvdeFen.Sql;
+
+namespace SapHana.Metadata
+{
+	/// <summary>The data access a statement over a table-valued function runs on: the given access, for the given connection.</summary>
+	internal class DataAccessor : OsC
+	{
+		public DataAccessor(DataConnection connection, IDataAccess access)
+		{
+			this.jff = connection;
+			this.m = access;
+		}
+	}
+}

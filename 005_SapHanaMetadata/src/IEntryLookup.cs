@@ -1,0 +1,10 @@
+namespace SapHana.Metadata
+{
+	/// <summary>
+	/// Gives the size of an entry by its index.
+	/// </summary>
+	internal interface IEntryLookup
+	{
+		long GetEntrySize(int index);
+	}
+}

@@ -1,0 +1,26 @@
+using EvdeFen.Sql;
+
+namespace SapHana.Metadata
+{
+	/// <summary>The number of a row in its partition, from 1. (Reading inferred; see su.)</summary>
+	internal class MW : WindowFunction
+	{
+		public MW(ColumnInfo info, IExecutionContext context) : base(info, context)
+		{
+		}
+
+		public override IValue Evaluate(ArgumentNode argument, IValue current, ItemList3<IValue> values, int position, bool flag, int count)
+		{
+			if (flag)
+				argument.Reset();
+			argument.Increment();
+			argument.AddValue(argument.GetCounter());
+			return argument;
+		}
+
+		public override int GetDataType()
+		{
+			return 12;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SapHana.Metadata
+{
+	/// <summary>The operator joining two conditions.</summary>
+	internal enum SqlLogicalOperator
+	{
+		And,
+		Or
+	}
+}

@@ -1,0 +1,10 @@
+namespace SapHana.Metadata
+{
+	/// <summary>A configurable component: its settings and SSL server certificate.</summary>
+	internal class xAv : ComponentConfig
+	{
+		public string t(string setting) { return Config(setting); }
+		public void m(string certFile) { LoadServerCertFile(certFile); }
+		public void H(int storeType, string encoded, string password, string subject) { SetServerCert(storeType, encoded, password, subject); }
+	}
+}

@@ -1,0 +1,10 @@
+namespace SapHana.Metadata
+{
+	/// <summary>A configurable component: its settings and SSL server certificate.</summary>
+	internal class xCy : ComponentConfig
+	{
+		public string G(string setting) { return Config(setting); }
+		public void P(string certFile) { LoadServerCertFile(certFile); }
+		public void i(int storeType, string encoded, string password, string subject) { SetServerCert(storeType, encoded, password, subject); }
+	}
+}

@@ -1,0 +1,10 @@
+namespace SapHana.Metadata
+{
+	/// <summary>Events of the symmetric cipher component: H an error, r the progress (bytes, percent).</summary>
+	internal interface xKr
+	{
+		void H(int code, string description);
+
+		void r(long bytesProcessed, int percent);
+	}
+}

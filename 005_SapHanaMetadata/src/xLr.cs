@@ -1,0 +1,8 @@
+namespace SapHana.Metadata
+{
+	/// <summary>Events of CertificateInfo: each certificate found when a store is listed.</summary>
+	internal interface xLr
+	{
+		void CollectCertificate(byte[] certData, string certType, string certFriendlyName, string subjectName, bool trusted);
+	}
+}

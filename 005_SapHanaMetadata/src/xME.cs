@@ -1,0 +1,8 @@
+namespace SapHana.Metadata
+{
+	/// <summary>A configurable component: its settings and SSL server certificate.</summary>
+	internal class xME : ComponentConfig
+	{
+		public string K(string setting) { return Config(setting); }
+	}
+}

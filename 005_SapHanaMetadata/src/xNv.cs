@@ -1,0 +1,10 @@
+namespace SapHana.Metadata
+{
+	/// <summary>A configurable component: its settings and SSL server certificate.</summary>
+	internal class xNv : ComponentConfig
+	{
+		public string G(string setting) { return Config(setting); }
+		public void H(string certFile) { LoadServerCertFile(certFile); }
+		public void e(int storeType, string encoded, string password, string subject) { SetServerCert(storeType, encoded, password, subject); }
+	}
+}

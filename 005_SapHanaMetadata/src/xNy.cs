@@ -1,0 +1,10 @@
+namespace SapHana.Metadata
+{
+	/// <summary>A configurable component: its settings and SSL server certificate.</summary>
+	internal class xNy : ComponentConfig
+	{
+		public string W(string setting) { return Config(setting); }
+		public void v(string certFile) { LoadServerCertFile(certFile); }
+		public void K(int storeType, string encoded, string password, string subject) { SetServerCert(storeType, encoded, password, subject); }
+	}
+}

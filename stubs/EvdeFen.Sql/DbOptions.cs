@@ -1,0 +1,53 @@
+// Stand-in for outside engine code (EvdeFen.Sql): the keys of the driver options a data provider
+// configures (see DbOptionBuilder) and a connection reads back.
+namespace EvdeFen.Sql
+{
+	internal enum DbOptions
+	{
+		AllowEvaluateCriteria,
+		AllowUpdatesWithoutKey,
+		BatchOperationMode,
+		CacheMetadataSchemas,
+		CacheMetadataTableColumns,
+		CacheMetadataTables,
+		CatalogProperty,
+		CustomizedOAuthSchemes,
+		CustomizedServerOAuth,
+		DataTypeExtensionClass,
+		Dialect,
+		ExpandAsteriskColumn,
+		ExpandCatalogSchemas,
+		FixedPageSize,
+		FlexibleSchema,
+		HasEmbeddedOAuthToken,
+		IdentifierCloseQuote,
+		IdentifierOpenQuote,
+		KeyProperties,
+		NormalizationOptions,
+		NumericFunctions,
+		OAuthGrantType,
+		OAuthRefreshMinExpiresIn,
+		OAuthRefreshPercent,
+		PageSizeValueSource,
+		RebuildExecIntoCall,
+		RebuildSPIntoCall,
+		SQLCapabilityCriteria,
+		SourceDatetimeStringFormat,
+		SourceResolvesFunctions,
+		StringFunctions,
+		SupportIntervalExpressions,
+		SupportNoTableQuery,
+		SupportSchemaOnlyQuery,
+		SupportTransaction,
+		SupportsAccessMultipleIdSelect,
+		SupportsMultipleCatalogs,
+		SupportsMultipleSchemas,
+		ThrowsTokenStoreException,
+		TimeDateFunctions,
+		UseConnectionPooling,
+		UseOAuth,
+		UseRSBTime,
+		UseSSL,
+		XAuthProperties
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for outside engine code (EvdeFen.Sql): a SQL syntax-tree node that holds what the
+// project code gives it.
+namespace EvdeFen.Sql
+{
+	internal enum SqlValueType
+	{
+		NULL, NUMBER, STRING, BOOLEAN, DATETIME, PARAMETER
+	}
+}
