@@ -8,11 +8,6 @@ namespace Backend.Tests;
 
 public sealed class FhirApiStandInHost : IDisposable
 {
-#if DEBUG
-    private const string Configuration = "Debug";
-#else
-    private const string Configuration = "Release";
-#endif
     private readonly Process _process;
 
     public string BaseUrl { get; }
@@ -20,22 +15,8 @@ public sealed class FhirApiStandInHost : IDisposable
 
     public FhirApiStandInHost()
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "FhirApiStandIn", "FhirApiStandIn.csproj")))
-            dir = dir.Parent ?? throw new InvalidOperationException("stubs/FhirApiStandIn not found above " + AppContext.BaseDirectory);
-        var project = Path.Combine(dir.FullName, "stubs", "FhirApiStandIn");
-        var dll = Path.Combine(project, "bin", Configuration, "net10.0", "FhirApiStandIn.dll");
-        if (!File.Exists(dll))
-        {
-            using var build = Process.Start("dotnet", new[] { "build", project, "-c", Configuration })!;
-            build.WaitForExit();
-            if (build.ExitCode != 0) throw new InvalidOperationException("building FhirApiStandIn failed");
-        }
-
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var dll = StandInDll("FhirApiStandIn");
+        var port = FreePort();
         BaseUrl = $"http://127.0.0.1:{port}";
         _process = Process.Start("dotnet", new[] { dll, "--port", port.ToString(), "--data", DataFolder })!;
 
@@ -54,6 +35,37 @@ public sealed class FhirApiStandInHost : IDisposable
                 throw new InvalidOperationException("FhirApiStandIn did not answer at " + BaseUrl, e);
             }
         }
+    }
+
+    /// <summary>The built dll of a stand-in under stubs/, built first when it is missing.</summary>
+    public static string StandInDll(string name)
+    {
+#if DEBUG
+        const string configuration = "Debug";
+#else
+        const string configuration = "Release";
+#endif
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "stubs", name, name + ".csproj")))
+            dir = dir.Parent ?? throw new InvalidOperationException($"stubs/{name} not found above " + AppContext.BaseDirectory);
+        var project = Path.Combine(dir.FullName, "stubs", name);
+        var dll = Path.Combine(project, "bin", configuration, "net10.0", name + ".dll");
+        if (!File.Exists(dll))
+        {
+            using var build = Process.Start("dotnet", new[] { "build", project, "-c", configuration })!;
+            build.WaitForExit();
+            if (build.ExitCode != 0) throw new InvalidOperationException($"building {name} failed");
+        }
+        return dll;
+    }
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public void Dispose()

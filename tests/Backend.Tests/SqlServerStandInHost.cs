@@ -2,19 +2,12 @@
 // 127.0.0.1 port, waits for its "listening on" line, runs SQL through it with Microsoft.Data.SqlClient,
 // and stops it on Dispose with SIGTERM, so that it also stops and removes its PostgreSQL cluster.
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.Data.SqlClient;
 
 namespace Backend.Tests;
 
 public sealed class SqlServerStandInHost : IDisposable
 {
-#if DEBUG
-    private const string Configuration = "Debug";
-#else
-    private const string Configuration = "Release";
-#endif
     private readonly Process _process;
 
     public int Port { get; }
@@ -22,22 +15,8 @@ public sealed class SqlServerStandInHost : IDisposable
 
     public SqlServerStandInHost()
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "SqlServerStandIn", "SqlServerStandIn.csproj")))
-            dir = dir.Parent ?? throw new InvalidOperationException("stubs/SqlServerStandIn not found above " + AppContext.BaseDirectory);
-        var project = Path.Combine(dir.FullName, "stubs", "SqlServerStandIn");
-        var dll = Path.Combine(project, "bin", Configuration, "net10.0", "SqlServerStandIn.dll");
-        if (!File.Exists(dll))
-        {
-            using var build = Process.Start("dotnet", new[] { "build", project, "-c", Configuration })!;
-            build.WaitForExit();
-            if (build.ExitCode != 0) throw new InvalidOperationException("building SqlServerStandIn failed");
-        }
-
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var dll = FhirApiStandInHost.StandInDll("SqlServerStandIn");
+        Port = FhirApiStandInHost.FreePort();
 
         var ready = new TaskCompletionSource();
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
