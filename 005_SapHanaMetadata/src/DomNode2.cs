@@ -4,8 +4,8 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// An element of the tree the XML text parser builds (BuildDOM). It keeps its parent (Ro), its
-	/// children (Rk; B adds one, vL removes one, RV removes all), its name (P and GetName the local
-	/// name, z the name as written, i the namespace URI), its attribute and namespace lists (drm,
+	/// children (Rk; B adds one, vL removes one, RV removes all), its name (P and z the name as
+	/// written, GetName the local name, i the namespace URI), its attribute and namespace lists (drm,
 	/// drl), its text (vE appends, vp replaces, Rx reads) and the buffer offsets of its '&lt;' (dro),
 	/// of its content (f to T) and of its end (u). RR is its depth (0 for the root), QW its absolute
 	/// path and L follows a path from it.
@@ -41,7 +41,7 @@ namespace SapHana.Metadata
 		public void vL(DomNode2 child) { this.children.Remove(child); }
 		public void RV() { this.children.Clear(); }
 
-		public string P() { return this.name.LocalName; }
+		public string P() { return this.name.FullName; }
 		public string GetName() { return this.name.LocalName; }
 		public string i() { return this.name.NamespaceUri; }
 		public string z() { return this.name.FullName; }
