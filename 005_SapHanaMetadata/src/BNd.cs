@@ -1,3 +1,4 @@
+// Stand-in in part: cipher modes 4 (CTS), 5 (8-bit OFB) and 9 (XTS) are refused (ArchiveException 1000); the other modes are real.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,8 +12,8 @@ namespace SapHana.Metadata
 	/// padding (0 PKCS7, 1 zeros, 2 none, 3 ANSI X9.23, 4 ISO 10126), O(key) the key, K the IV or
 	/// nonce, P the input. SC encrypts the input into the output (O()); t and m encrypt and decrypt
 	/// in pieces (final ends the message, SL drops a message in progress). J, KP, B, z and v are
-	/// string and flag settings whose use was not worked out: they are kept and answered through
-	/// lr under their own names, like any "Name=Value" setting.
+	/// string and flag settings: they are kept and answered through lr under their own names,
+	/// like any "Name=Value" setting.
 	/// </summary>
 	internal class BNd : MimeBase, IDisposable
 	{

@@ -1,3 +1,4 @@
+// Stand-in for the MessageSender2 protocol engine: it keeps settings and certificates and refuses all protocol work (sends nothing).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

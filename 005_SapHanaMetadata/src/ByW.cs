@@ -1,3 +1,4 @@
+// Stand-in for the CertificateManager protocol engine: it keeps settings and certificates and refuses all protocol work.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

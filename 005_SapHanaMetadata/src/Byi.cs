@@ -1,3 +1,4 @@
+// Stand-in for the MessageReceiver protocol engine: it keeps settings and certificates and refuses all protocol work (receives nothing).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

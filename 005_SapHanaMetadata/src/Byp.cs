@@ -1,3 +1,4 @@
+// Stand-in for the ReceiptParser protocol engine: it keeps settings and certificates and refuses all protocol work (parses nothing).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

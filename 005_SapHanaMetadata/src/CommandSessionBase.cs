@@ -1,3 +1,4 @@
+// Stand-in for commands over SSH exec channels: it refuses to open the session and its channels (NotSupportedException).
 using System;
 
 namespace SapHana.Metadata
@@ -7,13 +8,13 @@ namespace SapHana.Metadata
     /// plain part is real: the session state (command s, exit flag gtn, timeout bqi, terminal
     /// settings r, gtq, gtr, gts and gtl, line ending v), the attached handler and the error
     /// report wT. Opening the SSH session and its channels (wQ(true), xx, GN, n, K, J, e and the
-    /// channel's Iq and Is) needs an SSH transport, which this library does not include: those
-    /// throw NotSupportedException naming CommandSessionBase. The Forward members are the events
+    /// channel's Iq and Is) is not joined to the library's SSH client xCj, which opens only
+    /// direct-tcpip channels: those throw NotSupportedException naming CommandSessionBase. The Forward members are the events
     /// a subclass relays; here they have no listener.
     /// </summary>
     internal abstract class CommandSessionBase : ConnectionContext
     {
-        private const string Unsupported = "CommandSessionBase: running a command over SSH needs an SSH client, which this library does not include.";
+        private const string Unsupported = "CommandSessionBase: running a command over SSH is not joined to the library's SSH client (xCj), which opens only direct-tcpip channels.";
 
         /// <summary>An exec channel of the session.</summary>
         internal sealed class Channel

@@ -1,3 +1,4 @@
+// Stand-in: Deflate64 (zip method 9) entries are refused (ArchiveException 199).
 using System;
 using System.IO;
 

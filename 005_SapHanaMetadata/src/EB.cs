@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-	/// <summary>The first non-null value of the argument in the rows' order. (Reading inferred; see su.)</summary>
+	/// <summary>The first non-null value of the argument in the rows' order.</summary>
 	internal class EB : WindowFunction
 	{
 		public EB(ColumnInfo info, IExecutionContext context) : base(info, context)

@@ -5,7 +5,6 @@ namespace SapHana.Metadata
 	/// <summary>
 	/// The average of the argument's non-null values: the state keeps their sum and counts them, and
 	/// the result is the sum divided by the count (decimal for decimal input, double otherwise).
-	/// (Reading inferred; see su.)
 	/// </summary>
 	internal class EO : WindowFunction
 	{

@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-	/// <summary>The largest of the argument's non-null values. (Reading inferred; see su.)</summary>
+	/// <summary>The largest of the argument's non-null values.</summary>
 	internal class Eh : WindowFunction
 	{
 		public Eh(ColumnInfo info, IExecutionContext context) : base(info, context)

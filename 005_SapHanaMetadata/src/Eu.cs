@@ -6,8 +6,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// Deals the rows of a partition into the number of buckets its argument gives and returns each
-	/// row's bucket, from 1 (SequenceAccumulator). ORDER BY is required. (Reading inferred from the
-	/// accumulator; see su.)
+	/// row's bucket, from 1 (SequenceAccumulator). ORDER BY is required.
 	/// </summary>
 	internal class Eu : WindowFunction
 	{

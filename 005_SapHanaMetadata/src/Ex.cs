@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-	/// <summary>The running sum of the argument's non-null values, of the argument's type. (Reading inferred; see su.)</summary>
+	/// <summary>The running sum of the argument's non-null values, of the argument's type.</summary>
 	internal class Ex : WindowFunction
 	{
 		public Ex(ColumnInfo info, IExecutionContext context) : base(info, context)

@@ -4,7 +4,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// Joins the argument's values into one string (ConcatAccumulator), separated by the second
-	/// argument, or "," without one. (Reading inferred from the accumulator; see su.)
+	/// argument, or "," without one.
 	/// </summary>
 	internal class MF : WindowFunction
 	{

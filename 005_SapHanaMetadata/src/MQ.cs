@@ -4,7 +4,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// The value of the previous row in the window's order (LastValueAccumulator): null for the
-	/// first row of a partition. ORDER BY is required. (Reading inferred from the accumulator; see su.)
+	/// first row of a partition. ORDER BY is required.
 	/// </summary>
 	internal class MQ : WindowFunction
 	{

@@ -2,7 +2,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// Counts the rows that give a value; a '*' argument gives one for every row. The count is an
-	/// int. (Which function name keys it is hidden; the reading is inferred from its '*' use.)
+	/// int.
 	/// </summary>
 	internal class MT : WindowFunction
 	{

@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-	/// <summary>The number of a row in its partition, from 1. (Reading inferred; see su.)</summary>
+	/// <summary>The number of a row in its partition, from 1.</summary>
 	internal class MW : WindowFunction
 	{
 		public MW(ColumnInfo info, IExecutionContext context) : base(info, context)

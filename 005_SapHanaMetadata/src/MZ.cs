@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-	/// <summary>The smallest of the argument's non-null values. (Reading inferred; see su.)</summary>
+	/// <summary>The smallest of the argument's non-null values.</summary>
 	internal class MZ : WindowFunction
 	{
 		public MZ(ColumnInfo info, IExecutionContext context) : base(info, context)

@@ -1,3 +1,4 @@
+// Stand-in in part: its SSH tunnel (f()) refuses to connect (NotSupportedException); plain TCP, firewalls and TLS are real.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +21,7 @@ namespace SapHana.Metadata
     /// disconnects. l gives the logger of the traffic (U a data connection whose logger is used when
     /// l gave none), mu the name the traffic is logged under, r the timeout in milliseconds, m keep-alive,
     /// E stores "Name=Value" settings. SSH tunnels (K, a, P, W, G, C, x, f) are kept as set, but
-    /// connecting through one needs an SSH client, which this library does not include.
+    /// connecting through one is not joined to the library's SSH client xCj (as SshTunnelClient is).
     /// </summary>
     internal sealed class MessageSender
     {
@@ -161,7 +162,7 @@ namespace SapHana.Metadata
 
         public void f()
         {
-            throw new NotSupportedException("MessageSender: an SSH tunnel to " + sshServer + ":" + sshPort + " needs an SSH client, which this library does not include.");
+            throw new NotSupportedException("MessageSender: an SSH tunnel to " + sshServer + ":" + sshPort + " is not joined to the library's SSH client (xCj).");
         }
 
         public void I(string server)

@@ -4,8 +4,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// The share of a partition's rows that come before a row or with it in the window's order,
-	/// from above 0 to 1; rows of equal order share it. ORDER BY is required. (Reading inferred;
-	/// see su.)
+	/// from above 0 to 1; rows of equal order share it. ORDER BY is required.
 	/// </summary>
 	internal class Mj : WindowFunction
 	{

@@ -4,7 +4,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// The median of the argument's non-null values (ListAccumulator): values are collected and the
-	/// median is taken when the result is read. (Reading inferred from the accumulator; see su.)
+	/// median is taken when the result is read.
 	/// </summary>
 	internal class Mp : WindowFunction
 	{

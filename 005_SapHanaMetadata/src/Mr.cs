@@ -4,8 +4,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// The rank of a row in the window's order: rows of equal order share a rank; the next rank
-	/// skips the shared rows, or, dense, follows on by one. ORDER BY is required. (Reading inferred
-	/// from the flag its two names pass; see su.)
+	/// skips the shared rows, or, dense, follows on by one. ORDER BY is required.
 	/// </summary>
 	internal class Mr : WindowFunction
 	{

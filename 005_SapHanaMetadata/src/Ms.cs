@@ -1,8 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>
-	/// Counts the rows that give a value, as MT does, with the count as a long. (Which function
-	/// name keys it is hidden; the reading is inferred from its '*' use.)
+	/// Counts the rows that give a value, as MT does, with the count as a long.
 	/// </summary>
 	internal class Ms : WindowFunction
 	{

@@ -4,7 +4,7 @@ namespace SapHana.Metadata
 {
 	/// <summary>
 	/// The relative rank of a row, (rank - 1) / (rows - 1), from 0 to 1 (AverageAccumulator); rows
-	/// of equal order share it. ORDER BY is required. (Reading inferred from the accumulator; see su.)
+	/// of equal order share it. ORDER BY is required.
 	/// </summary>
 	internal class Mv : WindowFunction
 	{

@@ -5,7 +5,7 @@ namespace SapHana.Metadata
 	/// <summary>
 	/// A growable big-endian byte buffer with a read position, for building and parsing wire
 	/// packets (AMQP frames, MQTT properties). Writes append at the end; reads advance Position.
-	/// The obfuscated members are the same operations under the names the MQTT code uses.
+	/// The short-named members are the same operations under the names the MQTT code uses.
 	/// </summary>
 	internal sealed class PacketBuffer
 	{

@@ -1,3 +1,4 @@
+// Stand-in in part: OpenPGP ciphers other than AES and triple DES (CAST5, Blowfish, IDEA, Twofish) are refused (ArchiveException 125).
 using System;
 using System.IO;
 using System.Security.Cryptography;

@@ -1,3 +1,4 @@
+// Stand-in: PPMd (zip method 98) entries are refused (ArchiveException 199).
 using System.IO;
 
 namespace SapHana.Metadata

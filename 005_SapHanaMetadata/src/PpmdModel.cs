@@ -1,3 +1,4 @@
+// Stand-in: PPMd (zip method 98) compression is refused (NotSupportedException).
 namespace SapHana.Metadata
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+// Stand-in in part: it refuses to evaluate locally the part of a query the source cannot run (NotSupportedException).
 using System;
 using EvdeFen.Sql;
 

@@ -1,3 +1,4 @@
+// Stand-in in part: checking signatures and encrypting with EC keys (ECDH, ECDSA, EdDSA) are refused (ArchiveException 127); RSA, DSA and ElGamal are real.
 using System;
 using System.Numerics;
 using System.Security.Cryptography;

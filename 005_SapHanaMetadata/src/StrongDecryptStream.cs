@@ -1,3 +1,4 @@
+// Stand-in: entries under PKWARE strong encryption are refused (ArchiveException 199).
 namespace SapHana.Metadata
 {
 	/// <summary>

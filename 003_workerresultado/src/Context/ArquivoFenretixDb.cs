@@ -15,8 +15,8 @@ namespace worker_resultado.Context
             {
                 b.ToTable("arquivo_fenretix");
                 b.HasKey(x => new { x.ap_rsp_pac, x.ap_rsp_num });
-                // The key comes from the result's rsp_num, never from the database. Inserting the
-                // same number twice violates the key.
+                // The key comes from the result's rsp_pac/rsp_num pair, never from the database.
+                // Inserting the same pair twice violates the key.
                 b.Property(x => x.ap_rsp_num).ValueGeneratedNever();
             });
         }

@@ -1,7 +1,7 @@
 -- Part of the SQL Server stand-in (not the real database): the smallest data that lets each job
 -- run on sample input. Times are relative to the start, so the samples are always in the window.
 -- The health plan API is the stand-in of stubs/FhirApiStandIn on its default port; its key and
--- client credentials match its appsettings.json (see /work/notes/api-credentials.txt).
+-- client credentials are the ones in stubs/FhirApiStandIn/appsettings.json.
 
 INSERT INTO ini (ini_ing_cod, ini_cod, ini_valor) VALUES
   ('SMART', 'RSP_INTER', '1'),    -- cycle of the workers, in minutes
