@@ -81,9 +81,9 @@ public static class EfDbTypeInspector
     {
         var dict = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        // The using disposes the context's own connection, so the context cannot reuse that
-        // connection object afterwards.
-        using (var cn = (SqlConnection)ctx.Database.GetDbConnection())
+        // The connection belongs to the context, so it is not disposed here and the context can
+        // keep using it afterwards.
+        var cn = (SqlConnection)ctx.Database.GetDbConnection();
         {
             // Opens and closes only when the connection was closed on entry, leaving a
             // caller-opened connection open.
