@@ -1,4 +1,5 @@
 using Microsoft.Data.SqlClient;
+using System.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -104,9 +105,9 @@ namespace worker_resultado.Services
 
         /// <summary>
         /// Reads the current CNT value for (tipo, serie), writes value + 1 back and returns it. For
-        /// example, a stored 41 becomes 42 and 42 is returned. The read and the write are separate
-        /// steps with no lock, so two callers running at once can get the same number. Returns 0
-        /// when no CNT row exists or an exception occurs. It never creates the row.
+        /// example, a stored 41 becomes 42 and 42 is returned. The read and the write run in one
+        /// serializable transaction, so two callers running at once do not get the same number.
+        /// Returns 0 when no CNT row exists or an exception occurs. It never creates the row.
         /// </summary>
         public int GerarProximoId(string cntTipo, int cntSerie)
         {
@@ -116,6 +117,7 @@ namespace worker_resultado.Services
                 int novoContador = 0;
                 try
                 {
+                    using var transacao = context.Database.BeginTransaction(IsolationLevel.Serializable);
                     // A null Numero counts as 0. The next lookup then matches only a row whose
                     // Numero equals 0.
                     int maiorContador = context.Cnts
@@ -133,6 +135,7 @@ namespace worker_resultado.Services
                     {
                         cnt.Numero = novoContador;
                         context.SaveChanges();
+                        transacao.Commit();
                         return novoContador;
                     }
                     else
@@ -176,17 +179,17 @@ namespace worker_resultado.Services
                         (@novoIdLwl, @dataHoraAtual, 'ALNORA', -1, @url, @nomeMetodo, @nwaIdEnvio, @nwaIdRetorno, @b2bPadrao, @osmSerie, @osmNumero, @mensagem, '', @versao, NULL, 'N', NULL, NULL, NULL, @status, @idDebug)",
                         new SqlParameter("@novoIdLwl", novoIdLwl),
                         new SqlParameter("@dataHoraAtual", dataHoraAtual),
-                        new SqlParameter("@url", url),
-                        new SqlParameter("@nomeMetodo", nomeMetodo),
+                        new SqlParameter("@url", (object)url ?? DBNull.Value),
+                        new SqlParameter("@nomeMetodo", (object)nomeMetodo ?? DBNull.Value),
                         new SqlParameter("@nwaIdEnvio", nwaIdEnvio),
                         new SqlParameter("@nwaIdRetorno", nwaIdRetorno),
-                        new SqlParameter("@b2bPadrao", b2bPadrao),
-                        new SqlParameter("@osmSerie", (object)osmSerie),
-                        new SqlParameter("@osmNumero", (object)osmNumero),
-                        new SqlParameter("@mensagem", mensagem),
+                        new SqlParameter("@b2bPadrao", (object)b2bPadrao ?? DBNull.Value),
+                        new SqlParameter("@osmSerie", (object)osmSerie ?? DBNull.Value),
+                        new SqlParameter("@osmNumero", (object)osmNumero ?? DBNull.Value),
+                        new SqlParameter("@mensagem", (object)mensagem ?? DBNull.Value),
                         new SqlParameter("@versao", versao),
-                        new SqlParameter("@status", status),
-                        new SqlParameter("@idDebug", idDebug));
+                        new SqlParameter("@status", (object)status ?? DBNull.Value),
+                        new SqlParameter("@idDebug", (object)idDebug ?? DBNull.Value));
 
                     if (result > 0)
                     {

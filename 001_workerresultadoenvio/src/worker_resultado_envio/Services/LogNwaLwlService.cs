@@ -11,6 +11,7 @@ using worker_resultado_envio.Entity.worker_resultado.Entity;
 using worker_resultado_envio.Context;
 using worker_resultado_envio.Context.worker_resultado.Entity;
 using Microsoft.Data.SqlClient;
+using System.Data;
 using worker_resultado.Services;
 
 namespace worker_resultado_envio.Services
@@ -128,6 +129,7 @@ namespace worker_resultado_envio.Services
 
                     try
                     {
+                        using var transacao = context.Database.BeginTransaction(IsolationLevel.Serializable);
                         // A null CNT_NUM counts as 0, so the first id handed out is 1.
                         var maiorContador = context.Cnts
                             .Where(c => c.Tipo == cntTipo && c.Serie == cntSerie)
@@ -145,6 +147,7 @@ namespace worker_resultado_envio.Services
                         {
                             registro.Numero = proximoId;
                             context.SaveChanges();
+                            transacao.Commit();
                             return proximoId;
                         }
                         else
@@ -197,22 +200,21 @@ namespace worker_resultado_envio.Services
 
 
                         
-                        // Parameters built from null arguments (osmSerie, osmNumero, strings)
-                        // carry a CLR null rather than DBNull.
+                        // Null arguments (osmSerie, osmNumero, strings) are passed as DBNull.
                         int linhasAfetadas = context.Database.ExecuteSqlRaw(insertLwl,
                             new SqlParameter("@novoIdLwl", novoIdLwl),
                             new SqlParameter("@dataHoraAtual", dataHoraAtual),
-                            new SqlParameter("@url", url),
-                            new SqlParameter("@nomeMetodo", nomeMetodo),
+                            new SqlParameter("@url", (object)url ?? DBNull.Value),
+                            new SqlParameter("@nomeMetodo", (object)nomeMetodo ?? DBNull.Value),
                             new SqlParameter("@nwaIdEnvio", nwaIdEnvio),
                             new SqlParameter("@nwaIdRetorno", nwaIdRetorno),
-                            new SqlParameter("@b2bPadrao", b2bPadrao),
-                            new SqlParameter("@osmSerie", osmSerie),
-                            new SqlParameter("@osmNumero", osmNumero),
-                            new SqlParameter("@mensagem", mensagem),
+                            new SqlParameter("@b2bPadrao", (object)b2bPadrao ?? DBNull.Value),
+                            new SqlParameter("@osmSerie", (object)osmSerie ?? DBNull.Value),
+                            new SqlParameter("@osmNumero", (object)osmNumero ?? DBNull.Value),
+                            new SqlParameter("@mensagem", (object)mensagem ?? DBNull.Value),
                             new SqlParameter("@versao", versao),
-                            new SqlParameter("@status", status),
-                            new SqlParameter("@idDebug", idDebug)
+                            new SqlParameter("@status", (object)status ?? DBNull.Value),
+                            new SqlParameter("@idDebug", (object)idDebug ?? DBNull.Value)
                         );
 
                         if (linhasAfetadas > 0)
