@@ -19,6 +19,7 @@ public class Worker : BackgroundService
     private readonly IFhirService _fhirService;
     private int tempoCicloExecucao;
     private Timer? _timer;
+    private int _executando;
 
 
     public Worker(ILogger<Worker> logger, IServiceScopeFactory serviceScopeFactory, IFhirService fhirService)
@@ -50,8 +51,10 @@ public class Worker : BackgroundService
         try
         {
             // The returned Task is not awaited, so exceptions thrown after its first await do not
-            // reach this catch.
-            IntegrarResultadoLaboratorio();
+            // reach this catch. A cycle that finds the previous run still active is skipped.
+            if (Interlocked.CompareExchange(ref _executando, 1, 0) != 0)
+                return;
+            IntegrarResultadoLaboratorio().ContinueWith(_ => Interlocked.Exchange(ref _executando, 0));
 
         }
         catch (Exception ex)
@@ -113,7 +116,16 @@ public class Worker : BackgroundService
                             continue;
                         }
 
-                        var jsonEnvioFinal = AddPdfToJson(itemEnvio.json_envio, base64Envio);
+                        string jsonEnvioFinal;
+                        try
+                        {
+                            jsonEnvioFinal = AddPdfToJson(itemEnvio.json_envio, base64Envio);
+                        }
+                        catch (Exception exJson)
+                        {
+                            _logger.LogWarning(exJson, "JSON de envio inválido para rsp_pac {RspPac}, rsp_num {RspNum}. Registro ignorado.", itemEnvio.rsp_pac, itemEnvio.rsp_num);
+                            continue;
+                        }
 
                         // Primeiro, precisa autenticar (necessário para BuscaIdTemplate)
                         var autenticacao = await _fhirService.AutenticarAsync(itemEnvio.osm_cnv, itemEnvio.rsp_perfil);
