@@ -102,9 +102,8 @@ namespace worker_resultado_geralaudo.Services
             try
             {
                 HttpResponseMessage response = _httpClient.Send(request);
-                // GetValues throws InvalidOperationException when the header is absent. That is
-                // not an HttpRequestException, so the catch below does not handle it.
-                var idebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                // TryGetValues leaves idebug null when the header is absent.
+                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -149,7 +148,7 @@ namespace worker_resultado_geralaudo.Services
             try
             {
                 HttpResponseMessage response = _httpClient.Send(request);
-                var idebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -220,7 +219,7 @@ namespace worker_resultado_geralaudo.Services
             try
             {
                 HttpResponseMessage response = _httpClient.Send(request);
-                var idebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -268,7 +267,7 @@ namespace worker_resultado_geralaudo.Services
             {
                 HttpResponseMessage response = _httpClient.Send(request);
                 var connect = "Enviando resultado laudo";
-                var idebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {
