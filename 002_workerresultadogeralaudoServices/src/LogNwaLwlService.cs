@@ -1,4 +1,5 @@
 using Microsoft.Data.SqlClient;
+using System.Data;
 using Microsoft.EntityFrameworkCore;
 using worker_resultado_geralaudo.Context;
 using worker_resultado_geralaudo.Context.worker_resultado.Entity;
@@ -99,6 +100,7 @@ namespace worker_resultado_geralaudo.Services
             int proximoId = 0;
             try
             {
+                using var transacao = db.Database.BeginTransaction(IsolationLevel.Serializable);
                 // This takes the first matching row's Numero, not the maximum. It assumes one
                 // counter row per type and serie.
                 int maiorContador = (int)(db.Cnts
@@ -108,9 +110,8 @@ namespace worker_resultado_geralaudo.Services
 
                 proximoId = maiorContador + 1;
 
-                // The row is looked up again with the current number before the increment. Two
-                // callers that read the same value can still both return it, since the read and
-                // the save are not isolated.
+                // The row is looked up again with the current number before the increment; the
+                // serializable transaction keeps two callers from both returning the same value.
                 var novoRegistro = db.Cnts
                     .FirstOrDefault(c => c.Tipo == cntTipo && c.Serie == cntSerie && c.Numero == maiorContador);
 
@@ -118,6 +119,7 @@ namespace worker_resultado_geralaudo.Services
                 {
                     novoRegistro.Numero = (int)proximoId;
                     db.SaveChanges();
+                    transacao.Commit();
                     return proximoId;                    
                 }
                 else
@@ -154,17 +156,17 @@ namespace worker_resultado_geralaudo.Services
                         (@novoIdLwl, @dataHoraAtual, 'ALNORA', -1, @url, @nomeMetodo, @nwaIdEnvio, @nwaIdRetorno, @b2bPadrao, @osmSerie, @osmNumero, @mensagem, '', @versao, NULL, 'N', NULL, NULL, NULL, @status, @idDebug)",
                     new SqlParameter("@novoIdLwl", novoId),
                     new SqlParameter("@dataHoraAtual", dataHoraAtual),
-                    new SqlParameter("@url", url),
-                    new SqlParameter("@nomeMetodo", nomeMetodo),
+                    new SqlParameter("@url", (object)url ?? DBNull.Value),
+                    new SqlParameter("@nomeMetodo", (object)nomeMetodo ?? DBNull.Value),
                     new SqlParameter("@nwaIdEnvio", nwaIdEnvio),
                     new SqlParameter("@nwaIdRetorno", nwaIdRetorno),
-                    new SqlParameter("@b2bPadrao", b2bPadrao),
-                    new SqlParameter("@osmSerie", osmSerie),
-                    new SqlParameter("@osmNumero", osmNumero),
-                    new SqlParameter("@mensagem", mensagem),
+                    new SqlParameter("@b2bPadrao", (object)b2bPadrao ?? DBNull.Value),
+                    new SqlParameter("@osmSerie", (object)osmSerie ?? DBNull.Value),
+                    new SqlParameter("@osmNumero", (object)osmNumero ?? DBNull.Value),
+                    new SqlParameter("@mensagem", (object)mensagem ?? DBNull.Value),
                     new SqlParameter("@versao", versao),
-                    new SqlParameter("@status", status),
-                    new SqlParameter("@idDebug", idDebug)
+                    new SqlParameter("@status", (object)status ?? DBNull.Value),
+                    new SqlParameter("@idDebug", (object)idDebug ?? DBNull.Value)
                 );
 
                 if (rowsAffected > 0)
