@@ -54,7 +54,7 @@ namespace worker_resultado.DTOs
         [Column("crmSolicitante3")]
         public int? crmSolicitante3 { get; set; }
         [Column("nomeSolicitantenome3")]
-        public string nomeSolicitantenome3 { get; set; }
+        public string? nomeSolicitantenome3 { get; set; }
         [Column("idProfissionalExecutante")]
         public int? idProfissionalExecutante { get; set; }
         [Column("crmProfissionalExecutante")]
