@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -60,12 +61,14 @@ namespace worker_resultado.Entity
 
                 if (result != null)
                 {
-                    // Settings are taken from index 1 and the path from index 0, so this code
-                    // depends on both rows being present in that order.
-                    ind_ativo = result[1].ind_ativo;
-                    url = result[1].url;
-                    key = result[1].key;
-                    path = result[0].path;
+                    // The path comes from the row that carries it, and the settings from the other
+                    // row, so the order of the union rows does not matter and a missing row is allowed.
+                    var endpoint = result.FirstOrDefault(r => !string.IsNullOrEmpty(r.path));
+                    var config = result.FirstOrDefault(r => r != endpoint);
+                    ind_ativo = config?.ind_ativo;
+                    url = config?.url;
+                    key = config?.key;
+                    path = endpoint?.path;
                 }
 
                 Console.WriteLine("Configuração carregada com sucesso.");
