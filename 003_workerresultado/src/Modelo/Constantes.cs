@@ -161,7 +161,7 @@ namespace worker_resultado.Modelo
                                          AND rpr.rsp_osm_serie = b.osm_serie
                                          AND rpr.rsp_osm_num   = b.osm_num
                                     ) q
-                                    ORDER BY q.ord_rcl_dthr -- Cláusula ORDER BY é crucial para a paginação
+                                    ORDER BY q.ord_rcl_dthr, q.osm_serie, q.osm_num, q.codigoInterno -- Cláusula ORDER BY é crucial para a paginação
                                                         OFFSET {1} ROWS
                                                         FETCH NEXT {2} ROWS ONLY";
 
@@ -188,7 +188,8 @@ namespace worker_resultado.Modelo
             // returning them XML-escaped. CROSS APPLY with TOP 1 ... ORDER BY rsp_num DESC keeps
             // only the latest resend request per result. Because it is CROSS rather than OUTER
             // APPLY, results without an 'R' row drop out of this branch. Paging numbers rows with
-            // ROW_NUMBER ordered by rcl_dthr and keeps rn from {1}+1 to {1}+{2}. With skip 20 and
+            // ROW_NUMBER ordered by rcl_dthr, osm_serie, osm_num and codigoInterno and keeps rn
+            // from {1}+1 to {1}+{2}. With skip 20 and
             // page 10 that is rows 21 to 30. The final column list is explicit, so rn is not
             // returned.
             var sql = @" WITH base AS (
@@ -320,7 +321,7 @@ namespace worker_resultado.Modelo
                             paginado AS (
                                 SELECT
                                     dados.*,
-                                    ROW_NUMBER() OVER (ORDER BY rcl_dthr) AS rn
+                                    ROW_NUMBER() OVER (ORDER BY rcl_dthr, osm_serie, osm_num, codigoInterno) AS rn
                                 FROM dados
                             )
                             SELECT
@@ -489,7 +490,7 @@ namespace worker_resultado.Modelo
                     paginado AS (
                         SELECT
                             dados.*,
-                            ROW_NUMBER() OVER (ORDER BY rcl_dthr) AS rn
+                            ROW_NUMBER() OVER (ORDER BY rcl_dthr, osm_serie, osm_num, codigoInterno) AS rn
                         FROM dados
                     )
                     SELECT
@@ -660,7 +661,7 @@ namespace worker_resultado.Modelo
                          AND rpr.rsp_osm_serie = b.osm_serie
                          AND rpr.rsp_osm_num   = b.osm_num
                     ) q
-                    ORDER BY q.ord_rcl_dthr
+                    ORDER BY q.ord_rcl_dthr, q.osm_serie, q.osm_num, q.codigoInterno
                     OFFSET {1} ROWS
                     FETCH NEXT {2} ROWS ONLY";
 
