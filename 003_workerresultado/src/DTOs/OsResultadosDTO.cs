@@ -61,12 +61,11 @@ namespace worker_resultado.DTOs
                     var value = prop.GetValue(this);
                     if (value is string s)
                     {
-                        // Blank strings become null, and the null-ignore option then drops them.
-                        // For example, " " is omitted entirely and " ABC " is sent as "ABC".
-                        // Strings inside the nested lists are not trimmed.
-                        dict[prop.Name] = string.IsNullOrWhiteSpace(s) ? null : s.Trim();
+                        // Blank strings are left out. For example, " " is omitted entirely and
+                        // " ABC " is sent as "ABC". Strings inside the nested lists are not trimmed.
+                        if (!string.IsNullOrWhiteSpace(s)) dict[prop.Name] = s.Trim();
                     }
-                    else
+                    else if (value != null)
                     {
                         dict[prop.Name] = value;
                     }

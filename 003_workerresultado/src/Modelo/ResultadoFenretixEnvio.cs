@@ -86,14 +86,14 @@ namespace worker_resultado.Modelo
                 var val = prop.GetValue(this);
                 if (val is string s)
                 {
-                    // Blank or whitespace strings become null and everything else is trimmed, e.g.
+                    // Blank or whitespace strings are left out and everything else is trimmed, e.g.
                     // "  123 " goes out as "123".
-                    dict[prop.Name] = string.IsNullOrWhiteSpace(s) ? null : s.Trim();
+                    if (!string.IsNullOrWhiteSpace(s)) dict[prop.Name] = s.Trim();
                 }
-                else
+                else if (val != null)
                 {
-                    // Dates and numbers pass through untouched; a null here stays as a null entry
-                    // in the dictionary.
+                    // Dates and numbers pass through untouched; nulls are left out of the
+                    // dictionary.
                     dict[prop.Name] = val;
                 }
             }
@@ -114,8 +114,8 @@ namespace worker_resultado.Modelo
             };
 
             // CamelCase only renames the envelope keys (variables, sendToCallbackUrl,
-            // callbackUrl); dictionary keys keep the property names. WhenWritingNull also skips
-            // null dictionary entries, so blank strings vanish from the output.
+            // callbackUrl); dictionary keys keep the property names. WhenWritingNull does not
+            // reach dictionary entries, so nulls are left out when the dictionary is built.
             var options = new JsonSerializerOptions
             {
                 PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
