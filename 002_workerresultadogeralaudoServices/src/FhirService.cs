@@ -249,7 +249,7 @@ namespace worker_resultado_geralaudo.Services
         /// </summary>
         public string ExecutaTemplate(int pac_reg, short? OsmSerie, int OsmNum, int rspNum, string envelopeJson, string idTemplate)
         {
-            _logger.LogInformation("Enviando resultado laudo: {json}", envelopeJson);
+            _logger.LogInformation("Enviando resultado laudo. Série: {serie}, Número: {numero}", OsmSerie, OsmNum);
 
             string url = cfg.url + "/api/v1/fhir/templates/" + idTemplate + "/execute";
 

@@ -40,7 +40,7 @@ namespace worker_resultado.Services
         /// </summary>
         public bool EnviarLaudoAssinado(string jsonLaudoAssinado, short? osmSerie, int? osmNumero)
         {
-            _logger.LogInformation("Enviando laudo assinado: {json}", jsonLaudoAssinado);
+            _logger.LogInformation("Enviando laudo assinado. Série: {serie}, Número: {numero}", osmSerie, osmNumero);
             PConnect dadosRespLaudoConexao = new PConnect();
             // This blocks on the async config load, so the method can stay synchronous.
             Task.Run(async () =>
@@ -81,7 +81,7 @@ namespace worker_resultado.Services
                 if (response.IsSuccessStatusCode)
                 {
 
-                    _logger.LogInformation("Laudo " + jsonLaudoAssinado + " assinado enviado com sucesso para: " + urlCompleta);
+                    _logger.LogInformation("Laudo " + osmSerie + "/" + osmNumero + " assinado enviado com sucesso para: " + urlCompleta);
 
                     // Log write failures are caught inside gerarNwaLwl, so they never change the
                     // result of the send.
@@ -106,7 +106,7 @@ namespace worker_resultado.Services
                     // The body is read again for the log call. This relies on the content being
                     // buffered after Send.
                     var responseContent = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                    _logger.LogError($"Falha ao enviar laudo assinado {jsonLaudoAssinado}. Código de status: {response.StatusCode}, Resposta: {responseContent}");
+                    _logger.LogError($"Falha ao enviar laudo assinado {osmSerie}/{osmNumero}. Código de status: {response.StatusCode}, Resposta: {responseContent}");
 
                     gerarNwaLwl(
                         descricaoEnvio,
@@ -160,7 +160,7 @@ namespace worker_resultado.Services
         public bool EnviarLaudoEstruturado(LaudoEstruturadoEnvio laudoEstruturadoEnvio)
         {
             string jsonLaudoEstruturado = JsonConvert.SerializeObject(laudoEstruturadoEnvio);
-            _logger.LogInformation("Enviando laudo assinado: {json}", jsonLaudoEstruturado);
+            _logger.LogInformation("Enviando laudo assinado. Série: {serie}, Número: {numero}", laudoEstruturadoEnvio.atendimentoSerie, laudoEstruturadoEnvio.atendimentoNumero);
 
             PConnect dadosRespLaudoConexao = new PConnect();
             Task.Run(async () =>
@@ -197,7 +197,7 @@ namespace worker_resultado.Services
                 if (response.IsSuccessStatusCode)
                 {
 
-                    _logger.LogInformation("Laudo " + jsonLaudoEstruturado + " assinado enviado com sucesso para: " + urlCompleta);
+                    _logger.LogInformation("Laudo " + laudoEstruturadoEnvio.atendimentoSerie + "/" + laudoEstruturadoEnvio.atendimentoNumero + " assinado enviado com sucesso para: " + urlCompleta);
 
                     gerarNwaLwl(
                         descricaoEnvio,
@@ -217,7 +217,7 @@ namespace worker_resultado.Services
                 else
                 {
                     var responseContent = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                    _logger.LogError($"Falha ao enviar laudo assinado {jsonLaudoEstruturado}. Código de status: {response.StatusCode}, Resposta: {responseContent}");
+                    _logger.LogError($"Falha ao enviar laudo assinado {laudoEstruturadoEnvio.atendimentoSerie}/{laudoEstruturadoEnvio.atendimentoNumero}. Código de status: {response.StatusCode}, Resposta: {responseContent}");
 
                     gerarNwaLwl(
                         descricaoEnvio,

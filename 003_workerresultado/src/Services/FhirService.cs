@@ -227,7 +227,7 @@ namespace worker_resultado.Services
         /// </summary>
         public string ExecutaTemplate(Int32 pac_reg, Int16? OsmSerie, Int32 OsmNum, string envelopeJson, string idTemplate)
         {
-            _logger.LogInformation("Enviando laudo assinado: {json}", envelopeJson);
+            _logger.LogInformation("Enviando laudo assinado. Série: {serie}, Número: {numero}", OsmSerie, OsmNum);
 
             var rotaChamada = cfg.url + "/api/v1/fhir/templates/" + idTemplate + "/execute";
             var content = new StringContent(envelopeJson, Encoding.UTF8, "application/json");

@@ -302,7 +302,7 @@ namespace worker_resultado_envio.Services
         /// </summary>
         public string ExecutaTemplate(int pac_reg, short? OsmSerie, int OsmNum, int rspNum, string envelopeJson, string idTemplate)
         {
-            _logger.LogInformation("Enviando resultado laudo: {json}", envelopeJson);
+            _logger.LogInformation("Enviando resultado laudo. Série: {serie}, Número: {numero}", OsmSerie, OsmNum);
 
             var endPoint = $"{cfg.url}/api/v1/fhir/templates/{idTemplate}/execute";
 
