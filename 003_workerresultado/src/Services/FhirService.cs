@@ -98,9 +98,8 @@ namespace worker_resultado.Services
             {
                 var response = _httpClient.Send(requestMessage);
                 string msgEnvio = "Conectando";
-                // GetValues throws InvalidOperationException when x-debug-id is missing, and that
-                // is not caught here.
-                string idDebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                // idDebug is null when the x-debug-id header is missing.
+                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
                     _logger.LogInformation($"Conectado com sucesso para: {rotaChamada}");
@@ -137,7 +136,7 @@ namespace worker_resultado.Services
             {
                 var response = _httpClient.Send(requestMessage);
                 string msgEnvio = "Conectando";
-                string idDebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
 
@@ -198,7 +197,7 @@ namespace worker_resultado.Services
             {
                 var response = _httpClient.Send(requestMessage);
                 string msgEnvio = "Conectando";
-                string idDebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
 
@@ -240,7 +239,7 @@ namespace worker_resultado.Services
             {
                 var response = _httpClient.Send(filter);
                 string msgEnvio = "Conectando";
-                string idDebug = response.Headers.GetValues("x-debug-id").FirstOrDefault();
+                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
                     _logger.LogInformation($"Templates recuperados com sucesso para: {rotaChamada}");
