@@ -100,31 +100,47 @@ namespace worker_resultado.Services
             };
         }
         /// <summary>
-        /// The next number is the current maximum for this patient plus 1. The maximum is read and
-        /// the insert is made with no lock, so two inserts at once for the same patient can
-        /// collide. Returns the new rsp_num, or 0 if nothing was saved.
+        /// The next number is the current maximum for this patient plus 1. When another insert for
+        /// the same patient takes that number first, the maximum is read again and the insert is
+        /// retried. Returns the new rsp_num, or 0 if nothing was saved.
         /// </summary>
         public int AddItem(ResFenretix e)
         {
             using (var scope = _serviceScopeFactory.CreateScope())
             {
                 var context = scope.ServiceProvider.GetRequiredService<ResFenretixDb>();
-                e.rsp_num = GetMaxRspNum(e.rsp_pac, context) + 1;
                 // An rsp_dthr that is already set is kept.
                 if (e.rsp_dthr == null)
                 {
                     e.rsp_dthr = DateTime.Now;
                 }
-                context.Set<ResFenretix>().Add(e);
-                // The debug write happens before SaveChanges, so a failed save still leaves its
-                // statement in the file.
-                LogInsertDebug(context, e);
-                if (context.SaveChanges() > 0)
+                while (true)
                 {
-                    return e.rsp_num.Value;
-                }
+                    e.rsp_num = GetMaxRspNum(e.rsp_pac, context) + 1;
+                    context.Set<ResFenretix>().Add(e);
+                    // The debug write happens before SaveChanges, so a failed save still leaves its
+                    // statement in the file.
+                    try
+                    {
+                        LogInsertDebug(context, e);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    try
+                    {
+                        if (context.SaveChanges() > 0)
+                        {
+                            return e.rsp_num.Value;
+                        }
 
-                return 0;
+                        return 0;
+                    }
+                    catch (DbUpdateException) when (GetMaxRspNum(e.rsp_pac, context) >= e.rsp_num)
+                    {
+                        context.Entry(e).State = EntityState.Detached;
+                    }
+                }
             }
         }
 
