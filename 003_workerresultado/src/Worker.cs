@@ -27,6 +27,7 @@ namespace worker_resultado
         private readonly IArquivoFenretixService _arquivoService;
         private readonly IPipelineSelectorService _pipelineSelector;
         private Timer _timer;
+        private int _emExecucao;
 
         private string sIntervaloResPlan;
         private string sPeriodoResPlan;
@@ -64,7 +65,7 @@ namespace worker_resultado
             sPeriodoResPlanDMA = objFenretix.f_busca_dupla_ini(_scopeFactory, "SMART", "RSP_PERDMA", "D");
 
             // First run after 5 seconds, then every tempoCicloExecucao seconds; the timer does not
-            // wait for a previous run to finish, so runs can overlap.
+            // wait for a previous run to finish, so a tick arriving during a run is skipped.
             _timer = new Timer(DoWork, null, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(tempoCicloExecucao));
             return Task.CompletedTask;
         }
@@ -75,6 +76,8 @@ namespace worker_resultado
         /// </summary>
         private async void DoWork(object state)
         {
+            if (Interlocked.CompareExchange(ref _emExecucao, 1, 0) != 0)
+                return;
             try
             {
                 var pipelines = _pipelineSelector.SelecionarPipelines();
@@ -93,6 +96,10 @@ namespace worker_resultado
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Erro na execução do worker.");
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _emExecucao, 0);
             }
         }
 
