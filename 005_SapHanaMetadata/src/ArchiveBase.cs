@@ -426,11 +426,18 @@ namespace SapHana.Metadata
 			FileHandle childFile = new FileHandle(child);
 			try
 			{
+				string parentPath = parentFile.XS();
+				string childPath = childFile.XS();
 				if (IsCaseInsensitiveOs())
 				{
-					return childFile.XS().ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith(parentFile.XS().ToLower(System.Globalization.CultureInfo.InvariantCulture), StringComparison.Ordinal);
+					parentPath = parentPath.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+					childPath = childPath.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 				}
-				return childFile.XS().StartsWith(parentFile.XS(), StringComparison.Ordinal);
+				if (!childPath.StartsWith(parentPath, StringComparison.Ordinal))
+				{
+					return false;
+				}
+				return childPath.Length == parentPath.Length || parentPath.EndsWith("/", StringComparison.Ordinal) || parentPath.EndsWith("\\", StringComparison.Ordinal) || childPath[parentPath.Length] == '/' || childPath[parentPath.Length] == '\\';
 			}
 			catch (IOException)
 			{
