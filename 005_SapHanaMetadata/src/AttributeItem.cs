@@ -201,7 +201,15 @@ namespace SapHana.Metadata
 				}
 				else
 				{
-					result.SetAttribute(attributeName, this.GetAttribute(attributeName, recursive));
+					ValueList values = this.FindValues(attributeName, recursive);
+					if (values != null && values.H() > 1)
+					{
+						result.SetAttributeValues(attributeName, new ValueList(values));
+					}
+					else
+					{
+						result.SetAttribute(attributeName, this.GetAttribute(attributeName, recursive));
+					}
 				}
 			}
 			return result;
