@@ -44,6 +44,7 @@ namespace SapHana.Metadata {
 
         public void ClearBatch() {
             this.parameterizedSql = null;
+            this.batchCommands.Clear();
             this.batchCount = 0;
         }
 
@@ -73,6 +74,10 @@ namespace SapHana.Metadata {
         }
 
         private int[] ExecuteParameterBatch() {
+            if (this.procedureCommand == null) {
+                this.affectedRows = new int[0];
+                return this.affectedRows;
+            }
             HanaUpdateResultSet result = (HanaUpdateResultSet)this.procedureCommand.ExecuteResultSet();
             this.affectedRows = result.GetUpdateCounts();
             return this.affectedRows;
