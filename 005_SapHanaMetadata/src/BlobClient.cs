@@ -672,22 +672,14 @@ namespace SapHana.Metadata {
       this.CheckContainer();
       this.e(blob, "Blob must be specified when calling this method.", true);
       TextBuffer url = new TextBuffer();
-      TextBuffer range = new TextBuffer();
       this.BuildUrl(containerName.i(), blob, url);
-      this.AC("snapshot", snapshot.i());
+      this.Ag("comp", "snapshot");
       this.AA("x-ms-lease-id", leaseId.i());
       this.AA("If-Match", ifMatch.i());
-      this.OJ(range);
-      this.AA("x-ms-range", range.i());
-      try {
-        this.Ol(true);
-        this.Oq(true);
-        this.s(url.i(), 1, "", false);
+      if (sendMetadataOnSnapshot) {
+        this.AddMetadataHeaders(metadata);
       }
-      finally {
-        this.xv();
-      }
-      this.D(uploadData, true);
+      this.X(url.i(), 5, "");
     }
     public void RefreshBlobProperties(string blob) {
       this.CheckContainer();
