@@ -86,7 +86,8 @@ public CacheKeyword(DomNode node): base() {
             // Values are compared in lower case, so "High" and "HIGH" both pass.
             value = value.ToLower();
             if(!value.Equals("low") && !value.Equals("belownormal") && !value.Equals("normal") &&
-                !value.Equals("abovenormal") && !value.Equals("high") && !value.Equals("notremoveable")) {
+                !value.Equals("abovenormal") && !value.Equals("high") && !value.Equals("notremoveable") &&
+                !value.Equals("notremovable")) {
                 throw new IncludeException(keywordName, "Cache priority must be one of the " +
                     "following: Low, BelowNormal, Normal, AboveNormal, High, NotRemovable.", this.node);
             }
