@@ -147,6 +147,7 @@ namespace SapHana.Metadata {
                 LogMessage(5, "Failed to rollback transaction, error message: {0}", new object[] {StringUtil.aMI(e)});
                 throw e;
             }
+            this.inTransaction = false;
         }
 
         /// <summary>
