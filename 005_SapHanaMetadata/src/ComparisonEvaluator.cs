@@ -145,9 +145,9 @@ namespace SapHana.Metadata
 				{
 					DateTimeValue valueAsRSBDateTime = converter.GetValueAsRSBDateTime(left, null);
 					DateTimeValue valueAsRSBDateTime2 = converter.GetValueAsRSBDateTime(right, null);
-					// Only the right date is null-checked; a left value that does not convert to a
-					// date reaches G() as null.
-					if (valueAsRSBDateTime2 != null)
+					// Both dates are null-checked, so a null left or right value gives false; text
+					// that cannot be parsed as a date still throws from the converter.
+					if (valueAsRSBDateTime != null && valueAsRSBDateTime2 != null)
 					{
 						long num = valueAsRSBDateTime.G();
 						long num2 = valueAsRSBDateTime2.G();
@@ -211,7 +211,7 @@ namespace SapHana.Metadata
 				// through the converted-null test.
 				DateTimeValue valueAsRSBDateTime = converter.GetValueAsRSBDateTime(left, null);
 				DateTimeValue valueAsRSBDateTime2 = converter.GetValueAsRSBDateTime(right, null);
-				if (valueAsRSBDateTime2 != null)
+				if (valueAsRSBDateTime != null && valueAsRSBDateTime2 != null)
 				{
 					long num = valueAsRSBDateTime.G();
 					long num2 = valueAsRSBDateTime2.G();
@@ -272,7 +272,7 @@ namespace SapHana.Metadata
 			{
 				DateTimeValue valueAsRSBDateTime = converter.GetValueAsRSBDateTime(left, null);
 				DateTimeValue valueAsRSBDateTime2 = converter.GetValueAsRSBDateTime(right, null);
-				if (valueAsRSBDateTime2 != null)
+				if (valueAsRSBDateTime != null && valueAsRSBDateTime2 != null)
 				{
 					long num = valueAsRSBDateTime.G();
 					long num2 = valueAsRSBDateTime2.G();
