@@ -77,7 +77,7 @@ namespace SapHana.Metadata {
 		}
 
 		internal int ReadInputByte() {
-			if (!IsInputFinished()) {
+			if (InputPos < InputEnd) {
 				return InputBuffer[InputPos++] & 255;
 			}
 			return -1;
