@@ -62,13 +62,13 @@ namespace SapHana.Metadata
     }
 
     /// <summary>
-    /// The builder is kept rather than set to null, so IsEmpty stays false after a reset once any
-    /// row was appended.
+    /// The builder is set back to null, so IsEmpty is true after a reset until the next row is
+    /// appended.
     /// </summary>
     protected override void ResetState()
     {
       if (this.builder != null)
-        this.builder.J(0);
+        this.builder = null;
     }
 
     public override bool IsEmpty()
