@@ -735,6 +735,7 @@ namespace SapHana.Metadata
             try
             {
                 this.Ol(isContent);
+                savedHeaders.u(this.GetOtherHeaders());
                 // When Y is past zero, a Range header asks for the rest of the content from Y
                 // onward. The caller's headers are restored in finally.
                 if (this.Y > 0L)

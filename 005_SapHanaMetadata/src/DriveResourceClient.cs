@@ -562,6 +562,7 @@ namespace SapHana.Metadata {
 				this.Ag("alt", "media");
 				this.Ag("supportsAllDrives", "true");
 				Ol(true);
+				savedHeaders.u(GetOtherHeaders());
 				if(revisionId.u() > 0) {
 					path.H("/revisions/");
 					path.HC(revisionId.i());

@@ -785,7 +785,7 @@ namespace SapHana.Metadata
 			{
 				url.C(@"/special/%s", specialFolder.i());
 				
-				AppendRelativePath(itemPath, url);
+				AppendRelativePath(relative, url);
 			}
 			else
 			{
@@ -925,6 +925,7 @@ namespace SapHana.Metadata
 			try
 			{
 				BuildCurrentItemUrl("content", "", url);
+				savedHeaders.u(GetOtherHeaders());
 				Ol(true);
 				// A Range header is added only when resuming from an offset or when an explicit
 				// range is set. The original headers are restored in finally.
@@ -1215,6 +1216,7 @@ namespace SapHana.Metadata
 					SetDeltaLink(PathExists("/json/@odata.deltaLink") ? base.GetText() : "");
 					break;
 				case 1:
+				case 3:
 					SetParentFolder(PathExists("/json/@odata.nextLink") ? base.GetText() : "");
 					break;
 				case 2:

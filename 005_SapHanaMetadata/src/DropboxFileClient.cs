@@ -673,6 +673,7 @@ namespace SapHana.Metadata {
 			TextBuffer originalHeaders = new TextBuffer();
 			try {
 				this.Ol(allowResume);
+				originalHeaders.u(this.GetOtherHeaders());
 				if (this.Y > 0L) {
 					headers.u(this.GetOtherHeaders());
 					originalHeaders.u(this.GetOtherHeaders());
