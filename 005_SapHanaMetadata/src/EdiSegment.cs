@@ -635,10 +635,10 @@ namespace SapHana.Metadata
 			}
 			if (!IsLengthValid(value, field.G(), field.rS(), field.J()))
 			{
-				string text = "Value for field " + field.i() + " has length (" + value.Length + ") outside of range [" + field.G() + "," + field.rS() + "].";
-				// Error code "4" means too short and "5" too long; a null value would fail on
-				// value.Length here when the field is required.
-				reporter.l(11, text, segment.GetPosition(), segment.GetSegmentId(), "000", "8", (value.Length >= field.G()) ? "5" : "4", elementIndex, segment.GetStartOffset(elementIndex), segment.GetEndOffset(elementIndex));
+				string text = "Value for field " + field.i() + " has length (" + ((value != null) ? value.Length : 0) + ") outside of range [" + field.G() + "," + field.rS() + "].";
+				// Error code "4" means too short and "5" too long; a null value counts as too
+				// short when the field is required.
+				reporter.l(11, text, segment.GetPosition(), segment.GetSegmentId(), "000", "8", (value != null && value.Length >= field.G()) ? "5" : "4", elementIndex, segment.GetStartOffset(elementIndex), segment.GetEndOffset(elementIndex));
 			}
 			if (!field.s(value))
 			{
