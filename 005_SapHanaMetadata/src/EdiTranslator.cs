@@ -989,8 +989,8 @@ namespace SapHana.Metadata {
     }
 
     private void WriteElements(EdiSegment segment) {
-      // An exception while writing elements is swallowed, so the segment is still closed by the
-      // caller's EndSegment.
+      // An exception while writing elements is passed on to the caller, so the translation fails
+      // instead of closing the segment with elements missing.
       try {
         for (int count = segment.GetElementCount(), index = 0; index < count; index++) {
           DataElement element = segment.GetElement(index);
@@ -1000,6 +1000,7 @@ namespace SapHana.Metadata {
           }
         }
       } catch (System.Exception) {
+        throw;
       }
     }
 
