@@ -312,10 +312,10 @@ namespace SapHana.Metadata
 					{
 						output.Append('-');
 						text = StringUtil2.KQ(text, 1);
-						// The extra one offsets the sign character already written, so the sign
-						// plus zeros plus digits fill the width computed from the signed value;
+						// The padding is computed from the signed value, so the sign plus zeros
+						// plus digits fill the width;
 						// for "-42" in width 6, three zeros give "-00042".
-						AppendRepeat(ComputePadding(field, value) + 1, '0', output);
+						AppendRepeat(ComputePadding(field, value), '0', output);
 						output.Append(text);
 					}
 					else
