@@ -121,6 +121,8 @@ namespace SapHana.Metadata
             this.bindings.J();
             this.executionOrder.J();
             this.unpackSizes.J();
+            this.outputs.J();
+            this.input = null;
         }
 
         /// <summary>
@@ -197,13 +199,26 @@ namespace SapHana.Metadata
                 IndexList downstream = this.GetDownstreamCoders(coderIndex);
                 for (int n = 0; n < downstream.v(); n++)
                 {
-                    if (!result.m(downstream.P(n)))
+                    if (!result.m(downstream.P(n)) && !this.executionOrder.m(downstream.P(n))
+                        && this.AreAllScheduled(this.GetUpstreamCoders(downstream.P(n))))
                     {
                         result.L(downstream.P(n));
                     }
                 }
             }
             return result;
+        }
+
+        private bool AreAllScheduled(IndexList coderIndices)
+        {
+            for (int index = 0; index < coderIndices.v(); index++)
+            {
+                if (!this.executionOrder.m(coderIndices.P(index)))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private IndexList GetInputCoders()
