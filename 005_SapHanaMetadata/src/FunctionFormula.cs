@@ -175,6 +175,10 @@ namespace SapHana.Metadata
 			}
 
 			bool b = true;
+			if (this.operands == null)
+			{
+				return b;
+			}
 			using (CollectionEnumerator<EvdeFen.Sql.IFormula> e = this.operands.Iterator())
 			{
 				while (e.MoveNext())
