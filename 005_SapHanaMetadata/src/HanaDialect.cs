@@ -180,7 +180,7 @@ namespace SapHana.Metadata
                         {
                             uniques.Append(", ");
                         }
-                        uniques.Append(columnName);
+                        uniques.Append("UNIQUE(").Append(columnName).Append(")");
                     }
                 }
             }
@@ -195,7 +195,7 @@ namespace SapHana.Metadata
                 {
                     result.Append(", ");
                 }
-                result.Append("UNIQUE(").Append(uniques.ToString()).Append(")");
+                result.Append(uniques.ToString());
             }
             if (result.Length() <= 0)
             {
