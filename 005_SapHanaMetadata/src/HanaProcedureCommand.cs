@@ -110,6 +110,7 @@ namespace SapHana.Metadata
         public void BindParameters(EvdeFen.Sql.QueryParameterCollection parameters, ConvertedParameter[] values)
         {
             object[] rowValues;
+            bool newBatch = false;
 
             if (values == null)
             {
@@ -133,6 +134,7 @@ namespace SapHana.Metadata
                 }
 
                 this.requestBuffer = this.session.AcquireBuffer();
+                newBatch = true;
                 this.builder = PacketBuilder.Create(this.session, this.requestBuffer);
                 this.request = this.builder.AddPart(13);
                 this.request.AddRaw(this.statementIdPart.GetSize());
@@ -150,6 +152,11 @@ namespace SapHana.Metadata
                 this.parameterPart.SetValues(rowValues);
                 this.parameterPart.WriteBody();
                 return;
+            }
+
+            if (newBatch)
+            {
+                throw new InvalidOperationException("The parameter values do not fit into the request buffer.");
             }
 
             this.ExecuteResultSet();
