@@ -110,7 +110,7 @@ namespace SapHana.Metadata
           BigNumber.Negate(words);
           int used = words.Length;
           for (; used > 0 && words[used - 1] == (uint)0; used--){};
-          if (used == 1 && (long)words[0] > 0)
+          if (used == 1 && (int)words[0] > 0)
           {
             this.value = -1 * (int)words[0];
             this.bits = null;
