@@ -9,6 +9,12 @@ namespace SapHana.Metadata {
 
     public override void Apply(SqlStatement statement, IDataMetadata metadata) {
       SqlConditionNode criteria = statement.GetCriteria();
+      // With joins, or an UPDATE ... FROM list, the outer column may belong to another table
+      // rather than the statement's own table.
+      var update = statement as SqlUpdateStatement;
+      if (statement.IsJoinQuery() || (update != null && update.GetFromClause() != null && update.GetFromClause().Size() > 0)) {
+        return;
+      }
       // The pruning sees only the statement's own FROM table, so the subquery has to read that
       // same table.
       SqlConditionNode pruned = Prune(criteria, statement.GetTable());
