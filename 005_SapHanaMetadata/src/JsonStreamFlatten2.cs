@@ -130,7 +130,7 @@ namespace SapHana.Metadata
 									Containers.L(ka);
 									if (EmitTypes)
 									{
-										ContainerTypes.v(ka, "array");
+										ContainerTypes.v(ka, "object");
 									}
 								}
 								else if (ArrayOpened && ArraysAllowed())
