@@ -81,11 +81,12 @@ namespace SapHana.Metadata
 			{
 				return false;
 			}
-			// Does not move the cursor; only reports whether location lies before the current row.
-			if (location >= rowIndex)
+			// Moves the cursor to location when it names an existing row.
+			if (rows == null || location >= rows.i())
 			{
 				return false;
 			}
+			rowIndex = location;
 			return true;
 		}
 
