@@ -57,6 +57,7 @@ namespace SapHana.Metadata {
 				try {
 					chainedSink.WriteData(buffer, offset, count);
 				} catch (System.Exception) {
+					throw;
 				}
 			}
 			TotalBytes += count;
