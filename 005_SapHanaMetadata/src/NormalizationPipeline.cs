@@ -27,11 +27,12 @@ namespace SapHana.Metadata
             this.metadata = metadata;
         }
         /// <summary>
-        /// Steps are added again on every call and the list is never cleared, so a second call on
-        /// the same instance runs each step once more per earlier call.
+        /// Steps are rebuilt from the options on every call, so a second call on the same instance
+        /// runs the same steps as the first.
         /// </summary>
         public void Normalize(SqlStatement statement)
         {
+            this.steps = new ItemList3<NormalizationStepBase>();
             this.AddSteps(this.option);
             int count = 0;
             long threadId = StringUtil.P();
