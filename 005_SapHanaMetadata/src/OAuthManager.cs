@@ -318,7 +318,7 @@ namespace SapHana.Metadata {
           String value = text.Substring(equalsIndex + 1);
           settings.v(key, value);
         }
-        lineStart = lineEnd + 1;
+        lineStart = Math.Min(lineEnd + 1, a.Length);
       }
 
       return settings;
@@ -466,6 +466,7 @@ namespace SapHana.Metadata {
               this.CopyTokens(settingsSource, OAuthManager.TokenDirection.Load);
             }
             this.ObtainToken(action, hasJWTGrant, false, store);
+            RefreshRequested = false;
             this.CopyTokens(settingsSource, OAuthManager.TokenDirection.Load);
             return;
           }
