@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 
 namespace SapHana.Metadata
 {
@@ -74,13 +75,12 @@ namespace SapHana.Metadata
             string xmlString;
             if (noTestFile)
             {
-                // Values are inserted unescaped, so a user name or password with '<' or '&'
-                // produces invalid XML.
-                xmlString = string.Format(requestStringTemplate, timestamps[0], timestamps[1], this.userName, this.password, this.appliesTo, StringUtil.C(), this.appliesTo, tokenType);
+                // The user name and password are XML-escaped before they are inserted.
+                xmlString = string.Format(requestStringTemplate, timestamps[0], timestamps[1], SecurityElement.Escape(this.userName), SecurityElement.Escape(this.password), this.appliesTo, StringUtil.C(), this.appliesTo, tokenType);
             }
             else
             {
-                xmlString = string.Format(requestStringTemplate, "1970-01-01T00:00:00.000", "1970-01-01T00:05:00.000", this.userName, this.password, this.appliesTo, "00000000-0000-0000-0000-000000000000", this.appliesTo, tokenType);
+                xmlString = string.Format(requestStringTemplate, "1970-01-01T00:00:00.000", "1970-01-01T00:05:00.000", SecurityElement.Escape(this.userName), SecurityElement.Escape(this.password), this.appliesTo, "00000000-0000-0000-0000-000000000000", this.appliesTo, tokenType);
             }
 
 

@@ -673,7 +673,7 @@ internal sealed class XmppAgent : AgentBase, IParseHandler {
         request.Append("<digest>" + ComputeDigest() + "</digest>");
       }
       else if (IsElement("password") && !useDigest) {
-        request.Append("<password>" + GetPassword() + "</password>");
+        request.Append("<password>" + EscapeXml(GetPassword()) + "</password>");
       }
       else if (stanzaParser.GetNodeText().Length > 0) {
         string name = stanzaParser.GetNodeValue();
