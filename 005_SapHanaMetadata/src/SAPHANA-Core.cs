@@ -526,7 +526,7 @@ namespace SapHana.Metadata
 					s = true;
 				}
 				Builder.i(n + "[nameElement]", (string)ElementNames.A(n), c);
-				if (NameMap.ContainsKey(n))
+				if (HasNameMap && NameMap.ContainsKey(n))
 				{
 					Builder.i(n, (string)NameMap.A(n), CurrentValue);
 				}
