@@ -287,14 +287,14 @@ namespace SapHana.Metadata {
       return colVector.ToArray();
     }
 
-    public SpInfo[] GetProcedures(string catalog, string schema) {
+    public SpInfo[] GetProcedures(string catalog, string schema, string proc) {
       HanaPreparedCommand cstmt = new HanaPreparedCommand(session, "{CALLQ  JDBC_GET_PROCEDURES}", resultSetMode);
       cstmt.Prepare();
       // need to fill in input parameters
       cstmt.SetParameter(0, catalog == null ? null : catalog.ToUpper(), 9);
       cstmt.SetParameter(1, schema, 9);
-      // "%" matches every procedure name in the schema.
-      cstmt.SetParameter(2, "%", 9);
+      // A null name pattern becomes "%", which matches every procedure name in the schema.
+      cstmt.SetParameter(2, proc == null ? "%" : proc, 9);
       IResultSet rs = cstmt.ExecuteResultSet();
       IndexMap<string, int> columnMap = BuildIndexMap(rs.GetMetadata());
       columnMap.Get("PROCEDURE_CAT");

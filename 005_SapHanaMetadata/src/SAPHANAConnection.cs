@@ -183,7 +183,7 @@ namespace SapHana.Metadata
         public SpInfo[] GetProcedures(string catalog, string schemaPattern, string procedureNamePattern)
         {
             MetadataProvider metaMetaData = new MetadataProvider(hanaConnection, charset, columnMapping);
-            return metaMetaData.GetProcedures(catalog, schemaPattern);
+            return metaMetaData.GetProcedures(catalog, schemaPattern, procedureNamePattern);
         }
 
         public SpParameterInfo[] GetProcedureParameters(string catalog, string schemaPattern, string procedureNamePattern)
@@ -371,9 +371,8 @@ namespace SapHana.Metadata
                 // The temporary session always uses SCRAM password authentication, whatever
                 // AuthScheme says.
                 new HanaScramAuthStep(conn, connectionProperties).RunAuthentication();
-                // This version query uses the hanaConnection field, not the temporary session just
-                // authenticated.
-                GetVersion();
+                // This version query uses the temporary session just authenticated.
+                GetVersion(conn);
             }
             catch (Exception e)
             {
@@ -390,10 +389,15 @@ namespace SapHana.Metadata
 
         private string GetVersion()
         {
+            return GetVersion(hanaConnection);
+        }
+
+        private string GetVersion(HanaSession session)
+        {
             IResultSet reader = null;
             try
             {
-                reader = new HanaQueryCommand("SELECT VERSION FROM SYS.M_DATABASE;", hanaConnection, charset).ExecuteResultSet();
+                reader = new HanaQueryCommand("SELECT VERSION FROM SYS.M_DATABASE;", session, charset).ExecuteResultSet();
                 if (reader.Next())
                 {
                     return (string)reader.GetValue(0);
