@@ -288,7 +288,7 @@ namespace SapHana.Metadata {
                     return false;
                 }
             } else if (grammar.GetLength() == 3) {
-                char previous = segmentBuffer.Length == 0 ? '\0' : segmentBuffer[segmentBuffer.Length - 1];
+                char previous = segmentBuffer.Length < 2 ? '\0' : segmentBuffer[segmentBuffer.Length - 2];
                 DelimiterSet delimiters = grammar.GetBuffer();
                 if (delimiters.PP(c) && previous != 0 && !delimiters.PM(previous)) {
                     EdiSegment segment = grammar.CreateWriter(span, segmentBuffer.ToString());
