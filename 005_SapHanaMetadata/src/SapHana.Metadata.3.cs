@@ -1220,7 +1220,7 @@ namespace SapHana.Metadata
             {
                 return false;
             }
-            return GetField(0).GetBoolean();
+            return ReadBoolean(GetField(0), false);
         }
 
         public bool GetModifiedUndeliverableHere()
@@ -1229,7 +1229,7 @@ namespace SapHana.Metadata
             {
                 return false;
             }
-            return GetField(1).GetBoolean();
+            return ReadBoolean(GetField(1), false);
         }
 
         public string GetModifiedMessageAnnotations(bool simpleJson)
@@ -1238,7 +1238,12 @@ namespace SapHana.Metadata
             {
                 return "";
             }
-            return GetField(2).ToJson(simpleJson);
+            AmqpValue annotations = GetField(2);
+            if (annotations == null)
+            {
+                return "";
+            }
+            return annotations.ToJson(simpleJson);
         }
 
         public void SetEditable(bool value)
