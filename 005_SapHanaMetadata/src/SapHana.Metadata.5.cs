@@ -30,6 +30,9 @@ namespace SapHana.Metadata {
 
     public void ResetEncoder() {
       ResetCursor();
+      for(uint index = 0; index < hashSizeSum; index++) {
+        hashTable[index] = 0;
+      }
       cyclicPos = 0;
       // Shifting by -1 makes the first position 1 instead of 0, so a stored position of 0 in
       // hashTable or son can mean "no entry". bufferStart wraps to 0xFFFFFFFF, and bufferStart +
