@@ -272,7 +272,7 @@ namespace SapHana.Metadata {
 					results.Add(row);
 				}
 				}finally {
-					qr.Close();
+					if (qr != null) qr.Close();
 				}
 			}
 			private void LoadSequentially(xj context) {
@@ -333,6 +333,7 @@ namespace SapHana.Metadata {
 						CollectRows(statements.Mr(0), initialResult, context);
 					} finally {
 						initialResult.Close();
+						initialResult = null;
 					}
 				} else {
 					if (mtQuery) {
@@ -389,6 +390,10 @@ namespace SapHana.Metadata {
 				return false;
 			}
 			public void ReleaseRows() {
+				if (initialResult != null) {
+					initialResult.Close();
+					initialResult = null;
+				}
 				ClearRows();
 			}
 			public void SetPageWatcher(EvdeFen.Sql.INextPageWatcher w) {
