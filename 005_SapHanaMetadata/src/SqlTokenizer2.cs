@@ -414,7 +414,7 @@ namespace SapHana.Metadata {
         }
         string text = stringBuilder.ToString();
         // Keyword matching uses the upper-cased text, while the token keeps the original spelling.
-        result = new SqlToken(text, GetTokenKind(text.ToUpper()));
+        result = new SqlToken(text, GetTokenKind(text.ToUpperInvariant()));
       }
       return result;
     }
