@@ -86,9 +86,10 @@ namespace SapHana.Metadata {
                 }
                 TextBuffer issuer = new TextBuffer();
                 verifier.v(issuer);
-                // Only signatures whose 8-byte issuer ID matches the given key are checked; others
-                // are skipped and do not block state 2.
-                if (issuer.J(bindingSignature.z(), 8) && !bindingSignature.W(verifier, (PgpObjectBase)keyVerifier)) {
+                // The binding signature must verify with the given key. Other signatures are
+                // checked only when their 8-byte issuer ID matches the given key; others are
+                // skipped and do not block state 2.
+                if (!bindingSignature.W(verifier, (PgpObjectBase)keyVerifier)) {
                     throw new ArchiveException(119, "Subkey signature is not valid.");
                 }
                 for (int i = 0; i < certifications.Count; i++) {
