@@ -32,6 +32,7 @@ namespace SapHana.Metadata
 
 		public byte GetAlgorithm()
 		{
+			checkData();
 			return algorithm;
 		}
 
