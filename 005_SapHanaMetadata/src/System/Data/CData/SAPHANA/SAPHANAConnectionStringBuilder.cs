@@ -1240,9 +1240,10 @@ namespace System.Data.CData.SAPHANA {
         }
         /// <summary>
         /// Resets the manager's state through Synchronize and drops the hidden and user-input
-        /// stores. They are recreated empty on next use. The base dictionary is not touched here.
+        /// stores. They are recreated empty on next use. The base dictionary is cleared as well.
         /// </summary>
         public override void Clear() {
+            base.Clear();
             PropertyManagerInternal.Synchronize();
             this._undocumentedProperties = null;
             this._userInputProperties = null;
