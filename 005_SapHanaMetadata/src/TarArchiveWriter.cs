@@ -583,7 +583,7 @@ namespace SapHana.Metadata {
 				if (c != null) {
 					c.ww(al);
 				}
-				if (hfa) {
+				if (!gzipMode && !bzip2Mode && hfa) {
 					u(al, al.Length, hfd, hfb);
 				}
 				return;
@@ -670,7 +670,7 @@ namespace SapHana.Metadata {
 				// aq ends as the padding needed to reach a 512 boundary. Example: a single
 				// 700-byte read gives 512-188=324. The value 512 means the data already ended on a
 				// boundary.
-				aq = 512 - (aq + ah) % 512;
+				aq = 512 - (512 - aq + ah) % 512;
 				pr(0);
 			}
 
