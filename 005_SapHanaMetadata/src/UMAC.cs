@@ -461,11 +461,11 @@ internal sealed class UmacTransform
 	}
 	private void PolyUpdate(byte[] nhResult)
 	{
-		Word64 highLimit = new Word64(268435455);
+		Word64 highLimit = new Word64(4294967295);
 		for (int i = 0; i < wordCount; i++)
 		{
 			Word64 word = new Word64(nhResult, i * 8);
-			// A word whose top 32 bits equal 0x0FFFFFFF goes in as two steps: first the marker
+			// A word whose top 32 bits equal 0xFFFFFFFF goes in as two steps: first the marker
 			// Prime64 - 1, then the word minus 59. Every other word goes in directly.
 			if (word.ShiftRight(32).CompareTo(highLimit) == 0)
 			{
@@ -583,9 +583,9 @@ internal sealed class UmacTransform
 	private byte[] HashChunk(byte[] data, int offset)
 	{
 		Word64[] sums = new Word64[wordCount];
-		// The sums start from the value produced by ft for 1024, before the chunk's products are
-		// added.
-		byte[] lengthBytes = StringUtil2.ft (((int) (1024 / 8 * 8)));
+		// The sums start from the value produced by ft for 8192, the chunk length in bits, before
+		// the chunk's products are added.
+		byte[] lengthBytes = StringUtil2.ft (((int) (1024 * 8)));
 		sums[0] = new Word64(lengthBytes, 0);
 		if (tagLength >= 8)
 		{
