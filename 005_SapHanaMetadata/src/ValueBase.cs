@@ -1077,7 +1077,7 @@ new ValueOperation [] { ByteOperation.SharedByteOperation, ByteShortOperation.Sh
 
             public static ParsedIntReversed SharedParsedIntReversed = new ParsedIntReversed();
             public override Object Sum(IValue b1, IValue b2, IExecutionContext a) { return base.Sum(b2, b1, a); }
-            public override Object Difference(IValue b1, IValue b2, IExecutionContext a) { return -base.Compare(b2, b1, a); }
+            public override Object Difference(IValue b1, IValue b2, IExecutionContext a) { return -(int)base.Difference(b2, b1, a); }
             /// <summary>
             /// Converting a string to the int column parses it. Invalid text throws.
             /// </summary>
