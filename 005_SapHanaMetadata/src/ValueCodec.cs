@@ -288,8 +288,8 @@ namespace SapHana.Metadata
                             // The 9-byte timestamp is split into a 5-byte date and a 4-byte time,
                             // and each half is decoded by its own case. Either half can be null on
                             // its own.
-                            DateTimeValue date = (DateTimeValue)ValueCodec.ReadValue(14, dateBytes, 0, 0, zeroIsNull);
-                            DateTimeValue time = (DateTimeValue)ValueCodec.ReadValue(15, timeBytes, 0, 0, zeroIsNull);
+                            DateTimeValue date = (DateTimeValue)ValueCodec.ReadValue(14, dateBytes, -1, 0, zeroIsNull);
+                            DateTimeValue time = (DateTimeValue)ValueCodec.ReadValue(15, timeBytes, -1, 0, zeroIsNull);
                             if (date != null && time != null)
                             {
                                 result = new DateTimeValue(date.A(), date.F(), date.D(), time.vU(), time.vq(), time.vY(), time.vM());
@@ -776,9 +776,9 @@ namespace SapHana.Metadata
                 writer.ac(typeCode);
                 if (1 == typeCode)
                 {
-                    // Type 1 writes the byte through ac, yet the value is unboxed as short, so a
-                    // boxed byte would throw here.
-                    writer.ac((short)value);
+                    // Type 1 writes the byte through ac, and the value is converted to short, so a
+                    // boxed byte or short is accepted here.
+                    writer.ac(Convert.ToInt16(value));
                     result = 2;
                 }
                 else if (2 == typeCode)
@@ -1096,7 +1096,7 @@ namespace SapHana.Metadata
         {
             // 62135769600000 / 1000 equals SecondDateOffset. The +1 bias is the same as the one
             // used for long dates.
-            return (value.vo().Ticks - ValueCodec.Epoch.Ticks) / 1000L + 1L + 62135769600000L / 1000L;
+            return (value.vo().Ticks - ValueCodec.Epoch.Ticks) / 10000000L + 1L + 62135769600000L / 1000L;
         }
 
         private static DateTimeValue FromDayDate(int value)
