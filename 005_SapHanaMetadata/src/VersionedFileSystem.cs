@@ -281,14 +281,15 @@ namespace SapHana.Metadata
         parent = new TextBuffer();
         TextBuffer name;
         name = new TextBuffer();
-        // The item is read back, renamed, and passed through the resource list. The old path's
-        // cache entry is then swapped for parent path plus the new name.
+        // The item is read back, renamed, and passed through the resource list. The cache
+        // entries for the old path and everything under it are dropped, and parent path plus
+        // the new name is cached.
         UpdateFile(id.i(), "*", item);
         item.PK(newName);
         GetResources().Clear();
         GetResources().Add(item);
         GetFileById(item.C());
-        RemoveCachedPath(path, false);
+        RemoveCachedPath(path, true);
         IFileSizeSource.P(path, parent, name, false);
         parent.C('/');
         parent.H(item.PK());
