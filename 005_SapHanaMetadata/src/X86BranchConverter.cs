@@ -12,6 +12,7 @@ namespace SapHana.Metadata
         public void Reset()
         {
             prevMask = 0;
+            position = 0;
         }
 
         public int Filter(byte[] data, int size, bool encoding)
