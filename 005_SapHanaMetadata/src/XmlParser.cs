@@ -868,7 +868,7 @@ namespace SapHana.Metadata {
 		private QualifiedNameInfo ResolveAttributeName(string value) {
 			QualifiedNameInfo seg = FindCachedName(value);
 			if (seg != null) {
-				string uri = LookupAttributeNamespace(seg.Prefix);
+				string uri = "xml".Equals(seg.Prefix) ? seg.NamespaceUri : LookupAttributeNamespace(seg.Prefix);
 				if (uri != seg.NamespaceUri) {
 					seg = CreateName(value, seg.Prefix, seg.LocalName, uri);
 				}
@@ -885,7 +885,9 @@ namespace SapHana.Metadata {
 					}
 					name = StringHelper2.F(value, ind + 1);
 				}
-				uri = LookupAttributeNamespace(prefix);
+				if (uri.Length == 0) {
+					uri = LookupAttributeNamespace(prefix);
+				}
 				seg = CreateName(value, prefix, name, uri);
 			}
 			return seg;
@@ -1293,7 +1295,7 @@ namespace SapHana.Metadata {
 								state = 6;
 								break;
 							default:
-								state = 5;
+								state = 3;
 								break;
 						}
 					} else {
@@ -1320,6 +1322,10 @@ namespace SapHana.Metadata {
 									StartElement(NotSelfClosing);
 								}
 								state = 8;
+								break;
+							case '/':
+								CompleteAttribute();
+								state = 3;
 								break;
 							default:
 								CompleteAttribute();

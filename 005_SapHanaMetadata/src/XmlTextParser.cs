@@ -2022,9 +2022,11 @@ namespace SapHana.Metadata
 				}
 				local = StringUtil2.KQ(xpath, index + 1);
 			}
-			// This lookup replaces the fixed "xml" namespace set just above, so the "xml" prefix
-			// also has to be known to the namespace manager.
-			thename = this.LookupAttributeNamespace(prefix);
+			// The "xml" prefix keeps its fixed namespace; any other prefix is looked up.
+			if (thename.Length == 0)
+			{
+				thename = this.LookupAttributeNamespace(prefix);
+			}
 			return new ElementName(prefix, local, thename, xpath);
 		}// ParseAttributeName
 
@@ -2469,7 +2471,7 @@ namespace SapHana.Metadata
 										this.state = 8;
 										break;
 									}
-									this.state = 5;
+									this.state = 3;
 									break;
 								}
 								if (!this.IsLenient() && (this.charClasses[ch] & 4) == 0)
@@ -2503,6 +2505,13 @@ namespace SapHana.Metadata
 									this.StartElement(false);
 								}
 								this.state = 8;
+								break;
+							}
+							if (ch == '/')
+							{
+								this.markEnd = this.position - 1;
+								this.EndAttribute();
+								this.state = 3;
 								break;
 							}
 							this.markEnd = this.position - 1;
