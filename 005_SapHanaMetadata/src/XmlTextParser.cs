@@ -974,7 +974,7 @@ namespace SapHana.Metadata
 			}
 			this.EnsureOwnCharClasses();
 			for (int i = 0; i < s.Length; i++)
-				this.charClasses[(int)s[i]] |= (1);
+				this.charClasses[(int)s[i]] |= (4);
 			this.nameChars = s;
 		}// SetNameChars
 
@@ -2570,6 +2570,12 @@ namespace SapHana.Metadata
 								bool closing = ch == '>';
 								if (ch == '&')
 								{
+									if (!this.valueHasEntities)
+									{
+										this.valueHasEntities = true;
+										this.valueBuilder.i(0);
+									}
+									this.markEnd = this.position - 1;
 									this.state = 15;
 									this.entityStart = this.position;
 									break;
