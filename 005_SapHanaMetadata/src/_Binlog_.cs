@@ -461,8 +461,8 @@ namespace SapHana.Metadata {
                     this.AppendDecimalPart(text, fractionPart, scale, false);
                 }
                 // The value passes through text so that every digit group can be joined without
-                // doing arithmetic. The conversion follows the current culture's number format.
-                return System.Convert.ToDecimal(text.ToString());
+                // doing arithmetic. The conversion uses the invariant number format.
+                return System.Convert.ToDecimal(text.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             }
             finally
             {
@@ -806,8 +806,11 @@ namespace SapHana.Metadata {
                     }
                     result.ServerId = serverId;
                     result.Timestamp = eventTimestamp;
+                    // Refill after the event, not before it, so the next header starts in a buffer
+                    // with at least 8192 bytes of room.
+                    this.RefillIfNeeded();
                     // A rotate event always ends the file. Otherwise, reading stops once the
-                    // buffer has no unread bytes left.
+                    // buffer has no unread bytes left after the refill.
                     if (eventType == 4 || this.bufferOffset >= this.bufferLength)
                     {
                         this.state = -1;
@@ -816,9 +819,6 @@ namespace SapHana.Metadata {
                     {
                         this.state = 3;
                     }
-                    // Refill after the event, not before it, so the next header starts in a buffer
-                    // with at least 8192 bytes of room.
-                    this.RefillIfNeeded();
                     return result;
                 }
                 case -1:
@@ -1191,6 +1191,7 @@ namespace SapHana.Metadata {
                     return 2;
                 }
                 case 252:
+                case 255:
                 {
                     return 1;
                 }
@@ -1328,7 +1329,7 @@ namespace SapHana.Metadata {
                 case 255:
                 {
                     long length = ReadLittleEndian(metadata[index]);
-                    return ReadString((int)length);
+                    return ReadBytes((int)length);
                 }
                 case 245:
                 {
@@ -1339,46 +1340,24 @@ namespace SapHana.Metadata {
                     return json;
                 }
                 case 7:
+                {
+                    // The older timestamp is 4 little-endian bytes of seconds with no fraction.
+                    int seconds = ReadInt32();
+                    return new TimestampValue(seconds, 0);
+                }
                 case 12:
                 {
-                    int month = 0;
-                    int day = 0;
-                    int hour = 0;
-                    int minute = 0;
-                    int second = 0;
-                    int microsecond = 0;
-                    // A leading length byte says how much follows: 0 is the all-zero value, 4 is
-                    // date only, 7 adds time, and 11 adds microseconds. Any other length is
-                    // rejected.
-                    int length = ReadByte();
-                    if (length == 0)
+                    // The older datetime is one 8-byte little-endian integer holding the digits
+                    // YYYYMMDDhhmmss. An all-zero value gives the shared zero datetime.
+                    long packed = ReadInt64();
+                    if (packed == 0)
                     {
                         return DateTimeValue2.Zero;
                     }
-                    switch (length)
-                    {
-                        case 4:
-                        case 7:
-                        case 11:
-                        {
-                            int year = ReadUInt16();
-                            month = ReadByte();
-                            day = ReadByte();
-                            if (length >= 7)
-                            {
-                                hour = ReadByte();
-                                minute = ReadByte();
-                                second = ReadByte();
-                            }
-                            if (length == 11)
-                            {
-                                microsecond = ReadInt32();
-                            }
-                            DateTimeValue2 dateTime = new DateTimeValue2(year, month, day, hour, minute, second, microsecond);
-                            return dateTime;
-                        }
-                    }
-                    throw new Exception("Invalid binary length for type " + columnType);
+                    long datePart = packed / 1000000;
+                    long timePart = packed % 1000000;
+                    DateTimeValue2 dateTime = new DateTimeValue2((int)(datePart / 10000), (int)(datePart % 10000 / 100), (int)(datePart % 100), (int)(timePart / 10000), (int)(timePart % 10000 / 100), (int)(timePart % 100), 0);
+                    return dateTime;
                 }
                 case 10:
                 {
@@ -1445,38 +1424,21 @@ namespace SapHana.Metadata {
                 }
                 case 11:
                 {
-                    bool isNegative = true;
-                    int hours = 0;
-                    int minutes = 0;
-                    int seconds = 0;
-                    int microseconds = 0;
-                    // Length 0 is the zero time. Length 8 holds days, a sign byte, hour, minute
-                    // and second, and length 12 adds 4 bytes of microseconds. The sign byte is 0
-                    // for a negative time.
-                    int length = ReadByte();
-                    if (length == 0)
+                    // The older time is one signed 3-byte little-endian integer holding the digits
+                    // HHMMSS. A zero value gives the shared zero time.
+                    int packed = ReadUInt24();
+                    if (packed == 0)
                     {
                         return TimeValue2.Zero;
                     }
-                    switch (length)
+                    if ((packed & 0x800000) != 0)
                     {
-                        case 8:
-                        case 12:
-                        {
-                            int days = ReadInt32();
-                            isNegative = ReadByte() == 0 ? true : false;
-                            hours = ReadByte();
-                            minutes = ReadByte();
-                            seconds = ReadByte();
-                            if (length == 12)
-                            {
-                                microseconds = ReadInt32();
-                            }
-                            TimeValue2 time = new TimeValue2(days, isNegative, hours, minutes, seconds, microseconds);
-                            return time;
-                        }
+                        packed -= 0x1000000;
                     }
-                    throw new Exception("Invalid binary length for type " + columnType);
+                    bool isNegative = packed < 0;
+                    int magnitude = isNegative ? -packed : packed;
+                    TimeValue2 time = new TimeValue2(0, isNegative, magnitude / 10000, magnitude % 10000 / 100, magnitude % 100, 0);
+                    return time;
                 }
                 case 19:
                 {
@@ -1585,7 +1547,7 @@ namespace SapHana.Metadata {
         public readonly int Second;
         public readonly int Microsecond;
         /// <summary>
-        /// Returned for a zero-length datetime value and shared by all callers.
+        /// Returned for an all-zero old-format datetime value and shared by all callers.
         /// </summary>
         public static DateTimeValue2 Zero = new DateTimeValue2(0, 0, 0, 0, 0, 0, 0);
         public DateTimeValue2(int year, int month, int day, int hour, int minute, int second, int microsecond)
@@ -1613,7 +1575,7 @@ namespace SapHana.Metadata {
         public readonly int Seconds;
         public readonly int Microseconds;
         /// <summary>
-        /// Returned for a zero-length time value.
+        /// Returned for an all-zero old-format time value.
         /// </summary>
         public static TimeValue2 Zero = new TimeValue2(0, true, 0, 0, 0, 0);
         public TimeValue2(int days, bool isNegative, int hours, int minutes, int seconds, int microseconds)
