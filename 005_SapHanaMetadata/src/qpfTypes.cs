@@ -112,9 +112,17 @@ namespace SapHana.Metadata {
             return hashCode;
         }
         public override bool Equals(object x) {
-            // Equality rests on the hash code alone, so matching lowercased alias and name is
-            // enough for two nodes to be equal.
-            return this == x || GetHashCode() == x.GetHashCode();
+            // Two column nodes are equal when their alias and column name match, ignoring case;
+            // any two expression nodes count as equal.
+            if (this == x)
+                return true;
+            ColumnNode n = x as ColumnNode;
+            if (n == null || GetHashCode() != n.GetHashCode())
+                return false;
+            if (IsExpressionColumn() && n.IsExpressionColumn())
+                return true;
+            return string.Equals(i().Sp().GetAlias(), n.i().Sp().GetAlias(), StringComparison.CurrentCultureIgnoreCase)
+                && string.Equals(i().Sw(), n.i().Sw(), StringComparison.CurrentCultureIgnoreCase);
         }
     }
     /// <summary>
