@@ -44,11 +44,13 @@ public class EnvioJobTests
     [Fact]
     public void RespostaDeErroMarcaE_EJsonVazioEIgnorado()
     {
+        InserirValidado(10, """{"uuid1":"sem-variables"}""");
         InserirValidado(12, """{"variables":{"uuid1":"sem-cpf","exames":[]}}""");
         InserirValidado(13, "");
 
         StandIns.RodarAte(envio::worker_resultado_envio.Program.CriarHost([]), () => Status(12) != "V");
 
+        Assert.Equal("V", Status(10));
         Assert.Equal("E", Status(12));
         Assert.Equal(2, Arquivos(12));
         Assert.Equal("V", Status(13));

@@ -24,6 +24,7 @@ public class ResultadoJobTests
         var lab = Envelope(100, "L");
         Assert.Contains("HEMOGRAMA", lab);
         Assert.Contains("\"idAtendimentoSistemaOrigem\": \"1100\"", lab);
+        Assert.DoesNotContain(": null", lab);
         Assert.Contains("Radiografia de torax", Envelope(101, "I"));
         Assert.Equal(1, _s.Contar("SELECT COUNT(*) FROM res_fenretix WHERE rsp_osm_num = 102"));
         Assert.Equal(1, _s.Contar("SELECT COUNT(*) FROM arquivo_fenretix WHERE ap_rsp_pac = 1 AND ap_rsp_num = 2"));

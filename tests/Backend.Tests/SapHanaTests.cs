@@ -14,6 +14,8 @@ public class SapHanaTests
         var lido = new SAPHANAConnectionStringBuilder(builder.ConnectionString);
         Assert.Equal(("localhost", "39015", "SYSTEM", "a;b c", 30, true), (lido.Server, lido.Port, lido.User, lido.Password, lido.Timeout, lido.UseSSL));
         Assert.Equal(builder.ConnectionString, lido.ConnectionString);
+        lido.ConnectionString = "Server=outro";
+        Assert.Equal("server=outro", lido.ConnectionString);
     }
 
     [Fact]
