@@ -102,8 +102,6 @@ namespace worker_resultado_geralaudo.Services
             try
             {
                 HttpResponseMessage response = _httpClient.Send(request);
-                // TryGetValues leaves idebug null when the header is absent.
-                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -148,7 +146,6 @@ namespace worker_resultado_geralaudo.Services
             try
             {
                 HttpResponseMessage response = _httpClient.Send(request);
-                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -219,7 +216,6 @@ namespace worker_resultado_geralaudo.Services
             try
             {
                 HttpResponseMessage response = _httpClient.Send(request);
-                var idebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -97,9 +97,6 @@ namespace worker_resultado.Services
             try
             {
                 var response = _httpClient.Send(requestMessage);
-                string msgEnvio = "Conectando";
-                // idDebug is null when the x-debug-id header is missing.
-                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
                     _logger.LogInformation($"Conectado com sucesso para: {rotaChamada}");
@@ -135,8 +132,6 @@ namespace worker_resultado.Services
             try
             {
                 var response = _httpClient.Send(requestMessage);
-                string msgEnvio = "Conectando";
-                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
 
@@ -196,8 +191,6 @@ namespace worker_resultado.Services
             try
             {
                 var response = _httpClient.Send(requestMessage);
-                string msgEnvio = "Conectando";
-                string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
                 {
 
@@ -230,14 +223,14 @@ namespace worker_resultado.Services
 
             var rotaChamada = cfg.url + "/api/v1/fhir/templates/" + idTemplate + "/execute";
             var content = new StringContent(envelopeJson, Encoding.UTF8, "application/json");
-            var filter = new HttpRequestMessage(HttpMethod.Post, rotaChamada)
+            var request = new HttpRequestMessage(HttpMethod.Post, rotaChamada)
             {
                 Content = content
             };
-            filter.Headers.Add("Authorization", $"Bearer {accessToken}");
+            request.Headers.Add("Authorization", $"Bearer {accessToken}");
             try
             {
-                var response = _httpClient.Send(filter);
+                var response = _httpClient.Send(request);
                 string msgEnvio = "Conectando";
                 string idDebug = response.Headers.TryGetValues("x-debug-id", out var debugValues) ? debugValues.FirstOrDefault() : null;
                 if (response.IsSuccessStatusCode)
@@ -252,7 +245,7 @@ namespace worker_resultado.Services
 
                     // Written after gerarNwaLwl so getIdNwa can return the ids of the log entries
                     // just created.
-                    int Result = _resFenretixService.AddItem(new ResFenretix
+                    _resFenretixService.AddItem(new ResFenretix
                     {
                         rsp_pac = pac_reg,
                         rsp_osm_serie = OsmSerie,

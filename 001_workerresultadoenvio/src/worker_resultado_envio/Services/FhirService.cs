@@ -120,7 +120,6 @@ namespace worker_resultado_envio.Services
             try
             {
                 var response = _httpClient.Send(request);
-                var descricaoEnvio = "Conectando";
 
                 if(response.IsSuccessStatusCode)
                 {
@@ -171,7 +170,6 @@ namespace worker_resultado_envio.Services
             try
             {
                 var response = _httpClient.Send(request);
-                var descricaoEnvio = "Conectando";
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -268,7 +266,6 @@ namespace worker_resultado_envio.Services
             try
             {
                 var response = _httpClient.Send(request);
-                var descricaoEnvio = "Conectando";
 
                 if (response.IsSuccessStatusCode)
                 {
