@@ -122,31 +122,31 @@ namespace SapHana.Metadata
     {
       ColumnInfo info = node.GetColumnInfo(-1, 0);
       if (StringHelper.J(this.GetName(), su.M))
-        return (WindowFunction) new MT(executionContext);
+        return (WindowFunction) new RowCountAggregator(executionContext);
       if (StringHelper.J(this.GetName(), su.E))
         return (WindowFunction) new Ms(executionContext);
       if (this.isStarArgument)
         throw new Exception("Aggregate function " + this.GetName().ToUpper() + " cannot contain '*' argument");
       if (StringHelper.J(this.GetName(), su.h))
-        return (WindowFunction) new MN(info, executionContext);
+        return (WindowFunction) new CountAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.x))
-        return (WindowFunction) new Ex(info, executionContext);
+        return (WindowFunction) new SumAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.O))
-        return (WindowFunction) new EO(info, executionContext);
+        return (WindowFunction) new AverageAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.u))
         return (WindowFunction) new MZ(info, executionContext);
       if (StringHelper.J(this.GetName(), su.B))
-        return (WindowFunction) new Eh(info, executionContext);
+        return (WindowFunction) new MaxAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.L))
         return (WindowFunction) new Mp(info, executionContext);
       if (StringHelper.J(this.GetName(), su.K))
-        return (WindowFunction) new MF(info, executionContext);
+        return (WindowFunction) new StringConcatAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.y))
-        return (WindowFunction) new EB(info, executionContext);
+        return (WindowFunction) new FirstValueAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.d))
-        return (WindowFunction) new MQ(info, executionContext);
+        return (WindowFunction) new LagFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.A))
-        return (WindowFunction) new Eu(info, executionContext);
+        return (WindowFunction) new NtileFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.g))
         return (WindowFunction) new Mr(info, executionContext, false);
       if (StringHelper.J(this.GetName(), su.C))
@@ -154,7 +154,7 @@ namespace SapHana.Metadata
       if (StringHelper.J(this.GetName(), su.N))
         return (WindowFunction) new Mv(info, executionContext);
       if (StringHelper.J(this.GetName(), su.T))
-        return (WindowFunction) new MW(info, executionContext);
+        return (WindowFunction) new RowNumberFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.s))
         return (WindowFunction) new Mj(info, executionContext);
       return (WindowFunction) new Mi(info, executionContext);
@@ -350,7 +350,7 @@ namespace SapHana.Metadata
     public bool UsesCountAggregator()
     {
       if (this.aggregator != null)
-        return this.aggregator is MN;
+        return this.aggregator is CountAggregator;
       return false;
     }
 

@@ -1,6 +1,6 @@
 namespace SapHana.Metadata
 {
-	internal class ColumnNodeWrapper : Lu
+	internal class ColumnNodeWrapper : ColumnProxyNode
 	{
 		private Op column;
 		private IArgumentList arguments;
@@ -37,7 +37,7 @@ namespace SapHana.Metadata
 		{
 			return ((IExpression)this.column).IsLiteral();
 		}
-		protected override KZ CloneNode()
+		protected override ICloneableNode CloneNode()
 		{
 			return new ColumnNodeWrapper(this.column);
 		}

@@ -11,7 +11,7 @@ namespace SapHana.Metadata
 			private bool[] literalOperands = new bool[2];
 			private bool adjustContext;
 			private bool firstEvaluation = true;
-			protected abstract Bu Compare(IValue left, IValue right, IExecutionContext context);
+			protected abstract TruthValue Compare(IValue left, IValue right, IExecutionContext context);
 			protected IExecutionContext GetContext()
 			{
 				return this.context;
@@ -24,7 +24,7 @@ namespace SapHana.Metadata
 			{
 				if (this.IsNullOperand(left, right))
 				{
-					return Bu.f;
+					return TruthValue.f;
 				}
 				// The context flag is decided once, on the first non-null evaluation, and reused
 				// after. It turns on when a type-5 value is compared with a literal on the other
@@ -66,68 +66,68 @@ namespace SapHana.Metadata
 		}
 		private class EqualOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (left.CompareValue(right, context) != 0)
 				{
-					return Bu.u;
+					return TruthValue.u;
 				}
-				return Bu.O;
+				return TruthValue.O;
 			}
 		}
 		private class NotEqualOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (left.CompareValue(right, context) != 0)
 				{
-					return Bu.O;
+					return TruthValue.O;
 				}
-				return Bu.u;
+				return TruthValue.u;
 			}
 		}
 		private class GreaterThanOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (left.CompareValue(right, context) <= 0)
 				{
-					return Bu.u;
+					return TruthValue.u;
 				}
-				return Bu.O;
+				return TruthValue.O;
 			}
 		}
 		private class GreaterOrEqualOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (left.CompareValue(right, context) < 0)
 				{
-					return Bu.u;
+					return TruthValue.u;
 				}
-				return Bu.O;
+				return TruthValue.O;
 			}
 		}
 		private class LessThanOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (left.CompareValue(right, context) >= 0)
 				{
-					return Bu.u;
+					return TruthValue.u;
 				}
-				return Bu.O;
+				return TruthValue.O;
 			}
 		}
 		private class LessOrEqualOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (left.CompareValue(right, context) > 0)
 				{
-					return Bu.u;
+					return TruthValue.u;
 				}
-				return Bu.O;
+				return TruthValue.O;
 			}
 		}
 		/// <summary>
@@ -228,13 +228,13 @@ namespace SapHana.Metadata
 				this.pattern = new Regex(expression, regexOptions);
 			}
 			/// <summary>
-			/// Only a null left value is unknown. A null pattern gives Bu.f later in Compare.
+			/// Only a null left value is unknown. A null pattern gives TruthValue.f later in Compare.
 			/// </summary>
 			protected override bool IsNullOperand(IValue left, IValue right)
 			{
 				return left.IsNull();
 			}
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (!this.patternFixed)
 				{
@@ -242,13 +242,13 @@ namespace SapHana.Metadata
 				}
 				if (this.pattern == null)
 				{
-					return Bu.f;
+					return TruthValue.f;
 				}
 				if (!this.pattern.IsMatch(left.GetValue().ToString()))
 				{
-					return Bu.u;
+					return TruthValue.u;
 				}
-				return Bu.O;
+				return TruthValue.O;
 			}
 		}
 		private class FalseOperation : ComparisonCondition.ComparisonOperation
@@ -257,15 +257,15 @@ namespace SapHana.Metadata
 			{
 				return false;
 			}
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				return Bu.u;
+				return TruthValue.u;
 			}
 		}
 		private class InOperation : ComparisonCondition.ComparisonOperation
 		{
 			/// <summary>
-			/// A null left side gives Bu.u rather than unknown. A right side that is not a BO list
+			/// A null left side gives TruthValue.u rather than unknown. A right side that is not a InListValue list
 			/// never matches.
 			/// </summary>
 			protected override bool IsNullOperand(IValue left, IValue right)
@@ -274,11 +274,11 @@ namespace SapHana.Metadata
 			}
 			protected virtual bool ContainsValue(IValue value, IValue list, IExecutionContext context)
 			{
-				if (!(list is BO))
+				if (!(list is InListValue))
 				{
 					return false;
 				}
-				using (CollectionEnumerator<IValue> enumerator = ((BO)list).i())
+				using (CollectionEnumerator<IValue> enumerator = ((InListValue)list).i())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -290,13 +290,13 @@ namespace SapHana.Metadata
 				}
 				return false;
 			}
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (!left.IsNull() && this.ContainsValue(left, right, context))
 				{
-					return Bu.O;
+					return TruthValue.O;
 				}
-				return Bu.u;
+				return TruthValue.u;
 			}
 		}
 		private class InSelectOperation : ComparisonCondition.InOperation
@@ -310,25 +310,25 @@ namespace SapHana.Metadata
 			}
 			protected override bool ContainsValue(IValue value, IValue list, IExecutionContext context)
 			{
-				return ((KQ)list).cw(value);
+				return ((SubqueryListValue)list).cw(value);
 			}
 		}
 		private class NotInOperation : ComparisonCondition.InOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
 				if (!left.IsNull() && !this.ContainsValue(left, right, context))
 				{
-					return Bu.O;
+					return TruthValue.O;
 				}
-				return Bu.u;
+				return TruthValue.u;
 			}
 		}
 		private class UnknownOperation : ComparisonCondition.ComparisonOperation
 		{
-			protected override Bu Compare(IValue left, IValue right, IExecutionContext context)
+			protected override TruthValue Compare(IValue left, IValue right, IExecutionContext context)
 			{
-				return Bu.f;
+				return TruthValue.f;
 			}
 		}
 		private static Regex RegexSpecialChars = new Regex("[\\{\\}\\(\\)\\[\\]\\.\\+\\*\\?\\^\\$\\|]");
@@ -432,10 +432,10 @@ namespace SapHana.Metadata
 			base.Attach(context);
 			this.operation.Initialize(context, this.i(), this.q());
 			// Without a join or null allowance, an operand flagged by YM settles the condition to
-			// Bu.O straight away.
+			// TruthValue.O straight away.
 			if ((this.i().YM() || this.q().YM()) && ((!this.HasJoin()) && (!this.AllowsNull())))
 			{
-				this.SetCachedValue(Bu.O);
+				this.SetCachedValue(TruthValue.O);
 			}
 		}
 		public override bool IsComposite()
@@ -483,7 +483,7 @@ namespace SapHana.Metadata
 			{
 				ISqlNode left = this.i();
 				ISqlNode right = this.q();
-				if (right as Ks != null && left as Op != null)
+				if (right as SubqueryOperand != null && left as Op != null)
 				{
 					if (StringHelper.J((left as Op).Sp().GetAlias(), table.GetAlias()))
 					{
@@ -491,7 +491,7 @@ namespace SapHana.Metadata
 						// instead of being sent.
 						if (handled && decomposer.m())
 						{
-							this.SetCachedValue(Bu.O);
+							this.SetCachedValue(TruthValue.O);
 						}
 						else
 						{
@@ -506,13 +506,13 @@ namespace SapHana.Metadata
 								};
 								string text = null;
 								object scope = decomposer.i((ISqlCloneable)this.GetCondition());
-								if (scope as Kv != null && ((Kv)scope).L())
+								if (scope as InListSendPolicy != null && ((InListSendPolicy)scope).L())
 								{
-									((Ks)right).u();
+									((SubqueryOperand)right).u();
 									try
 									{
-										ItemList3<ItemList3<SqlExpression>> rows = ((Ks)right).J(restricted);
-										yF translated = this.BuildCriteriaList((Kv)scope, leftExprs, rows, handled, knownResult);
+										ItemList3<ItemList3<SqlExpression>> rows = ((SubqueryOperand)right).J(restricted);
+										yF translated = this.BuildCriteriaList((InListSendPolicy)scope, leftExprs, rows, handled, knownResult);
 										if (translated != null)
 										{
 											return translated;
@@ -520,12 +520,12 @@ namespace SapHana.Metadata
 									}
 									finally
 									{
-										((Ks)right).O();
+										((SubqueryOperand)right).O();
 									}
 								}
 								else
 								{
-									text = ((Ks)right).i(restricted);
+									text = ((SubqueryOperand)right).i(restricted);
 								}
 								// With no subquery text, "IN (NULL)" is sent and the result is
 								// known false.
@@ -545,11 +545,11 @@ namespace SapHana.Metadata
 				}
 				else
 				{
-					if (right as Ki != null && left as KF != null)
+					if (right as RowSubqueryOperand != null && left as RowValueOperand != null)
 					{
 						if (handled && decomposer.m())
 						{
-							this.SetCachedValue(Bu.O);
+							this.SetCachedValue(TruthValue.O);
 						}
 						else
 						{
@@ -557,14 +557,14 @@ namespace SapHana.Metadata
 							{
 								handled = true;
 								knownResult = null;
-								SqlExpression[] leftExprs = ((KF)left).R();
+								SqlExpression[] leftExprs = ((RowValueOperand)left).R();
 								if (leftExprs != null)
 								{
-									((Ks)right).u();
+									((SubqueryOperand)right).u();
 									try
 									{
-										ItemList3<ItemList3<SqlExpression>> rows = ((Ks)right).J(restricted);
-										yF translated = this.BuildCriteriaList(new Kv(Kv.DV.MULTIPLE_ROWS_CONTEXT, -1), leftExprs, rows, handled, knownResult);
+										ItemList3<ItemList3<SqlExpression>> rows = ((SubqueryOperand)right).J(restricted);
+										yF translated = this.BuildCriteriaList(new InListSendPolicy(InListSendPolicy.RowContextKind.MULTIPLE_ROWS_CONTEXT, -1), leftExprs, rows, handled, knownResult);
 										if (translated != null)
 										{
 											return translated;
@@ -572,7 +572,7 @@ namespace SapHana.Metadata
 									}
 									finally
 									{
-										((Ks)right).O();
+										((SubqueryOperand)right).O();
 									}
 								}
 								// Reached when the row subquery gave no usable rows. The result is
@@ -591,7 +591,7 @@ namespace SapHana.Metadata
 					if (column as Op != null && StringHelper.J((column as Op).Sp().GetAlias(), table.GetAlias()))
 					{
 						object scope = decomposer.i((ISqlCloneable)this.GetCondition());
-						if (scope as Kv != null && ((Kv)scope).L())
+						if (scope as InListSendPolicy != null && ((InListSendPolicy)scope).L())
 						{
 							// In restricted mode an IN list is not expanded, and the result is
 							// marked known false.
@@ -620,7 +620,7 @@ namespace SapHana.Metadata
 										row.Add(expr);
 										rows.Add(row);
 									}
-									yF translated = this.BuildCriteriaList((Kv)scope, leftExprs, rows, handled, knownResult);
+									yF translated = this.BuildCriteriaList((InListSendPolicy)scope, leftExprs, rows, handled, knownResult);
 									if (translated != null)
 									{
 										return translated;
@@ -669,7 +669,7 @@ namespace SapHana.Metadata
 			return new yF(handled, SqlBuilder.CreateBuilder().BuildCriteria(sqlCriteria), knownResult, this.BuildDisjunction(columnMap, context), isInList);
 		}
 		/// <summary>
-		/// If both operands are plain literals (not LN), the condition is evaluated locally. Any
+		/// If both operands are plain literals (not IParameterOperand), the condition is evaluated locally. Any
 		/// evaluation error leaves the result undetermined.
 		/// </summary>
 		private bool? ResolveKnownResult(bool? result)
@@ -680,12 +680,12 @@ namespace SapHana.Metadata
 			}
 			ISqlNode left = this.i();
 			ISqlNode right = this.q();
-			if (right.IsLiteral() && left.IsLiteral() && ((right as LN) == null) && ((left as LN) == null))
+			if (right.IsLiteral() && left.IsLiteral() && ((right as IParameterOperand) == null) && ((left as IParameterOperand) == null))
 			{
 				try
 				{
 					IValue value = this.EvaluateOrCached((IArgumentList)null);
-					result = new bool?(value == Bu.O);
+					result = new bool?(value == TruthValue.O);
 				}
 				catch (Exception)
 				{
@@ -701,7 +701,7 @@ namespace SapHana.Metadata
 			ISqlNode leftNode = this.i();
 			// A constant operand is inlined as a SQL value. A null constant returns null, since
 			// the comparison can never be true.
-			if (constantNodes.Contains((IExpression)leftNode) && leftNode as KW != null)
+			if (constantNodes.Contains((IExpression)leftNode) && leftNode as IInlinableOperand != null)
 			{
 				IValue leftValue = ((IExpression)leftNode).EvaluateOrCached((IArgumentList)null);
 				if (leftValue.IsNull())
@@ -712,7 +712,7 @@ namespace SapHana.Metadata
 				criteria = null;
 			}
 			ISqlNode rightNode = this.q();
-			if (constantNodes.Contains((IExpression)rightNode) && rightNode as KW != null)
+			if (constantNodes.Contains((IExpression)rightNode) && rightNode as IInlinableOperand != null)
 			{
 				IValue rightValue = ((IExpression)rightNode).EvaluateOrCached((IArgumentList)null);
 				if (rightValue.IsNull())
@@ -770,7 +770,7 @@ namespace SapHana.Metadata
 			}
 			else
 			{
-				if (node as KF != null && node.IsLiteral())
+				if (node as RowValueOperand != null && node.IsLiteral())
 				{
 					return expression;
 				}
@@ -790,7 +790,7 @@ namespace SapHana.Metadata
 			SqlCriteria expression = new SqlCriteria(new SqlExpressionList(leftExprs), ComparisonType.IN, right);
 			criteria.Add(new yQ(handled, SqlBuilder.CreateBuilder().BuildCriteria(expression), knownResult, true, null));
 		}
-		private yF BuildCriteriaList(Kv scope, SqlExpression[] leftExprs, ItemList3<ItemList3<SqlExpression>> rows, bool handled, bool? knownResult)
+		private yF BuildCriteriaList(InListSendPolicy scope, SqlExpression[] leftExprs, ItemList3<ItemList3<SqlExpression>> rows, bool handled, bool? knownResult)
 		{
 			// Returns null when there are no rows, so callers fall back to the other translations.
 			if (rows == null || rows.Sl() == 0)
@@ -862,14 +862,14 @@ namespace SapHana.Metadata
 			{
 				Op left = (Op)this.i();
 				Op right = (Op)this.q();
-				if (((IExpression)right).IsLiteral() && (right as LN) == null)
+				if (((IExpression)right).IsLiteral() && (right as IParameterOperand) == null)
 				{
 					column = left;
 					literal = right;
 				}
 				else
 				{
-					if (((IExpression)left).IsLiteral() && (left as LN) == null)
+					if (((IExpression)left).IsLiteral() && (left as IParameterOperand) == null)
 					{
 						column = right;
 						literal = left;

@@ -6,7 +6,7 @@ namespace SapHana.Metadata {
 	/// DISTINCT aggregate filter: each value is passed only the first time it is seen per
 	/// argument-list instance.
 	/// </summary>
-	internal class DistinctColumnFilter : Lj {
+	internal class DistinctColumnFilter : UnaryExpressionBase {
         private IndexMap<int, IndexMap<object, object>> seenByArguments = (new IndexMap<int, IndexMap<object, object>>());
         private static IValue skipValue = ConstantValue.Null;
         private static IArgumentList noArguments = new ArgumentList(0);

@@ -259,7 +259,7 @@ namespace SapHana.Metadata {
         }
     }
 
-    internal abstract class ConditionalJoinBase : Bh, IExpression, IColumnSource, Oh, ISqlNode, IValue {
+    internal abstract class ConditionalJoinBase : BinaryExpressionBase, IExpression, IColumnSource, Oh, ISqlNode, IValue {
         private EvdeFen.Sql.SqlConditionNode condition; 
         public abstract EvdeFen.Sql.SqlJoin CreateJoin();
 
@@ -552,7 +552,7 @@ namespace SapHana.Metadata {
         }
     }
 
-    internal class NegatedCondition : Lj, IExpression, IColumnSource, Oh, ISqlNode, IValue {
+    internal class NegatedCondition : UnaryExpressionBase, IExpression, IColumnSource, Oh, ISqlNode, IValue {
         private bool isForced; 
         private EvdeFen.Sql.SqlConditionNot notCondition;
         private EvdeFen.Sql.SqlJoin join;
@@ -586,13 +586,13 @@ namespace SapHana.Metadata {
             // A null input is handled before the comparison and gets its own result, not a plain
             // true or false.
             if (value.IsNull()) {
-                return Bu.f;
+                return TruthValue.f;
             }
-            // Any value not equal to Bu.O maps to Bu.O, and a value equal to it maps to Bu.u.
-            if (value.CompareValue(Bu.O, context) != 0) {
-                return Bu.O;
+            // Any value not equal to TruthValue.O maps to TruthValue.O, and a value equal to it maps to TruthValue.u.
+            if (value.CompareValue(TruthValue.O, context) != 0) {
+                return TruthValue.O;
             }
-            return Bu.u;
+            return TruthValue.u;
         }
 
         public override bool aU() {

@@ -38,29 +38,29 @@ namespace SapHana.Metadata
 			}
 			IValue known = (left != null) ? left : right;
 			// With one operand unknown, only a short-circuit value settles the result: a known
-			// Bu.u under AND, or a known Bu.O under OR. Any other known value leaves the condition
+			// TruthValue.u under AND, or a known TruthValue.O under OR. Any other known value leaves the condition
 			// unresolved.
-			if ((!((this.GetLogicOperator() == SqlLogicalOperator.And) && known.Equals(Bu.u))) && (!((this.GetLogicOperator() == SqlLogicalOperator.Or) && known.Equals(Bu.O))))
+			if ((!((this.GetLogicOperator() == SqlLogicalOperator.And) && known.Equals(TruthValue.u))) && (!((this.GetLogicOperator() == SqlLogicalOperator.Or) && known.Equals(TruthValue.O))))
 			{
 				return;
 			}
 			this.SetCachedValue(known);
 		}
 		/// <summary>
-		/// AND and OR map to Bu.P and Bu.K. Any other operator trips the contract and yields Bu.f.
+		/// AND and OR map to TruthValue.P and TruthValue.K. Any other operator trips the contract and yields TruthValue.f.
 		/// </summary>
 		protected override IValue Combine(IValue left, IValue right)
 		{
 			if (this.GetLogicOperator() == SqlLogicalOperator.And)
 			{
-				return Bu.P(left, right);
+				return TruthValue.P(left, right);
 			}
 			if (this.GetLogicOperator() != SqlLogicalOperator.Or)
 			{
 				Contract.A(false, "Not expected logical operator " + this.logicOperator);
-				return Bu.f;
+				return TruthValue.f;
 			}
-			return Bu.K(left, right);
+			return TruthValue.K(left, right);
 		}
 		protected override IValue CombineLazy(IValue left, IValue right)
 		{

@@ -643,8 +643,8 @@ namespace SapHana.Metadata {
   }
 
 
-  internal class CipherWrapper : BTF, Bsx, System.IDisposable {
-    private BNd engine;
+  internal class CipherWrapper : CipherWrapperBase, ICipherComponent, System.IDisposable {
+    private AesCipherEngine engine;
     private xKr listener;
 
     public CipherWrapper() : this((xKr)null) {
@@ -660,7 +660,7 @@ namespace SapHana.Metadata {
     public CipherWrapper(xKr handler, object owner) : base() {
       listener = handler;
       try {
-        engine = new BNd(this, (owner == null ? this : owner));
+        engine = new AesCipherEngine(this, (owner == null ? this : owner));
         // Index 0 is CBC here, and padding index 0 below is PKCS7, following the name maps in
         // SetCipherMode and SetPaddingMode.
         engine.W(0);
@@ -979,8 +979,8 @@ namespace SapHana.Metadata {
   }
 
 
-  internal class MessageSender2 : BiT, IMetadataSink, System.IDisposable {
-    private BsM engine;
+  internal class MessageSender2 : MessageSender2Base, IMetadataSink, System.IDisposable {
+    private MessageSender2Engine engine;
     private xKZ listener;
 
     public MessageSender2() : this((xKZ)null) {
@@ -996,7 +996,7 @@ namespace SapHana.Metadata {
     public MessageSender2(xKZ handler, object owner) : base() {
       listener = handler;
       try {
-        engine = new BsM(this, (owner == null ? this : owner));
+        engine = new MessageSender2Engine(this, (owner == null ? this : owner));
         engine.fE(0);
         engine.wj("");
         engine.pX(0);
@@ -1104,8 +1104,8 @@ namespace SapHana.Metadata {
   }
 
 
-  internal class MessageReceiver : BEr, IMetadataSink, System.IDisposable {
-    private Byi engine;
+  internal class MessageReceiver : MessageReceiverBase, IMetadataSink, System.IDisposable {
+    private MessageReceiverEngine engine;
     private xLu listener;
 
     public MessageReceiver() : this((xLu)null) {
@@ -1120,7 +1120,7 @@ namespace SapHana.Metadata {
     public MessageReceiver(xLu handler, object owner) : base() {
       listener = handler;
       try {
-        engine = new Byi(this, (owner == null ? this : owner));
+        engine = new MessageReceiverEngine(this, (owner == null ? this : owner));
         engine.Uf("");
         engine.UT("");
         engine.UE("");
@@ -1217,8 +1217,8 @@ namespace SapHana.Metadata {
   }
 
 
-  internal class SenderSession : BEv, IMetadataSink, System.IDisposable {
-    private ByQ engine;
+  internal class SenderSession : SenderSessionBase, IMetadataSink, System.IDisposable {
+    private SenderSessionEngine engine;
     private xLx listener;
 
     public SenderSession() : this((xLx)null) {
@@ -1234,7 +1234,7 @@ namespace SapHana.Metadata {
     public SenderSession(xLx handler, object owner) : base() {
       listener = handler;
       try {
-        engine = new ByQ(this, (owner == null ? this : owner));
+        engine = new SenderSessionEngine(this, (owner == null ? this : owner));
         engine.O("");
         engine.u("");
         engine.uu("");
@@ -1364,8 +1364,8 @@ namespace SapHana.Metadata {
   }
 
 
-  internal class ReceiptParser : BEZ, IMetadataSink, System.IDisposable {
-    private Byp engine;
+  internal class ReceiptParser : ReceiptParserBase, IMetadataSink, System.IDisposable {
+    private ReceiptParserEngine engine;
     private xLd listener;
 
     public ReceiptParser() : this((xLd)null) {
@@ -1380,7 +1380,7 @@ namespace SapHana.Metadata {
     public ReceiptParser(xLd handler, object owner) : base() {
       listener = handler;
       try {
-        engine = new Byp(this, (owner == null ? this : owner));
+        engine = new ReceiptParserEngine(this, (owner == null ? this : owner));
         engine.C("1.0");
         engine.UT("");
         engine.D("");
@@ -1497,8 +1497,8 @@ namespace SapHana.Metadata {
   }
 
 
-  internal class CertificateManager : BAh, IMetadataSink, System.IDisposable {
-    private ByW engine;
+  internal class CertificateManager : CertificateManagerBase, IMetadataSink, System.IDisposable {
+    private CertificateManagerEngine engine;
     private xLK listener;
 
     public CertificateManager() : this((xLK)null) {
@@ -1513,7 +1513,7 @@ namespace SapHana.Metadata {
     public CertificateManager(xLK handler, object owner) : base() {
       listener = handler;
       try {
-        engine = new ByW(this, (owner == null ? this : owner));
+        engine = new CertificateManagerEngine(this, (owner == null ? this : owner));
         engine.A("");
         engine.t("");
         engine.K("1.0");

@@ -57,8 +57,8 @@ namespace SapHana.Metadata
 		public object i(ISqlCloneable condition)
 		{
 			return connection != null && connection.GetBoolOption(DbOptions.SupportsAccessMultipleIdSelect, false)
-				? new Kv(Kv.DV.MULTIPLE_ROWS_CONTEXT, -1)
-				: new Kv(Kv.DV.SINGLE_ROW_CONTEXT, 1);
+				? new InListSendPolicy(InListSendPolicy.RowContextKind.MULTIPLE_ROWS_CONTEXT, -1)
+				: new InListSendPolicy(InListSendPolicy.RowContextKind.SINGLE_ROW_CONTEXT, 1);
 		}
 
 		/// <summary>True when the evaluation left nothing for local evaluation.</summary>

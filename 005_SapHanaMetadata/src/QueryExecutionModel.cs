@@ -216,7 +216,7 @@ namespace SapHana.Metadata
                 SqlSelectUnionStatement union = (SqlSelectUnionStatement)stmt;
                 return new UnionOperation(this.next, this, union, joinKind, cancelTracker, distinct, ctx);
             }
-            return new BZ(this.next, this, table, joinKind, cancelTracker, distinct, ctx);
+            return new TableOperation(this.next, this, table, joinKind, cancelTracker, distinct, ctx);
         }
 
         /// <summary>

@@ -541,7 +541,7 @@ namespace SapHana.Metadata {
 			}
 		}
 		private bool Compose(EvdeFen.Sql.SqlParser[] so, bool earlyMeta) {
-			LO qk = new Ld();
+			SliceQueryCollector qk = new DistinctSliceQueryCollector();
 			if (QueryExecutionModel.TracingEnabled) QueryExecutionModel.TraceMessage("*** Executing h-sliced queries! Composing united result set with ");
 			for (int i = 0; i < so.Length; i++) {
 				SqlParser si = so[i];

@@ -1,7 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>Base class of a secure-exchange component wrapper.</summary>
-	internal class BiT
-	{
-	}
-}

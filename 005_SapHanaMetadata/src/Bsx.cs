@@ -1,7 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>Marks the symmetric cipher component (CipherWrapper).</summary>
-	internal interface Bsx
-	{
-	}
-}

@@ -1,0 +1,7 @@
+namespace SapHana.Metadata
+{
+	/// <summary>Base class of a secure-exchange component wrapper.</summary>
+	internal class MessageReceiverBase
+	{
+	}
+}
