@@ -51,7 +51,7 @@ namespace SapHana.Metadata
             string response;
             try
             {
-                response = new OBr().Post(httpMessage);
+                response = new SignOnHttpClient().Post(httpMessage);
             }
             finally
             {
@@ -107,7 +107,7 @@ namespace SapHana.Metadata
             HttpRequest httpMessage = new HttpRequest(settings, false);
             try
             {
-                string response = new OBr().Get(httpMessage);
+                string response = new SignOnHttpClient().Get(httpMessage);
                 return response;
             }
             finally

@@ -124,7 +124,7 @@ namespace SapHana.Metadata
       if (StringHelper.J(this.GetName(), su.M))
         return (WindowFunction) new RowCountAggregator(executionContext);
       if (StringHelper.J(this.GetName(), su.E))
-        return (WindowFunction) new Ms(executionContext);
+        return (WindowFunction) new LongCountAggregator(executionContext);
       if (this.isStarArgument)
         throw new Exception("Aggregate function " + this.GetName().ToUpper() + " cannot contain '*' argument");
       if (StringHelper.J(this.GetName(), su.h))
@@ -134,11 +134,11 @@ namespace SapHana.Metadata
       if (StringHelper.J(this.GetName(), su.O))
         return (WindowFunction) new AverageAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.u))
-        return (WindowFunction) new MZ(info, executionContext);
+        return (WindowFunction) new MinAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.B))
         return (WindowFunction) new MaxAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.L))
-        return (WindowFunction) new Mp(info, executionContext);
+        return (WindowFunction) new MedianAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.K))
         return (WindowFunction) new StringConcatAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.y))
@@ -148,16 +148,16 @@ namespace SapHana.Metadata
       if (StringHelper.J(this.GetName(), su.A))
         return (WindowFunction) new NtileFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.g))
-        return (WindowFunction) new Mr(info, executionContext, false);
+        return (WindowFunction) new RankAggregator(info, executionContext, false);
       if (StringHelper.J(this.GetName(), su.C))
-        return (WindowFunction) new Mr(info, executionContext, true);
+        return (WindowFunction) new RankAggregator(info, executionContext, true);
       if (StringHelper.J(this.GetName(), su.N))
-        return (WindowFunction) new Mv(info, executionContext);
+        return (WindowFunction) new PercentRankAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.T))
         return (WindowFunction) new RowNumberFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.s))
-        return (WindowFunction) new Mj(info, executionContext);
-      return (WindowFunction) new Mi(info, executionContext);
+        return (WindowFunction) new CumulativeDistributionAggregator(info, executionContext);
+      return (WindowFunction) new DefaultLastValueAggregator(info, executionContext);
     }
 
     /// <summary>
@@ -217,14 +217,14 @@ namespace SapHana.Metadata
     }
 
     /// <summary>
-    /// A '*' column (an Op whose Sw() is "*") marks the call as a star call and is replaced by the
+    /// A '*' column (an ConditionOperand whose Sw() is "*") marks the call as a star call and is replaced by the
     /// constant 1. With no alias, it is named after the function plus starCounter, e.g. COUNT_1.
     /// </summary>
     private void AssignArgument(ISqlNode node)
     {
-      if (node != null && (object) (node as Op) != null)
+      if (node != null && (object) (node as ConditionOperand) != null)
       {
-        Op column = (Op) (object) node;
+        ConditionOperand column = (ConditionOperand) (object) node;
         if (StringHelper.J(column.Sw(), "*"))
         {
           this.isStarArgument = true;

@@ -7,8 +7,8 @@ namespace SapHana.Metadata {
     /// Wraps the inner data access and retries a call on another server when the manager maps its
     /// error to a fail-over cause.
     /// </summary>
-    internal class ClusterDataAccess : OsC, IRelationalDataAccess {
-        private OCy manager;
+    internal class ClusterDataAccess : ForwardingDataAccess, IRelationalDataAccess {
+        private ClusterManager manager;
         private int state;
         private bool inTransaction;
         private int isolationLevel;
@@ -202,7 +202,7 @@ namespace SapHana.Metadata {
             }
         }
 
-        internal sealed class DelegateInvoker : OsN {
+        internal sealed class DelegateInvoker : DataAccessInvoker {
             private ClusterDataAccess owner;
             private IDataAccess access;
             private IDataConnection connection;

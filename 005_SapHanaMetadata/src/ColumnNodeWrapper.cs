@@ -2,12 +2,12 @@ namespace SapHana.Metadata
 {
 	internal class ColumnNodeWrapper : ColumnProxyNode
 	{
-		private Op column;
+		private ConditionOperand column;
 		private IArgumentList arguments;
 		/// <summary>
 		/// Takes the column's place in its parent's tree and becomes the column's parent.
 		/// </summary>
-		public ColumnNodeWrapper(Op column) : base(column)
+		public ColumnNodeWrapper(ConditionOperand column) : base(column)
 		{
 			IExpression parent = ((IExpression)column).GetInner();
 			column.Sa(this);
@@ -48,9 +48,9 @@ namespace SapHana.Metadata
 		}
 		public override void UnifyWith(ISqlNode oldChild, ISqlNode newChild)
 		{
-			if ((object)oldChild == (object)this.column && (newChild as Op) != null)
+			if ((object)oldChild == (object)this.column && (newChild as ConditionOperand) != null)
 			{
-				this.column = (Op)newChild;
+				this.column = (ConditionOperand)newChild;
 			}
 		}
 		public override IExpression GetInner()
@@ -61,7 +61,7 @@ namespace SapHana.Metadata
 		{
 			this.arguments = arguments;
 		}
-		public Op GetColumn()
+		public ConditionOperand GetColumn()
 		{
 			return this.column;
 		}

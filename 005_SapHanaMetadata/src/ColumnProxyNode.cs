@@ -10,7 +10,7 @@ namespace SapHana.Metadata
 		private readonly IExpression inner;
 		private ISqlNode source;
 
-		protected ColumnProxyNode(Op column)
+		protected ColumnProxyNode(ConditionOperand column)
 		{
 			this.source = column;
 			this.inner = ((IExpression)column).GetInner();

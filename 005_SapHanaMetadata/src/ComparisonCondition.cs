@@ -483,9 +483,9 @@ namespace SapHana.Metadata
 			{
 				ISqlNode left = this.i();
 				ISqlNode right = this.q();
-				if (right as SubqueryOperand != null && left as Op != null)
+				if (right as SubqueryOperand != null && left as ConditionOperand != null)
 				{
-					if (StringHelper.J((left as Op).Sp().GetAlias(), table.GetAlias()))
+					if (StringHelper.J((left as ConditionOperand).Sp().GetAlias(), table.GetAlias()))
 					{
 						// When the decomposer reports m, the condition is marked as satisfied
 						// instead of being sent.
@@ -588,7 +588,7 @@ namespace SapHana.Metadata
 				if (this.IsInComparison())
 				{
 					ISqlNode column = this.i();
-					if (column as Op != null && StringHelper.J((column as Op).Sp().GetAlias(), table.GetAlias()))
+					if (column as ConditionOperand != null && StringHelper.J((column as ConditionOperand).Sp().GetAlias(), table.GetAlias()))
 					{
 						object scope = decomposer.i((ISqlCloneable)this.GetCondition());
 						if (scope as InListSendPolicy != null && ((InListSendPolicy)scope).L())
@@ -753,19 +753,19 @@ namespace SapHana.Metadata
 		}
 		private SqlExpression MapExpression(ISqlNode node, SqlExpression expression, SortedColumnSet columnMap)
 		{
-			if (node as Op != null)
+			if (node as ConditionOperand != null)
 			{
 				if (node.IsLiteral())
 				{
 					return expression;
 				}
-				Op column = (Op)node;
+				ConditionOperand column = (ConditionOperand)node;
 				// Returns null for an unmapped column, which makes MapColumns give up.
 				if (!columnMap.ContainsKey(column))
 				{
 					return null;
 				}
-				Op mapped = columnMap.MU(column);
+				ConditionOperand mapped = columnMap.MU(column);
 				return new SqlGeneralColumn(mapped.Sp(), mapped.Sw());
 			}
 			else
@@ -856,12 +856,12 @@ namespace SapHana.Metadata
 			{
 				return null;
 			}
-			Op literal = null;
-			Op column = null;
-			if (this.i() as Op != null && this.q() as Op != null)
+			ConditionOperand literal = null;
+			ConditionOperand column = null;
+			if (this.i() as ConditionOperand != null && this.q() as ConditionOperand != null)
 			{
-				Op left = (Op)this.i();
-				Op right = (Op)this.q();
+				ConditionOperand left = (ConditionOperand)this.i();
+				ConditionOperand right = (ConditionOperand)this.q();
 				if (((IExpression)right).IsLiteral() && (right as IParameterOperand) == null)
 				{
 					column = left;
@@ -882,7 +882,7 @@ namespace SapHana.Metadata
 			}
 			return null;
 		}
-		public static CriteriaDisjunction BuildJoinCriteria(Op column, Op literal, SortedColumnSet columnMap, IExecutionContext context, EvdeFen.Sql.ComparisonType comparisonType)
+		public static CriteriaDisjunction BuildJoinCriteria(ConditionOperand column, ConditionOperand literal, SortedColumnSet columnMap, IExecutionContext context, EvdeFen.Sql.ComparisonType comparisonType)
 		{
 			Criterion criterion = new Criterion(new ColumnNode(literal, context.cw()), comparisonType, yB.Literal);
 			CriteriaGroup group = new CriteriaGroup();

@@ -378,24 +378,24 @@ namespace SapHana.Metadata
 			return clazz != null && clazz.IsInstanceOfType(this) ? this : null;
 		}
 
-		public virtual OAu GetConnectionInfo()
+		public virtual ConnectionDetails GetConnectionInfo()
 		{
-			return GetService(typeof(OAu)) as OAu;
+			return GetService(typeof(ConnectionDetails)) as ConnectionDetails;
 		}
 
-		public virtual OpC GetDataSource()
+		public virtual ConnectionDataSource GetDataSource()
 		{
-			return GetService(typeof(OpC)) as OpC;
+			return GetService(typeof(ConnectionDataSource)) as ConnectionDataSource;
 		}
 
-		public virtual OWO GetTransactionScope()
+		public virtual ConnectionTransactionScope GetTransactionScope()
 		{
-			return GetService(typeof(OWO)) as OWO;
+			return GetService(typeof(ConnectionTransactionScope)) as ConnectionTransactionScope;
 		}
 
-		public virtual OCv GetSessionState()
+		public virtual ConnectionSessionState GetSessionState()
 		{
-			return GetService(typeof(OCv)) as OCv;
+			return GetService(typeof(ConnectionSessionState)) as ConnectionSessionState;
 		}
 
 		/// <summary>The data connection underneath; for a data connection, itself.</summary>

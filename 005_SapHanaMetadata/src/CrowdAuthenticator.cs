@@ -56,7 +56,7 @@ namespace SapHana.Metadata
             this.settings.K(idpToken, userToken); // SAMLRequest through HTTP GET is necessary
 
             HttpRequest httpMessage = new HttpRequest(this.settings);
-            string responseString = new OBj().Get(httpMessage);
+            string responseString = new SessionSignOnHttpClient().Get(httpMessage);
             // Cookies from this response are kept on the instance for the backend connection that
             // uses the SAML assertion.
             this.cookies = httpMessage.GetCookies(); // clone cookies for backend connection through SAML
@@ -66,9 +66,9 @@ namespace SapHana.Metadata
 
         private string getIpdTokenFromIpdSSO()
         {
-            OOg json_builder = new OOg();
-            json_builder.L("/json/username", ssoInfo.Zo("SSOUser"), OOh<ScopeNode>.igb);
-            json_builder.L("/json/password", ssoInfo.Zo("SSOPassword"), OOh<ScopeNode>.igb);
+            JsonPathObjectBuilder json_builder = new JsonPathObjectBuilder();
+            json_builder.L("/json/username", ssoInfo.Zo("SSOUser"), JsonValueKinds<ScopeNode>.igb);
+            json_builder.L("/json/password", ssoInfo.Zo("SSOPassword"), JsonValueKinds<ScopeNode>.igb);
 
             this.settings.sV(getDomain(ssoInfo.Zo("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/session");
             // App credentials come from SSOProperties first and fall back to the SSOAppName and
@@ -78,7 +78,7 @@ namespace SapHana.Metadata
             HttpRequest httpMessage = new HttpRequest(this.settings);
             httpMessage.SetSourceUrl(json_builder.ToString());
 
-            string response = new OBj().Post(httpMessage);
+            string response = new SessionSignOnHttpClient().Post(httpMessage);
 
             // long.Parse throws when expiry-date is missing or not numeric, so a malformed session
             // response fails here.
@@ -108,14 +108,14 @@ namespace SapHana.Metadata
 
             HttpRequest httpMessage = new HttpRequest(this.settings);
 
-            string response = new OBj().Get(httpMessage);
+            string response = new SessionSignOnHttpClient().Get(httpMessage);
 
             return getTextFromJson(response, "name");
         }
 
         private string getTextFromJson(string sJson, string sAttr)
         {
-            Oxj jsonStringParser = new Oxj(this.handle);
+            JsonRowExtractor jsonStringParser = new JsonRowExtractor(this.handle);
             jsonStringParser.u(true);
             jsonStringParser.G((AttributeTable)null, "/json", true);
             jsonStringParser.O(sJson);
@@ -127,7 +127,7 @@ namespace SapHana.Metadata
             string sDomain = "";
             try
             {
-                OLK urlObj = new OLK(sUrl);
+                UrlParts urlObj = new UrlParts(sUrl);
                 sDomain = urlObj.y() + "://" + urlObj.u() + ":" + urlObj.e();
             }
             catch (Exception ) { }

@@ -16,7 +16,7 @@ namespace SapHana.Metadata
 		private DataTypeMapper typeMapper;
 		private OAuthBase oauth;
 		private OAuthStore oauthStore;
-		private OpN sessionCache;
+		private SessionCache sessionCache;
 
 		/// <summary>createAccess builds the data access from the connection (e.g. HanaDriverConfig.CreateDataAccess); cacheAccess may be null.</summary>
 		public DataConnection(string driverName, DbOptionBuilder options, ILogger logger, Func<IDataConnection, IDataAccess> createAccess, IDataAccess cacheAccess)
@@ -154,11 +154,11 @@ namespace SapHana.Metadata
 			return oauthStore;
 		}
 
-		public OpN @is()
+		public SessionCache @is()
 		{
 			if (sessionCache == null)
 			{
-				sessionCache = new OpN();
+				sessionCache = new SessionCache();
 			}
 			return sessionCache;
 		}

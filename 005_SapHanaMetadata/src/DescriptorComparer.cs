@@ -2,7 +2,7 @@ using System;
 
 namespace SapHana.Metadata
 {
-	internal class DescriptorComparer : Ops<ConnectionInfo>
+	internal class DescriptorComparer : DescriptorComparerBase<ConnectionInfo>
 	{
 		/// <summary>
 		/// Orders by Category, then Name, with ordinal string comparison; if a lookup throws, the

@@ -15,7 +15,7 @@ namespace SapHana.Metadata {
         }
         public override void x(ISqlNode left, ISqlNode right) {
             // DISTINCT * is rejected as a syntax error.
-            if (right != null && right is Op && StringHelper.J(((Op)right).Sw(), "*")) {
+            if (right != null && right is ConditionOperand && StringHelper.J(((ConditionOperand)right).Sw(), "*")) {
                 throw new System.Exception("Incorrect syntax near '*': " + this.YQ());
             }
             base.x(left, right);

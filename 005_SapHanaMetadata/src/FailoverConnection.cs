@@ -51,11 +51,11 @@ namespace SapHana.Metadata {
 
         public IDataAccess GetSecondaryAccess() => this.inner.GetSecondaryAccess();
 
-        public OAu GetConnectionInfo() => this.inner.GetConnectionInfo();
+        public ConnectionDetails GetConnectionInfo() => this.inner.GetConnectionInfo();
 
         public DbCommandRunner OpenConnection(bool b) => this.inner.OpenConnection(b);
 
-        public OpC GetDataSource() => this.inner.GetDataSource();
+        public ConnectionDataSource GetDataSource() => this.inner.GetDataSource();
 
         public string GetConnectionProperty(string key) {
             // With fail-over on, Server and Port report the entry in use, not the full list the
@@ -157,7 +157,7 @@ namespace SapHana.Metadata {
 
         public IQueryEvaluation GetQueryEvaluation() => this.inner.GetQueryEvaluation();
 
-        public OWO GetTransactionScope() => this.inner.GetTransactionScope();
+        public ConnectionTransactionScope GetTransactionScope() => this.inner.GetTransactionScope();
 
         public object GetService(Type clazz) => inner.GetService(clazz);
 
@@ -175,7 +175,7 @@ namespace SapHana.Metadata {
         public IndexMap<string, ColumnList> GetParameterMap(SqlStatement statement)
             => inner.GetParameterMap(statement);
 
-        public OCv GetSessionState() => this.inner.GetSessionState();
+        public ConnectionSessionState GetSessionState() => this.inner.GetSessionState();
 
         public uint GetCommandTimeout() => 0;
 
@@ -183,7 +183,7 @@ namespace SapHana.Metadata {
 
         public void OnClosing() {}
 
-        public OAh GetConnectionState() => null;
+        public TransportState GetConnectionState() => null;
 
         public ItemList3<string> GetPropertyValues(string query)
             => inner.GetPropertyValues(query);

@@ -7,10 +7,10 @@ namespace SapHana.Metadata {
      * Follows the DataAccess Interface. When a method is called, calls the real method if no exception occurs.
      * Otherwise, modifies the context and issues the query again.
      */
-    internal class FailoverDataAccess : IDataAccess, IRelationalDataAccess, OQL {
+    internal class FailoverDataAccess : IDataAccess, IRelationalDataAccess, IServerUnavailableListener {
         private IDataAccess inner;
         private FailoverConnection connection;
-        private OQO listener;
+        private ConnectionLostListener listener;
 
         /// <summary>
         /// Only when no other server can take over is the listener told, so a successful switch

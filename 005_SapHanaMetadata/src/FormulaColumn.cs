@@ -4,7 +4,7 @@ namespace SapHana.Metadata {
     sealed class FormulaColumn : AggregateColumn, dd, IExpression, IColumnSource {
         private ISqlVisitor groupRows;
         private IExpression groupExpression = null;
-        private OE<OC, IArgumentList> orderedRows;
+        private IOrderedMap<OrderByKey, IArgumentList> orderedRows;
         private IExpression orderExpression = null;
         private IArgumentList defaultRow = null;
         private int sourceIndex = 0;
@@ -58,7 +58,7 @@ namespace SapHana.Metadata {
             if (groupExpression != null) {
                 bool first = orderExpression == null;
                 EnableAggregation();
-                OK ok = groupExpression.EvaluateWithArgs(q) as OK;
+                PartitionKey ok = groupExpression.EvaluateWithArgs(q) as PartitionKey;
                 ok.Yk(true);
                 IArgumentList trg = groupRows.Mo(ok);
                 // The first row of a group is stored as the group's target, and its counter starts
@@ -80,7 +80,7 @@ namespace SapHana.Metadata {
             }
 
             if (orderExpression != null) {
-                OC oc = orderExpression.EvaluateWithArgs(q) as OC;
+                OrderByKey oc = orderExpression.EvaluateWithArgs(q) as OrderByKey;
                 oc.Yk(false);
                 orderedRows.ao(oc, q);
             }
@@ -102,12 +102,12 @@ namespace SapHana.Metadata {
 
             ItemList3<IArgumentList> ret = new ItemList3<IArgumentList>();
             IArgumentList prev = null, lastGroup = null;
-            OC min = null;
+            OrderByKey min = null;
             // When no grouping applies, the division count is the number of ordered keys.
             int lastDiv = orderedRows.Sb().Count;
 
-            using (CollectionEnumerator<OC> qm = orderedRows.Sb().i()) {
-                while (qm.MoveNext()) { OC oc = qm.get_Current();
+            using (CollectionEnumerator<OrderByKey> qm = orderedRows.Sb().i()) {
+                while (qm.MoveNext()) { OrderByKey oc = qm.get_Current();
                     IArgumentList r = orderedRows.MU(oc);
                     ret.Add(r);
                     int c;
@@ -137,7 +137,7 @@ namespace SapHana.Metadata {
                     if (c != 0) {
                         ArgumentNode b;
                         if (groupExpression != null) {
-                            OK common = groupExpression.EvaluateWithArgs(r) as OK;
+                            PartitionKey common = groupExpression.EvaluateWithArgs(r) as PartitionKey;
                             common.Yk(true);
                             IArgumentList newDir = groupRows.Mo(common);
                             if (newDir != lastGroup) {
@@ -200,7 +200,7 @@ namespace SapHana.Metadata {
                             groupExpression = ov;
                         }
                         else if (ov.Yf()) {
-                            orderedRows = new xF<OC, IArgumentList>(p);
+                            orderedRows = new xF<OrderByKey, IArgumentList>(p);
                             orderExpression = ov;
                         }
                         UnifyWith(ov, null);

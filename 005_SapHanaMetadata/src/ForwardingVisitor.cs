@@ -5,13 +5,13 @@ namespace SapHana.Metadata {
 	/// <summary>
 	/// Base for visitors that hold an inner visitor and pass calls on through VisitCore.
 	/// </summary>
-	internal abstract class ForwardingVisitor<T> : OO<T> {
-		private OO<T> inner;
-		public ForwardingVisitor(OO<T> innerVisitor) {
+	internal abstract class ForwardingVisitor<T> : IEntryVisitable<T> {
+		private IEntryVisitable<T> inner;
+		public ForwardingVisitor(IEntryVisitable<T> innerVisitor) {
 			inner = innerVisitor;
 		}
-		protected abstract void VisitCore<TKey>(dA<TKey, T> visitor);
-		public void Visit<TKey>(dA<TKey, T> visitor) {
+		protected abstract void VisitCore<TKey>(IEntryVisitor<TKey, T> visitor);
+		public void Visit<TKey>(IEntryVisitor<TKey, T> visitor) {
 			try {
                 // A null visitor is ignored, and VisitCore is never called with null.
                 if (visitor != null)
@@ -22,7 +22,7 @@ namespace SapHana.Metadata {
 				throw;
 			}
 		}
-		public OO<T> GetInner() {
+		public IEntryVisitable<T> GetInner() {
 			return inner;
 		}
 	}

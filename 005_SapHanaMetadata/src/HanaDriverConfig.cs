@@ -64,7 +64,7 @@ namespace SapHana.Metadata {
             HanaDriverConfig.OptionBuilder.Config(DbOptions.Dialect, new HanaDialect());
             HanaDriverConfig.OptionBuilder.Config(DbOptions.RebuildSPIntoCall, true);
             HanaDriverConfig.OptionBuilder.Config(DbOptions.RebuildExecIntoCall, true);
-            HanaDriverConfig.OptionBuilder.Config(DbOptions.SQLCapabilityCriteria, OFF.M);
+            HanaDriverConfig.OptionBuilder.Config(DbOptions.SQLCapabilityCriteria, CapabilityOffValues.M);
             // Metadata caching is off for schemas, tables and columns, so every metadata request
             // goes to the server.
             HanaDriverConfig.OptionBuilder.Config(DbOptions.CacheMetadataSchemas, false);

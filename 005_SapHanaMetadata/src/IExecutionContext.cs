@@ -14,7 +14,7 @@ namespace SapHana.Metadata
 		bool cp();
 		LiteralConverter Sx(bool create);
 		ICriteriaOptions cT();
-		Ox cw();
+		IColumnNodeComparer cw();
 		dE cf();
 	}
 }

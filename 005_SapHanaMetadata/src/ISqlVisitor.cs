@@ -2,11 +2,11 @@ using System.Collections.Generic;
 
 namespace SapHana.Metadata
 {
-	/// <summary>The rows of each group of a window function, keyed by the group's value (OK).</summary>
+	/// <summary>The rows of each group of a window function, keyed by the group's value (PartitionKey).</summary>
 	internal interface ISqlVisitor
 	{
-		IArgumentList Mo(OK key);
-		void ak(OK key, ArgumentList row);
+		IArgumentList Mo(PartitionKey key);
+		void ak(PartitionKey key, ArgumentList row);
 		IEnumerable<ArgumentList> Sa();
 		void Clear();
 	}

@@ -259,7 +259,7 @@ namespace SapHana.Metadata {
         }
     }
 
-    internal abstract class ConditionalJoinBase : BinaryExpressionBase, IExpression, IColumnSource, Oh, ISqlNode, IValue {
+    internal abstract class ConditionalJoinBase : BinaryExpressionBase, IExpression, IColumnSource, IExpressionNode, ISqlNode, IValue {
         private EvdeFen.Sql.SqlConditionNode condition; 
         public abstract EvdeFen.Sql.SqlJoin CreateJoin();
 
@@ -448,7 +448,7 @@ namespace SapHana.Metadata {
             this.connection = connection;
         }
 
-        private string BuildKey(Op column) {
+        private string BuildKey(ConditionOperand column) {
             EvdeFen.Sql.SqlTable table = column.Sp();
             TextBuilder key = new TextBuilder(table.GetName()).acM(".").acM(column.Sw());
             string schema = table.GetSchema();
@@ -481,7 +481,7 @@ namespace SapHana.Metadata {
             return key.ToString().ToLower();
         }
 
-        public EvdeFen.Sql.ColumnInfo FindColumnInfo(Op column) {
+        public EvdeFen.Sql.ColumnInfo FindColumnInfo(ConditionOperand column) {
             EvdeFen.Sql.SqlTable table = column.Sp();
             // Columns with no table cannot be resolved and yield null without querying.
             if (table == null) {
@@ -552,7 +552,7 @@ namespace SapHana.Metadata {
         }
     }
 
-    internal class NegatedCondition : UnaryExpressionBase, IExpression, IColumnSource, Oh, ISqlNode, IValue {
+    internal class NegatedCondition : UnaryExpressionBase, IExpression, IColumnSource, IExpressionNode, ISqlNode, IValue {
         private bool isForced; 
         private EvdeFen.Sql.SqlConditionNot notCondition;
         private EvdeFen.Sql.SqlJoin join;

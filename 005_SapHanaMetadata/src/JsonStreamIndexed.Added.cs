@@ -6,7 +6,7 @@ namespace SapHana.Metadata
 	/// sets HasIndexedKeys and HasArrayKeys from the mapped paths. With IndexingEnabled each row gets
 	/// an index column (IndexColumnName, and OuterIndexPrefix + IndexColumnName for the outer index):
 	/// IndexMode 1 counts per repeat path in IndexSlots, IndexCounters and IndexNames (names made with
-	/// OOr and NameSeparator), IndexMode 2 counts outer rows (slot 0) and inner rows (slot 1) below a
+	/// JsonPathColumnNames and NameSeparator), IndexMode 2 counts outer rows (slot 0) and inner rows (slot 1) below a
 	/// base path BasePathLength characters long; 0 turns indexing off. OuterIndexColumn is the
 	/// position of the first index column resolved, -1 until then.
 	/// </summary>

@@ -457,14 +457,14 @@ namespace SapHana.Metadata
 					}
 					IndexSlots.v(Builder.A(), placeholderIndex);
 					IndexCounters[placeholderIndex] = 0;
-					IndexNames[placeholderIndex] = OOr.K(Builder.A(), NameSeparator, HasRepeatPaths) + NameSeparator + IndexColumnName;
+					IndexNames[placeholderIndex] = JsonPathColumnNames.K(Builder.A(), NameSeparator, HasRepeatPaths) + NameSeparator + IndexColumnName;
 					if (HasRepeatPaths)
 					{
 						for (int i = placeholderIndex - 1; i >= 0; i--)
 						{
 							if (IndexNames[placeholderIndex].Equals(IndexNames[i]))
 							{
-								IndexNames[placeholderIndex] = OOr.R(Builder.A(), NameSeparator, HasRepeatPaths, true) + NameSeparator + IndexColumnName;
+								IndexNames[placeholderIndex] = JsonPathColumnNames.R(Builder.A(), NameSeparator, HasRepeatPaths, true) + NameSeparator + IndexColumnName;
 								break;
 							}
 						}

@@ -3,7 +3,7 @@ using EvdeFen.Sql;
 namespace SapHana.Metadata
 {
 	/// <summary>A layer of the data-access chain that answers metadata; it reads through the given access, or the connection's primary one.</summary>
-	internal class MetadataReader : OsC
+	internal class MetadataReader : ForwardingDataAccess
 	{
 		public MetadataReader(ConnectionWrapper connection, IDataAccess next)
 		{

@@ -858,7 +858,7 @@ namespace SapHana.Metadata {
 
     protected internal ObjectList2<ConnectionInfo> SendOAuthRequest(int queryType, object script, HeaderDictionary parameters, int flags, RequestKind kind) {
       RequestContext netCallback = new RequestContext();
-      ONE query = new ONE(null, null, null, queryType, script, flags, kind, parameters);
+      ScriptRequest query = new ScriptRequest(null, null, null, queryType, script, flags, kind, parameters);
       ProtocolHandler executor = this.GetProtocolHandler();
       ConnectionHandle3 handle = executor.H(query, netCallback);
       ResponseSink set = new ResponseCollector(executor, handle, script, parameters);

@@ -53,7 +53,7 @@ namespace SapHana.Metadata
 
             try
             {
-                this.oktaDomain = new OLK(this.loginUrl).G();
+                this.oktaDomain = new UrlParts(this.loginUrl).G();
             }
             catch (System.Exception e)
             {
@@ -119,7 +119,7 @@ namespace SapHana.Metadata
             return samlResponse;
         }
 
-        private static object GetCachedValue(OpN cache, string key)
+        private static object GetCachedValue(SessionCache cache, string key)
         {
             OktaAuthenticator.SessionCacheItem tmpEntry = (OktaAuthenticator.SessionCacheItem)(object)cache.ajp(key);
             if (tmpEntry != null)
@@ -132,7 +132,7 @@ namespace SapHana.Metadata
             }
         }
 
-        private static void SetCachedValue(OpN cache, string key, object value)
+        private static void SetCachedValue(SessionCache cache, string key, object value)
         {
             OktaAuthenticator.SessionCacheItem tmpEntry = (OktaAuthenticator.SessionCacheItem)(object)cache.ajp(key);
             if (tmpEntry == null)
@@ -232,7 +232,7 @@ namespace SapHana.Metadata
 
             try
             {
-                string response = new OBr().Send(httpMessage, method);
+                string response = new SignOnHttpClient().Send(httpMessage, method);
                 return response;
             }
             finally
@@ -334,10 +334,10 @@ namespace SapHana.Metadata
 
         private string BuildVerifyRequest(OktaAuthState authState, string passCode)
         {
-            OOg builder = new OOg();
+            JsonPathObjectBuilder builder = new JsonPathObjectBuilder();
             builder.L(false);
-            builder.L("/json/stateToken", authState.StateToken, OOh<ScopeNode>.igb);
-            builder.L("/json/passCode", passCode, OOh<ScopeNode>.igb);
+            builder.L("/json/stateToken", authState.StateToken, JsonValueKinds<ScopeNode>.igb);
+            builder.L("/json/passCode", passCode, JsonValueKinds<ScopeNode>.igb);
             return builder.ToString();
         }
 
@@ -398,16 +398,16 @@ namespace SapHana.Metadata
 
         private string BuildAuthRequest()
         {
-            OOg builder = new OOg();
+            JsonPathObjectBuilder builder = new JsonPathObjectBuilder();
             builder.L(false);
-            builder.L("/json/username", this.userName, OOh<ScopeNode>.igb);
-            builder.L("/json/password", this.password, OOh<ScopeNode>.igb);
-            builder.L("/json/options/multiOptionalFactorEnroll", "true", OOh<ScopeNode>.o);
-            builder.L("/json/options/warnBeforePasswordExpired", "true", OOh<ScopeNode>.o);
+            builder.L("/json/username", this.userName, JsonValueKinds<ScopeNode>.igb);
+            builder.L("/json/password", this.password, JsonValueKinds<ScopeNode>.igb);
+            builder.L("/json/options/multiOptionalFactorEnroll", "true", JsonValueKinds<ScopeNode>.o);
+            builder.L("/json/options/warnBeforePasswordExpired", "true", JsonValueKinds<ScopeNode>.o);
 
             if (rememberDevice)
             {
-                builder.L("/json/context/deviceToken", GetDeviceToken(), OOh<ScopeNode>.igb);
+                builder.L("/json/context/deviceToken", GetDeviceToken(), JsonValueKinds<ScopeNode>.igb);
             }
 
             return builder.ToString();

@@ -49,15 +49,15 @@ namespace SapHana.Metadata
 
             try
             {
-                OOg builder = new OOg();
+                JsonPathObjectBuilder builder = new JsonPathObjectBuilder();
                 builder.L(false);
-                builder.L("/json/username_or_email", userName, OOh<ScopeNode>.igb);
-                builder.L("/json/password", password, OOh<ScopeNode>.igb);
-                builder.L("/json/app_id", appId, OOh<ScopeNode>.igb);
-                builder.L("/json/subdomain", subdomain, OOh<ScopeNode>.igb);
+                builder.L("/json/username_or_email", userName, JsonValueKinds<ScopeNode>.igb);
+                builder.L("/json/password", password, JsonValueKinds<ScopeNode>.igb);
+                builder.L("/json/app_id", appId, JsonValueKinds<ScopeNode>.igb);
+                builder.L("/json/subdomain", subdomain, JsonValueKinds<ScopeNode>.igb);
                 hmessage.SetSourceUrl(builder.ToString());
 
-                string response = new OBr().Post(hmessage);
+                string response = new SignOnHttpClient().Post(hmessage);
                 JsonParser parser = new JsonParser();
                 parser.F(true);
                 parser.L(response);
@@ -91,7 +91,7 @@ namespace SapHana.Metadata
             {
                 hmessage.SetSourceUrl("{\"grant_type\":\"client_credentials\"}");
 
-                string response = new OBr().Post(hmessage);
+                string response = new SignOnHttpClient().Post(hmessage);
                 JsonParser parser = new JsonParser();
                 parser.F(true);
                 parser.L(response);

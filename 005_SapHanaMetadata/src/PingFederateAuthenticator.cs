@@ -182,7 +182,7 @@ namespace SapHana.Metadata
             try
             {
                 httpMessage.SetSourceUrl(sRequestString);
-                response = new OBr().Post(httpMessage);
+                response = new SignOnHttpClient().Post(httpMessage);
             }
             finally
             {

@@ -37,7 +37,7 @@ namespace SapHana.Metadata
 			return null;
 		}
 
-		public ConnectionHandle3 H(ONE query, RequestContext callback)
+		public ConnectionHandle3 H(ScriptRequest query, RequestContext callback)
 		{
 			ConnectionInfo input = new ConnectionInfo();
 			foreach (System.Collections.DictionaryEntry parameter in query.Parameters)

@@ -6,9 +6,9 @@ namespace SapHana.Metadata {
     /// Wraps one column operand. For literal operands the wrapped value is the comparison value,
     /// and it may be cast in place by SetDataType.
     /// </summary>
-    class ColumnNode : yx<Op> {
+    class ColumnNode : yx<ConditionOperand> {
         private bool offsetApplied;
-        private Ox comparer;
+        private IColumnNodeComparer comparer;
         /// <summary>
         /// -1 means not computed yet. Expression columns never compute a hash, so they all keep -1.
         /// </summary>
@@ -18,7 +18,7 @@ namespace SapHana.Metadata {
         /// or SetDataType.
         /// </summary>
         private int dataType = int.MinValue;
-        public ColumnNode(Op column, Ox columnComparer) : base(column) {
+        public ColumnNode(ConditionOperand column, IColumnNodeComparer columnComparer) : base(column) {
             this.comparer = columnComparer;
         }
 
@@ -26,7 +26,7 @@ namespace SapHana.Metadata {
             // Resolved only once, so later lookups cannot replace a type that is already known.
             if (dataType != int.MinValue)
                 return;
-            Op o = i();
+            ConditionOperand o = i();
             ColumnInfo c = lookup.FindColumnInfo(o);
             // A column missing from the lookup leaves the type unknown. CriterionRule.Resolve then
             // keeps both criteria unmerged.
@@ -43,7 +43,7 @@ namespace SapHana.Metadata {
             if (dataType != int.MinValue || v == int.MinValue)
                 return;
             dataType = v;
-            Op o = i();
+            ConditionOperand o = i();
             // The value already has the target type, so no cast is needed.
             if (v == o.GetTypeCode())
                 return;
@@ -62,7 +62,7 @@ namespace SapHana.Metadata {
             offsetApplied = true;
             // Works on a copy and installs it with O(...). Other holders of the old operand keep
             // the unshifted value. Example: 10 with offset 3 becomes 7.
-            Op o = i().So();
+            ConditionOperand o = i().So();
             o.Sb(o.Sk() - v);
             O(o);
         }
@@ -79,7 +79,7 @@ namespace SapHana.Metadata {
             return comparer.Compare(this, x);
         }
 
-        public sealed class ColumnComparer : Ox, System.Collections.Generic.IComparer<ColumnNode> {
+        public sealed class ColumnComparer : IColumnNodeComparer, System.Collections.Generic.IComparer<ColumnNode> {
             private IExecutionContext context;
             public ColumnComparer(IExecutionContext m) {
                 context = m;
@@ -92,8 +92,8 @@ namespace SapHana.Metadata {
             public int Compare(ColumnNode m, ColumnNode n) {
                 if (m == n)
                     return 0;
-                Op o = m.i();
-                Op v = n.i();
+                ConditionOperand o = m.i();
+                ConditionOperand v = n.i();
                 if (o.ag() && v.ag()) {
                     return o.CompareValue(v, context);
                 }
@@ -154,7 +154,7 @@ namespace SapHana.Metadata {
             return CriterionRule.Resolve(this, c, v, p);
         }
         public SqlExpression ToSqlExpression() {
-            Op o = GetColumn().i();
+            ConditionOperand o = GetColumn().i();
             // Non-literal operands cannot be written as a SQL value. Null tells ToSqlCriteria to
             // give up.
             if (!o.ag())
@@ -234,8 +234,8 @@ namespace SapHana.Metadata {
             public int Compare(Criterion rhs, Criterion lhs) {
                 if (rhs == lhs)
                     return 0;
-                Op key = rhs.GetColumn().i();
-                Op lh = lhs.GetColumn().i();
+                ConditionOperand key = rhs.GetColumn().i();
+                ConditionOperand lh = lhs.GetColumn().i();
                 if (key.CompareValue(lh, context) != 0)
                     return key.CompareValue(lh, context);
                 return rhs.GetRank() - lhs.GetRank();
@@ -928,16 +928,16 @@ namespace SapHana.Metadata {
             Add(m);
         }
 
-        public ItemList3<Op> FindByTable(SqlTable x) {
-            ItemList3<Op> ret = null;
+        public ItemList3<ConditionOperand> FindByTable(SqlTable x) {
+            ItemList3<ConditionOperand> ret = null;
             
             using (CollectionEnumerator<System.Collections.Generic.HashSet<ColumnNode>> qm = i()) {
 				while (qm.MoveNext()) { System.Collections.Generic.HashSet<ColumnNode> set = qm.get_Current();
 				    foreach (ColumnNode node in set) {
-                        Op y = node.i();
+                        ConditionOperand y = node.i();
                         if (StringHelper.J(y.Sp().GetAlias(), x.GetAlias())) {
                             if (ret == null)
-                                ret = new ItemList3<Op>();
+                                ret = new ItemList3<ConditionOperand>();
                             ret.Add(y);
                         }
 				    }
@@ -949,13 +949,13 @@ namespace SapHana.Metadata {
         /// <summary>
         /// Finds g's set by name and alias, then returns another member from table tb, or null.
         /// </summary>
-        public Op FindPartner(Op g, SqlTable tb) {
+        public ConditionOperand FindPartner(ConditionOperand g, SqlTable tb) {
             System.Collections.Generic.HashSet<ColumnNode> d = null;
-            Op o = null;
+            ConditionOperand o = null;
             using (CollectionEnumerator<System.Collections.Generic.HashSet<ColumnNode>> qm = i()) {
 				while (qm.MoveNext()) { System.Collections.Generic.HashSet<ColumnNode> set = qm.get_Current();
                     foreach (ColumnNode node in set) {
-                        Op c = node.i();
+                        ConditionOperand c = node.i();
                         if (StringHelper.J(c.Sw(), g.Sw()) && StringHelper.J(c.Sp().GetAlias(), g.Sp().GetAlias())) {
                             d = set;
                             o = c;
@@ -968,7 +968,7 @@ namespace SapHana.Metadata {
                 return null;
             
             foreach (ColumnNode node in d) {
-                Op x = node.i();
+                ConditionOperand x = node.i();
                 if (o != x && StringHelper.J(x.Sp().GetAlias(), tb.GetAlias()))
                     return x;
             }

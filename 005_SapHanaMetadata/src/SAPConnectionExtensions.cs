@@ -10,7 +10,7 @@ private DataConnection connection ;
 private SessionToken token ;
 public string GetAuthToken (ConnectionHandle3 handle ){
 connection =(DataConnection )handle .ZT ("connection");
-OpN cache =connection .@is ();
+SessionCache cache =connection .@is ();
 token =(SessionToken )cache .ajp ("CyberArkToken" );
 SsoSettings settings =new SsoSettings (connection );
 string loginUrl =settings .GetLoginUrl (dZF .LoginURL );
@@ -27,9 +27,9 @@ throw SsoErrorResources .CreateException ("CyberArk","'{0}' connection property 
 if (StringUtil .aYV (user )){
 throw SsoErrorResources .CreateException ("CyberArk","'{0}' connection property is required.",new object []{"user" });
 }
-OLK url ;
+UrlParts url ;
 try {
-url =new OLK (loginUrl );
+url =new UrlParts (loginUrl );
 } catch (System .Exception ex ){
 throw new CryptoException (ex );
 }
@@ -120,7 +120,7 @@ throw SsoErrorResources .CreateException ("CyberArk","Failed to resolve a suppor
 private JsonParser StartAuthentication (string baseUrl ,string user ){
 RequestSettings request =CreateRequest (connection );
 request .sV (baseUrl +"/Security/StartAuthentication" );
-OOg body =new OOg ();
+JsonPathObjectBuilder body =new JsonPathObjectBuilder ();
 body .L ("$['json']['Version']" ,"1.0" ,NodeKind .v );
 body .L ("$['json']['User']" ,user ,NodeKind .v );
 return ParseResponse (SendRequest (connection ,request ,"POST" ,body .ToString (),token ));
@@ -128,7 +128,7 @@ return ParseResponse (SendRequest (connection ,request ,"POST" ,body .ToString (
 private string AdvanceAuthentication (string baseUrl ,string action ,string answer ,string mechanismId ,string sessionId ,string tenantId ){
 RequestSettings request =CreateRequest (connection );
 request .sV (baseUrl +"/Security/AdvanceAuthentication" );
-OOg body =new OOg ();
+JsonPathObjectBuilder body =new JsonPathObjectBuilder ();
 body .L ("$['json']['Action']" ,action ,NodeKind .v );
 if (!StringUtil .aYV (answer )){
 body .L ("$['json']['Answer']" ,answer ,NodeKind .v );
@@ -175,7 +175,7 @@ protected internal static string SendRequest (DataConnection dataConnection ,Req
 HttpRequest request =new HttpRequest (settings ,true );
 request .SetSourceUrl (body );
 try {
-string response =new OBr ().Send (request ,method );
+string response =new SignOnHttpClient ().Send (request ,method );
 // Any .ASPXAUTH cookie in a response updates the session token, so every request through this
 // method can refresh the session.
 if (request .GetCookies ()!=null ){

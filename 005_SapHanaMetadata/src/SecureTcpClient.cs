@@ -9,7 +9,7 @@ namespace SapHana.Metadata
         private string sslServerCert;
         private ILogger logger;
         private string dataSource;
-        private Q dataHandler;
+        private IReceivedDataHandler dataHandler;
         private ReceiveHandler streamHandler;
         private string connectionLabel;
         private string connectionId;
@@ -147,7 +147,7 @@ namespace SapHana.Metadata
             }
         }
 
-        public void SetDataHandler(Q handler)
+        public void SetDataHandler(IReceivedDataHandler handler)
         {
             dataHandler = handler;
         }

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 namespace SapHana.Metadata
 {
-	internal class SortedColumnSet : drW<Op, Op>
+	internal class SortedColumnSet : drW<ConditionOperand, ConditionOperand>
 	{
-		public sealed class ColumnComparer : IComparer<Op>
+		public sealed class ColumnComparer : IComparer<ConditionOperand>
 		{
-			public int Compare(Op left, Op right)
+			public int Compare(ConditionOperand left, ConditionOperand right)
 			{
 				// Any literal compares as less, so literals never test equal to a key. This
 				// ordering is not symmetric for literals.

@@ -7,7 +7,7 @@ namespace SapHana.Metadata
     internal sealed class SshTunnelClient : xCW, y
     {
         private readonly xCj client;
-        private Q dataHandler;
+        private IReceivedDataHandler dataHandler;
         private ReceiveHandler streamHandler;
         private ILogger logger;
         private string channelId;
@@ -104,7 +104,7 @@ namespace SapHana.Metadata
             client.i(enabled);
         }
 
-        public void SetDataHandler(Q handler)
+        public void SetDataHandler(IReceivedDataHandler handler)
         {
             dataHandler = handler;
         }

@@ -8,20 +8,20 @@ namespace SapHana.Metadata
 	/// </summary>
 	internal class xi : ISqlVisitor
 	{
-		private readonly SortedDictionary<OK, ArgumentList> groups;
+		private readonly SortedDictionary<PartitionKey, ArgumentList> groups;
 
 		public xi(IExecutionContext context)
 		{
-			this.groups = new SortedDictionary<OK, ArgumentList>(Comparer<OK>.Create((a, b) => a.d(b, context)));
+			this.groups = new SortedDictionary<PartitionKey, ArgumentList>(Comparer<PartitionKey>.Create((a, b) => a.d(b, context)));
 		}
 
-		public IArgumentList Mo(OK key)
+		public IArgumentList Mo(PartitionKey key)
 		{
 			ArgumentList row;
 			return this.groups.TryGetValue(key, out row) ? row : null;
 		}
 
-		public void ak(OK key, ArgumentList row)
+		public void ak(PartitionKey key, ArgumentList row)
 		{
 			this.groups[key] = row;
 		}

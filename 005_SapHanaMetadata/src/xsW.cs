@@ -65,7 +65,7 @@ namespace SapHana.Metadata
 			string answer;
 			try
 			{
-				answer = new OBr().Post(message);
+				answer = new SignOnHttpClient().Post(message);
 			}
 			finally
 			{

@@ -3,7 +3,7 @@ namespace SapHana.Metadata
 	/// <summary>The criteria found for a table: for each of its columns, the OR of AND-groups that restrict it.</summary>
 	internal class yu : drW<ColumnNode, CriteriaDisjunction>
 	{
-		public yu(Ox comparer) : base(comparer)
+		public yu(IColumnNodeComparer comparer) : base(comparer)
 		{
 		}
 	}

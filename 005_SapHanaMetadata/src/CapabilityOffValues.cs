@@ -1,0 +1,8 @@
+namespace SapHana.Metadata
+{
+	/// <summary>Option values that switch a driver capability off.</summary>
+	internal static class CapabilityOffValues
+	{
+		public const string M = "OFF";
+	}
+}

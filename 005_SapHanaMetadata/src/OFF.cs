@@ -1,8 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>Option values that switch a driver capability off.</summary>
-	internal static class OFF
-	{
-		public const string M = "OFF";
-	}
-}

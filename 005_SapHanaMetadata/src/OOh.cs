@@ -1,9 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>The value kinds of a tree of T nodes: igb text, o a literal.</summary>
-	internal static class OOh<T>
-	{
-		public static readonly NodeKind igb = NodeKind.v;
-		public static readonly NodeKind o = NodeKind.H;
-	}
-}

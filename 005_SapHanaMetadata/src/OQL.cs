@@ -1,8 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>Receives the news that the server became unavailable.</summary>
-	internal interface OQL
-	{
-		void OnUnavailable();
-	}
-}

@@ -1,8 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>The listener a fail-over data access tells (aba) that its connection is gone for good.</summary>
-	internal abstract class OQO
-	{
-		public abstract void aba();
-	}
-}

@@ -1,7 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>Marker interface of expression-tree nodes; it declares no members.</summary>
-	internal interface Oh
-	{
-	}
-}

@@ -1,8 +1,0 @@
-namespace SapHana.Metadata
-{
-	/// <summary>Takes each block of bytes a transport receives.</summary>
-	internal interface Q
-	{
-		void K(byte[] data);
-	}
-}
