@@ -4,7 +4,7 @@ namespace SapHana.Metadata
 {
     internal class ConnectionReader : BinaryReaderBase
     {
-        private j source;
+        private ByteArrayCursor source;
 
         public override void Mark()
         {

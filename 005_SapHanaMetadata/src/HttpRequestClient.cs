@@ -777,7 +777,7 @@ namespace SapHana.Metadata
         }
 
         ObjectList tokheaders = new ObjectList();
-        ujs.J(tokheaders, bodyheaders);
+        HeaderLineUtil.J(tokheaders, bodyheaders);
         bool secure = false;
         for (int i = 0; i < tokheaders.Count; i++)
         {
@@ -903,7 +903,7 @@ namespace SapHana.Metadata
         sentHeaderBytes = EncodeRequestHead(method);
 
         ObjectList headerList = new ObjectList();
-        ujs.J(headerList, BuildRequestHeaders(method, false));
+        HeaderLineUtil.J(headerList, BuildRequestHeaders(method, false));
 
         foreach (HeaderField item in headerList)
         {
@@ -1997,8 +1997,8 @@ namespace SapHana.Metadata
           {
             responseHeaderBuffer.v(buffer, 0, size).m(ConnectionContext.x);
             string headerLine = StringUtil2.pV(buffer, 0, size);
-            string headerName = ujs.A(headerLine);
-            string headerValue = ujs.X(headerLine);
+            string headerName = HeaderLineUtil.A(headerLine);
+            string headerValue = HeaderLineUtil.X(headerLine);
             LogDebug(headerLine, "ResponseHeaders");
             HandleHeader(headerName, headerValue);
             break;
@@ -2113,8 +2113,8 @@ namespace SapHana.Metadata
             {
               responseHeaderBuffer.v(buffer, 0, size).m(ConnectionContext.x);
               string trailer = StringUtil2.pV(buffer, 0, size);
-              string headerName = ujs.A(trailer);
-              string headerValue = ujs.X(trailer);
+              string headerName = HeaderLineUtil.A(trailer);
+              string headerValue = HeaderLineUtil.X(trailer);
               LogDebug("Header: " + trailer, "ResponseHeaders");
               if (redirectLocation.Length == 0)
                 AddResponseHeader(headerName, headerValue);
@@ -2621,7 +2621,7 @@ namespace SapHana.Metadata
                   retry = true;
                 }
                 // Some proxies close the connection during the handshake
-                HeaderField output = ujs.O(requestHeaders, "Proxy-Connection");
+                HeaderField output = HeaderLineUtil.O(requestHeaders, "Proxy-Connection");
                 closeConnection[0] = output != null && StringUtil2.Kh(output.s(), "close");
               }
               else
@@ -2740,7 +2740,7 @@ namespace SapHana.Metadata
 
           if (keepConnection)
           {
-            HeaderField output = ujs.O(requestHeaders, "Connection");
+            HeaderField output = HeaderLineUtil.O(requestHeaders, "Connection");
             keepConnection = output == null || !StringUtil2.Kh(output.s(), "close");
           }
 

@@ -15,6 +15,6 @@ namespace SapHana.Metadata
 		LiteralConverter Sx(bool create);
 		ICriteriaOptions cT();
 		IColumnNodeComparer cw();
-		dE cf();
+		ICriterionComparer cf();
 	}
 }

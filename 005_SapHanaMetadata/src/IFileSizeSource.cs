@@ -304,7 +304,7 @@ namespace SapHana.Metadata
 		/// <summary>The value of a header of the last answer, "" when it has none.</summary>
 		public string Oa(string name)
 		{
-			HeaderField header = ujs.O(GetRequestHeaders(), name);
+			HeaderField header = HeaderLineUtil.O(GetRequestHeaders(), name);
 			return header == null ? "" : header.s();
 		}
 

@@ -29,7 +29,7 @@ namespace SapHana.Metadata
         /// Initializes a new instance of the <see cref="OktaAuthenticator"/> class.
         /// </summary>
         /// <param name="connectionProperties">The connection properties.</param>
-        public OktaAuthenticator(DataConnection connectionProperties) : this(new SsoSettings(connectionProperties).GetLoginUrl(dZF.App), connectionProperties)
+        public OktaAuthenticator(DataConnection connectionProperties) : this(new SsoSettings(connectionProperties).GetLoginUrl(LoginUrlKind.App), connectionProperties)
         {
         }
 

@@ -1,7 +1,7 @@
 using EvdeFen.Sql;
 namespace SapHana.Metadata
 {
-    internal sealed class PacketLogger : uh
+    internal sealed class PacketLogger : IPacketLogger
     {
         private ILogger logger;
         private string moduleName;

@@ -220,7 +220,7 @@ namespace SapHana.Metadata {
         /// Orders criteria by operand value, then by rank. RemoveDuplicates uses this order, so
         /// equal value and rank count as one duplicate.
         /// </summary>
-        public sealed class CriterionComparer : dE, System.Collections.Generic.IComparer<Criterion> {
+        public sealed class CriterionComparer : ICriterionComparer, System.Collections.Generic.IComparer<Criterion> {
             private IExecutionContext context;
             public CriterionComparer(IExecutionContext c) {
                 context = c;
@@ -539,14 +539,14 @@ namespace SapHana.Metadata {
             return m;
         }
 
-        private void RemoveDuplicates(dE k) {
+        private void RemoveDuplicates(ICriterionComparer k) {
             // Zero or one criterion cannot contain duplicates.
             if (Sl() < 2)
                 return;
             // The map is keyed by the criterion comparer, so a later criterion with the same value
             // and rank is collapsed into one entry. Order afterwards follows the map, not the
             // insertion.
-            drW<Criterion, Criterion> m = new drW<Criterion, Criterion>(k);
+            SortedMap<Criterion, Criterion> m = new SortedMap<Criterion, Criterion>(k);
             using (CollectionEnumerator<Criterion> qm = i()) {
 				while (qm.MoveNext()) { Criterion item = qm.get_Current();
                     m.ao(item, item);

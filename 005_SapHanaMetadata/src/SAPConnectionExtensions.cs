@@ -13,7 +13,7 @@ connection =(DataConnection )handle .ZT ("connection");
 SessionCache cache =connection .@is ();
 token =(SessionToken )cache .ajp ("CyberArkToken" );
 SsoSettings settings =new SsoSettings (connection );
-string loginUrl =settings .GetLoginUrl (dZF .LoginURL );
+string loginUrl =settings .GetLoginUrl (LoginUrlKind .LoginURL );
 string user =settings .GetUserName ();
 string password =settings .GetPassword ();
 string mfaType =settings .GetValue ("MFAType" );
@@ -485,7 +485,7 @@ this .error =new EvaluationException ("CSVHandler",StringUtil .aMI (ex ));
 }
 internal class KerberosLogger
 :
-xAd
+IKerberosLogger
 {
 private EvdeFen .Sql .ILogger logger ;
 public void LogError (int code ,string message ){
@@ -600,12 +600,12 @@ internal sealed class Krb5ConfigBuilder
 :
 ParserListener
 {
-private drs <string >names ;
-private drs <Krb5Section >sections ;
+private SimpleStack <string >names ;
+private SimpleStack <Krb5Section >sections ;
 private IndexMap <string ,Krb5Section >sectionMap ;
 public Krb5ConfigBuilder (){
-names =new drs <string >();
-sections =new drs <Krb5Section >();
+names =new SimpleStack <string >();
+sections =new SimpleStack <Krb5Section >();
 sectionMap =new IndexMap <string ,Krb5Section >();
 }
 public void OpenSection (string name ){

@@ -336,7 +336,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(0, (ILogModule)LogCategory.PC.L(connectionId), uM.C(ex));
+                        logger.Log(0, (ILogModule)LogCategory.PC.L(connectionId), ErrorLogText.C(ex));
                     }
                     if (ex is EvaluationException)
                     {
@@ -358,7 +358,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(0, (ILogModule)LogCategory.PC.L(connectionId), uM.C(ex));
+                        logger.Log(0, (ILogModule)LogCategory.PC.L(connectionId), ErrorLogText.C(ex));
                     }
                     if (ex is EvaluationException)
                     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 namespace SapHana.Metadata
 {
-	internal class SortedColumnSet : drW<ConditionOperand, ConditionOperand>
+	internal class SortedColumnSet : SortedMap<ConditionOperand, ConditionOperand>
 	{
 		public sealed class ColumnComparer : IComparer<ConditionOperand>
 		{

@@ -8,7 +8,7 @@ namespace SapHana.Metadata
         /// <summary>
         /// Keys are compared case-insensitively.
         /// </summary>
-        private readonly drW<string, string> properties = new drW<string, string>((System.Collections.Generic.IComparer<string>)System.StringComparer.CurrentCultureIgnoreCase);
+        private readonly SortedMap<string, string> properties = new SortedMap<string, string>((System.Collections.Generic.IComparer<string>)System.StringComparer.CurrentCultureIgnoreCase);
 
         public SsoSettings(EvdeFen.Sql.IDataConnection dataConnection)
         {
@@ -121,10 +121,10 @@ namespace SapHana.Metadata
             return GetFirstValueOrDefault(ssoPassword, connection.GetConnectionProperty("password"), true);
         }
 
-        public string GetLoginUrl(dZF mode) 
+        public string GetLoginUrl(LoginUrlKind mode) 
         {
             string[] loginUrl;
-            if (mode == dZF.App)
+            if (mode == LoginUrlKind.App)
             {
                 loginUrl = new string[] {"OktaAppEmbedLink", "AppEmbedLink", "IdpUrl"};
             } else {

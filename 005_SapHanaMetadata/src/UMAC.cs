@@ -1022,7 +1022,7 @@ internal sealed class UmacTransform
 		return output.B();
 	}
 }
-internal class XteaAlgorithm : uLZ
+internal class XteaAlgorithm : BlockCipherAlgorithm
 {
     private int rounds;
     private int variant;
@@ -1067,7 +1067,7 @@ internal class XteaAlgorithm : uLZ
 		return new XteaEncryptor(key, iv, this.ModeValue, this.PaddingValue, this.rounds, variant, this.FeedbackSizeValue);
 	}
 }
-internal sealed class XteaEncryptor : udi
+internal sealed class XteaEncryptor : BlockCipherTransform
 {
     private int variant;
     private uint[] keyWords = new uint[4];
@@ -1085,7 +1085,7 @@ internal sealed class XteaEncryptor : udi
 		XteaCore.EncryptBlock(this.bhk, keyWords, this.rounds, this.variant);
 	}
 }
-internal sealed class XteaDecryptor : udF
+internal sealed class XteaDecryptor : BlockCipherDecryptTransform
 {
     private int variant;
     private uint[] keyWords = new uint[4];

@@ -24,7 +24,7 @@ namespace SapHana.Metadata
 		private const string ClientVersion = "SSH-2.0-SapHanaMetadata_1.0";
 		private static readonly BigInteger Group14Prime = BigInteger.Parse("0FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", System.Globalization.NumberStyles.HexNumber);
 
-		private readonly xCW events;
+		private readonly ISshClientEvents events;
 		private readonly object sendLock = new object();
 		private readonly object stateLock = new object();
 		private readonly Dictionary<int, Channel> channels = new Dictionary<int, Channel>();
@@ -69,7 +69,7 @@ namespace SapHana.Metadata
 			public bool Closed;
 		}
 
-		public xCj(xCW events)
+		public xCj(ISshClientEvents events)
 		{
 			this.events = events;
 		}

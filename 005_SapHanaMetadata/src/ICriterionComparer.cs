@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace SapHana.Metadata
 {
 	/// <summary>Orders criteria (IExecutionContext.cf); Criterion.CriterionComparer is the one in use.</summary>
-	internal interface dE : IComparer<Criterion>
+	internal interface ICriterionComparer : IComparer<Criterion>
 	{
 	}
 }

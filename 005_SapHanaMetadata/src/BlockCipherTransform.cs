@@ -5,9 +5,9 @@ namespace SapHana.Metadata {
 	/// <summary>
 	/// Block cipher transform over one block operation: the subclass's wT enciphers bhk in place.
 	/// Handles the ECB, CBC, CFB and OFB modes and the padding; bhh and bhi are the reuse and
-	/// multiple-block flags, bhm the mode. udF builds the decrypting side on the same loop.
+	/// multiple-block flags, bhm the mode. BlockCipherDecryptTransform builds the decrypting side on the same loop.
 	/// </summary>
-	internal abstract class udi : ICryptoTransform {
+	internal abstract class BlockCipherTransform : ICryptoTransform {
 		protected internal bool bhh;
 		protected internal bool bhi;
 		protected internal byte[] bhk;
@@ -19,10 +19,10 @@ namespace SapHana.Metadata {
 		private byte[] held;
 		private readonly bool decrypting;
 
-		protected udi(byte[] iv, int blockBytes, int outputBytes, CipherMode mode, PaddingMode padding, int feedbackSize) : this(iv, blockBytes, outputBytes, mode, padding, feedbackSize, false) {
+		protected BlockCipherTransform(byte[] iv, int blockBytes, int outputBytes, CipherMode mode, PaddingMode padding, int feedbackSize) : this(iv, blockBytes, outputBytes, mode, padding, feedbackSize, false) {
 		}
 
-		internal udi(byte[] iv, int blockBytes, int outputBytes, CipherMode mode, PaddingMode padding, int feedbackSize, bool decrypting) {
+		internal BlockCipherTransform(byte[] iv, int blockBytes, int outputBytes, CipherMode mode, PaddingMode padding, int feedbackSize, bool decrypting) {
 			if (mode == CipherMode.CTS || ((mode == CipherMode.CFB || mode == CipherMode.OFB) && feedbackSize != blockBytes * 8)) {
 				throw new CryptographicException("Unsupported cipher mode.");
 			}

@@ -3,7 +3,7 @@ namespace SapHana.Metadata {
   /// Which login URL SsoSettings.GetLoginUrl looks for: the embedded application link (App) or the
   /// identity provider's URL (LoginURL).
   /// </summary>
-  internal enum dZF {
+  internal enum LoginUrlKind {
     App,
     LoginURL
   }

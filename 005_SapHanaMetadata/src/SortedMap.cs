@@ -3,9 +3,9 @@ using System.Collections.Generic;
 namespace SapHana.Metadata
 {
 	/// <summary>A map kept in the order of its comparer: ao puts (replacing an equal key), MU reads (default when absent), O counts.</summary>
-	internal class drW<TKey, TValue> : SortedDictionary<TKey, TValue>
+	internal class SortedMap<TKey, TValue> : SortedDictionary<TKey, TValue>
 	{
-		public drW(IComparer<TKey> comparer) : base(comparer)
+		public SortedMap(IComparer<TKey> comparer) : base(comparer)
 		{
 		}
 

@@ -7,18 +7,18 @@ namespace SapHana.Metadata
     /// i(position) moves, p() gives the bytes left, i(buffer, count) and i(buffer, offset, count)
     /// copy bytes out and move past them (fewer at the end).
     /// </summary>
-    internal sealed class j
+    internal sealed class ByteArrayCursor
     {
         private readonly byte[] data;
         private readonly int end;
         private int position;
         private int mark = -1;
 
-        public j(byte[] data) : this(data, 0, data.Length)
+        public ByteArrayCursor(byte[] data) : this(data, 0, data.Length)
         {
         }
 
-        public j(byte[] data, int offset, int count)
+        public ByteArrayCursor(byte[] data, int offset, int count)
         {
             this.data = data;
             this.position = offset;

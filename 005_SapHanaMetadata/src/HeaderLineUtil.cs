@@ -7,7 +7,7 @@ namespace SapHana.Metadata
 	/// of header lines into HeaderField items (folded lines continue the header above), O finds
 	/// a header by name.
 	/// </summary>
-	internal static class ujs
+	internal static class HeaderLineUtil
 	{
 		public static string A(string line)
 		{

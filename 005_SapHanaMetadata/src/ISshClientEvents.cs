@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the SSH client xCj: connection, host key check, banner, status and channel traffic.</summary>
-	internal interface xCW
+	internal interface ISshClientEvents
 	{
 		void OnConnected(int code, string description);
 		void OnConnectionStatus(string eventName, int code, string description);

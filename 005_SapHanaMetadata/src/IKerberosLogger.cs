@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Receives what the Kerberos support reports: errors, messages at a level and warnings.</summary>
-	internal interface xAd
+	internal interface IKerberosLogger
 	{
 		void LogError(int code, string message);
 

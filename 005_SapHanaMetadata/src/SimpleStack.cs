@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace SapHana.Metadata
 {
 	/// <summary>A stack: H(item) pushes, H() pops, C peeks and L counts.</summary>
-	internal sealed class drs<T>
+	internal sealed class SimpleStack<T>
 	{
 		private readonly Stack<T> items = new Stack<T>();
 

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
     /// <summary>Told of the bytes a connection sends and receives, for logging.</summary>
-    internal interface uh
+    internal interface IPacketLogger
     {
         void LogSendBegin(byte[] data, int offset, int length);
 
