@@ -7,7 +7,7 @@ namespace SapHana.Metadata {
     /// Adds a server list and a port list to the wrapped connection, taken from comma-separated
     /// "Server" and "Port" values, and tracks which entry is in use.
     /// </summary>
-    internal class FailoverConnection : ConnectionWrapper, IDataConnection, IFailoverCapable, xEr {
+    internal class FailoverConnection : ConnectionWrapper, IDataConnection, IFailoverCapable, ITcpClientEvents {
         private ConnectionWrapper inner;
         private int serverIndex;
         private bool clusterEnabled;

@@ -200,7 +200,7 @@ namespace SapHana.Metadata {
                             groupExpression = ov;
                         }
                         else if (ov.Yf()) {
-                            orderedRows = new xF<OrderByKey, IArgumentList>(p);
+                            orderedRows = new OrderedRowMap<OrderByKey, IArgumentList>(p);
                             orderExpression = ov;
                         }
                         UnifyWith(ov, null);

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 namespace SapHana.Metadata {
-  internal sealed class LzmaEncoder2 : SlidingWindow, xKE, xKM {
+  internal sealed class LzmaEncoder2 : SlidingWindow, ILzmaMatchFinder, ILzmaInputWindow {
     public void ConfigureProfile(int profile) {
       // Profiles above 2 hash two, three and four bytes and need four bytes of lookahead. Lower
       // profiles index directly by two bytes and need three.
@@ -645,19 +645,19 @@ namespace SapHana.Metadata {
 
   internal class CipherWrapper : CipherWrapperBase, ICipherComponent, System.IDisposable {
     private AesCipherEngine engine;
-    private xKr listener;
+    private ICipherWrapperEvents listener;
 
-    public CipherWrapper() : this((xKr)null) {
+    public CipherWrapper() : this((ICipherWrapperEvents)null) {
     }
 
-    public CipherWrapper(xKr handler) : this(handler, null) {
+    public CipherWrapper(ICipherWrapperEvents handler) : this(handler, null) {
     }
 
     /// <summary>
     /// A null owner makes the wrapper its own owner. An ArchiveException while applying the
     /// defaults is caught and dropped, so the constructor does not throw it.
     /// </summary>
-    public CipherWrapper(xKr handler, object owner) : base() {
+    public CipherWrapper(ICipherWrapperEvents handler, object owner) : base() {
       listener = handler;
       try {
         engine = new AesCipherEngine(this, (owner == null ? this : owner));
@@ -936,10 +936,10 @@ namespace SapHana.Metadata {
 
 
   internal class EncoderBase : ConnectionHandle2 {
-    public EncoderBase() : this((xKi)null) {
+    public EncoderBase() : this((IEncoderBaseEvents)null) {
     }
 
-    public EncoderBase(xKi handler) : base((ConnectionHandler)handler) {
+    public EncoderBase(IEncoderBaseEvents handler) : base((ConnectionHandler)handler) {
     }
   }
 
@@ -965,35 +965,35 @@ namespace SapHana.Metadata {
     }
 
     [Obsolete("NOTE: This component is deprecated and may be removed without notice.")]
-    public LegacyEncoder(xKW handler) : base((xgi)handler) {
+    public LegacyEncoder(ILegacyEncoderEvents handler) : base((xgi)handler) {
     }
   }
 
 
   internal class DecoderBase : xEj {
-    public DecoderBase() : this((xKF)null) {
+    public DecoderBase() : this((IDecoderBaseEvents)null) {
     }
 
-    public DecoderBase(xKF handler) : base((xEW)handler) {
+    public DecoderBase(IDecoderBaseEvents handler) : base((xEW)handler) {
     }
   }
 
 
   internal class MessageSender2 : MessageSender2Base, IMetadataSink, System.IDisposable {
     private MessageSender2Engine engine;
-    private xKZ listener;
+    private IMessageSender2Events listener;
 
-    public MessageSender2() : this((xKZ)null) {
+    public MessageSender2() : this((IMessageSender2Events)null) {
     }
 
-    public MessageSender2(xKZ handler) : this(handler, null) {
+    public MessageSender2(IMessageSender2Events handler) : this(handler, null) {
     }
 
     /// <summary>
     /// Same construction rule as CipherWrapper: a null owner means this, and ArchiveException while
     /// setting defaults is dropped.
     /// </summary>
-    public MessageSender2(xKZ handler, object owner) : base() {
+    public MessageSender2(IMessageSender2Events handler, object owner) : base() {
       listener = handler;
       try {
         engine = new MessageSender2Engine(this, (owner == null ? this : owner));
@@ -1366,18 +1366,18 @@ namespace SapHana.Metadata {
 
   internal class ReceiptParser : ReceiptParserBase, IMetadataSink, System.IDisposable {
     private ReceiptParserEngine engine;
-    private xLd listener;
+    private IReceiptParserEvents listener;
 
-    public ReceiptParser() : this((xLd)null) {
+    public ReceiptParser() : this((IReceiptParserEvents)null) {
     }
 
-    public ReceiptParser(xLd handler) : this(handler, null) {
+    public ReceiptParser(IReceiptParserEvents handler) : this(handler, null) {
     }
 
     /// <summary>
     /// A null owner means this; ArchiveException while setting defaults is dropped.
     /// </summary>
-    public ReceiptParser(xLd handler, object owner) : base() {
+    public ReceiptParser(IReceiptParserEvents handler, object owner) : base() {
       listener = handler;
       try {
         engine = new ReceiptParserEngine(this, (owner == null ? this : owner));
@@ -1499,18 +1499,18 @@ namespace SapHana.Metadata {
 
   internal class CertificateManager : CertificateManagerBase, IMetadataSink, System.IDisposable {
     private CertificateManagerEngine engine;
-    private xLK listener;
+    private ICertificateManagerEvents listener;
 
-    public CertificateManager() : this((xLK)null) {
+    public CertificateManager() : this((ICertificateManagerEvents)null) {
     }
 
-    public CertificateManager(xLK handler) : this(handler, null) {
+    public CertificateManager(ICertificateManagerEvents handler) : this(handler, null) {
     }
 
     /// <summary>
     /// A null owner means this; ArchiveException while setting defaults is dropped.
     /// </summary>
-    public CertificateManager(xLK handler, object owner) : base() {
+    public CertificateManager(ICertificateManagerEvents handler, object owner) : base() {
       listener = handler;
       try {
         engine = new CertificateManagerEngine(this, (owner == null ? this : owner));

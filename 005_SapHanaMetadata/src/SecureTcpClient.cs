@@ -4,7 +4,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-    internal sealed class SecureTcpClient : xEr, y
+    internal sealed class SecureTcpClient : ITcpClientEvents, y
     {
         private string sslServerCert;
         private ILogger logger;

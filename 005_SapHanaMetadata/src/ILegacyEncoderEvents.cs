@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Event receiver given to a LegacyEncoder (handed on to its engine); no events are raised through it.</summary>
-	internal interface xKW : xgi
+	internal interface ILegacyEncoderEvents : xgi
 	{
 	}
 }

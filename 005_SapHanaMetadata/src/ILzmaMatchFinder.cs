@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Marks the LZMA match finder (LzmaEncoder2).</summary>
-	internal interface xKE
+	internal interface ILzmaMatchFinder
 	{
 	}
 }

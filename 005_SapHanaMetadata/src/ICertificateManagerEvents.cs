@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the CertificateManager component, in the order of its On methods.</summary>
-	internal interface xLK
+	internal interface ICertificateManagerEvents
 	{
 		void m(string name, int index, string value);
 

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Marks the LZMA input window (LzmaEncoder2).</summary>
-	internal interface xKM
+	internal interface ILzmaInputWindow
 	{
 	}
 }

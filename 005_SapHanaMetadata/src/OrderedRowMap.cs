@@ -6,11 +6,11 @@ namespace SapHana.Metadata
 	/// The ordered map of a window's rows: keys are compared as values under the query's execution
 	/// context. A key equal to one already held replaces its value.
 	/// </summary>
-	internal class xF<T0, T1> : IOrderedMap<T0, T1> where T0 : IValue
+	internal class OrderedRowMap<T0, T1> : IOrderedMap<T0, T1> where T0 : IValue
 	{
 		private readonly SortedDictionary<T0, T1> entries;
 
-		public xF(IExecutionContext context)
+		public OrderedRowMap(IExecutionContext context)
 		{
 			this.entries = new SortedDictionary<T0, T1>(Comparer<T0>.Create((a, b) => a.CompareValue(b, context)));
 		}

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Event receiver given to an EncoderBase (handed on as its ConnectionHandler); no events are raised through it.</summary>
-	internal interface xKi : ConnectionHandler
+	internal interface IEncoderBaseEvents : ConnectionHandler
 	{
 	}
 }

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the TCP client component (connection, data, SSL and error reports).</summary>
-	internal interface xEr
+	internal interface ITcpClientEvents
 	{
 		void OnConnected(int code, string description);
 		void OnConnectionStatus(string eventName, int code, string description);

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the MessageSender2 component, in the order of its On methods.</summary>
-	internal interface xKZ
+	internal interface IMessageSender2Events
 	{
 		void F(int code, string text);
 

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the symmetric cipher component: H an error, r the progress (bytes, percent).</summary>
-	internal interface xKr
+	internal interface ICipherWrapperEvents
 	{
 		void H(int code, string description);
 

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the ReceiptParser component, in the order of its On methods.</summary>
-	internal interface xLd
+	internal interface IReceiptParserEvents
 	{
 		void M(string name, int index, string value);
 
