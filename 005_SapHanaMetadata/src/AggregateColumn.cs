@@ -231,7 +231,7 @@ namespace SapHana.Metadata
           string alias = column.GetAlias();
           if (StringHelper.L(alias))
             alias = this.GetName() + "_" + AggregateColumn.starCounter;
-          node = new xT((SqlExpression) new SqlValueExpression(SqlValueType.NUMBER, "1"), (IExpression) this, alias);
+          node = new LiteralOperand((SqlExpression) new SqlValueExpression(SqlValueType.NUMBER, "1"), (IExpression) this, alias);
         }
       }
       this.argument = node;

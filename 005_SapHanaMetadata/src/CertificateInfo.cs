@@ -16,7 +16,7 @@ namespace SapHana.Metadata
 	/// </summary>
 	internal sealed class CertificateInfo : ComponentConfig
 	{
-		private xLr sink;
+		private ICertificateInfoEvents sink;
 		private int storeType;
 		private byte[] store;
 		private X509Certificate2 current;
@@ -25,13 +25,13 @@ namespace SapHana.Metadata
 		{
 		}
 
-		public CertificateInfo(xLr sink)
+		public CertificateInfo(ICertificateInfoEvents sink)
 		{
 			this.sink = sink;
 		}
 
 		public string O(string setting) { return Config(setting); }
-		public void R(xLr value) { sink = value; }
+		public void R(ICertificateInfoEvents value) { sink = value; }
 		public void t(int type) { storeType = type; }
 		public void v(byte[] data) { store = data; }
 		public void W(string text) { store = text == null ? null : Encoding.UTF8.GetBytes(text); }

@@ -327,7 +327,7 @@ namespace SapHana.Metadata {
 		private bool active = true;
 		public CertValidatorBase Validator = NullCertValidator.Instance;
 
-		private sealed class CertificateCollector : xLr {
+		private sealed class CertificateCollector : ICertificateInfoEvents {
 			private ItemList3<byte[]> certificates;
 
 			public ItemList3<byte[]> GetCertificates() {
@@ -540,8 +540,8 @@ namespace SapHana.Metadata {
 				return ((xCv)obj).i(s);
 			if (obj is xNh)
 				return ((xNh)obj).H(s);
-			if (obj is xNB)
-				return ((xNB)obj).J(s);
+			if (obj is TlsClientEngine)
+				return ((TlsClientEngine)obj).J(s);
 			if (obj is xNO)
 				return ((xNO)obj).B(s);
 			if (obj is xNy)

@@ -15,7 +15,7 @@ namespace SapHana.Metadata {
 
         public FormulaColumn(SqlFormulaColumn f, IExpression i) : base(f, i) {
             if (f.GetParameters() == null || f.GetParameters().Size() == 0) {
-                UnifyWith(null, new xT(SqlValueExpression.GetTrueValueInstance(), this, ""));
+                UnifyWith(null, new LiteralOperand(SqlValueExpression.GetTrueValueInstance(), this, ""));
             }
         }
 

@@ -1106,18 +1106,18 @@ namespace SapHana.Metadata {
 
   internal class MessageReceiver : MessageReceiverBase, IMetadataSink, System.IDisposable {
     private MessageReceiverEngine engine;
-    private xLu listener;
+    private IMessageReceiverEvents listener;
 
-    public MessageReceiver() : this((xLu)null) {
+    public MessageReceiver() : this((IMessageReceiverEvents)null) {
     }
 
-    public MessageReceiver(xLu handler) : this(handler, null) {
+    public MessageReceiver(IMessageReceiverEvents handler) : this(handler, null) {
     }
 
     /// <summary>
     /// A null owner means this; ArchiveException while setting defaults is dropped.
     /// </summary>
-    public MessageReceiver(xLu handler, object owner) : base() {
+    public MessageReceiver(IMessageReceiverEvents handler, object owner) : base() {
       listener = handler;
       try {
         engine = new MessageReceiverEngine(this, (owner == null ? this : owner));
@@ -1219,19 +1219,19 @@ namespace SapHana.Metadata {
 
   internal class SenderSession : SenderSessionBase, IMetadataSink, System.IDisposable {
     private SenderSessionEngine engine;
-    private xLx listener;
+    private ISenderSessionEvents listener;
 
-    public SenderSession() : this((xLx)null) {
+    public SenderSession() : this((ISenderSessionEvents)null) {
     }
 
-    public SenderSession(xLx handler) : this(handler, null) {
+    public SenderSession(ISenderSessionEvents handler) : this(handler, null) {
     }
 
     /// <summary>
     /// A null owner means this; ArchiveException while setting defaults is dropped, leaving any
     /// later defaults unapplied.
     /// </summary>
-    public SenderSession(xLx handler, object owner) : base() {
+    public SenderSession(ISenderSessionEvents handler, object owner) : base() {
       listener = handler;
       try {
         engine = new SenderSessionEngine(this, (owner == null ? this : owner));

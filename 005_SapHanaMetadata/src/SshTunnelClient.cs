@@ -437,15 +437,15 @@ namespace SapHana.Metadata
             }
         }
 
-        private sealed class SessionHandler : xNu
+        private sealed class SessionHandler : ITlsClientEvents
         {
-            private readonly xNB tls;
+            private readonly TlsClientEngine tls;
             private SshTunnelClient owner;
 
             public SessionHandler(SshTunnelClient tunnel)
             {
                 owner = tunnel;
-                tls = new xNB(this, this);
+                tls = new TlsClientEngine(this, this);
                 tls.C(true);
                 tls.m(tunnel.enabledProtocols);
                 tls.e("*");

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the MessageReceiver component, in the order of its On methods.</summary>
-	internal interface xLu
+	internal interface IMessageReceiverEvents
 	{
 		void e(string direction, string message);
 

@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
-	/// <summary>Events of the TLS engine xNB: bytes to put on the wire, decrypted data, certificate check and state.</summary>
-	internal interface xNu
+	/// <summary>Events of the TLS engine TlsClientEngine: bytes to put on the wire, decrypted data, certificate check and state.</summary>
+	internal interface ITlsClientEvents
 	{
 		void OnSshPayload(byte[] data, int offset, int count);
 		void OnDataReceived(byte[] data, int offset, int count);

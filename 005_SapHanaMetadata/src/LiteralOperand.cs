@@ -7,13 +7,13 @@ namespace SapHana.Metadata
 	/// '*' in an aggregate. Its value is read from the expression once; the alias, when given,
 	/// names it.
 	/// </summary>
-	internal class xT : ValueFunction, ISqlNode
+	internal class LiteralOperand : ValueFunction, ISqlNode
 	{
 		private readonly SqlExpression expression;
 		private readonly string alias;
 		private IValue value;
 
-		public xT(SqlExpression expression, IExpression parent, string alias) : base(expression.Evaluate().GetValueAsString(), parent)
+		public LiteralOperand(SqlExpression expression, IExpression parent, string alias) : base(expression.Evaluate().GetValueAsString(), parent)
 		{
 			this.expression = expression;
 			this.alias = alias;

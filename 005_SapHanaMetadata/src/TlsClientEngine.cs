@@ -16,9 +16,9 @@ namespace SapHana.Metadata
 	/// (0xC0 TLS 1.0, 0x300 1.1, 0xC00 1.2, 0x3000 1.3), e the accepted server certificate ("*"
 	/// any), J "Name=Value" settings (HostName names the server), K the proxy.
 	/// </summary>
-	internal sealed class xNB : ComponentConfig
+	internal sealed class TlsClientEngine : ComponentConfig
 	{
-		private readonly xNu events;
+		private readonly ITlsClientEvents events;
 		private readonly object owner;
 		private readonly Pipe pipe;
 		private SslStream ssl;
@@ -30,7 +30,7 @@ namespace SapHana.Metadata
 		private string proxyUser = "";
 		private string proxyPassword = "";
 
-		public xNB(xNu events, object owner)
+		public TlsClientEngine(ITlsClientEvents events, object owner)
 		{
 			this.events = events;
 			this.owner = owner;
@@ -131,13 +131,13 @@ namespace SapHana.Metadata
 		/// <summary>The byte stream under the TLS layer: reads wait for fed bytes, writes go to the sink.</summary>
 		private sealed class Pipe : Stream
 		{
-			private readonly xNB owner;
+			private readonly TlsClientEngine owner;
 			private readonly Queue<byte[]> incoming = new Queue<byte[]>();
 			private byte[] current;
 			private int position;
 			public bool Closed;
 
-			public Pipe(xNB owner)
+			public Pipe(TlsClientEngine owner)
 			{
 				this.owner = owner;
 			}

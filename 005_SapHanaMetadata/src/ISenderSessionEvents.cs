@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Events of the SenderSession component, in the order of its On methods.</summary>
-	internal interface xLx
+	internal interface ISenderSessionEvents
 	{
 		void m(int index, string text);
 
