@@ -9,7 +9,7 @@ namespace SapHana.Metadata
   /// and extraArguments holds the rest. The WindowFunction doing the work is chosen by name in
   /// Attach.
   /// </summary>
-  internal class AggregateColumn : ExpressionBase, xr, ISqlNode, IExpression, IColumnSource, IValue
+  internal class AggregateColumn : ExpressionBase, IAggregateContext, ISqlNode, IExpression, IColumnSource, IValue
   {
     private WindowFunction aggregator;
     private SqlFormulaColumn formulaColumn;

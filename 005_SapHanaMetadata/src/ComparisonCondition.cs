@@ -469,7 +469,7 @@ namespace SapHana.Metadata
 			}
 			return null;
 		}
-		internal yF TranslateCondition(QueryDecomposer decomposer, bool handled, SqlTable table, SortedColumnSet columnMap, ConditionNodeSet constantNodes, IExecutionContext context, bool restricted, System.Collections.Generic.HashSet<SqlTable> nullableTables)
+		internal ComparisonTranslation TranslateCondition(QueryDecomposer decomposer, bool handled, SqlTable table, SortedColumnSet columnMap, ConditionNodeSet constantNodes, IExecutionContext context, bool restricted, System.Collections.Generic.HashSet<SqlTable> nullableTables)
 		{
 			// IS NULL on a table outside nullableTables is not handled here. It falls back to a
 			// known-true result.
@@ -512,7 +512,7 @@ namespace SapHana.Metadata
 									try
 									{
 										ItemList3<ItemList3<SqlExpression>> rows = ((SubqueryOperand)right).J(restricted);
-										yF translated = this.BuildCriteriaList((InListSendPolicy)scope, leftExprs, rows, handled, knownResult);
+										ComparisonTranslation translated = this.BuildCriteriaList((InListSendPolicy)scope, leftExprs, rows, handled, knownResult);
 										if (translated != null)
 										{
 											return translated;
@@ -538,7 +538,7 @@ namespace SapHana.Metadata
 								SqlBuilder sqlBuilder = SqlBuilder.CreateBuilder();
 								builder.acM(sqlBuilder.BuildExpr(leftExpr));
 								builder.acM(" ").acM(text);
-								return new yF(handled, builder.ToString(), knownResult, (CriteriaDisjunction)null);
+								return new ComparisonTranslation(handled, builder.ToString(), knownResult, (CriteriaDisjunction)null);
 							}
 						}
 					}
@@ -564,7 +564,7 @@ namespace SapHana.Metadata
 									try
 									{
 										ItemList3<ItemList3<SqlExpression>> rows = ((SubqueryOperand)right).J(restricted);
-										yF translated = this.BuildCriteriaList(new InListSendPolicy(InListSendPolicy.RowContextKind.MULTIPLE_ROWS_CONTEXT, -1), leftExprs, rows, handled, knownResult);
+										ComparisonTranslation translated = this.BuildCriteriaList(new InListSendPolicy(InListSendPolicy.RowContextKind.MULTIPLE_ROWS_CONTEXT, -1), leftExprs, rows, handled, knownResult);
 										if (translated != null)
 										{
 											return translated;
@@ -620,7 +620,7 @@ namespace SapHana.Metadata
 										row.Add(expr);
 										rows.Add(row);
 									}
-									yF translated = this.BuildCriteriaList((InListSendPolicy)scope, leftExprs, rows, handled, knownResult);
+									ComparisonTranslation translated = this.BuildCriteriaList((InListSendPolicy)scope, leftExprs, rows, handled, knownResult);
 									if (translated != null)
 									{
 										return translated;
@@ -666,7 +666,7 @@ namespace SapHana.Metadata
 				}
 			}
 			knownResult = this.ResolveKnownResult(knownResult);
-			return new yF(handled, SqlBuilder.CreateBuilder().BuildCriteria(sqlCriteria), knownResult, this.BuildDisjunction(columnMap, context), isInList);
+			return new ComparisonTranslation(handled, SqlBuilder.CreateBuilder().BuildCriteria(sqlCriteria), knownResult, this.BuildDisjunction(columnMap, context), isInList);
 		}
 		/// <summary>
 		/// If both operands are plain literals (not IParameterOperand), the condition is evaluated locally. Any
@@ -777,7 +777,7 @@ namespace SapHana.Metadata
 			}
 			return null;
 		}
-		private void AddInCriteria(ItemList3<yQ> criteria, ItemList3<ItemList3<SqlExpression>> rows, SqlExpression[] leftExprs, bool handled, bool? knownResult)
+		private void AddInCriteria(ItemList3<TranslatedCondition> criteria, ItemList3<ItemList3<SqlExpression>> rows, SqlExpression[] leftExprs, bool handled, bool? knownResult)
 		{
 			// Builds one row-value IN, for example (a,b) IN ((1,2),(3,4)).
 			SqlExpressionList[] array = new SqlExpressionList[rows.Sl()];
@@ -788,16 +788,16 @@ namespace SapHana.Metadata
 			}
 			SqlExpressionList right = new SqlExpressionList(array);
 			SqlCriteria expression = new SqlCriteria(new SqlExpressionList(leftExprs), ComparisonType.IN, right);
-			criteria.Add(new yQ(handled, SqlBuilder.CreateBuilder().BuildCriteria(expression), knownResult, true, null));
+			criteria.Add(new TranslatedCondition(handled, SqlBuilder.CreateBuilder().BuildCriteria(expression), knownResult, true, null));
 		}
-		private yF BuildCriteriaList(InListSendPolicy scope, SqlExpression[] leftExprs, ItemList3<ItemList3<SqlExpression>> rows, bool handled, bool? knownResult)
+		private ComparisonTranslation BuildCriteriaList(InListSendPolicy scope, SqlExpression[] leftExprs, ItemList3<ItemList3<SqlExpression>> rows, bool handled, bool? knownResult)
 		{
 			// Returns null when there are no rows, so callers fall back to the other translations.
 			if (rows == null || rows.Sl() == 0)
 			{
 				return null;
 			}
-			ItemList3<yQ> criteria = new ItemList3<yQ>();
+			ItemList3<TranslatedCondition> criteria = new ItemList3<TranslatedCondition>();
 			bool multipleRows = scope.J();
 			// With batching, rows go out in chunks of scope.q() per IN criterion, and the
 			// remainder forms a final chunk. For example, 5 rows with size 2 give chunks of 2, 2
@@ -840,13 +840,13 @@ namespace SapHana.Metadata
 							SqlCriteria right = new SqlCriteria(leftExprs[i], ComparisonType.EQUAL, sqlExpression);
 							left = new SqlCondition(left, SqlLogicalOperator.And, right);
 						}
-						criteria.Add(new yQ(handled, SqlBuilder.CreateBuilder().BuildCriteria(left), knownResult, true, null));
+						criteria.Add(new TranslatedCondition(handled, SqlBuilder.CreateBuilder().BuildCriteria(left), knownResult, true, null));
 					}
 				}
 			}
 			// A size of -1 means unlimited, and is treated as batched like any size above 1.
 			bool batched = multipleRows && (scope.q() == -1 || scope.q() > 1);
-			return new yF(criteria, batched);
+			return new ComparisonTranslation(criteria, batched);
 		}
 		private CriteriaDisjunction BuildDisjunction(SortedColumnSet columnMap, IExecutionContext context)
 		{
@@ -884,7 +884,7 @@ namespace SapHana.Metadata
 		}
 		public static CriteriaDisjunction BuildJoinCriteria(ConditionOperand column, ConditionOperand literal, SortedColumnSet columnMap, IExecutionContext context, EvdeFen.Sql.ComparisonType comparisonType)
 		{
-			Criterion criterion = new Criterion(new ColumnNode(literal, context.cw()), comparisonType, yB.Literal);
+			Criterion criterion = new Criterion(new ColumnNode(literal, context.cw()), comparisonType, CriterionBinding.Literal);
 			CriteriaGroup group = new CriteriaGroup();
 			group.Add(criterion);
 			// The column is replaced by its mapped counterpart when a mapping exists.

@@ -572,8 +572,8 @@ namespace SapHana.Metadata {
 				return ((xTO)obj).K(s);
 			if (obj is xTy)
 				return ((xTy)obj).e(s);
-			if (obj is xTL)
-				return ((xTL)obj).Su(s);
+			if (obj is XmlDomParser)
+				return ((XmlDomParser)obj).Su(s);
 			if (obj is xTE)
 				return ((xTE)obj).i(s);
 			if (obj is xTg)
@@ -584,8 +584,8 @@ namespace SapHana.Metadata {
 				return ((xTs)obj).i(s);
 			if (obj is xTF)
 				return ((xTF)obj).i(s);
-			if (obj is xTp)
-				return ((xTp)obj).B(s);
+			if (obj is TextCompressor)
+				return ((TextCompressor)obj).B(s);
 			else
 				throw new Exception("Object " + obj + " is not a configurable component");
 		}

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using EvdeFen.Sql;
 
 namespace SapHana.Metadata {
-    class CriteriaPropagator : ItemList3<yu> {
+    class CriteriaPropagator : ItemList3<TableColumnCriteria> {
         private ColumnEquivalences model;
         /// <summary>
         /// Groups columns that joins equate. Criteria on one column can then be carried to the
         /// others.
         /// </summary>
-        public CriteriaPropagator(ItemList3<SqlTable> jk, yh e, ColumnMetaLookup pc) : base() {
+        public CriteriaPropagator(ItemList3<SqlTable> jk, ITableCriteriaSource e, ColumnMetaLookup pc) : base() {
             Build(jk, e, pc);
         }
 
-        private ColumnEquivalences BuildModel(SqlTable k, yh e, ColumnMetaLookup pc, ColumnEquivalences accModel) {
+        private ColumnEquivalences BuildModel(SqlTable k, ITableCriteriaSource e, ColumnMetaLookup pc, ColumnEquivalences accModel) {
             // A nested join is modelled first, then the table joined to it is processed.
             if (k.IsNestedJoinTable()) { // prepare nested model
                 k = k.GetNestedJoin();
@@ -21,7 +21,7 @@ namespace SapHana.Metadata {
                 k = k.GetJoin().GetTable();
             }
 
-            yu u = e.i(k, -1, (yB)1, pc);
+            TableColumnCriteria u = e.i(k, -1, (CriterionBinding)1, pc);
 
             if (u == null) {
                 return accModel;
@@ -53,7 +53,7 @@ namespace SapHana.Metadata {
             return accModel;
         }
 
-        private void Build(ItemList3<SqlTable> jk, yh e, ColumnMetaLookup pc) {
+        private void Build(ItemList3<SqlTable> jk, ITableCriteriaSource e, ColumnMetaLookup pc) {
             if (QueryExecutionModel.ExtraFlag) // switched off
                 return;
 

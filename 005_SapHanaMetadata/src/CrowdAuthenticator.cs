@@ -44,7 +44,7 @@ namespace SapHana.Metadata
 
             // The request XML is compressed and then encoded before it goes on the query string,
             // the usual form of a SAML redirect-binding request.
-            xTp deflater = new xTp();
+            TextCompressor deflater = new TextCompressor();
             deflater.C(0);
             deflater.D(requestXml);
             deflater.u();

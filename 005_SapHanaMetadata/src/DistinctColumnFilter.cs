@@ -42,7 +42,7 @@ namespace SapHana.Metadata {
             }
             // Seen values are kept separately for each argument-list instance, so the same value
             // can pass once for each instance.
-            IArgumentList args = this.Yl() != null && this.Yl().InnerIsWindowed() ? ((xr)this.Yl()).GetContext() : noArguments;
+            IArgumentList args = this.Yl() != null && this.Yl().InnerIsWindowed() ? ((IAggregateContext)this.Yl()).GetContext() : noArguments;
             if (!seenByArguments.ContainsKey(args.GetInstanceId())) {
                 seenByArguments.v(args.GetInstanceId(), (new IndexMap<Object, Object>()));
             }

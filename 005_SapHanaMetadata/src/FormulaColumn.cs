@@ -196,7 +196,7 @@ namespace SapHana.Metadata {
                 using (CollectionEnumerator<ISqlNode> qm = a1.i()) {
 					while (qm.MoveNext()) { ISqlNode ov = qm.get_Current();
                         if (ov.Yw()) {
-                            groupRows = new xi(p);
+                            groupRows = new WindowPartitionGroups(p);
                             groupExpression = ov;
                         }
                         else if (ov.Yf()) {

@@ -952,7 +952,7 @@ namespace SapHana.Metadata
         Stream part = null;
         string partName = "";
 
-        xds body = new xds();
+        ConcatenatedReadStream body = new ConcatenatedReadStream();
         System.Net.Http.StreamContent post = null;
 
         if (hasBody) // This is a post or put

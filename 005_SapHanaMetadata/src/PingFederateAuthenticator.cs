@@ -116,7 +116,7 @@ namespace SapHana.Metadata
             {
                 response = this.PostSoapRequest(xmlString, httpMessageObj);
 
-                xTL doc = new xTL();
+                XmlDomParser doc = new XmlDomParser();
                 doc.SJ(response);
 
                 // An absent token node leaves the assertion empty, which the check after the try
@@ -140,7 +140,7 @@ namespace SapHana.Metadata
                 {
                     // Errors thrown while parsing the fault are not caught here and replace the
                     // wrapped message.
-                    xTL doc2 = new xTL();
+                    XmlDomParser doc2 = new XmlDomParser();
                     doc2.SJ(response);
 
                     if (doc2.SW("/Envelope/Body/Fault/Code/Value"))

@@ -6,7 +6,7 @@ namespace SapHana.Metadata {
     /// Wraps one column operand. For literal operands the wrapped value is the comparison value,
     /// and it may be cast in place by SetDataType.
     /// </summary>
-    class ColumnNode : yx<ConditionOperand> {
+    class ColumnNode : NodeHolder<ConditionOperand> {
         private bool offsetApplied;
         private IColumnNodeComparer comparer;
         /// <summary>
@@ -129,11 +129,11 @@ namespace SapHana.Metadata {
     /// One comparison of an anchor column against the wrapped operand. The binding decides which
     /// filter passes keep it (see IsSatisfiedBy).
     /// </summary>
-    class Criterion : yx<ColumnNode> {
+    class Criterion : NodeHolder<ColumnNode> {
         private ComparisonType comparison;
-        private yB binding;
+        private CriterionBinding binding;
 
-        public Criterion(ColumnNode c, ComparisonType t, yB k) : base(c) {
+        public Criterion(ColumnNode c, ComparisonType t, CriterionBinding k) : base(c) {
             comparison = t;
             binding = k;
         }
@@ -141,7 +141,7 @@ namespace SapHana.Metadata {
         public ComparisonType GetComparison() {
             return comparison;
         }
-        public bool IsSatisfiedBy(yB k) {
+        public bool IsSatisfiedBy(CriterionBinding k) {
             // Kept when its binding is at least the requested one.
             return binding.CompareTo(k) >= 0;
         }
@@ -364,7 +364,7 @@ namespace SapHana.Metadata {
                 int r = i.GetColumn().CompareWith(j.GetColumn());
                 if (r == 0) {
                     // The new criterion takes the bound's own column node and binding 1.
-                    Criterion k = new Criterion(i.GetColumn(), ComparisonType.EQUAL, (yB)1);
+                    Criterion k = new Criterion(i.GetColumn(), ComparisonType.EQUAL, (CriterionBinding)1);
                     return new Criterion[] { k };
                 }
                 if (r >= 0)
@@ -525,7 +525,7 @@ namespace SapHana.Metadata {
         /// Returns null rather than an empty group when no criterion qualifies. Callers treat null
         /// as "no group".
         /// </summary>
-        public CriteriaGroup FilterBy(yB k) {
+        public CriteriaGroup FilterBy(CriterionBinding k) {
             CriteriaGroup m = null;
             using (CollectionEnumerator<Criterion> qm = i()) {
 				while (qm.MoveNext()) { Criterion item = qm.get_Current();
@@ -671,7 +671,7 @@ namespace SapHana.Metadata {
             return false;
         }
 
-        private CriteriaDisjunction Filter(yB bindings, ColumnMetaLookup pc, IExecutionContext p) {
+        private CriteriaDisjunction Filter(CriterionBinding bindings, ColumnMetaLookup pc, IExecutionContext p) {
             CriteriaDisjunction res = null;
             using (CollectionEnumerator<CriteriaGroup> qm = i()) {
                 while (qm.MoveNext()) { CriteriaGroup group = qm.get_Current();
@@ -681,7 +681,7 @@ namespace SapHana.Metadata {
                         return null;
 
                     // Simplification runs only for binding 1.
-                    if (bindings == (yB)1)  // optimization
+                    if (bindings == (CriterionBinding)1)  // optimization
                         dis = dis.Simplify(GetAnchor(), pc, p);
 
                     if (dis != null) {
@@ -699,7 +699,7 @@ namespace SapHana.Metadata {
             return res;
         }
 
-        public CriteriaDisjunction Intersect(CriteriaDisjunction x, yB bindings, ColumnMetaLookup pc, IExecutionContext p) {   // x = AND lhs
+        public CriteriaDisjunction Intersect(CriteriaDisjunction x, CriterionBinding bindings, ColumnMetaLookup pc, IExecutionContext p) {   // x = AND lhs
             if (x == null)
                 return Filter(bindings, pc, p);
 
@@ -739,7 +739,7 @@ namespace SapHana.Metadata {
         /// <summary>
         /// Builds every pair of groups from both operands, which gives n*m groups.
         /// </summary>
-        public CriteriaDisjunction Union(CriteriaDisjunction y, yB bindings, ColumnMetaLookup pc, IExecutionContext p) { // y = OR lhs
+        public CriteriaDisjunction Union(CriteriaDisjunction y, CriterionBinding bindings, ColumnMetaLookup pc, IExecutionContext p) { // y = OR lhs
             if (y == null)
                 return Filter(bindings, pc, p);
 
@@ -770,7 +770,7 @@ namespace SapHana.Metadata {
                             }
 
                             if (xk != null) {
-                                if (bindings == (yB)1)  // optimization
+                                if (bindings == (CriterionBinding)1)  // optimization
                                     xk = xk.Simplify(GetAnchor(), pc, p);
 
                                 if (xk != null) {
@@ -794,7 +794,7 @@ namespace SapHana.Metadata {
             return (Anchor.CompareWith(other.Anchor) == 0);
         }
 
-        public CriteriaDisjunction RestrictTo(yB bindings) {
+        public CriteriaDisjunction RestrictTo(CriterionBinding bindings) {
             CriteriaDisjunction ret = null;
 
             using (CollectionEnumerator<CriteriaGroup> qm = i()) {

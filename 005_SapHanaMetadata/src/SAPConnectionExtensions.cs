@@ -312,7 +312,7 @@ return expiresIn ;
 }
 private string BuildSamlResponse (string token ){
 string assertion =StringUtil .ajN (token );
-xTL reader =new xTL ();
+XmlDomParser reader =new XmlDomParser ();
 reader .q (true );
 reader .SJ (assertion );
 reader .Sq ("/Assertion/Issuer");
@@ -328,7 +328,7 @@ string id =!StringUtil .aYV (connection .GetConnectionProperty ("HTTPTestFile"))
 // IssueInstant and Destination from the assertion itself.
 return StringUtil .ajg ("<samlp:Response ID=\"_" +id +"\" Version=\"2.0\" IssueInstant=\"" +issueInstant +"\" Destination=\"" +recipient +"\" xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\"><Issuer xmlns=\"urn:oasis:names:tc:SAML:2.0:assertion\">" +issuer +"</Issuer><samlp:Status><samlp:StatusCode Value=\"urn:oasis:names:tc:SAML:2.0:status:Success\"/></samlp:Status>" +assertion +"</samlp:Response>");
 }
-private static string GetAttribute (xTL reader ,string name ){
+private static string GetAttribute (XmlDomParser reader ,string name ){
 for (int i =0;i <reader .VZ ();i ++){
 if (StringUtil .SD (name ,reader .J (i ))){
 return reader .e (i );
@@ -340,7 +340,7 @@ return "";
 }
 private sealed class SamlStartAction
 :
-xsv
+OAuthTokenCommandBase
 {
 public override void Run (ConnectionHandle3 handle ){
 this .i (handle ,new SamlTokenRequest ());
@@ -351,7 +351,7 @@ public SamlStartAction (){
 }
 internal class SamlTokenRequest
 :
-xsW
+OAuthTokenRequest
 {
 private ConnectionHandle3 handle ;
 public override ConnectionInfo BuildTokenRequest (ConnectionHandle3 connectionHandle ){
@@ -398,7 +398,7 @@ return null ;
 }
 internal class SamlOAuthFlow
 :
-xsZ
+OAuthFlowCommandBase
 ,
 CommandBase
 {

@@ -2,11 +2,11 @@ using System;
 
 namespace SapHana.Metadata
 {
-    sealed class SamlResponseFinder : xTK
+    sealed class SamlResponseFinder : IXmlDomParserHandler
     {
         private string samlResponse = "";
 
-        private readonly xTL parser = new xTL();
+        private readonly XmlDomParser parser = new XmlDomParser();
 
         /// <summary>
         /// Throws when no SAMLResponse input is present rather than returning empty.

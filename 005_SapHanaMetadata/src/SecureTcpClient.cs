@@ -4,7 +4,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-    internal sealed class SecureTcpClient : ITcpClientEvents, y
+    internal sealed class SecureTcpClient : ITcpClientEvents, IByteTransport
     {
         private string sslServerCert;
         private ILogger logger;

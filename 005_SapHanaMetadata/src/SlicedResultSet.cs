@@ -13,10 +13,10 @@ namespace SapHana.Metadata {
 		public static bool UseLegacyExecution = false;
 		public static int WaitUnitMillis = 1000;
 		private EvdeFen.Sql.ColumnInfo[] metadata;
-        private xj ctx;
+        private SliceRowCollector ctx;
 
-		public SlicedResultSet(ItemList3<EvdeFen.Sql.SqlQueryStatement> statements, EvdeFen.Sql.IDataAccess da, DataAccessBase connObj, int maxRows, xv parent, bool listPush, bool earlyMeta) {
-			this.ctx = new xj(parent.jb());
+		public SlicedResultSet(ItemList3<EvdeFen.Sql.SqlQueryStatement> statements, EvdeFen.Sql.IDataAccess da, DataAccessBase connObj, int maxRows, QuerySlicer parent, bool listPush, bool earlyMeta) {
+			this.ctx = new SliceRowCollector(parent.jb());
 
 			this.firstRi = null;
 			ResultSlice ri = new ResultSlice(da, connObj, maxRows, parent, listPush, true);
@@ -136,7 +136,7 @@ namespace SapHana.Metadata {
             private DataAccessBase mainConnObj;
             private EvdeFen.Sql.IDataAccess dataAccess;
             private int maxRowLim;
-            private xv parent;
+            private QuerySlicer parent;
             private EvdeFen.Sql.ColumnInfo[] metadata;
             private SlicedResultSet.ResultSlice next;
             private EvdeFen.Sql.INextPageWatcher pageWatcher;
@@ -148,7 +148,7 @@ namespace SapHana.Metadata {
             private int thisRowIdx = -1;
             private int maxStatements = 10;
 
-			public ResultSlice(EvdeFen.Sql.IDataAccess da, DataAccessBase connObj, int maxRows, xv myParent, bool listPushdown, bool earlyMetadata) {
+			public ResultSlice(EvdeFen.Sql.IDataAccess da, DataAccessBase connObj, int maxRows, QuerySlicer myParent, bool listPushdown, bool earlyMetadata) {
 				mainConnObj = connObj;
 				dataAccess = da;
 				maxRowLim = maxRows;
@@ -231,7 +231,7 @@ namespace SapHana.Metadata {
 
 				return queryResult;
 			}
-            private void CollectRows(EvdeFen.Sql.SqlQueryStatement qs, EvdeFen.Sql.IResultSet qr, xj context)
+            private void CollectRows(EvdeFen.Sql.SqlQueryStatement qs, EvdeFen.Sql.IResultSet qr, SliceRowCollector context)
             {
 				try {
 				if (qr == null) {
@@ -275,13 +275,13 @@ namespace SapHana.Metadata {
 					if (qr != null) qr.Close();
 				}
 			}
-			private void LoadSequentially(xj context) {
+			private void LoadSequentially(SliceRowCollector context) {
 				for (int i = 0; i < this.statements.Sl(); i++) {
 					SqlQueryStatement si = this.statements.Mr(i);
 					CollectRows(si, ExecuteSlice(si, i), context);
 				}
 			}
-			private void LoadConcurrently(xj context) {
+			private void LoadConcurrently(SliceRowCollector context) {
                 ResultSlice.WorkerQueue ats = new ResultSlice.WorkerQueue();
 				for (int i = 0; i < this.statements.Sl(); i++) {
                     ats.StartWorker(new ResultSlice.SliceWorker(i, this.statements.Mr(i), this));
@@ -316,7 +316,7 @@ namespace SapHana.Metadata {
 					throw new System.Exception(str.ToString());
 				}
 			}
-			private void FetchRows(xj context) {
+			private void FetchRows(SliceRowCollector context) {
 				// Without an early result, a slice that already holds rows or returned none before
 				// is not queried again.
 				if (initialResult == null) {
@@ -377,7 +377,7 @@ namespace SapHana.Metadata {
 			/// Always returns true, even when no rows were loaded; Next then moves on to the next
 			/// slice.
 			/// </summary>
-			public bool LoadRows(xj ctx) {
+			public bool LoadRows(SliceRowCollector ctx) {
 				this.FetchRows(ctx);
 				thisRowIdx = -1;
 				return true;
@@ -511,7 +511,7 @@ namespace SapHana.Metadata {
 	internal sealed class PendingSliceResultSet : EvdeFen.Sql.IResultSet
     {
 		private EvdeFen.Sql.IResultSet current;
-		private xv caller;
+		private QuerySlicer caller;
 		private bool pendingFlag;
 		private EvdeFen.Sql.SqlTable table;
 		private EvdeFen.Sql.IDataAccess dataAccess;
@@ -520,7 +520,7 @@ namespace SapHana.Metadata {
 		private bool listPush;
 		private EvdeFen.Sql.ColumnInfo[] metadata;
 		private EvdeFen.Sql.INextPageWatcher pageWatcher;
-		public PendingSliceResultSet(xv callerObj, EvdeFen.Sql.SqlParser[] slices, EvdeFen.Sql.SqlTable sliceTable, bool flag, EvdeFen.Sql.IDataAccess da, DataAccessBase connection, int maxRowCount, bool listPushdown) {
+		public PendingSliceResultSet(QuerySlicer callerObj, EvdeFen.Sql.SqlParser[] slices, EvdeFen.Sql.SqlTable sliceTable, bool flag, EvdeFen.Sql.IDataAccess da, DataAccessBase connection, int maxRowCount, bool listPushdown) {
 			caller = callerObj;
 			pendingFlag = flag;
 			table = sliceTable;

@@ -4,7 +4,7 @@ using EvdeFen.Sql;
 
 namespace SapHana.Metadata
 {
-    internal sealed class SshTunnelClient : ISshClientEvents, y
+    internal sealed class SshTunnelClient : ISshClientEvents, IByteTransport
     {
         private readonly xCj client;
         private IReceivedDataHandler dataHandler;

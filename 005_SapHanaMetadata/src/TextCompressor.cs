@@ -10,7 +10,7 @@ namespace SapHana.Metadata
 	/// UTF-8), u compresses it and q gives the bytes. B reads ("Name") or sets ("Name=Value") the
 	/// settings Format and CompressionLevel (0 fastest, 1 optimal, 2 smallest).
 	/// </summary>
-	internal sealed class xTp
+	internal sealed class TextCompressor
 	{
 		private int format;
 		private int level = 1;

@@ -9,13 +9,13 @@ namespace SapHana.Metadata
 	/// in which case the new row's values fill that row's empty (null) columns and null is
 	/// returned. Clear forgets the rows seen.
 	/// </summary>
-	internal class xj
+	internal class SliceRowCollector
 	{
-		private readonly xv.State state;
+		private readonly QuerySlicer.State state;
 		private readonly Dictionary<string, IArgumentList> byKey = new Dictionary<string, IArgumentList>();
 		private int rowIndex;
 
-		public xj(xv.State state)
+		public SliceRowCollector(QuerySlicer.State state)
 		{
 			this.state = state;
 		}

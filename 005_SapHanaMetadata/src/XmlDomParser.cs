@@ -14,7 +14,7 @@ namespace SapHana.Metadata
 	/// (for XML); with W(false) it accepts HTML. hl starts over; Su reads or sets the settings
 	/// BuildDOM and Validate.
 	/// </summary>
-	internal sealed class xTL
+	internal sealed class XmlDomParser
 	{
 		private sealed class Node
 		{
@@ -30,7 +30,7 @@ namespace SapHana.Metadata
 
 		private bool buildTree = true;
 		private bool strict = true;
-		private xTK handler;
+		private IXmlDomParserHandler handler;
 		private Node root;
 		private Node current;
 		private List<KeyValuePair<string, string>> attributes = new List<KeyValuePair<string, string>>();
@@ -52,7 +52,7 @@ namespace SapHana.Metadata
 			buildTree = value;
 		}
 
-		public void i(xTK value)
+		public void i(IXmlDomParserHandler value)
 		{
 			handler = value;
 		}
@@ -229,7 +229,7 @@ namespace SapHana.Metadata
 			current = root;
 		}
 
-		private void Report(Action<xTK> call)
+		private void Report(Action<IXmlDomParserHandler> call)
 		{
 			if (handler != null)
 			{

@@ -5,7 +5,7 @@ namespace SapHana.Metadata
 	/// its result when already known (null when not), whether it is a row-value IN list, and the
 	/// column criteria it gives for joins, if any.
 	/// </summary>
-	internal class yQ
+	internal class TranslatedCondition
 	{
 		private readonly bool handled;
 		private readonly string sql;
@@ -13,7 +13,7 @@ namespace SapHana.Metadata
 		private readonly bool inList;
 		private readonly CriteriaDisjunction disjunction;
 
-		public yQ(bool handled, string sql, bool? knownResult, bool inList, CriteriaDisjunction disjunction)
+		public TranslatedCondition(bool handled, string sql, bool? knownResult, bool inList, CriteriaDisjunction disjunction)
 		{
 			this.handled = handled;
 			this.sql = sql;

@@ -5,7 +5,7 @@ namespace SapHana.Metadata
 	/// token URL, the client id and secret, the grant type (client credentials when none is given)
 	/// and every "param:" attribute; GetResource names the resource asked for (none here).
 	/// </summary>
-	internal class xsW
+	internal class OAuthTokenRequest
 	{
 		public virtual ConnectionInfo BuildTokenRequest(ConnectionHandle3 handle)
 		{

@@ -6,11 +6,11 @@ namespace SapHana.Metadata
 	/// The groups of a window's rows by PARTITION BY key: Mo finds a group's first row, ak stores it,
 	/// Sa lists the stored rows. Keys are compared under the query's execution context.
 	/// </summary>
-	internal class xi : ISqlVisitor
+	internal class WindowPartitionGroups : ISqlVisitor
 	{
 		private readonly SortedDictionary<PartitionKey, ArgumentList> groups;
 
-		public xi(IExecutionContext context)
+		public WindowPartitionGroups(IExecutionContext context)
 		{
 			this.groups = new SortedDictionary<PartitionKey, ArgumentList>(Comparer<PartitionKey>.Create((a, b) => a.d(b, context)));
 		}

@@ -1,13 +1,13 @@
 namespace SapHana.Metadata
 {
 	/// <summary>
-	/// Receives the markup events of an xTL parser: start and end tags (the tag's attributes are
+	/// Receives the markup events of an XmlDomParser parser: start and end tags (the tag's attributes are
 	/// read from the parser meanwhile), text (hd), comments (hE), white space (hV), errors (xh), an
 	/// entity to resolve (xZ, value[0] may be set), processing instructions (hh), CDATA sections
 	/// (hZ), the DOCTYPE (Zb), namespace declarations (Ib) and the attributes of the XML
 	/// declaration (Ia).
 	/// </summary>
-	internal interface xTK
+	internal interface IXmlDomParserHandler
 	{
 		void HandleStartTag(string uri, string name, string qName, bool isEmpty);
 

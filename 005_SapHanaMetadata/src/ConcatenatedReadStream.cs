@@ -5,7 +5,7 @@ using System.IO;
 namespace SapHana.Metadata
 {
 	/// <summary>A read-only stream that reads the streams added with J one after another.</summary>
-	internal sealed class xds : Stream
+	internal sealed class ConcatenatedReadStream : Stream
 	{
 		private readonly List<Stream> parts = new List<Stream>();
 		private int current;

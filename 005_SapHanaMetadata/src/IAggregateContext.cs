@@ -1,7 +1,7 @@
 namespace SapHana.Metadata
 {
 	/// <summary>An aggregate node: GetContext is the argument list of the group being aggregated.</summary>
-	internal interface xr
+	internal interface IAggregateContext
 	{
 		IArgumentList GetContext();
 	}

@@ -1,11 +1,11 @@
 namespace SapHana.Metadata
 {
 	/// <summary>Holds one node of the query-processing model: i reads it, O replaces it.</summary>
-	internal class yx<T>
+	internal class NodeHolder<T>
 	{
 		private T item;
 
-		public yx(T item)
+		public NodeHolder(T item)
 		{
 			this.item = item;
 		}

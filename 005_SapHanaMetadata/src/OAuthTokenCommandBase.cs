@@ -4,7 +4,7 @@ namespace SapHana.Metadata
 	/// A script command that gets an OAuth token: Execute runs Run, which a subclass writes; i
 	/// sends the token request and puts the token into an output item of the handle.
 	/// </summary>
-	internal abstract class xsv : CommandBase
+	internal abstract class OAuthTokenCommandBase : CommandBase
 	{
 		public void Execute(ConnectionHandle3 handle)
 		{
@@ -13,7 +13,7 @@ namespace SapHana.Metadata
 
 		public abstract void Run(ConnectionHandle3 handle);
 
-		protected internal void i(ConnectionHandle3 handle, xsW request)
+		protected internal void i(ConnectionHandle3 handle, OAuthTokenRequest request)
 		{
 			request.Exchange(handle);
 		}

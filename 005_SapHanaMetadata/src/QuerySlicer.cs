@@ -7,7 +7,7 @@ namespace SapHana.Metadata
 	/// number of ids per request): jb gives the slicing state, r the next slices of the table
 	/// (pending ones when asked).
 	/// </summary>
-	internal abstract class xv
+	internal abstract class QuerySlicer
 	{
 		public abstract State jb();
 
