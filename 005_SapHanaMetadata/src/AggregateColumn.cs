@@ -217,7 +217,7 @@ namespace SapHana.Metadata
     }
 
     /// <summary>
-    /// A '*' column (an ConditionOperand whose Sw() is "*") marks the call as a star call and is replaced by the
+    /// A '*' column (a ConditionOperand whose Sw() is "*") marks the call as a star call and is replaced by the
     /// constant 1. With no alias, it is named after the function plus starCounter, e.g. COUNT_1.
     /// </summary>
     private void AssignArgument(ISqlNode node)

@@ -265,7 +265,7 @@ namespace SapHana.Metadata
 		private class InOperation : ComparisonCondition.ComparisonOperation
 		{
 			/// <summary>
-			/// A null left side gives TruthValue.u rather than unknown. A right side that is not a InListValue list
+			/// A null left side gives TruthValue.u rather than unknown. A right side that is not an InListValue list
 			/// never matches.
 			/// </summary>
 			protected override bool IsNullOperand(IValue left, IValue right)
