@@ -151,7 +151,7 @@ namespace worker_resultado.Services
         {
             return context.Set<ResFenretix>()
                          .Where(r => r.rsp_pac == rspPac)
-                         .Max(r => (int?)r.rsp_num) ?? 0;
+                         .Max(r => r.rsp_num) ?? 0;
         }
 
         /// <summary>

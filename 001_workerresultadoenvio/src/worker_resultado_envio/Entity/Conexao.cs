@@ -101,7 +101,7 @@ namespace worker_resultado_envio.Entity
 
         private static int Asc(string str)
         {
-            return (int)str.ToCharArray()[0];
+            return str.ToCharArray()[0];
         }
 
     }

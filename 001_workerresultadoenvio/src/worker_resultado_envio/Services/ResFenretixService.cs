@@ -55,7 +55,7 @@ namespace worker_resultado_envio.Services
         {
             return context.Set<ResFenretix>()
                 .Where(r => r.rsp_pac == rspPac)
-                .Max(r => (int?)r.rsp_num) ?? 0;
+                .Max(r => r.rsp_num) ?? 0;
         }
 
         /// <summary>
