@@ -115,7 +115,7 @@ namespace SapHana.Metadata
             numCyclesPower = 19;
             MemoryBuffer2 buffer = new MemoryBuffer2();
             byte value = (byte)(numCyclesPower | ((saltSize == 0) ? 0 : 1) << 7 | ((ivSize == 0) ? 0 : 1) << 6);
-            buffer.ww((int)value);
+            buffer.ww(value);
             if (saltSize == 0 && ivSize == 0)
             {
                 return buffer.u();
@@ -123,7 +123,7 @@ namespace SapHana.Metadata
             int num = (saltSize == 0) ? 0 : (saltSize - 1);
             int num2 = (ivSize == 0) ? 0 : (ivSize - 1);
             byte value2 = (byte)(num << 4 | num2);
-            buffer.ww((int)value2);
+            buffer.ww(value2);
             if (saltSize > 0)
             {
                 buffer.Yh(salt, 0, saltSize);
@@ -172,8 +172,8 @@ namespace SapHana.Metadata
                 throw new ArchiveException("AES properties invalid");
             }
             byte second = data[num];
-            saltSize += (int)(second >> 4);
-            ivSize += (int)(second & 15);
+            saltSize += second >> 4;
+            ivSize += second & 15;
             num++;
             if (saltSize > salt.Length || ivSize > iv.Length || num + saltSize + ivSize > data.Length)
             {

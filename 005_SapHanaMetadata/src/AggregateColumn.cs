@@ -33,7 +33,7 @@ namespace SapHana.Metadata
     public AggregateColumn(SqlFormulaColumn column, IExpression parent) : base(column.GetColumnName(), parent)
     {
       this.formulaColumn = column;
-      this.AddSubscriber((object) column);
+      this.AddSubscriber(column);
       this.EnableAggregation();
     }
 
@@ -71,7 +71,7 @@ namespace SapHana.Metadata
     protected virtual IValue ResolveValue(IArgumentList arguments)
     {
       if (!this.isStarArgument)
-        return ((IExpression) this.argument).EvaluateOrCached(arguments);
+        return argument.EvaluateOrCached(arguments);
       return ConstantValue.One;
     }
 
@@ -98,7 +98,7 @@ namespace SapHana.Metadata
     /// </summary>
     protected virtual ItemList3<IValue> ResolveChildValues(IArgumentList arguments)
     {
-      ItemList3<IValue> values = (ItemList3<IValue>) null;
+      ItemList3<IValue> values = null;
       if (this.extraArguments != null)
       {
         values = new ItemList3<IValue>();
@@ -107,7 +107,7 @@ namespace SapHana.Metadata
           while (enumerator.MoveNext())
           {
             ISqlNode node = enumerator.Current;
-            values.Add(((IExpression) node).EvaluateOrCached(arguments));
+            values.Add(node.EvaluateOrCached(arguments));
           }
         }
       }
@@ -122,42 +122,42 @@ namespace SapHana.Metadata
     {
       ColumnInfo info = node.GetColumnInfo(-1, 0);
       if (StringHelper.J(this.GetName(), su.M))
-        return (WindowFunction) new RowCountAggregator(executionContext);
+        return new RowCountAggregator(executionContext);
       if (StringHelper.J(this.GetName(), su.E))
-        return (WindowFunction) new LongCountAggregator(executionContext);
+        return new LongCountAggregator(executionContext);
       if (this.isStarArgument)
         throw new Exception("Aggregate function " + this.GetName().ToUpper() + " cannot contain '*' argument");
       if (StringHelper.J(this.GetName(), su.h))
-        return (WindowFunction) new CountAggregator(info, executionContext);
+        return new CountAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.x))
-        return (WindowFunction) new SumAggregator(info, executionContext);
+        return new SumAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.O))
-        return (WindowFunction) new AverageAggregator(info, executionContext);
+        return new AverageAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.u))
-        return (WindowFunction) new MinAggregator(info, executionContext);
+        return new MinAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.B))
-        return (WindowFunction) new MaxAggregator(info, executionContext);
+        return new MaxAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.L))
-        return (WindowFunction) new MedianAggregator(info, executionContext);
+        return new MedianAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.K))
-        return (WindowFunction) new StringConcatAggregator(info, executionContext);
+        return new StringConcatAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.y))
-        return (WindowFunction) new FirstValueAggregator(info, executionContext);
+        return new FirstValueAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.d))
-        return (WindowFunction) new LagFunction(info, executionContext);
+        return new LagFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.A))
-        return (WindowFunction) new NtileFunction(info, executionContext);
+        return new NtileFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.g))
-        return (WindowFunction) new RankAggregator(info, executionContext, false);
+        return new RankAggregator(info, executionContext, false);
       if (StringHelper.J(this.GetName(), su.C))
-        return (WindowFunction) new RankAggregator(info, executionContext, true);
+        return new RankAggregator(info, executionContext, true);
       if (StringHelper.J(this.GetName(), su.N))
-        return (WindowFunction) new PercentRankAggregator(info, executionContext);
+        return new PercentRankAggregator(info, executionContext);
       if (StringHelper.J(this.GetName(), su.T))
-        return (WindowFunction) new RowNumberFunction(info, executionContext);
+        return new RowNumberFunction(info, executionContext);
       if (StringHelper.J(this.GetName(), su.s))
-        return (WindowFunction) new CumulativeDistributionAggregator(info, executionContext);
-      return (WindowFunction) new DefaultLastValueAggregator(info, executionContext);
+        return new CumulativeDistributionAggregator(info, executionContext);
+      return new DefaultLastValueAggregator(info, executionContext);
     }
 
     /// <summary>
@@ -175,13 +175,13 @@ namespace SapHana.Metadata
     public override void Attach(IExecutionContext executionContext)
     {
       Contract.e(this.argument != null);
-      ((IExpression) this.argument).Attach(executionContext);
+            argument.Attach(executionContext);
       if (this.extraArguments != null)
       {
         using (CollectionEnumerator<ISqlNode> enumerator = this.extraArguments.i())
         {
           while (enumerator.MoveNext())
-            ((IExpression) enumerator.Current).Attach(executionContext);
+                        enumerator.Current.Attach(executionContext);
         }
       }
       this.aggregator = this.CreateAggregator(this.argument, executionContext);
@@ -194,7 +194,7 @@ namespace SapHana.Metadata
     protected override IValue Evaluate(IArgumentList arguments)
     {
       if (!this.aggregationEnabled)
-        return this.aggregator.Compute((IValue) null, (ItemList3<IValue>) null, 0, false, -1);
+        return this.aggregator.Compute(null, null, 0, false, -1);
       ItemList3<IValue> childValues = this.ResolveChildValues(arguments);
       IValue value = this.ResolveValue(arguments);
       return this.aggregator.Compute(value, childValues, this.GetFrameStart(), this.IsFrameExclusive(), this.GetFrameEnd());
@@ -210,7 +210,7 @@ namespace SapHana.Metadata
         using (CollectionEnumerator<ISqlNode> enumerator = this.extraArguments.i())
         {
           while (enumerator.MoveNext())
-            ((IExpression) enumerator.Current).EvaluateWithArgs(arguments);
+                        enumerator.Current.EvaluateWithArgs(arguments);
         }
       }
       return this.aggregator.EvaluateArgument(arguments);
@@ -222,7 +222,7 @@ namespace SapHana.Metadata
     /// </summary>
     private void AssignArgument(ISqlNode node)
     {
-      if (node != null && (object) (node as ConditionOperand) != null)
+      if (node != null && node as ConditionOperand != null)
       {
         ConditionOperand column = (ConditionOperand) (object) node;
         if (StringHelper.J(column.Sw(), "*"))
@@ -231,7 +231,7 @@ namespace SapHana.Metadata
           string alias = column.GetAlias();
           if (StringHelper.L(alias))
             alias = this.GetName() + "_" + AggregateColumn.starCounter;
-          node = new LiteralOperand((SqlExpression) new SqlValueExpression(SqlValueType.NUMBER, "1"), (IExpression) this, alias);
+          node = new LiteralOperand(new SqlValueExpression(SqlValueType.NUMBER, "1"), this, alias);
         }
       }
       this.argument = node;
@@ -268,7 +268,7 @@ namespace SapHana.Metadata
       }
       if (this.extraArguments.Sl() != 0)
         return;
-      this.extraArguments = (ItemList3<ISqlNode>) null;
+      this.extraArguments = null;
     }
 
     protected ItemList3<ISqlNode> GetChildren2()
@@ -311,7 +311,7 @@ namespace SapHana.Metadata
     public override ItemList3<ISqlNode> GetChildren()
     {
       if (this.argument == null)
-        return (ItemList3<ISqlNode>) null;
+        return null;
       ItemList3<ISqlNode> children = new ItemList3<ISqlNode>();
       children.Add(this.argument);
       if (this.extraArguments != null)
@@ -413,7 +413,7 @@ namespace SapHana.Metadata
       int columnSize = this.aggregator.GetColumnSize(dataType, true);
       int scale = this.aggregator.GetScale(dataType, true);
       int precision = this.aggregator.GetPrecision(dataType, columnSize, true);
-      this.columnInfo = (ColumnInfo) new MetaInfo(ordinal, "", "", "", "", this.GetName(), this.GetAlias(), dataType, 0, columnSize, precision, scale, false, false, false, true, true, false, false, null, null, null);
+      this.columnInfo = new MetaInfo(ordinal, "", "", "", "", this.GetName(), this.GetAlias(), dataType, 0, columnSize, precision, scale, false, false, false, true, true, false, false, null, null, null);
       return this.columnInfo;
     }
 

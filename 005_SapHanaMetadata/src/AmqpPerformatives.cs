@@ -29,7 +29,7 @@ namespace SapHana.Metadata
         internal ConnectionEvent(AmqpConnection connection)
         {
             this.connection = connection;
-            syncRoot = ((ConnectionContext)connection).SyncRoot;
+            syncRoot = connection.SyncRoot;
         }
 
         internal void SetValues(string first, string second, string third, int[] values)

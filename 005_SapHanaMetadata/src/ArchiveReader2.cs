@@ -43,7 +43,7 @@ namespace SapHana.Metadata
         /// </summary>
         public override int Read(byte[] buffer, int offset, int count)
         {
-            if ((long)count > end - cursor)
+            if (count > end - cursor)
             {
                 count = (int)(end - cursor);
                 if (count == 0)
@@ -64,7 +64,7 @@ namespace SapHana.Metadata
                 int read = source.G(buffer, offset, count);
                 if (read > 0)
                 {
-                    cursor += (long)read;
+                    cursor += read;
                 }
 
                 return read;
@@ -190,7 +190,7 @@ namespace SapHana.Metadata
                 if (entryOpen)
                 {
                     long remaining = entrySize - entryWritten;
-                    long chunk = (count < remaining) ? ((long)count) : remaining;
+                    long chunk = (count < remaining) ? count : remaining;
                     if (entryStream != null)
                     {
                         try

@@ -503,15 +503,15 @@ namespace SapHana.Metadata {
 					if (!ValidateAll()) {
 						return;
 					}
-					((ComponentBase)this).O = 2;
+                    this.O = 2;
 					FileHandle archiveFile = hfd.Equals("") ? null : new FileHandle(hfd);
 					CompressionEncoder encoder = CreateEncoder();
 					if (hfa && heq != null) {
 						ActiveWriter = new ArchiveCipherWriter(heq, encoder, hem, this);
 					} else if (heq != null) {
-						ActiveWriter = new ArchiveCipherWriter(heq, encoder, hem, (IByteSink)null);
+						ActiveWriter = new ArchiveCipherWriter(heq, encoder, hem, null);
 					} else if (hfa && archiveFile == null) {
-						ActiveWriter = new ArchiveCipherWriter((ContentStream)null, encoder, hem, this);
+						ActiveWriter = new ArchiveCipherWriter(null, encoder, hem, this);
 					} else if (hfa) {
 						ActiveWriter = new ArchiveCipherWriter(new PathContentStream(archiveFile), encoder, hem, this);
 					} else {
@@ -565,7 +565,7 @@ namespace SapHana.Metadata {
 					}
 				} catch (System.Exception) {
 				}
-				((ComponentBase)this).O = 0;
+                this.O = 0;
 				if (ex is System.IO.IOException) {
 					R((System.IO.IOException)ex);
 				} else {
@@ -577,7 +577,7 @@ namespace SapHana.Metadata {
 					throw new ArchiveException(700, message);
 				}
 			}
-			((ComponentBase)this).O = 0;
+            this.O = 0;
 			if (hen) {
 				try {
 					new FileHandle(hfd).J();
@@ -624,7 +624,7 @@ namespace SapHana.Metadata {
 			if (L()) {
 				i(125, "Component is busy.");
 			}
-			((ComponentBase)this).O = 1;
+            this.O = 1;
 			try {
 				if (Model != null) {
 					CloseModel();
@@ -644,7 +644,7 @@ namespace SapHana.Metadata {
 				Model.Suspend();
 			} catch (System.Exception ex) {
 				r.Clear();
-				((ComponentBase)this).H();
+                this.H();
 				R(ex);
 			}
 		}
@@ -768,7 +768,7 @@ namespace SapHana.Metadata {
 
 		public void RequestPassword(int index, string[] passwordHolder) {
 			if (hew != null && hew is IPasswordProvider) {
-				((IPasswordProvider)hew).xb(index, passwordHolder);
+                hew.xb(index, passwordHolder);
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace SapHana.Metadata {
 		/// Six-byte signature that starts every archive; WriteStartHeader writes it first, followed
 		/// by the two version bytes {0, 3}.
 		/// </summary>
-		private byte[] signature = new byte[]{(byte)55, (byte)122, (byte)188, (byte)175, (byte)39, (byte)28};
+		private byte[] signature = new byte[]{ 55, 122, 188, 175, 39, 28 };
 		private MemoryBuffer2 headerBuffer;
 		private IArchiveContext context;
 		private string password;
@@ -102,13 +102,13 @@ namespace SapHana.Metadata {
 				// The next-header offset moves past the packed header bytes, so the start header
 				// points at the small plain header that describes them.
 				for (int index = 0; index < (int)(long)m_SubBlockHeadersList.v(); ++index) {
-					nextHeaderOffset += (long)m_SubBlockHeadersList.K(index).Size;
+					nextHeaderOffset += m_SubBlockHeadersList.K(index).Size;
 				}
 			}
 			headerBytes = headerBuffer.u();
 			WriteBytes(headerBytes, 0, headerBytes.Length, true);
 			// Size and CRC cover only the final header bytes written here.
-			nextHeaderSize = (long)headerBytes.Length;
+			nextHeaderSize = headerBytes.Length;
 			nextHeaderCrc = ComputeCrc(headerBytes, 0, headerBytes.Length);
 			RewriteStartHeader(nextHeaderOffset, nextHeaderSize, nextHeaderCrc);
 		}
@@ -162,7 +162,7 @@ namespace SapHana.Metadata {
 		/// later fills with the next-header offset, size and CRC.
 		/// </summary>
 		public void WriteStartHeader() {
-			byte[] version = new byte[] {0, (byte)3};
+			byte[] version = new byte[] {0, 3 };
 			byte[] buf = new byte[24];
 			WriteBytes(signature, 0, signature.Length, true);
 			WriteBytes(version, 0, version.Length, true);
@@ -314,7 +314,7 @@ namespace SapHana.Metadata {
 			}
 			long packedTotal = 0L;
 			for (int i = 0; i < m_SubBlockHeadersList.v(); ++i) {
-				packedTotal += (long)m_SubBlockHeadersList.K(i).Size;
+				packedTotal += m_SubBlockHeadersList.K(i).Size;
 			}
 			long result = packedTotal;
 			this.WriteByte(1);
@@ -381,7 +381,7 @@ namespace SapHana.Metadata {
 			long namesSize = 0L;
 			for (int m = 0; m < mFiles.v(); ++m) {
 				string name = mFiles.H(m).Name;
-				namesSize += (long)((name.Length + 1) * 2);
+				namesSize += (name.Length + 1) * 2;
 			}
 			if (namesSize > 0L) {
 				namesSize += 1L;
@@ -592,7 +592,7 @@ namespace SapHana.Metadata {
 			// covers the all-defined flag and the external byte. For example, 3 defined times with
 			// none missing gives 3*8+0+2=26.
 			int vectorSize = (bitCount == mBitVector.v()) ? 0 : this.GetBitVectorByteCount(mBitVector);
-			long dataSize = (long)bitCount * (long)elemDataSize + (long)vectorSize + 2L;
+			long dataSize = bitCount * (long)elemDataSize + vectorSize + 2L;
 			this.Align(3 + vectorSize + GetNumberSize(dataSize), elemDataSize);
 			this.WriteByte(blockType);
 			WriteNumber(dataSize);
@@ -662,8 +662,8 @@ namespace SapHana.Metadata {
 			for (int j = mAfi.CoderDescriptors.v() - 1; j >= 0; j--) {
 				CoderInfo mCoderProperty = mAfi.CoderDescriptors.A(j);
 				byte[] props = mCoderProperty.properties;
-				long propsSize = (long)((long)props.Length);
-				long methodId = (long)mCoderProperty.methodId;
+				long propsSize = (long)props.Length;
+				long methodId = mCoderProperty.methodId;
 				int idSize = 1;
 				while (idSize < 8 && methodId >> 8 * idSize != 0L) {
 					idSize++;
@@ -681,11 +681,11 @@ namespace SapHana.Metadata {
 				bool isComplex = !mCoderProperty.IsSimple();
 				flags = (byte)(flags | (isComplex ? 16 : 0));
 				flags = (byte)(flags | ((propsSize != 0L) ? 32 : 0));
-				this.WriteByte((int)flags);
+				this.WriteByte(flags);
 				WriteHeaderBytes(idBytes, 0, idSize);
 				if (isComplex) {
-					WriteNumber((long)mCoderProperty.numOutStreams);
-					WriteNumber((long)mCoderProperty.numInStreams);
+					WriteNumber(mCoderProperty.numOutStreams);
+					WriteNumber(mCoderProperty.numInStreams);
 				}
 				if (propsSize != 0L) {
 					WriteNumber(propsSize);
@@ -713,7 +713,7 @@ namespace SapHana.Metadata {
 			}
 			this.WriteByte(6);
 			WriteNumber(_Int64);
-			WriteNumber((long)mSubBlockHeadersList.v());
+			WriteNumber(mSubBlockHeadersList.v());
 			this.WriteByte(9);
 			for (int i = 0; i < mSubBlockHeadersList.v(); i++) {
 				WriteNumber(mSubBlockHeadersList.K(i).Size);
@@ -735,7 +735,7 @@ namespace SapHana.Metadata {
 				// When no size fits within eight rounds, the loop leaves extraBytes at 8 and
 				// firstByte at 0xFF, and all eight bytes of the value follow.
 				if (_UInt64 < 1L << 7 * (extraBytes + 1)) {
-					firstByte |= (int)((int)(_UInt64 >> 8 * extraBytes) & 255);
+					firstByte |= (int)(_UInt64 >> 8 * extraBytes) & 255;
 					break;
 				}
 				firstByte |= mask;
@@ -880,7 +880,7 @@ namespace SapHana.Metadata {
 
 		public void ComputeOffsets() {
 			this.archive.i(0L);
-			((ComponentBase)this.archive).P(0L);
+            archive.P(0L);
 			for (int i = 0; i < this.archive.GetEntries().Count; i++) {
 				ZipEntry entry = (ZipEntry) this.archive.GetEntries()[i];
 				if (updateFlags.O(i)) {
@@ -898,19 +898,19 @@ namespace SapHana.Metadata {
 			this.archive.D(index, skipResult);
 			if (skipResult[0]) {
 				if (!skip) {
-					((ComponentBase)this.archive).P(this.archive.F() + entry.PP());
+                    archive.P(this.archive.F() + entry.PP());
 				}
 				return null;
 			}
 			if (skip) {
-				((ComponentBase)this.archive).P(this.archive.F() + entry.PP());
+                archive.P(this.archive.F() + entry.PP());
 			}
-			if (((ArchiveBase)this.archive).IsTestMode()) {
+			if (archive.IsTestMode()) {
 				entry.X(this.archive.RV(entry.PK()));
 			}
 			if (testMode) {
 				if (entry.PK().Length > 0 && this.archive.k) {
-					string path = ((ArchiveBase)this.archive).GetBasePath() + entry.PK();
+					string path = archive.GetBasePath() + entry.PK();
 					if (!new FileHandle(path).C() && !new FileHandle(path).XC()) {
 						this.archive.i(113, "Failed to create necessary directories.");
 						return null;
@@ -937,7 +937,7 @@ namespace SapHana.Metadata {
 		private FileHandle GetTargetFile(int index) {
 			string path = ((ZipEntry)this.archive.GetEntries()[index]).PK();
 			if (!path.Equals("") && this.archive.k) {
-				path = ((ArchiveBase)this.archive).GetBasePath() + path;
+				path = archive.GetBasePath() + path;
 			}
 			this.archive.QP(path);
 			string[] pathHolder = new string[1];
@@ -956,7 +956,7 @@ namespace SapHana.Metadata {
 		public void WriteData(int index, byte[] data, int start, int count) {
 			if (this.archive != null) {
 				if (this.outputStream != null || this.archive.vv()) {
-					((ComponentBase)this.archive).P(this.archive.F() + count);
+                    archive.P(this.archive.F() + count);
 				}
 				if (updateFlags.O(index)) {
 					if (this.archive.vv()) {
@@ -966,7 +966,7 @@ namespace SapHana.Metadata {
 					}
 				}
 				this.archive.pr(0);
-				if (((ComponentBase)this.archive).J()) {
+				if (archive.J()) {
 					if (this.outputStream != null) {
 						try {
 							this.outputStream.kE();
@@ -995,13 +995,13 @@ namespace SapHana.Metadata {
 			}
 			ZipEntry entry = (ZipEntry)this.archive.GetEntries()[index];
 			// Nothing is verified or finalised after an abort, or when no target file was opened.
-			if (this.targetFile != null && !((ComponentBase)this.archive).J()) {
+			if (this.targetFile != null && !archive.J()) {
 				// A stored CRC of 0 is treated as unknown and skips the check.
 				int storedCrc = (int)(entry.y() & 4294967295L);
 				if (storedCrc != 0 && storedCrc != crc) {
 					throw new ArchiveException("The CRC check is incorrect.");
 				}
-				if (((ComponentBase)this.archive).v()) {
+				if (archive.v()) {
 					try {
 						long fileTime = entry.D();
 						if (fileTime != 0L) {
@@ -1087,7 +1087,7 @@ namespace SapHana.Metadata {
 					this.archive.WriteData(null, 0, 0);
 				}
 				this.archive.pr(0);
-				if (((ComponentBase)this.archive).J()) {
+				if (archive.J()) {
 					throw new ZipAbortException("User aborted.");
 				}
 			}
@@ -1095,10 +1095,10 @@ namespace SapHana.Metadata {
 
 		public void SkipBytes(byte[] buffer, int start, int count) {
 			if (this.archive != null) {
-				if (((ComponentBase)this.archive).J()) {
+				if (archive.J()) {
 					throw new ZipAbortException("User aborted.");
 				}
-				((ComponentBase)this.archive).P(this.archive.F() + count);
+                archive.P(this.archive.F() + count);
 			}
 		}
 
@@ -1258,7 +1258,7 @@ namespace SapHana.Metadata {
 
 		public void SetInfo(CoderInfo info) {
 			this.info = info;
-			((IOutStreamSetup) this.outStreams).K(info.numOutStreams);
+            outStreams.K(info.numOutStreams);
 			this.inStreams.K(info.numInStreams);
 		}
 

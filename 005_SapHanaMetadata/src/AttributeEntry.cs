@@ -15,12 +15,12 @@ namespace SapHana.Metadata {
             return header;
         }
         public void AddSignature(KeyPacket signature) {
-            signatures.Add((object)signature);
+            signatures.Add(signature);
         }
         public void CollectPackets(ObjectList packets) {
             for (int i = 0; i < signatures.Count; i++) {
                 PgpObjectBase signature = (PgpObjectBase)signatures[i];
-                packets.Add((object)signature);
+                packets.Add(signature);
             }
         }
         public override object Clone() {
@@ -29,8 +29,8 @@ namespace SapHana.Metadata {
             for (int i = 0; i < signatures.Count; i++) {
                 KeyPacket signature = new KeyPacket();
                 KeyPacket original = (KeyPacket)signatures[i];
-                signature.W(((PgpObjectBase)original).W(), ((PgpObjectBase)original).X());
-                copy.signatures.Add((object)signature);
+                signature.W(original.W(), ((PgpObjectBase)original).X());
+                copy.signatures.Add(signature);
             }
             return copy;
         }

@@ -847,7 +847,7 @@ namespace SapHana.Metadata
 			}
 			else
 			{
-				this.vectorItem.i(name, (object)values);
+				this.vectorItem.i(name, values);
 			}
 		}
 

@@ -2,7 +2,7 @@ namespace SapHana.Metadata
 {
   internal sealed class AverageAccumulator : ArgumentNode
   {
-    public AverageAccumulator(double value) : base((object) value)
+    public AverageAccumulator(double value) : base(value)
     {
     }
 
@@ -12,7 +12,7 @@ namespace SapHana.Metadata
 
     public override ArgumentNode CreateInstance()
     {
-      return (ArgumentNode) new AverageAccumulator((double) this.GetValue());
+      return new AverageAccumulator((double)this.GetValue());
     }
 
     /// <summary>
@@ -25,8 +25,8 @@ namespace SapHana.Metadata
         this.Reset();
       if (update)
       {
-        double rank = rowCount <= 1 ? 0.0 : (double) this.GetCounter() / (double) (rowCount - 1);
-        this.AddValue((object) rank);
+        double rank = rowCount <= 1 ? 0.0 : this.GetCounter() / (double) (rowCount - 1);
+        this.AddValue(rank);
       }
       this.Increment();
     }

@@ -7,7 +7,7 @@ namespace SapHana.Metadata
             // The first term is -1 for negatives and the second is 1 for positives, so 5 gives 0|1
             // = 1, -5 gives -1|0 = -1 and 0 gives 0. For long.MinValue the negation wraps to
             // itself, and -1|1 still gives -1.
-            return (int)(((long)(value >> 63)) | UnsignedShiftRight(-value, 63));
+            return (int)(value >> 63 | UnsignedShiftRight(-value, 63));
         }
         internal static int CountLeadingZeros(int value)
         {
@@ -181,7 +181,7 @@ namespace SapHana.Metadata
             int otherIndex = otherOffset;
             // The casts to long keep length subtraction from overflowing int. Offsets outside the
             // strings return false instead of throwing.
-            if ((((otherOffset < 0) || (((offset < 0) || (((offset > ((long)textChars.Length - (long)length)) || (otherOffset > ((long)otherChars.Length - (long)length)))))))))
+            if ((((otherOffset < 0) || (((offset < 0) || (((offset > (textChars.Length - (long)length)) || (otherOffset > (otherChars.Length - (long)length)))))))))
             {
                 return false;
             }

@@ -693,7 +693,7 @@ namespace SapHana.Metadata {
       ReadCopyHeaders();
       // The committed block count is read from the response headers; other code here sets it only
       // in Reset, to -1.
-      appendedBlockCount = ((ConnectionContext)this).i(Oa("x-ms-blob-committed-block-count"));
+      appendedBlockCount = this.i(Oa("x-ms-blob-committed-block-count"));
       blobs.Clear();
       blobs.Add(properties);
       metadata.Clear();
@@ -1004,7 +1004,7 @@ namespace SapHana.Metadata {
       properties.O(Oa("Content-Disposition"));
       properties.J(Oa("Content-Encoding"));
       properties.B(Oa("Content-Language"));
-      properties.v(((ConnectionContext)this).i(Oa("Content-Length")));
+      properties.v(this.i(Oa("Content-Length")));
       properties.z(Oa("Content-MD5"));
       properties.KU(Oa("Content-Type"));
       properties.KK(Oa("x-ms-creation-time"));
@@ -1017,7 +1017,7 @@ namespace SapHana.Metadata {
       properties.Kf(snapshotId);
       properties.Kd(this.ParseBlobType(Oa("x-ms-blob-type")));
       if (properties.SA() == 1) {
-        properties.Kr(((ConnectionContext)this).i(Oa("x-ms-blob-sequence-number")));
+        properties.Kr(this.i(Oa("x-ms-blob-sequence-number")));
       }
     }
     private void ParseBlobList() {

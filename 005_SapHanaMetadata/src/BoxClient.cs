@@ -1458,9 +1458,9 @@ namespace SapHana.Metadata
             // file. Otherwise it stays -1, and SH(false) is not called.
             if (chunked && !usedTempFile && dde != null)
             {
-                streamSize = ((IFileSizeSource)this).O();
+                streamSize = this.O();
             }
-            bool streamed = ((ConnectionBase)this).kc();
+            bool streamed = this.kc();
             TextBuffer savedContentType = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
             try
@@ -1739,7 +1739,7 @@ namespace SapHana.Metadata
                     useTempFile = true;
                     this.multipart.B(this.uploadTempFile.i());
                     this.multipart.J();
-                    ((AgentBase)this).u(this.uploadTempFile.i());
+                    this.u(this.uploadTempFile.i());
                 }
                 else
                 {

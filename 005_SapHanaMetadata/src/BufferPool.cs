@@ -88,7 +88,7 @@ namespace SapHana.Metadata
           return this.smallBuffers.Dequeue();
         // Only a fresh allocation adds to allocatedBytes. A dequeued buffer adds nothing, while
         // every return subtracts.
-        this.allocatedBytes += (long) this.smallSize;
+        this.allocatedBytes += smallSize;
         return new ChunkBuffer(this.smallSize, this);
       }
     }
@@ -97,7 +97,7 @@ namespace SapHana.Metadata
     {
       lock (this.syncRoot)
       {
-        this.allocatedBytes -= (long) this.smallSize;
+        this.allocatedBytes -= smallSize;
         this.smallBuffers.Enqueue(buffer);
       }
     }
@@ -108,7 +108,7 @@ namespace SapHana.Metadata
       {
         if (this.mediumBuffers.Count() > 0)
           return this.mediumBuffers.Dequeue();
-        this.allocatedBytes += (long) this.mediumSize;
+        this.allocatedBytes += mediumSize;
         return new ChunkBuffer(this.mediumSize, this);
       }
     }
@@ -117,7 +117,7 @@ namespace SapHana.Metadata
     {
       lock (this.syncRoot)
       {
-        this.allocatedBytes -= (long) this.mediumSize;
+        this.allocatedBytes -= mediumSize;
         this.mediumBuffers.Enqueue(buffer);
       }
     }
@@ -128,7 +128,7 @@ namespace SapHana.Metadata
       {
         if (this.largeBuffers.Count() > 0)
           return this.largeBuffers.Dequeue();
-        this.allocatedBytes += (long) this.largeSize;
+        this.allocatedBytes += largeSize;
         return new ChunkBuffer(this.largeSize, this);
       }
     }
@@ -137,7 +137,7 @@ namespace SapHana.Metadata
     {
       lock (this.syncRoot)
       {
-        this.allocatedBytes -= (long) this.largeSize;
+        this.allocatedBytes -= largeSize;
         this.largeBuffers.Enqueue(buffer);
       }
     }
@@ -159,7 +159,7 @@ namespace SapHana.Metadata
         }
         // A 5000-byte request allocates 8192 bytes.
         int capacity = this.RoundUpToPowerOfTwo(size);
-        this.allocatedBytes += (long) capacity;
+        this.allocatedBytes += capacity;
         return new ChunkBuffer(capacity, this);
       }
     }
@@ -168,7 +168,7 @@ namespace SapHana.Metadata
     {
       lock (this.syncRoot)
       {
-        this.allocatedBytes -= (long) buffer.GetCapacity();
+        this.allocatedBytes -= buffer.GetCapacity();
         this.oversizedBuffers.Add(buffer);
       }
     }

@@ -250,7 +250,7 @@ namespace SapHana.Metadata {
 			byte[] all = pendingBody.ToArray();
 			int position = 0;
 			for (; all.Length - position >= ChunkSize; position += ChunkSize) {
-				sink.wI(new byte[] { (byte)(224 + 16) }, 1);
+				sink.wI(new byte[] { 224 + 16 }, 1);
 				byte[] chunk = new byte[ChunkSize];
 				Array.Copy(all, position, chunk, 0, ChunkSize);
 				sink.wI(chunk, ChunkSize);

@@ -584,13 +584,13 @@ namespace SapHana.Metadata {
 			return DateTimeValue.v().aaS("s");
 		}
 		public static void ThrowError(string message) {
-			throw new EvaluationException((string)null, message);
+			throw new EvaluationException(null, message);
 		}
 		public static void ThrowWrappedError(System.Exception ex, string message) {
 			if (ex is EvaluationException) {
 				throw (EvaluationException)ex;
 			}
-			throw new EvaluationException((string)null, message);
+			throw new EvaluationException(null, message);
 		}
 		public static string ReEncode(string value, string encoding) {
 			return FileCommandHelper.DecodeBytes(System.Text.Encoding.GetEncoding(encoding).GetBytes(value), encoding);

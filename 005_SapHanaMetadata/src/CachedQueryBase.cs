@@ -181,7 +181,7 @@ namespace SapHana.Metadata {
           EvdeFen.Sql.SqlTable   table   =   sourceTables.Get  (  i  )  ;
 
           // Get column metadata for this physical table
-          ColumnList   tableColumns   =   AuthModeChecker.A  (  (  (  EvdeFen.Sql.IDataConnection   )   g)  ,   table.GetCatalog   (   )  ,   table.GetSchema   (   )  ,   table.GetName   (   )  )  ;
+          ColumnList   tableColumns   =   AuthModeChecker.A  (g,   table.GetCatalog   (   )  ,   table.GetSchema   (   )  ,   table.GetName   (   )  )  ;
 
           for   (   int   columnCount   =   tableColumns.R   (   )  ,   columnIndex   =   0	;   columnIndex   <   columnCount;   columnIndex  ++   )   {
             EvdeFen.Sql.ColumnInfo   column   =   tableColumns.ajU  (  columnIndex  )  ;
@@ -266,7 +266,7 @@ namespace SapHana.Metadata {
 
     private   void   ReplicateTable   (  EvdeFen.Sql.SqlTable   table  )   {
       EvdeFen.Sql.SqlBuilder   builder   =   EvdeFen.Sql.SqlBuilder.  CreateBuilder   (   )  ;
-      EvdeFen.Sql.SqlReplicateStatement   statement   =   new   EvdeFen.Sql.SqlReplicateStatement  (  (  EvdeFen.Sql.Dialect   )   null	)  ;
+      EvdeFen.Sql.SqlReplicateStatement   statement   =   new   EvdeFen.Sql.SqlReplicateStatement  (null)  ;
       statement.  SetTable  (  table	)  ;
       builder.  SetStatement  (  statement	)  ;
 

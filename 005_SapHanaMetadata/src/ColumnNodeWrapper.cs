@@ -48,7 +48,7 @@ namespace SapHana.Metadata
 		}
 		public override void UnifyWith(ISqlNode oldChild, ISqlNode newChild)
 		{
-			if ((object)oldChild == (object)this.column && (newChild as ConditionOperand) != null)
+			if (oldChild == column && (newChild as ConditionOperand) != null)
 			{
 				this.column = (ConditionOperand)newChild;
 			}

@@ -14,7 +14,7 @@ namespace SapHana.Metadata {
                 outputSink = (OutputSink)owner;
             }
             q(true);
-            ((MimeBase)this).i(true);
+            this.i(true);
             T = false;
             gtk = false;
         }
@@ -52,7 +52,7 @@ namespace SapHana.Metadata {
         }
 
         public override void ExecuteCommand(String command) {
-            lock (((ConnectionContext)this).SyncRoot) {
+            lock (this.SyncRoot) {
                 // Captured before the mode is changed, so the finally block switches the mode back
                 // only when this call switched it.
                 bool restoreMode = !Ik() && bqi > 0;
@@ -120,7 +120,7 @@ namespace SapHana.Metadata {
         }
 
         private void WaitForExit() {
-            lock (((ConnectionContext)this).SyncRoot) {
+            lock (this.SyncRoot) {
                 // gtn is checked again after each xx() so a finished process is not mistaken for a
                 // disconnect.
                 while (!gtn) {

@@ -205,7 +205,7 @@ namespace SapHana.Metadata
 				// Compare from the current right value.
 				if (right.IsLiteral())
 				{
-					IValue value = ((IExpression)right).EvaluateOrCached((IArgumentList)null);
+					IValue value = right.EvaluateOrCached(null);
 					this.CompilePattern(value);
 					this.patternFixed = true;
 				}
@@ -538,7 +538,7 @@ namespace SapHana.Metadata
 								SqlBuilder sqlBuilder = SqlBuilder.CreateBuilder();
 								builder.acM(sqlBuilder.BuildExpr(leftExpr));
 								builder.acM(" ").acM(text);
-								return new ComparisonTranslation(handled, builder.ToString(), knownResult, (CriteriaDisjunction)null);
+								return new ComparisonTranslation(handled, builder.ToString(), knownResult, null);
 							}
 						}
 					}
@@ -684,7 +684,7 @@ namespace SapHana.Metadata
 			{
 				try
 				{
-					IValue value = this.EvaluateOrCached((IArgumentList)null);
+					IValue value = this.EvaluateOrCached(null);
 					result = new bool?(value == TruthValue.O);
 				}
 				catch (Exception)
@@ -701,9 +701,9 @@ namespace SapHana.Metadata
 			ISqlNode leftNode = this.i();
 			// A constant operand is inlined as a SQL value. A null constant returns null, since
 			// the comparison can never be true.
-			if (constantNodes.Contains((IExpression)leftNode) && leftNode as IInlinableOperand != null)
+			if (constantNodes.Contains(leftNode) && leftNode as IInlinableOperand != null)
 			{
-				IValue leftValue = ((IExpression)leftNode).EvaluateOrCached((IArgumentList)null);
+				IValue leftValue = leftNode.EvaluateOrCached(null);
 				if (leftValue.IsNull())
 				{
 					return null;
@@ -712,9 +712,9 @@ namespace SapHana.Metadata
 				criteria = null;
 			}
 			ISqlNode rightNode = this.q();
-			if (constantNodes.Contains((IExpression)rightNode) && rightNode as IInlinableOperand != null)
+			if (constantNodes.Contains(rightNode) && rightNode as IInlinableOperand != null)
 			{
-				IValue rightValue = ((IExpression)rightNode).EvaluateOrCached((IArgumentList)null);
+				IValue rightValue = rightNode.EvaluateOrCached(null);
 				if (rightValue.IsNull())
 				{
 					return null;

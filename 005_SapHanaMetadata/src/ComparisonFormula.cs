@@ -68,7 +68,7 @@ namespace SapHana.Metadata
 						else if (Compare(a, item) == 0) return this.op != ComparisonType.NOT_IN;
 					}
 				}
-				return unknown ? null : (object)(this.op == ComparisonType.NOT_IN);
+				return unknown ? null : this.op == ComparisonType.NOT_IN;
 			}
 			object b = this.right.Evaluate(context, rset);
 			if (this.op == ComparisonType.IS) return b == null ? a == null : a != null && Compare(a, b) == 0;

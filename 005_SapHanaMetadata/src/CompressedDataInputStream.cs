@@ -62,7 +62,7 @@ namespace SapHana.Metadata {
             }
             this.ReadPosition = 0;
             ReadLimit = 0;
-            int count = ((BufferedPacketBase)packet).L(ReadBuffer, 131072);
+            int count = packet.L(ReadBuffer, 131072);
             if (count > 0) {
                 ReadLimit = count;
             }

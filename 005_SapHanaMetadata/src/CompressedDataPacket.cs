@@ -75,7 +75,7 @@ namespace SapHana.Metadata {
                 }
                 stream.Close();
             } catch (System.IO.IOException ex) {
-                throw new ArchiveException((System.Exception)ex, 132, "Decompress data failed.");
+                throw new ArchiveException(ex, 132, "Decompress data failed.");
             }
         }
         /// <summary>
@@ -90,7 +90,7 @@ namespace SapHana.Metadata {
             try {
                 switch (GetAlgorithm()) {
                 case 1:
-                    stream = new CompressionStream2((ContentStream)memory);
+                    stream = new CompressionStream2(memory);
                     ((CompressionStream2)(object)stream).SetStoreLevel(compressionLevel);
                     break;
                 case 2:
@@ -112,7 +112,7 @@ namespace SapHana.Metadata {
                 byte[] result = memory.u();
                 this.SetData(result, result.Length);
             } catch (System.IO.IOException ex) {
-                throw new ArchiveException((System.Exception)ex, 133, "Decompress data failed.");
+                throw new ArchiveException(ex, 133, "Decompress data failed.");
             }
         }
         /// <summary>
@@ -126,10 +126,10 @@ namespace SapHana.Metadata {
                     CompressedDataInputStream source = new CompressedDataInputStream(this);
                     switch (GetAlgorithm()) {
                     case 1:
-                        Input = new DeflateDecoderStream((ContentStream)source);
+                        Input = new DeflateDecoderStream(source);
                         break;
                     case 2:
-                        Input = new ZlibStream((ContentStream)source);
+                        Input = new ZlibStream(source);
                         break;
                     case 3:
                         Input = new DeflateDecoderStream(source, new Bzip2Decompressor(), 4096, 0, false);
@@ -153,7 +153,7 @@ namespace SapHana.Metadata {
                     Input.Close();
                 }
             } catch (System.IO.IOException ex) {
-                throw new ArchiveException((System.Exception)ex, 132, "Decompress data failed.");
+                throw new ArchiveException(ex, 132, "Decompress data failed.");
             }
         }
         /// <summary>
@@ -166,7 +166,7 @@ namespace SapHana.Metadata {
                     CompressionOutputStream sink = new CompressionOutputStream(this);
                     switch (GetAlgorithm()) {
                     case 1:
-                        this.Output = new CompressionStream2((ContentStream)sink);
+                        this.Output = new CompressionStream2(sink);
                         ((CompressionStream2)(object)this.Output).SetStoreLevel(compressionLevel);
                         break;
                     case 2:
@@ -188,7 +188,7 @@ namespace SapHana.Metadata {
                 // beginning.
                 outputLen = 0;
             } catch (System.IO.IOException ex) {
-                throw new ArchiveException((System.Exception)ex, 133, "Decompress data failed.");
+                throw new ArchiveException(ex, 133, "Decompress data failed.");
             }
         }
         /// <summary>
@@ -198,12 +198,12 @@ namespace SapHana.Metadata {
             try {
                 this.Output.Close();
             } catch (System.IO.IOException ex) {
-                throw new ArchiveException((System.Exception)ex, 133, "Decompress data failed.");
+                throw new ArchiveException(ex, 133, "Decompress data failed.");
             }
         }
         protected internal override void WriteBody(TextBuffer target) {
             // The one-byte algorithm id always precedes the body.
-            PgpObjectBase.L(target, (int)algorithm, 1);
+            PgpObjectBase.L(target, algorithm, 1);
             // When P() is true the body is streamed elsewhere, so only the id is written here.
             if (!isWritingDynamic()) {
                 // A non-streamed packet with no stored data is rejected with code 131 instead of

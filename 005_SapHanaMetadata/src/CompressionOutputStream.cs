@@ -33,7 +33,7 @@ namespace SapHana.Metadata {
                 return;
             }
             for (int i = 0; i < count; i++) {
-                WriteByte((int)buffer[offset + i]);
+                WriteByte(buffer[offset + i]);
             }
         }
         public override void WriteString(string text) {
@@ -44,7 +44,7 @@ namespace SapHana.Metadata {
             WriteByte((int)value);
         }
         public override void WriteChar(char value) {
-            WriteByte((int)value);
+            WriteByte(value);
         }
         public override void Flush() {
             FlushBuffer();
@@ -58,7 +58,7 @@ namespace SapHana.Metadata {
             if (packet == null) {
                 throw new ArchiveException(106, PgpUtilities.ju(106));
             }
-            ((BufferedPacketBase)packet).i(WriteBuffer, this.WriteCount);
+            packet.i(WriteBuffer, this.WriteCount);
             // Reset after every handoff; Close may flush an empty buffer, which hands over zero
             // bytes.
             this.WriteCount = 0;

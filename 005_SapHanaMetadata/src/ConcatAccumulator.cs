@@ -10,7 +10,7 @@ namespace SapHana.Metadata
   {
     private TextBuilder builder;
 
-    public ConcatAccumulator() : base((object) null)
+    public ConcatAccumulator() : base(null)
     {
     }
 
@@ -20,7 +20,7 @@ namespace SapHana.Metadata
     private string FormatValue(IValue value, IExecutionContext context)
     {
       if (value.IsNull())
-        return (string) null;
+        return null;
       if (value.GetDataTypeOrdinal() != ValueBase.DataType.StringType.GetOrdinal())
         return context.Sx(true).dH(value.GetValue());
       return (string) value.GetValue();
@@ -37,7 +37,7 @@ namespace SapHana.Metadata
       }
       else
       {
-        string separator = (string) null;
+        string separator = null;
         if (separators != null && separators.Sl() > 0)
         {
           IValue first = separators.Mr(0);
@@ -58,7 +58,7 @@ namespace SapHana.Metadata
         copy.builder = new TextBuilder();
         copy.builder.acM(this.builder.ToString());
       }
-      return (ArgumentNode) copy;
+      return copy;
     }
 
     /// <summary>
@@ -87,8 +87,8 @@ namespace SapHana.Metadata
     public override object GetValue()
     {
       if (!this.IsEmpty())
-        return (object) this.builder.ToString();
-      return (object) null;
+        return this.builder.ToString();
+      return null;
     }
   }
 }

@@ -20,7 +20,7 @@ namespace SapHana.Metadata
 
 		private static bool? Truth(object value)
 		{
-			return value == null ? (bool?)null : System.Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+			return value == null ? null : System.Convert.ToBoolean(value, CultureInfo.InvariantCulture);
 		}
 
 		public override object Evaluate(FormulaEvaluationContext context, IResultSet rset)

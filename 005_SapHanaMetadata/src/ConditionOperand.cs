@@ -18,7 +18,7 @@ namespace SapHana.Metadata
 		private IExpression parent;
 
 		/// <summary>A column, read at ordinal from the rows.</summary>
-		public ConditionOperand(SqlTable table, string name, string alias, int ordinal, IExpression parent) : base((object)null)
+		public ConditionOperand(SqlTable table, string name, string alias, int ordinal, IExpression parent) : base(null)
 		{
 			this.table = table;
 			this.name = name;

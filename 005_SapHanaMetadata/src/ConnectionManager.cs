@@ -17,7 +17,7 @@ namespace SapHana.Metadata {
 
 		public ConnectionManager(string url, int connectionTimeout) {
 			connectionUrl = url;
-			connection = new ConnectionHandle2((ConnectionHandler)null);
+			connection = new ConnectionHandle2(null);
 			timeout = connectionTimeout;
 			if ((connectionUrl != null) && (connectionUrl.Length > 0)) {
 				connection.pX("KeepAlive=True");
@@ -82,7 +82,7 @@ namespace SapHana.Metadata {
 				transferredBytes = bytesTransferred;
 
 			//Reset the data
-			connection.i((ConnectionHandler)null);
+			connection.i(null);
 			connection.pX("ResetTransferredData");
 
 			//need to reset PostDataAfterNegotiate
@@ -111,7 +111,7 @@ namespace SapHana.Metadata {
 
 		internal void Disconnect() {
 			try {
-				connection.i((ConnectionHandler)null);
+				connection.i(null);
 				connection.W(false);
 			}
 			catch (ConnectionException) {
@@ -145,7 +145,7 @@ namespace SapHana.Metadata {
 		public static void LogCertificateAccepted(String module, ILogger logger, String cert, bool accepted) {
 			try {
 				if (logger != null) {
-					logger.Log(2, (ILogModule)LogCategory.j.L(module), "Certificate validation complete. Server Certificate: [{0}] Accepted: {1}",
+					logger.Log(2, LogCategory.j.L(module), "Certificate validation complete. Server Certificate: [{0}] Accepted: {1}",
 						new object[] { cert, StringUtil.aYr(accepted) });
 				}
 			} catch (Exception) {}
@@ -158,8 +158,8 @@ namespace SapHana.Metadata {
 		public static void LogUserAuthorized(String module, ILogger logger, String cert, byte[] userCert, bool accepted) {
 			try {
 				if ((logger != null) && logger.IsEnabled(4, LogCategory.j)) {
-					logger.Log(4, 
-						(ILogModule)LogCategory.j.L(module), 
+					logger.Log(4,
+                        LogCategory.j.L(module), 
 						"Certificate validation complete. User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}",
 						new object[] { cert, StringUtil.ajU(userCert), StringUtil.aYr(accepted) });
 				}
@@ -185,7 +185,7 @@ namespace SapHana.Metadata {
 						sb.acM(StringUtil.Hx("{0}: [{1}]\r\n", new string[] {"" + i, StringUtil.ajU(certs.Mr(i))}));
 					}
 
-					logger.Log(5, (ILogModule)LogCategory.j, sb.ToString(), new object[] { });
+					logger.Log(5, LogCategory.j, sb.ToString(), new object[] { });
 				}
 			} catch (Exception) {}
 		}
@@ -370,7 +370,7 @@ namespace SapHana.Metadata {
 
 		public void ValidateCertificate(ILogger logger, byte[] cer, object chain, bool[] reasons) {
 			reasons[0] = false;
-			logger.Log(1, (ILogModule)LogCategory.j, "Cannot validate SSL connection due to configuration error. See the log for details.", new object[0]);
+			logger.Log(1, LogCategory.j, "Cannot validate SSL connection due to configuration error. See the log for details.", new object[0]);
 		}
 
 		public bool ValidationFailed() {
@@ -759,7 +759,7 @@ namespace SapHana.Metadata {
 						usedFilename = true;
 					} catch (Exception e) {
 						if (logger != null) {
-							logger.Log(4, (ILogModule)LogCategory.j, "SSLServerCert File: {0}", new object[] { StringUtil.aMI(e) });
+							logger.Log(4, LogCategory.j, "SSLServerCert File: {0}", new object[] { StringUtil.aMI(e) });
 						}
 					}
 				}
@@ -769,7 +769,7 @@ namespace SapHana.Metadata {
 						SetSetting(obj, 9, StringUtil.A(cert, false), "", "*");
 					} catch (Exception e) {
 						if (logger != null) {
-							logger.Log(4, (ILogModule)LogCategory.j, "SSLServerCert Encoded: {0}", new object[] { StringUtil.aMI(e) });
+							logger.Log(4, LogCategory.j, "SSLServerCert Encoded: {0}", new object[] { StringUtil.aMI(e) });
 						}
 					}
 				}
@@ -779,7 +779,7 @@ namespace SapHana.Metadata {
 				GetSetting(obj, "SSLServerCACerts=" + StringUtil.A(cert, false));
 			} catch (Exception e) {
 				if (logger != null) {
-					logger.Log(4, (ILogModule)LogCategory.j, "SSLServerCACert: {0}", new object[] { StringUtil.aMI(e) });
+					logger.Log(4, LogCategory.j, "SSLServerCACert: {0}", new object[] { StringUtil.aMI(e) });
 				}
 			}
 		}
@@ -819,7 +819,7 @@ namespace SapHana.Metadata {
 		public ConfigFileParser(ParserListener envProvider) {
 			listener = envProvider;
 
-			buffer = new CharBuffer(1024, (ITextSink)this);
+			buffer = new CharBuffer(1024, this);
 			parseState = STATE_LINE_START;
 			sectionIndex = -1;
 			text = new TextBuilder(100);

@@ -15,7 +15,7 @@ namespace SapHana.Metadata
         protected internal override void Transform(SqlStatement statement)
         {
             CriteriaInJoinRewriter rewriter = new CriteriaInJoinRewriter(null,this.K);
-            ((NormalizerChainLink)rewriter).Run((SqlQueryStatement)statement,this.L);
+            rewriter.Run((SqlQueryStatement)statement,this.L);
         }
         protected internal override bool IsApplicable(SqlStatement statement)
         {

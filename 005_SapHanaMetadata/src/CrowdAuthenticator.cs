@@ -117,7 +117,7 @@ namespace SapHana.Metadata
         {
             JsonRowExtractor jsonStringParser = new JsonRowExtractor(this.handle);
             jsonStringParser.u(true);
-            jsonStringParser.G((AttributeTable)null, "/json", true);
+            jsonStringParser.G(null, "/json", true);
             jsonStringParser.O(sJson);
             return jsonStringParser.A().Mr(0).Zo(sAttr);
         }

@@ -89,10 +89,10 @@ namespace SapHana.Metadata {
             TextBuilder sql = new TextBuilder("SELECT TABSCHEMA AS ").acM("TABLE_SCHEMA");
             sql.acM(", TABNAME, COLNAME, TYPENAME, KEYSEQ, LENGTH, COLNO, SCALE, NULLS, IDENTITY FROM SYSCAT.COLUMNS WHERE ");
             if (!StringUtil.aYV(schema)) {
-                parameters.Add(new QueryParameter("TABLE_SCHEMA", (object)schema));
+                parameters.Add(new QueryParameter("TABLE_SCHEMA", schema));
                 sql.acM("TABSCHEMA=").acM("@TABLE_SCHEMA").acM(" AND ");
             }
-            parameters.Add(new QueryParameter("TABLE_NAME", (object)table));
+            parameters.Add(new QueryParameter("TABLE_NAME", table));
             sql.acM("TABNAME=").acM("@TABLE_NAME").acM(" ORDER BY COLNO");
             SchemaRow rows = v(sql.ToString(), parameters);
             return e(rows, null, catalog, schema, table);

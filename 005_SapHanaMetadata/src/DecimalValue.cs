@@ -194,7 +194,7 @@ namespace SapHana.Metadata {
           int num8 = text.Length - 1 + num6;
           if(num8 > 0) {
             stringBuilder.acM("E+");
-            stringBuilder.acM((object)num8);
+            stringBuilder.acM(num8);
           }
         }
         else {
@@ -202,11 +202,11 @@ namespace SapHana.Metadata {
           int num9 = text.Length - 1 - -num6;
           if(num9 > 0) {
             stringBuilder.acM("E+");
-            stringBuilder.acM((object)num9);
+            stringBuilder.acM(num9);
           }
           else if(num9 < 0) {
             stringBuilder.acM("E-");
-            stringBuilder.acM((object)-num9);
+            stringBuilder.acM(-num9);
           }
         }
         if (!this.positive) {
@@ -223,11 +223,11 @@ namespace SapHana.Metadata {
       if(this.scale != 0) {
         if(this.scale > 0) {
           stringBuilder.acM("E+");
-          stringBuilder.acM((object)this.scale);
+          stringBuilder.acM(scale);
         }
         else {
           stringBuilder.acM("E-");
-          stringBuilder.acM((object)-this.scale);
+          stringBuilder.acM(-this.scale);
         }
       }
       return stringBuilder.ToString();

@@ -50,7 +50,7 @@ namespace SapHana.Metadata
             {
                 if (data.Length != 0)
                 {
-                    this.distance = 1 + (int)data[0];
+                    this.distance = 1 + data[0];
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace SapHana.Metadata
                 while (num < distance && num2 < size)
                 {
                     byte value = data[num2];
-                    data[num2] = (byte)((int)value - (int)array[num]);
+                    data[num2] = (byte)(value - array[num]);
                     array[num] = value;
                     num2++;
                     num++;
@@ -101,7 +101,7 @@ namespace SapHana.Metadata
                 for (num = 0; num < distance && num2 + num < size; num++)
                 {
                     // Adding modulo 256 reverses the encoder's byte subtraction.
-                    array[num] = (data[num2 + num] = (byte)(((int)array[num] + (int)data[num2 + num]) % 256));
+                    array[num] = (data[num2 + num] = (byte)((array[num] + data[num2 + num]) % 256));
                 }
             }
             if (num == distance)

@@ -27,7 +27,7 @@ namespace SapHana.Metadata {
         public override void ah(IExecutionContext context) {
             base.ah(context);
             foreach (var m in seenByArguments.Values) {
-                ((IndexMap<Object, Object>)m).Clear();
+                m.Clear();
             }
         }
         public override void YY(int depth) {

@@ -602,7 +602,7 @@ namespace SapHana.Metadata {
 				this.keepRequestOpen = true;
 				s(path.i(), 3, "", false);
 				this.keepRequestOpen = false;
-				C(false, ((ConnectionContext)this).i(Oa("Content-Length")));
+				C(false, this.i(Oa("Content-Length")));
 				s(path.i(), 1, "", false);
 			} finally {
 				this.keepRequestOpen = false;

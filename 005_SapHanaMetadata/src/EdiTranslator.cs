@@ -354,7 +354,7 @@ namespace SapHana.Metadata {
         }
       } else if (setting.L("ComponentType")) {
         if (setting.J()) {
-          return string.Concat((object)this.GetComponentType());
+          return string.Concat(this.GetComponentType());
         } else {
           this.SetComponentType(setting.H());
         }
@@ -578,7 +578,7 @@ namespace SapHana.Metadata {
     private void ParseStream(ContentStream stream) {
       System.IO.StreamReader reader = null;
       try {
-        reader = new System.IO.StreamReader((System.IO.Stream)stream, System.Text.Encoding.GetEncoding(encoding));
+        reader = new System.IO.StreamReader(stream, System.Text.Encoding.GetEncoding(encoding));
         char[] buffer = new char[10000];
         int count = 0;
         parser.StartInterchangeIfNeeded();
@@ -597,14 +597,14 @@ namespace SapHana.Metadata {
         parser.FlushPending();
       } catch (System.IO.IOException ioe) {
         // The stream is left open here, since closing it belongs to the code that opened it.
-        throw new ArchiveException((System.Exception)ioe, 303, ArchiveException.H((System.Exception)ioe));
+        throw new ArchiveException(ioe, 303, ArchiveException.H(ioe));
       }
     }
 
     private void ParseFile(string path) {
       System.IO.TextReader reader = null;
       try {
-        reader = ReaderFactory.L((ContentStream)new FileContentStream(path), encoding);
+        reader = ReaderFactory.L(new FileContentStream(path), encoding);
         char[] buffer = new char[10000];
         int count = 0;
         parser.StartInterchangeIfNeeded();
@@ -616,7 +616,7 @@ namespace SapHana.Metadata {
 
         parser.FlushPending();
       } catch (System.IO.IOException ioe) {
-        throw new ArchiveException((System.Exception)ioe, 303, "Could not parse EDI file: " + ArchiveException.H((System.Exception)ioe));
+        throw new ArchiveException(ioe, 303, "Could not parse EDI file: " + ArchiveException.H(ioe));
       } finally {
         if (reader != null) {
           try {
@@ -655,7 +655,7 @@ namespace SapHana.Metadata {
       // An empty OutputEncoding means the output is written in the input encoding.
       this.writer.SetEncoding(this.outputEncoding.Length > 0 ? GetOutputEncoding() : GetEncoding());
       this.writer.G(base.J());
-      ((EdiHandlerBase2)this.writer).A(D());
+            writer.A(D());
       // For each component type, EDI input pairs the input grammar with an XML (2) or JSON (6)
       // writer grammar. XML or JSON input does the reverse. Component type 5 is never produced by
       // SetComponentType's mapping in US, but it is accepted here.
@@ -975,13 +975,13 @@ namespace SapHana.Metadata {
       if (this.inputFormat == 0) {
         string path = BuildLoopPath(segment.GetDisplayName());
         if (v(name, segment.GetDisplayName()) == 0) {
-          this.writer.CreateSegment(path, (string)null, (string)null, isTrailer);
+          this.writer.CreateSegment(path, null, null, isTrailer);
         } else {
           this.writer.CreateSegment(path, name, segment.GetDisplayName(), isTrailer);
         }
       } else {
         string renamedPath = BuildLoopPath(name);
-        this.writer.CreateSegment(renamedPath, (string)null, (string)null, isTrailer);
+        this.writer.CreateSegment(renamedPath, null, null, isTrailer);
       }
 
       this.WriteElements(segment);
@@ -1248,7 +1248,7 @@ namespace SapHana.Metadata {
     }
 
     private void AppendComposite(System.Text.StringBuilder xml, string prefix, string indent, string newLine, ComponentDefinition composite) {
-      string name = EdiUtil.H(RenameElement(useSchemaId && this.P(composite.y()) > 0 ? composite.y() : ((ElementDefinition)composite).GetName()));
+      string name = EdiUtil.H(RenameElement(useSchemaId && this.P(composite.y()) > 0 ? composite.y() : composite.GetName()));
       if (name.Length <= 0) {
         return;
       }
@@ -1432,7 +1432,7 @@ namespace SapHana.Metadata {
       // The loop name is added after the start is written, so that the loop's own start is not
       // prefixed by its name. EndLoop assumes a matching BeginLoop and would fail on an empty
       // path.
-      loopPath.Add((object)name);
+      loopPath.Add(name);
     }
 
     public void OnLoopExit() {

@@ -890,7 +890,7 @@ namespace SapHana.Metadata {
       }
       // The JSON writer is rebuilt on every reset so no half-written JSON structure from an
       // earlier document survives.
-      jsonWriter = new JsonWriter2(listener, ((ConnectionContext)this).SyncRoot);
+      jsonWriter = new JsonWriter2(listener, this.SyncRoot);
     }
 
     private void ResetCounters()
@@ -1182,7 +1182,7 @@ namespace SapHana.Metadata {
     {
       // Uses reference identity, so only the exact header objects created by the Begin methods
       // match.
-      if ((object)currentSegment == (object)interchangeHeader || (object)currentSegment == (object)groupHeader || (object)currentSegment == (object)transactionHeader) {
+      if (currentSegment == interchangeHeader || currentSegment == groupHeader || currentSegment == transactionHeader) {
         GetFieldWriter().Flush(currentSegment);
       }
     }

@@ -98,7 +98,7 @@ namespace SapHana.Metadata {
 				}
 				contentAlgorithm = ContentInfoBuilder.Der(0x30, ContentInfoBuilder.Oid(algorithm), ContentInfoBuilder.Der(0x30, ContentInfoBuilder.Der(0x04, nonce), ContentInfoBuilder.Der(0x02, new byte[] { 16 })));
 			} else {
-				using (SymmetricAlgorithm cipher = name == "3DES" ? TripleDES.Create() : name == "DES" ? DES.Create() : name == "RC2" ? RC2.Create() : (SymmetricAlgorithm)Aes.Create()) {
+				using (SymmetricAlgorithm cipher = name == "3DES" ? TripleDES.Create() : name == "DES" ? DES.Create() : name == "RC2" ? RC2.Create() : Aes.Create()) {
 					if (name == "RC2") {
 						cipher.KeySize = bits;
 					}

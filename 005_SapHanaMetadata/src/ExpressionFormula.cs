@@ -89,7 +89,7 @@ namespace SapHana.Metadata
 
 				if (c is DataConnection)
 				{
-					this.resultType = ((DataConnection)c).GetTypeMapper().CreateResultDataType(datatype, (object)clen, (object)prec, (object)scale);
+					this.resultType = ((DataConnection)c).GetTypeMapper().CreateResultDataType(datatype, clen, prec, scale);
 				} else
 				{
 					int[] d = ClrTypeNames.GetPropertyDimensions(context.GetConnection(), datatype, null, null, null, false);

@@ -104,7 +104,7 @@ namespace SapHana.Metadata
 		/// <summary>The runtime form of an element read from a JSON dictionary.</summary>
 		internal static ElementDefinition From(ElementDefinition source)
 		{
-			ElementDefinition target = source.HasComponents() ? (ElementDefinition)new ComponentDefinition() : new FieldDefinition();
+			ElementDefinition target = source.HasComponents() ? new ComponentDefinition() : new FieldDefinition();
 			target.SetId(source.GetId());
 			target.SetName(source.GetName());
 			target.SetDescription(source.GetDescription());

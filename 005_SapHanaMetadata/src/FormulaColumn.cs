@@ -94,7 +94,7 @@ namespace SapHana.Metadata {
                     return null;
                 }
                 foreach (ArgumentList l in groupRows.Sa()) {
-                    EvaluateWithArgs(l as IArgumentList);
+                    EvaluateWithArgs(l);
                 }
                 groupRows.Clear();
                 return null;

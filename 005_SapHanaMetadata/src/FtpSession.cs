@@ -2251,7 +2251,7 @@ namespace SapHana.Metadata
 			}
 			catch (ArchiveException ex)
 			{
-				ftpError = new ArchiveException((Exception)ex);
+				ftpError = new ArchiveException(ex);
 			}
 			catch (Exception ex)
 			{
@@ -2353,7 +2353,7 @@ namespace SapHana.Metadata
 				if (ftpError.GetCode() == 301)
 				{
 					string tempString = IsConnected() ? "Interrupted." : "Timeout.";
-					ftpError = new ArchiveException((Exception)ftpError, ftpError.GetCode(), tempString);
+					ftpError = new ArchiveException(ftpError, ftpError.GetCode(), tempString);
 				}
 			}
 

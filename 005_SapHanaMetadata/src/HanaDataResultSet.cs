@@ -201,7 +201,7 @@ namespace SapHana.Metadata
                 case 8: /* Double */
                     return this.converter.GetValueAsDouble(y, 0D);
                 case 2: /* Byte */
-                    return this.converter.GetValueAsByte(y, (byte)0);
+                    return this.converter.GetValueAsByte(y, 0);
                 case 10: /* Int16 */
                     return (short)this.converter.GetValueAsInt(y, 0);
                 case 11: /* Int32 */
@@ -265,7 +265,7 @@ namespace SapHana.Metadata
         /// </returns>
         public System.Collections.Generic.List<EvdeFen.Sql.SQLWarning> GetWarnings()
         {
-            return (System.Collections.Generic.List<EvdeFen.Sql.SQLWarning>)this.warnings;
+            return warnings;
         }
 
         /// <summary>

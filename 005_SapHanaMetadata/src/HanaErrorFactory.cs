@@ -195,7 +195,7 @@ namespace SapHana.Metadata
         /// </returns>
         public static SAPHANAException CreateException(int errorCode)
         {
-            return HanaErrorFactory.BuildException(errorCode, HanaErrorFactory.GetDefaultMessage(errorCode), (Exception)null);
+            return HanaErrorFactory.BuildException(errorCode, HanaErrorFactory.GetDefaultMessage(errorCode), null);
         }
         
         /// <summary>
@@ -212,7 +212,7 @@ namespace SapHana.Metadata
         /// </returns>
         public static SAPHANAException CreateExceptionWithMessage(int errorCode, string message)
         {
-            return HanaErrorFactory.BuildException(errorCode, message, (Exception)null);
+            return HanaErrorFactory.BuildException(errorCode, message, null);
         }
 
         /// <summary>

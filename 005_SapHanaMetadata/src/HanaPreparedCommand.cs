@@ -135,7 +135,7 @@ namespace SapHana.Metadata
         {
             if (index >= this.parameters.Length)
             {
-                throw MessageFormatter.i((string)null, "Invalid parameter index [{0}].", new object[] { index });
+                throw MessageFormatter.i(null, "Invalid parameter index [{0}].", new object[] { index });
             }
 
             return this.parameters[index];
@@ -157,7 +157,7 @@ namespace SapHana.Metadata
         {
             if (index >= this.parameters.Length)
             {
-                throw MessageFormatter.i((string)null, "Invalid parameter index [{0}].", new object[] { index });
+                throw MessageFormatter.i(null, "Invalid parameter index [{0}].", new object[] { index });
             }
 
             this.parameters[index].dataType = xsdType;

@@ -39,7 +39,7 @@ namespace SapHana.Metadata
                 return new ItemList3<string>();
             }
 
-            return (ItemList3<string>)schemaDefinition.ListSchemas();
+            return schemaDefinition.ListSchemas();
         }
 
         /// <summary>

@@ -189,7 +189,7 @@ namespace SapHana.Metadata
         /// </returns>
         public System.Collections.Generic.List<EvdeFen.Sql.SQLWarning> GetWarnings()
         {
-            return (System.Collections.Generic.List<EvdeFen.Sql.SQLWarning>)this.warnings;
+            return warnings;
         }
 
         /// <summary>

@@ -213,7 +213,7 @@ namespace SapHana.Metadata
 
       secureHeaderFields = "";
 
-      urlCodec = new DigestCalculator(null, ((ConnectionContext)this).SyncRoot);
+      urlCodec = new DigestCalculator(null, this.SyncRoot);
       urlCodec.R(3);
       urlCodec.G('&', true);
 
@@ -223,7 +223,7 @@ namespace SapHana.Metadata
 
       ResetRequestState();
 
-      kerberos = new KerberosAuth(eventSink, ((ConnectionContext)this).SyncRoot, this);
+      kerberos = new KerberosAuth(eventSink, this.SyncRoot, this);
       logLevel = 1;
       lastDataSize = 0;
     }
@@ -496,7 +496,7 @@ namespace SapHana.Metadata
     {
       if (host.Length == 0)
         throw new ArchiveException(152, "No server specified in URL.");
-      if (StringUtil2.Kh(((ConnectionContext)this).t(), "IPWorksSSL") || !StringUtil2.Kh(scheme, HttpScheme))
+      if (StringUtil2.Kh(this.t(), "IPWorksSSL") || !StringUtil2.Kh(scheme, HttpScheme))
       {
         if (!StringUtil2.Kh(scheme, HttpsScheme))
           throw new ArchiveException(153, "Specified URLScheme (" + scheme + ") is invalid.");
@@ -862,7 +862,7 @@ namespace SapHana.Metadata
     private void SendPlatformRequest(string method, bool hasBody)
     {
       // Total time including redirect attempts
-      int totalTimeout = xl() * ((MimeBase)this).S;
+      int totalTimeout = xl() * this.S;
 
       string requestUrl = scheme + "://" + host + ":" + port + requestTarget;
 
@@ -957,7 +957,7 @@ namespace SapHana.Metadata
 
         if (hasBody) // This is a post or put
         {
-          part = (Stream)cfh; partName = "UploadStream";
+          part = cfh; partName = "UploadStream";
           if (part == null && cfi != null && cfi.Length > 0)
           {
             try { part = FileHandle.J(cfi, FileMode.Open, FileAccess.Read, FileShare.Read); partName = "AttachedFile"; closeStream = true; }
@@ -1238,7 +1238,7 @@ namespace SapHana.Metadata
             }
             else if (cfi != null && cfi.Length > 0)
             {
-              try { SendBody((ContentStream)(Stream)new StreamWrapper((Stream)new FileContentStream(cfi)), "AttachedFile", true); }
+              try { SendBody((ContentStream)(Stream)new StreamWrapper(new FileContentStream(cfi)), "AttachedFile", true); }
               catch (IOException e) { throw new ArchiveException(e, 151, "Cannot open AttachedFile: " + ArchiveException.H(e)); }
             }
           }
@@ -1373,7 +1373,7 @@ namespace SapHana.Metadata
           }
           else if (cfi != null && cfi.Length > 0)
           {
-            try { SendHttp2Body((ContentStream)(Stream)new StreamWrapper((Stream)new FileContentStream(cfi)), "AttachedFile", true); }
+            try { SendHttp2Body((ContentStream)(Stream)new StreamWrapper(new FileContentStream(cfi)), "AttachedFile", true); }
             catch (IOException e) { throw new ArchiveException(e, 151, "Cannot open AttachedFile: " + ArchiveException.H(e)); }
           }
           http2.O(null, 0, 0, true);
@@ -1506,7 +1506,7 @@ namespace SapHana.Metadata
           }
           else if (cfi != null && cfi.Length > 0)
           {
-            try { http3.v(sid, (ContentStream)(Stream)new StreamWrapper((Stream)new FileContentStream(cfi)), true); }
+            try { http3.v(sid, (ContentStream)(Stream)new StreamWrapper(new FileContentStream(cfi)), true); }
             catch (IOException e) { throw new ArchiveException(e, 151, "Cannot open AttachedFile: " + ArchiveException.H(e)); }
           }
         }
@@ -2129,7 +2129,7 @@ namespace SapHana.Metadata
             // Read from socket until we have the correct amount of data
             if (bodyMode == 5)
             {
-              remainingLength -= (int)Math.Min((long)size, remainingLength);
+              remainingLength -= (int)Math.Min(size, remainingLength);
 
               if (size == 1)
                 chunkTerminator[1 - (int)remainingLength] = buffer[0];
@@ -2148,7 +2148,7 @@ namespace SapHana.Metadata
               int count = size;
               if (bodyMode == 3 || bodyMode == 1)
               {
-                count = (int)Math.Min((long)count, remainingLength);
+                count = (int)Math.Min(count, remainingLength);
                 remainingLength -= count;
               }
 
@@ -2191,7 +2191,7 @@ namespace SapHana.Metadata
             }
             else
             {
-              if (bodyMode == 3 || bodyMode == 1) remainingLength -= (int)Math.Min((long)size, remainingLength);
+              if (bodyMode == 3 || bodyMode == 1) remainingLength -= (int)Math.Min(size, remainingLength);
               bytesReceived += size;
               transferredCount += size;
 
@@ -2453,7 +2453,7 @@ namespace SapHana.Metadata
           bool closeSource = base.h;
           if (source == null && !StringUtil2.fL(cfi))
           {
-            source = (ContentStream)(Stream)new StreamWrapper((Stream)new FileContentStream(cfi));
+            source = (ContentStream)(Stream)new StreamWrapper(new FileContentStream(cfi));
             closeSource = true;
           }
 
@@ -3196,7 +3196,7 @@ namespace SapHana.Metadata
           if (preAuthenticate || wwwAuthenticate.Length > 0)
           {
             if (log) LogTrace("AuthScheme: Negotiate", "Info");
-            string spn = ((ConnectionBase)this).kQ();
+            string spn = this.kQ();
             if (spn == null || spn.Length == 0)
             {
               spn = "HTTP/" + host;
@@ -3494,13 +3494,13 @@ namespace SapHana.Metadata
 
     private string GetKerberosSecurityData()
     {
-      XmlTextParser parser = new XmlTextParser(null, ((ConnectionContext)this).SyncRoot);
+      XmlTextParser parser = new XmlTextParser(null, this.SyncRoot);
       parser.SetBuildDom(true);
 
       contentType = " application/soap+xml; charset=utf-8";
 
       SoapTokenBuilder spnTok = new SoapTokenBuilder(null, new object());
-      string spn = ((ConnectionBase)this).kQ();
+      string spn = this.kQ();
 
       if (StringUtil2.fL(spn))
         spn = "HTTP/" + host;
@@ -3605,7 +3605,7 @@ namespace SapHana.Metadata
       ssp.v(yT());
       ssp.m(true);
 
-      XmlTextParser parser = new XmlTextParser(null, ((ConnectionContext)this).SyncRoot);
+      XmlTextParser parser = new XmlTextParser(null, this.SyncRoot);
       parser.SetBuildDom(true);
 
       string reqSpnegoToken = StringUtil2.Rb(ssp.i("NTLM", user, "", password, "", ConnectionContext.h, null));

@@ -816,7 +816,7 @@ namespace SapHana.Metadata
 		{
 			byte[] digest;
 			using (HashAlgorithm hash = algorithm.Equals("md5", StringComparison.OrdinalIgnoreCase) ? MD5.Create()
-				: algorithm.Equals("sha256", StringComparison.OrdinalIgnoreCase) ? (HashAlgorithm)SHA256.Create() : SHA1.Create())
+				: algorithm.Equals("sha256", StringComparison.OrdinalIgnoreCase) ? SHA256.Create() : SHA1.Create())
 			{
 				if (data != null)
 				{

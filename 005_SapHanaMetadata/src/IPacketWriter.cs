@@ -26,7 +26,7 @@ namespace SapHana.Metadata
       // Copies before reversing so the caller's array is left untouched; afterwards reversed[0] is
       // the least significant byte.
       byte[] reversed = new byte[bytes.Length];
-      bytes.CopyTo((Array)reversed, 0);
+      bytes.CopyTo(reversed, 0);
       Array.Reverse((Array)reversed, 0, reversed.Length);
       int length = reversed.Length;
       // The sign comes from the top bit of the most significant byte and is read before trimming,
@@ -82,7 +82,7 @@ namespace SapHana.Metadata
           for (int step = 0; step < 4; step++)
           {
             words[wordIndex] <<= 8;
-            words[wordIndex] |= (uint)reversed[byteIndex];
+            words[wordIndex] |= reversed[byteIndex];
             byteIndex--;
           }
           byteIndex += 8;
@@ -100,7 +100,7 @@ namespace SapHana.Metadata
           for (; byteIndex >= length - remainder; byteIndex--)
           {
             words[wordIndex] <<= 8;
-            words[wordIndex] |= (uint)reversed[byteIndex];
+            words[wordIndex] |= reversed[byteIndex];
           }
         }
         // The two's-complement words are negated to a magnitude and high zero words are trimmed.
@@ -109,7 +109,7 @@ namespace SapHana.Metadata
         {
           BigNumber.Negate(words);
           int used = words.Length;
-          for (; used > 0 && words[used - 1] == (uint)0; used--){};
+          for (; used > 0 && words[used - 1] == 0; used--){};
           if (used == 1 && (int)words[0] > 0)
           {
             this.value = -1 * (int)words[0];
@@ -119,7 +119,7 @@ namespace SapHana.Metadata
           {
             this.value = -1;
             this.bits = new uint[used];
-            Array.Copy((Array)words, this.bits, used);
+            Array.Copy(words, this.bits, used);
           }
           else
           {
@@ -162,7 +162,7 @@ namespace SapHana.Metadata
     private string FormatDecimal(BigNumber number)
     {
       if (number.bits == null)
-        return number.value.ToString("D", (IFormatProvider) NumberFormatInfo.CurrentInfo);
+        return number.value.ToString("D", NumberFormatInfo.CurrentInfo);
       int wordCount = BigNumber.SignificantLength(number.bits);
       int capacity;
       try
@@ -173,7 +173,7 @@ namespace SapHana.Metadata
       }
       catch (OverflowException ex)
       {
-        throw new FormatException("Format_TooLarge", (Exception) ex);
+        throw new FormatException("Format_TooLarge", ex);
       }
       uint[] chunks = new uint[capacity];
       int chunkCount = 0;
@@ -206,7 +206,7 @@ namespace SapHana.Metadata
       }
       catch (OverflowException ex)
       {
-        throw new FormatException("Format_TooLarge", (Exception) ex);
+        throw new FormatException("Format_TooLarge", ex);
       }
       int position = textLength;
       // Lower chunks are padded to exactly nine digits with leading zeros; the top chunk is
@@ -285,7 +285,7 @@ namespace SapHana.Metadata
     /// </summary>
     public static ulong CombineWords(uint high, uint low)
     {
-      return (ulong) high << 32 | (ulong) low;
+      return (ulong) high << 32 | low;
     }
   }
 
@@ -315,7 +315,7 @@ namespace SapHana.Metadata
     /// </summary>
     public void ac(int value)
     {
-      this.buffer[0] = (byte) (value & (int) byte.MaxValue);
+      this.buffer[0] = (byte) (value & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 1);
     }
 
@@ -325,8 +325,8 @@ namespace SapHana.Metadata
     /// </summary>
     public void WriteInt16BigEndian(int value)
     {
-      this.buffer[1] = (byte) (value & (int) byte.MaxValue);
-      this.buffer[0] = (byte) (value >> 8 & (int) byte.MaxValue);
+      this.buffer[1] = (byte) (value & byte.MaxValue);
+      this.buffer[0] = (byte) (value >> 8 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 2);
     }
 
@@ -335,68 +335,68 @@ namespace SapHana.Metadata
     /// </summary>
     public void WriteInt24BigEndian(int value)
     {
-      this.buffer[2] = (byte) (value & (int) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 8 & (int) byte.MaxValue);
-      this.buffer[0] = (byte) (value >> 16 & (int) byte.MaxValue);
+      this.buffer[2] = (byte) (value & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 8 & byte.MaxValue);
+      this.buffer[0] = (byte) (value >> 16 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 3);
     }
 
     public void WriteInt32BigEndian(int value)
     {
-      this.buffer[3] = (byte) (value & (int) byte.MaxValue);
-      this.buffer[2] = (byte) (value >> 8 & (int) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 16 & (int) byte.MaxValue);
-      this.buffer[0] = (byte) (value >> 24 & (int) byte.MaxValue);
+      this.buffer[3] = (byte) (value & byte.MaxValue);
+      this.buffer[2] = (byte) (value >> 8 & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 16 & byte.MaxValue);
+      this.buffer[0] = (byte) (value >> 24 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 4);
     }
 
     public void WriteInt64BigEndian(long value)
     {
-      this.buffer[7] = (byte) (value & (long) byte.MaxValue);
-      this.buffer[6] = (byte) (value >> 8 & (long) byte.MaxValue);
-      this.buffer[5] = (byte) (value >> 16 & (long) byte.MaxValue);
-      this.buffer[4] = (byte) (value >> 24 & (long) byte.MaxValue);
-      this.buffer[3] = (byte) (value >> 32 & (long) byte.MaxValue);
-      this.buffer[2] = (byte) (value >> 40 & (long) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 48 & (long) byte.MaxValue);
-      this.buffer[0] = (byte) (value >> 56 & (long) byte.MaxValue);
+      this.buffer[7] = (byte) (value & byte.MaxValue);
+      this.buffer[6] = (byte) (value >> 8 & byte.MaxValue);
+      this.buffer[5] = (byte) (value >> 16 & byte.MaxValue);
+      this.buffer[4] = (byte) (value >> 24 & byte.MaxValue);
+      this.buffer[3] = (byte) (value >> 32 & byte.MaxValue);
+      this.buffer[2] = (byte) (value >> 40 & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 48 & byte.MaxValue);
+      this.buffer[0] = (byte) (value >> 56 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 8);
     }
 
     public void aQ(int value)
     {
-      this.buffer[0] = (byte) (value & (int) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 8 & (int) byte.MaxValue);
+      this.buffer[0] = (byte) (value & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 8 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 2);
     }
 
     public void WriteInt24(int value)
     {
-      this.buffer[0] = (byte) (value & (int) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 8 & (int) byte.MaxValue);
-      this.buffer[2] = (byte) (value >> 16 & (int) byte.MaxValue);
+      this.buffer[0] = (byte) (value & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 8 & byte.MaxValue);
+      this.buffer[2] = (byte) (value >> 16 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 3);
     }
 
     public void aT(int value)
     {
-      this.buffer[0] = (byte) (value & (int) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 8 & (int) byte.MaxValue);
-      this.buffer[2] = (byte) (value >> 16 & (int) byte.MaxValue);
-      this.buffer[3] = (byte) (value >> 24 & (int) byte.MaxValue);
+      this.buffer[0] = (byte) (value & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 8 & byte.MaxValue);
+      this.buffer[2] = (byte) (value >> 16 & byte.MaxValue);
+      this.buffer[3] = (byte) (value >> 24 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 4);
     }
 
     public void ap(long value)
     {
-      this.buffer[0] = (byte) (value & (long) byte.MaxValue);
-      this.buffer[1] = (byte) (value >> 8 & (long) byte.MaxValue);
-      this.buffer[2] = (byte) (value >> 16 & (long) byte.MaxValue);
-      this.buffer[3] = (byte) (value >> 24 & (long) byte.MaxValue);
-      this.buffer[4] = (byte) (value >> 32 & (long) byte.MaxValue);
-      this.buffer[5] = (byte) (value >> 40 & (long) byte.MaxValue);
-      this.buffer[6] = (byte) (value >> 48 & (long) byte.MaxValue);
-      this.buffer[7] = (byte) (value >> 56 & (long) byte.MaxValue);
+      this.buffer[0] = (byte) (value & byte.MaxValue);
+      this.buffer[1] = (byte) (value >> 8 & byte.MaxValue);
+      this.buffer[2] = (byte) (value >> 16 & byte.MaxValue);
+      this.buffer[3] = (byte) (value >> 24 & byte.MaxValue);
+      this.buffer[4] = (byte) (value >> 32 & byte.MaxValue);
+      this.buffer[5] = (byte) (value >> 40 & byte.MaxValue);
+      this.buffer[6] = (byte) (value >> 48 & byte.MaxValue);
+      this.buffer[7] = (byte) (value >> 56 & byte.MaxValue);
       this.WriteBytes(this.buffer, 0, 8);
     }
 
@@ -466,14 +466,14 @@ namespace SapHana.Metadata
     public static byte[] EncodeString(string value, Encoding encoding)
     {
       if (value == null)
-        return (byte[]) null;
+        return null;
       try
       {
         return encoding.GetBytes(value);
       }
       catch (Exception ex)
       {
-        throw new IOException((string) null, ex);
+        throw new IOException(null, ex);
       }
     }
 

@@ -393,7 +393,7 @@ namespace SapHana.Metadata {
         /// and a double zero otherwise.
         /// </summary>
         private IValue ToNumeric(IValue value, int type) {
-            return ValueBase.Add(new ScalarValue(((type == 7) ? ((object) decimal.Zero) : ((object) 0d))), value, context);
+            return ValueBase.Add(new ScalarValue(((type == 7) ? decimal.Zero : 0d)), value, context);
         }
 
         private IValue MedianOf(ItemList3<IValue> values) {

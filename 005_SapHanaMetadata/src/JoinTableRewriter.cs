@@ -61,7 +61,7 @@ namespace SapHana.Metadata
 					sqlstatement.SetTable(QualifyTable(sqlstatement.GetTable(), idatametadata));
 				}
 				// Insert, update and delete may carry a SELECT, which is qualified recursively.
-				EvdeFen.Sql.SqlQueryStatement sqlQueryStatement = ((!(sqlstatement is EvdeFen.Sql.SqlXsertStatement)) ? ((!(sqlstatement is EvdeFen.Sql.SqlUpdateStatement)) ? ((EvdeFen.Sql.SqlQueryStatement)((EvdeFen.Sql.SqlDeleteStatement)sqlstatement).GetSelect()) : ((EvdeFen.Sql.SqlQueryStatement)((EvdeFen.Sql.SqlUpdateStatement)sqlstatement).GetSelect())) : ((EvdeFen.Sql.SqlQueryStatement)((EvdeFen.Sql.SqlXsertStatement)sqlstatement).GetSelect()));
+				EvdeFen.Sql.SqlQueryStatement sqlQueryStatement = ((!(sqlstatement is EvdeFen.Sql.SqlXsertStatement)) ? ((!(sqlstatement is EvdeFen.Sql.SqlUpdateStatement)) ? ((EvdeFen.Sql.SqlDeleteStatement)sqlstatement).GetSelect() : ((EvdeFen.Sql.SqlUpdateStatement)sqlstatement).GetSelect()) : ((EvdeFen.Sql.SqlXsertStatement)sqlstatement).GetSelect());
 				if (sqlQueryStatement != null)
 				{
 					Apply(sqlQueryStatement, idatametadata);

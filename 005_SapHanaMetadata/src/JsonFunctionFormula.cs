@@ -59,7 +59,7 @@ namespace SapHana.Metadata
 			public readonly CacheSession session;
 			public JsonRowState()
 			{
-				this.session = new CacheSession((SessionHost)null);
+				this.session = new CacheSession(null);
 				this.session.SetEnabled(true);
 				this.session.Config("CacheContent=False");
 				this.session.Config("FireEventsOnBrackets=True");

@@ -342,7 +342,7 @@ namespace SapHana.Metadata
 				}
 				// A named member with no scalar value that opens a row is a container start; the
 				// row is finished at once and the path popped.
-				if (CurrentValue == null && !m && TryOpenRow(this.ResolvePathAt(Parser.H() - 1, (string)null)))
+				if (CurrentValue == null && !m && TryOpenRow(this.ResolvePathAt(Parser.H() - 1, null)))
 				{
 					if (FireStackUpdate)
 					{
@@ -464,7 +464,7 @@ namespace SapHana.Metadata
 						while (ac.Equals("[") || ac.Equals("{"))
 						{
 							ab--;
-							ac = this.ResolvePathAt(ab, (string)null);
+							ac = this.ResolvePathAt(ab, null);
 						}
 						Builder.i(n + "[nameElement]", (string)ElementNames.A(n), ac);
 					}

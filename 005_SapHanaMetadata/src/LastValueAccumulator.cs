@@ -8,7 +8,7 @@ namespace SapHana.Metadata
   {
     private IValue lastValue;
 
-    public LastValueAccumulator() : base((object) null)
+    public LastValueAccumulator() : base(null)
     {
       // Reset sets lastValue to 0.0, so GetValue returns a value before the first SetValue.
       this.Reset();
@@ -16,8 +16,8 @@ namespace SapHana.Metadata
 
     protected override void ResetState()
     {
-      this.lastValue = (IValue) new ScalarValue((object) 0.0);
-      this.AddValue((object) null);
+      this.lastValue = new ScalarValue(0.0);
+      this.AddValue(null);
     }
 
     public override ArgumentNode CreateInstance()
@@ -26,8 +26,8 @@ namespace SapHana.Metadata
       copy.AddValue(base.GetValue());
       // Wraps the raw value in a new ScalarValue so the copy does not share lastValue with the
       // original.
-      copy.lastValue = (IValue) new ScalarValue(this.lastValue.GetValue());
-      return (ArgumentNode) copy;
+      copy.lastValue = new ScalarValue(this.lastValue.GetValue());
+      return copy;
     }
 
     public new IValue GetValue()

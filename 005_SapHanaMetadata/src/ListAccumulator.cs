@@ -7,7 +7,7 @@ namespace SapHana.Metadata
   {
     private ItemList3<IValue> values;
 
-    public ListAccumulator() : base((object) null)
+    public ListAccumulator() : base(null)
     {
       this.values = new ItemList3<IValue>();
     }
@@ -37,13 +37,13 @@ namespace SapHana.Metadata
           copy.values.Add(item);
         }
       }
-      return (ArgumentNode) copy;
+      return copy;
     }
 
     protected override void ResetState()
     {
       this.values.Clear();
-      base.AddValue((object) null);
+      base.AddValue(null);
     }
 
     /// <summary>

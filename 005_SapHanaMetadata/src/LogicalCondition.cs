@@ -24,8 +24,8 @@ namespace SapHana.Metadata
 		public override void Attach(IExecutionContext context)
 		{
 			base.Attach(context);
-			IValue left = ((IExpression)this.i()).GetCachedValue();
-			IValue right = ((IExpression)this.q()).GetCachedValue();
+			IValue left = this.i().GetCachedValue();
+			IValue right = this.q().GetCachedValue();
 			if (left == null && right == null)
 			{
 				return;

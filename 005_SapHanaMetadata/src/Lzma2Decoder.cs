@@ -19,14 +19,14 @@ namespace SapHana.Metadata
         {
             try
             {
-                if (this.properties.Length != 1 || (int)(this.properties[0] & 255) > 37)
+                if (this.properties.Length != 1 || (this.properties[0] & 255) > 37)
                 {
                     throw new LzmaException("Unsupported LZMA2 properties");
                 }
                 // Dictionary size = (2 | bit0) << (prop / 2 + 11). For example, prop 18 gives 2 <<
                 // 20 = 2 MB.
-                int num = 2 | (int)(this.properties[0] & 1);
-                int num2 = num << (int)(this.properties[0] >> 1) + 11;
+                int num = 2 | this.properties[0] & 1;
+                int num2 = num << (this.properties[0] >> 1) + 11;
                 Lzma2DecodeStream decoder = new Lzma2DecodeStream(this.input, num2);
                 int num3 = 1048576;
                 byte[] array = new byte[num3];

@@ -50,7 +50,7 @@ namespace SapHana.Metadata
             {
                 Lzma2EncoderSettings settings = new Lzma2EncoderSettings();
                 this.ConfigureDictionary(settings);
-                Lzma2EncodeStream encoder = new Lzma2EncodeStream((Stream)this.output, settings);
+                Lzma2EncodeStream encoder = new Lzma2EncodeStream(output, settings);
                 int num = 1048576;
                 byte[] array = new byte[num];
                 while (true)

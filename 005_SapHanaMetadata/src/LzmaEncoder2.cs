@@ -154,12 +154,12 @@ namespace SapHana.Metadata {
         hash2 = temp & (1024 - 1);
         int mixed = (int)(temp ^ (((uint)window[current + 2] << 8)));
         hash3 = (uint)(mixed & 0xFFFF);
-        hashValue = (((uint)mixed) ^ ((uint)Crc32.hra[window[current + 3]] << 5)) & hashMask;
+        hashValue = (((uint)mixed) ^ (Crc32.hra[window[current + 3]] << 5)) & hashMask;
 
       } else {
         // Without the hash array the key is the two bytes themselves, 0 to 65535, so every entry
         // in a bucket starts with the same two bytes.
-        hashValue = (uint)((int)(window[(int)(current)]) ^ ((int)(window[(int)(current + 1)]) << 8));
+        hashValue = (uint)(window[(int)(current)] ^ (window[(int)(current + 1)] << 8));
       }
 
       uint curMatch = hashTable[(int)(fixHashSize + hashValue)];
@@ -308,10 +308,10 @@ namespace SapHana.Metadata {
           int mixed = (int)(temp ^ (((uint)window[current + 2]) << 8));
           uint hash3 = (uint)(mixed & 0xFFFF);
           hashTable[(int)(1024 + hash3)] = cursor;
-          hashValue = (((uint)mixed) ^ ((uint)Crc32.hra[window[current + 3]] << 5)) & hashMask;
+          hashValue = (((uint)mixed) ^ (Crc32.hra[window[current + 3]] << 5)) & hashMask;
 
         } else {
-          hashValue = (uint)((int)(window[(int)(current)]) ^ ((int)(window[(int)(current + 1)]) << 8));
+          hashValue = (uint)(window[(int)(current)] ^ (window[(int)(current + 1)] << 8));
         }
 
         uint curMatch = hashTable[(int)(fixHashSize + hashValue)];
@@ -620,7 +620,7 @@ namespace SapHana.Metadata {
   /// code comes from its H().
   /// </summary>
   internal class ComponentException : System.Exception {
-    private System.Int32 errorCode = (int)(-1);
+    private System.Int32 errorCode = -1;
 
     public ComponentException() : base() {
     }
@@ -628,7 +628,7 @@ namespace SapHana.Metadata {
     /// <summary>
     /// The message comes from inner.L().
     /// </summary>
-    internal ComponentException(ArchiveException inner) : this(inner.L(), (System.Exception)inner) {
+    internal ComponentException(ArchiveException inner) : this(inner.L(), inner) {
     }
 
     public ComponentException(System.String message, System.Exception inner) : base(message, inner) {
@@ -647,7 +647,7 @@ namespace SapHana.Metadata {
     private AesCipherEngine engine;
     private ICipherWrapperEvents listener;
 
-    public CipherWrapper() : this((ICipherWrapperEvents)null) {
+    public CipherWrapper() : this(null) {
     }
 
     public CipherWrapper(ICipherWrapperEvents handler) : this(handler, null) {
@@ -936,19 +936,19 @@ namespace SapHana.Metadata {
 
 
   internal class EncoderBase : ConnectionHandle2 {
-    public EncoderBase() : this((IEncoderBaseEvents)null) {
+    public EncoderBase() : this(null) {
     }
 
-    public EncoderBase(IEncoderBaseEvents handler) : base((ConnectionHandler)handler) {
+    public EncoderBase(IEncoderBaseEvents handler) : base(handler) {
     }
   }
 
 
   internal class TextSink : JsonParser {
-    public TextSink() : this((SessionHost)null) {
+    public TextSink() : this(null) {
     }
 
-    public TextSink(SessionHost host) : base((IJsonEventHandler)host) {
+    public TextSink(SessionHost host) : base(host) {
     }
 
     public void AppendString(System.String text) {
@@ -965,16 +965,16 @@ namespace SapHana.Metadata {
     }
 
     [Obsolete("NOTE: This component is deprecated and may be removed without notice.")]
-    public LegacyEncoder(ILegacyEncoderEvents handler) : base((xgi)handler) {
+    public LegacyEncoder(ILegacyEncoderEvents handler) : base(handler) {
     }
   }
 
 
   internal class DecoderBase : xEj {
-    public DecoderBase() : this((IDecoderBaseEvents)null) {
+    public DecoderBase() : this(null) {
     }
 
-    public DecoderBase(IDecoderBaseEvents handler) : base((xEW)handler) {
+    public DecoderBase(IDecoderBaseEvents handler) : base(handler) {
     }
   }
 
@@ -983,7 +983,7 @@ namespace SapHana.Metadata {
     private MessageSender2Engine engine;
     private IMessageSender2Events listener;
 
-    public MessageSender2() : this((IMessageSender2Events)null) {
+    public MessageSender2() : this(null) {
     }
 
     public MessageSender2(IMessageSender2Events handler) : this(handler, null) {
@@ -1108,7 +1108,7 @@ namespace SapHana.Metadata {
     private MessageReceiverEngine engine;
     private IMessageReceiverEvents listener;
 
-    public MessageReceiver() : this((IMessageReceiverEvents)null) {
+    public MessageReceiver() : this(null) {
     }
 
     public MessageReceiver(IMessageReceiverEvents handler) : this(handler, null) {
@@ -1221,7 +1221,7 @@ namespace SapHana.Metadata {
     private SenderSessionEngine engine;
     private ISenderSessionEvents listener;
 
-    public SenderSession() : this((ISenderSessionEvents)null) {
+    public SenderSession() : this(null) {
     }
 
     public SenderSession(ISenderSessionEvents handler) : this(handler, null) {
@@ -1368,7 +1368,7 @@ namespace SapHana.Metadata {
     private ReceiptParserEngine engine;
     private IReceiptParserEvents listener;
 
-    public ReceiptParser() : this((IReceiptParserEvents)null) {
+    public ReceiptParser() : this(null) {
     }
 
     public ReceiptParser(IReceiptParserEvents handler) : this(handler, null) {
@@ -1501,7 +1501,7 @@ namespace SapHana.Metadata {
     private CertificateManagerEngine engine;
     private ICertificateManagerEvents listener;
 
-    public CertificateManager() : this((ICertificateManagerEvents)null) {
+    public CertificateManager() : this(null) {
     }
 
     public CertificateManager(ICertificateManagerEvents handler) : this(handler, null) {

@@ -78,12 +78,12 @@ namespace SapHana.Metadata
 
 		public void hc(ContentStream properties)
 		{
-			properties.Write(new byte[] { (byte)((Pb * 5) * 9 + Lc), (byte)dictionarySize, (byte)(dictionarySize >> 8), (byte)(dictionarySize >> 16), (byte)(dictionarySize >> 24) }, 0, 5);
+			properties.Write(new byte[] { (Pb * 5) * 9 + Lc, (byte)dictionarySize, (byte)(dictionarySize >> 8), (byte)(dictionarySize >> 16), (byte)(dictionarySize >> 24) }, 0, 5);
 		}
 
 		internal static byte LcLpPb
 		{
-			get { return (byte)((Pb * 5) * 9 + Lc); }
+			get { return (Pb * 5) * 9 + Lc; }
 		}
 
 		public void YN(ContentStream inStream, ContentStream outStream, long inSize, long outSize, object progress)
@@ -436,7 +436,7 @@ namespace SapHana.Metadata
 				cache = (byte)((uint)low >> 24);
 			}
 			cacheSize++;
-			low = (ulong)((uint)low << 8);
+			low = (uint)low << 8;
 		}
 
 		private void FlushRange()

@@ -518,7 +518,7 @@ namespace SapHana.Metadata
 		/// <summary>A timestamp column as DateTime.</summary>
 		protected object Pi(IDataReader reader, int index, SourceDataTimeFormats formats)
 		{
-			return reader.IsDBNull(index) ? null : (object)Convert.ToDateTime(reader.GetValue(index), CultureInfo.InvariantCulture);
+			return reader.IsDBNull(index) ? null : Convert.ToDateTime(reader.GetValue(index), CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>A binary column read whole.</summary>

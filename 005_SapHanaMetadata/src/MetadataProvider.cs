@@ -72,10 +72,10 @@ namespace SapHana.Metadata {
     /// and a repeated column name keeps whichever row Put leaves last.
     /// </summary>
     IndexMap<string, PrimaryKeyInfo> GetPrimaryKeyMap(string catalog, string schema, string table) {
-      PrimaryKeyInfo[] primaryKeys = (PrimaryKeyInfo[])GetPrimaryKeys(catalog == null ? null : catalog.ToUpper(), schema, table);
+      PrimaryKeyInfo[] primaryKeys = GetPrimaryKeys(catalog == null ? null : catalog.ToUpper(), schema, table);
       IndexMap<string, PrimaryKeyInfo> pkMap = new IndexMap<string, PrimaryKeyInfo>();
       foreach (PrimaryKeyInfo pkey in primaryKeys) {
-        pkMap.Put((string)pkey.GetColumnName(), pkey);
+        pkMap.Put(pkey.GetColumnName(), pkey);
       }
 
       return pkMap;
@@ -219,9 +219,9 @@ namespace SapHana.Metadata {
         // Column 4 of the query is DATA_TYPE_ID, the native type code; MapTypeId turns it into the
         // connector type, or -99 when the code is not in TypeTable.
         int sqlDataType = MapTypeId((int)rs.GetValue(nnableIndex, 11));
-        Object decPlaces = (Object)rs.GetValue(decPlacesIndex);
-        Object prec = (Object)rs.GetValue(precIndex);
-        Object radix = (Object)rs.GetValue(radixIndex);
+        Object decPlaces = rs.GetValue(decPlacesIndex);
+        Object prec = rs.GetValue(precIndex);
+        Object radix = rs.GetValue(radixIndex);
         // Column 2 of the query is COLUMN_NAME, so columnName and colName below hold the same
         // value; columnName is the key looked up in the primary key map.
         string columnName = (string)rs.GetValue(typeIndex);
@@ -266,7 +266,7 @@ namespace SapHana.Metadata {
         // The casts of prec, decPlaces and radix to int throw if any stayed null or came back as a
         // different boxed type, so every branch above must leave them set.
         ColumnInfo column = new ColumnInfo(pos, catalog == null ? null : catalog.ToUpper(), (string)rs.GetValue(nameIndex, 16), (string)rs.GetValue(idxIndex, 16), colName, sqlDataType, 0, (int)prec, (int)decPlaces,
-          (int)radix, required, readOnly, searchable, existed, supportsReturn, pk, autoInc, remarks, (string)null, (IList<string>)nativeTypeMetadata);
+          (int)radix, required, readOnly, searchable, existed, supportsReturn, pk, autoInc, remarks, null, nativeTypeMetadata);
         result.AddItem(column);
       }
       rs.Close();
@@ -306,7 +306,7 @@ namespace SapHana.Metadata {
       ProcedureList merger = new ProcedureList();
       while (rs.Next()) {
         SpInfo sp = new SpInfo(catalog == null ? null : catalog.ToUpper(), (string)rs.GetValue(schemaIndex, 16), (string)rs.GetValue(procNameIndex, 16),
-          (string)rs.GetValue(typeIndex, 16), (string)rs.GetValue(remarksIndex, 16), (IList<string>)null);
+          (string)rs.GetValue(typeIndex, 16), (string)rs.GetValue(remarksIndex, 16), null);
         merger.AddItem(sp);
       }
 
@@ -357,7 +357,7 @@ namespace SapHana.Metadata {
         // ORDINAL_POSITION is 1-based; pos - 1 makes the parameter position 0-based.
         SpParameterInfo para = new SpParameterInfo(pos - 1, (string)rs.GetValue(colIndex, 16), catalog == null ? null : catalog.ToUpper(), (string)rs.GetValue(schemaIndex, 16), (string)rs.GetValue(procIndex, 16), (string)rs.GetValue(colIndex, 16),
           (int)rs.GetValue(colTypeIndex, 11), type, (int)rs.GetValue(lengthIndex, 11), (int)rs.GetValue(precIndex, 11), (int)rs.GetValue(decPlacesIndex, 11), 
-          existed, supportsReturn, typeNameC, (string)rs.GetValue(remarksIndex, 16), (IList<string>)null);
+          existed, supportsReturn, typeNameC, (string)rs.GetValue(remarksIndex, 16), null);
         merger.AddItem(para);
       }
       rs.Close();
@@ -375,8 +375,8 @@ namespace SapHana.Metadata {
       cstmt.SetParameter(2, table, 9);
       // The two integer arguments are bound with type code 3; their meaning is fixed by the server
       // procedure.
-      cstmt.SetParameter(3, (object)0, 3);
-      cstmt.SetParameter(4, (object)1, 3);
+      cstmt.SetParameter(3, 0, 3);
+      cstmt.SetParameter(4, 1, 3);
       IResultSet rs = cstmt.ExecuteResultSet();
       IndexMap<string, int> columnMap = BuildIndexMap(rs.GetMetadata());
       IndexList colVector = new IndexList();
@@ -423,13 +423,13 @@ namespace SapHana.Metadata {
       string fullyName = StringUtil.IsNullOrEmpty(catalog) ? "" : (Quote(catalog.ToUpper()) + ".");
       SqlParser parser = SqlParser.Parse(StringUtil.Format(ViewQuery, true, new object[] { fullyName, fullyName}));
       QueryParameterCollection paras = new QueryParameterCollection();
-      paras.Add(new QueryParameter("@SchemaName", (object)schema));
+      paras.Add(new QueryParameter("@SchemaName", schema));
       SqlBuilder builder = SqlBuilder.CreateBuilder();
       builder.SetBuildOptions(QueryBuildOptions);
       // The schema is bound as a parameter rather than pasted into the text; a null schema makes
       // the "@SchemaName IS NULL" branch return every schema.
-      AuthModeChecker.BindParameters(parser, paras, (SourceDataTimeFormats) null);
-      IResultSet rs = (IResultSet)new HanaQueryCommand(builder.Build(parser.GetStatement()), session, ResultSetMode.Default).ExecuteResultSet();
+      AuthModeChecker.BindParameters(parser, paras, null);
+      IResultSet rs = new HanaQueryCommand(builder.Build(parser.GetStatement()), session, ResultSetMode.Default).ExecuteResultSet();
       TableList merger = new TableList();
 
       while (rs.Next() == true) {
@@ -458,11 +458,11 @@ namespace SapHana.Metadata {
       string fullyName = StringUtil.IsNullOrEmpty(catalog) ? "" : (Quote(catalog.ToUpper()) + ".");
       SqlParser parser = SqlParser.Parse(StringUtil.Format(TableQuery, true, new object[] { fullyName, fullyName }));
       QueryParameterCollection paras = new QueryParameterCollection();
-      paras.Add(new QueryParameter("@SchemaName", (object)schema));
+      paras.Add(new QueryParameter("@SchemaName", schema));
       SqlBuilder builder = SqlBuilder.CreateBuilder();
       builder.SetBuildOptions(QueryBuildOptions);
-      AuthModeChecker.BindParameters(parser, paras, (SourceDataTimeFormats)null);
-      IResultSet rs = (IResultSet)new HanaQueryCommand(builder.Build(parser.GetStatement()), session, ResultSetMode.Default).ExecuteResultSet();
+      AuthModeChecker.BindParameters(parser, paras, null);
+      IResultSet rs = new HanaQueryCommand(builder.Build(parser.GetStatement()), session, ResultSetMode.Default).ExecuteResultSet();
       TableList merger = new TableList();
 
       while (rs.Next() == true) {
@@ -511,7 +511,7 @@ namespace SapHana.Metadata {
         string pname = (string)rs.GetValue(1);
         string procType = (string)rs.GetValue(2);
         string remarks = (string)rs.GetValue(3);
-        SpInfo sp = new SpInfo(catstr, schema, pname, pname, remarks, false, procType, (IList<string>)null);
+        SpInfo sp = new SpInfo(catstr, schema, pname, pname, remarks, false, procType, null);
         merger.AddItem(sp);
       }
 
@@ -538,11 +538,11 @@ namespace SapHana.Metadata {
       }
       SqlParser parser = SqlParser.Parse(stmt);
       QueryParameterCollection paras = new QueryParameterCollection();
-      if (useProcName) { paras.Add(new QueryParameter("@FunctionName", (object)proc)); }
-      if (useSchema) { paras.Add(new QueryParameter("@SchemaName", (object)schema)); }
+      if (useProcName) { paras.Add(new QueryParameter("@FunctionName", proc)); }
+      if (useSchema) { paras.Add(new QueryParameter("@SchemaName", schema)); }
       SqlBuilder builder = SqlBuilder.CreateBuilder();
       builder.SetBuildOptions(QueryBuildOptions);
-      AuthModeChecker.BindParameters(parser, paras, (SourceDataTimeFormats)null);
+      AuthModeChecker.BindParameters(parser, paras, null);
       return builder.Build(parser.GetStatement());
     }
 
@@ -563,11 +563,11 @@ namespace SapHana.Metadata {
 
       SqlParser parser = SqlParser.Parse(StringUtil.Format(FunctionParameterQuery, true, new object[] { where, innerWhere }));
       QueryParameterCollection paras = new QueryParameterCollection();
-      if (useNames) { paras.Add(new QueryParameter("@FunctionName", (object)proc)); }
-      if (useProcName) { paras.Add(new QueryParameter("@SchemaName", (object)schema)); }
+      if (useNames) { paras.Add(new QueryParameter("@FunctionName", proc)); }
+      if (useProcName) { paras.Add(new QueryParameter("@SchemaName", schema)); }
       SqlBuilder builder = SqlBuilder.CreateBuilder();
       builder.SetBuildOptions(QueryBuildOptions);
-      AuthModeChecker.BindParameters(parser, paras, (SourceDataTimeFormats)null);
+      AuthModeChecker.BindParameters(parser, paras, null);
       return builder.Build(parser.GetStatement());
     }
 
@@ -601,7 +601,7 @@ namespace SapHana.Metadata {
         try { colSizeInt = StringUtil.ParseInt(boolStatus, 0); }
         catch (Exception) { }
         SpParameterInfo parameter = new SpParameterInfo(ordinal, pid, catalog == null ? null : catalog.ToUpper(), schema, pname, pname, pColName, colSizeInt, MapTypeId(type), size, 0, precInt, 
-          existed, supportsReturn, dataTypeName, (string)null, (IList<string>)null);
+          existed, supportsReturn, dataTypeName, null, null);
         merger.AddItem(parameter);
       }
 

@@ -20,7 +20,7 @@ namespace SapHana.Metadata {
 				int state = State;
 				if (state == 1) {
 					if (blockEncoder == null) {
-						blockEncoder = new Bzip2Encoder((ContentStream)null, blockSize, (IByteSink)this, count);
+						blockEncoder = new Bzip2Encoder(null, blockSize, this, count);
 					}
 					blockEncoder.q();
 					State = 2;
@@ -31,7 +31,7 @@ namespace SapHana.Metadata {
 				}
 				if (state == 0) {
 					State = 3;
-					blockEncoder = new Bzip2Encoder((ContentStream)null, blockSize, (IByteSink)this, count > 0 ? count : 4096);
+					blockEncoder = new Bzip2Encoder(null, blockSize, this, count > 0 ? count : 4096);
 				}
 				if (!IsInputFinished()) {
 					while (true) {

@@ -189,7 +189,7 @@ namespace SapHana.Metadata
 			if (owner is IMqttCallbacks) mqttEvents = (IMqttCallbacks)owner;
 			outgoingProcessor = new DeferredDispatcher(this);
 			client = new WebSocketTransport(this);
-			((ConnectionContext)this).W("UTF-8");
+            this.W("UTF-8");
 			qc(SECURE_PORT_DISABLED);
 		}
 		/// <summary>
@@ -672,7 +672,7 @@ namespace SapHana.Metadata
 			republishInterval = 60;
 			clientName = "";
 			brokerUrl = "";
-			((ConnectionContext)this).W("UTF-8");
+            this.W("UTF-8");
 
 			outgoingPacketId = -1;
 			qc(SECURE_PORT_DISABLED);
@@ -709,7 +709,7 @@ namespace SapHana.Metadata
         public override void CloseConnection()
 		{
 			// Disconnect errors are ignored so the cleanup call below always runs.
-			lock (((ConnectionContext)this).SyncRoot)
+			lock (this.SyncRoot)
 			{
 				try
 				{
@@ -982,11 +982,11 @@ namespace SapHana.Metadata
 		{
 			// The lock is released once up front, then the wait polls in GENERAL_MIN_DELAY (20 ms)
 			// steps until the queue empties or stops.
-			ReaderFactory.v(((ConnectionContext)this).SyncRoot);
+			ReaderFactory.v(this.SyncRoot);
 			while (hpk == null
 				&& !outgoingProcessor.q())
 			{
-				ReaderFactory.m(((ConnectionContext)this).SyncRoot, GENERAL_MIN_DELAY);
+				ReaderFactory.m(this.SyncRoot, GENERAL_MIN_DELAY);
 			}
 		}
 		/// <summary>
@@ -1022,7 +1022,7 @@ namespace SapHana.Metadata
 			}
 
 			// Re-acquire the exclusive lock for bookkeeping tasks.
-			lock (((ConnectionContext)this).SyncRoot)
+			lock (this.SyncRoot)
 			{
 				if (IsConnected())
 				{
@@ -1096,7 +1096,7 @@ namespace SapHana.Metadata
 		/// </summary>
         private void PerformAction(int action, MqttPacket initPkt)
 		{
-			lock (((ConnectionContext)this).SyncRoot)
+			lock (this.SyncRoot)
 			{
 				CheckTransport();
 				switch (action)
@@ -1250,7 +1250,7 @@ namespace SapHana.Metadata
 		/// <param name="pkt">The packet to send.</param>
         private void SendPacket(MqttPacket pkt)
 		{
-			lock (((ConnectionContext)this).SyncRoot)
+			lock (this.SyncRoot)
 			{
 				// Send out the leftover bytes as quickly as we can.
 				if (outgoingBuffer.u() > 0)
@@ -1311,7 +1311,7 @@ namespace SapHana.Metadata
 			}
 			TracePacket(incoming, false);
 
-			lock (((ConnectionContext)this).SyncRoot)
+			lock (this.SyncRoot)
 			{
 				try
 				{
@@ -1538,7 +1538,7 @@ namespace SapHana.Metadata
                                     }
                                     else
                                     {
-                                        NotifyUnsubscribed(unsubTopics[i], (int)reasonCodeArray2[i]);
+                                        NotifyUnsubscribed(unsubTopics[i], reasonCodeArray2[i]);
                                     }
 								}
 							} 
@@ -1674,7 +1674,7 @@ namespace SapHana.Metadata
 					}
 
 					// This runs only when the packet was handled without an exception.
-					ReaderFactory.v(((ConnectionContext)this).SyncRoot);
+					ReaderFactory.v(this.SyncRoot);
 				}
 				catch (ArchiveException e)
 				{
@@ -1745,7 +1745,7 @@ namespace SapHana.Metadata
 			{ // QOS=0x1 or 0x2
                 LogInfo(context + "Resending message with Id " + ((MqttPacket)owner).G() + ".");
 				owner.K(true);
-				SendPacket((MqttPacket)owner);
+				SendPacket(owner);
 				// Republish restores the waiting state for the message's QoS, so a resent message
 				// still matches the later PUBACK or PUBREC handling.
 				owner.L(((MqttPacket)owner).t() == 1 ? OUTGOING_WAIT_PUBACK : OUTGOING_WAIT_PUBREC);
@@ -2207,7 +2207,7 @@ namespace SapHana.Metadata
                         break;
 					case MQTT_PROPERTY_SUBSCRIPTION_IDENTIFIER:
                         id.X("SubscriptionIdentifier");
-						val.O(MqttPacket.H(props, (int[])null));
+						val.O(MqttPacket.H(props, null));
 						break;
 					case MQTT_PROPERTY_SESSION_EXP_INTERVAL:
                         id.X("SessionExpInterval");

@@ -16,7 +16,7 @@ namespace SapHana.Metadata
 		public override object Evaluate(FormulaEvaluationContext context, IResultSet rset)
 		{
 			object value = this.operand.Evaluate(context, rset);
-			return value == null ? null : (object)!System.Convert.ToBoolean(value, System.Globalization.CultureInfo.InvariantCulture);
+			return value == null ? null : !System.Convert.ToBoolean(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public override ResultDataType GetResultDataType(FormulaEvaluationContext context)

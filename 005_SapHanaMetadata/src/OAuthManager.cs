@@ -181,7 +181,7 @@ namespace SapHana.Metadata {
       }
 
       // check for encrypted form
-      if (!StringUtil.aYV((string)text)) {
+      if (!StringUtil.aYV(text)) {
         string encryptKey = this.GetSetting("OAuthEncryptKey");
         KeyValueMap<string, string> ret = OAuthManager.ParseSettings(text, encryptKey, source);
         KeyEnumerator em = ret.K();
@@ -201,7 +201,7 @@ namespace SapHana.Metadata {
       string encryptKey = this.GetSetting("OAuthEncryptKey");
       Encryptor ovhAlgorithm = null;
       // create the file in an encrypted format
-      if (EncryptSettings || !StringUtil.aYV((string)encryptKey)) {
+      if (EncryptSettings || !StringUtil.aYV(encryptKey)) {
         ovhAlgorithm = OAuthManager.CreateEncryptor("AES256PKNEW", encryptKey);
       }
 
@@ -244,7 +244,7 @@ namespace SapHana.Metadata {
         if (a.StartsWith(OAuthManager.EncryptionPrefixes[i])) {
           c[0] = OAuthManager.EncryptionPrefixes[i + 1];
           if (c[0].Equals("PASSWORD")) {
-            ovhAlgorithm = OAuthManager.CreateEncryptor(OAuthManager.EncryptionPrefixes[i + 1], (string)null);
+            ovhAlgorithm = OAuthManager.CreateEncryptor(OAuthManager.EncryptionPrefixes[i + 1], null);
           }
           else {
             ovhAlgorithm = OAuthManager.CreateEncryptor(OAuthManager.EncryptionPrefixes[i + 1], b);
@@ -367,7 +367,7 @@ namespace SapHana.Metadata {
       while (en.aSY()) {
         string name = (string)en.aSa();
         if (!StringUtil.aYV(this.GetSetting(name))) {
-          stringBuilder.acM(name).acM("=").acM(this.GetSetting((string)name)).acM(newLine);
+          stringBuilder.acM(name).acM("=").acM(this.GetSetting(name)).acM(newLine);
         }
       }
 
@@ -607,9 +607,9 @@ namespace SapHana.Metadata {
     }
 
     private string GetPersistedOrSetting(string name1, string name2) {
-      string text = this.GetSetting((string)name1);
+      string text = this.GetSetting(name1);
       if (text.Length <= 0) {
-        text = this.GetSetting((string)name2);
+        text = this.GetSetting(name2);
       }
       return text;
     }
@@ -679,7 +679,7 @@ namespace SapHana.Metadata {
         string[] array = StringUtil.Pg(text, true, ',');
         for (int i = 0; i < array.Length; i++) {
           string key = array[i];
-          if(this.GetSetting((string)key).Trim().Length > 0) {
+          if(this.GetSetting(key).Trim().Length > 0) {
             return true;
           }
         }
@@ -719,14 +719,14 @@ namespace SapHana.Metadata {
             parameters.F("authmode", "APP");
           }
           if (!StringUtil.aYV(this.GetSetting("authtoken"))) {
-            parameters.F("AuthToken", this.GetSetting((string)"authtoken"));
+            parameters.F("AuthToken", this.GetSetting("authtoken"));
           }
           if (!StringUtil.aYV(this.GetSetting("authkey"))) {
-            parameters.F("AuthKey", this.GetSetting((string)"authkey"));
+            parameters.F("AuthKey", this.GetSetting("authkey"));
           }
           ObjectList2<ConnectionInfo> vector = this.SendOAuthRequest(0, "GetOAuthAccessToken.rsb", parameters, 0, RequestKind.PrecheckAuth);
           if(vector.Sl() > 0) {
-            this.CopyTokens((OAuthManager.ITokenSource)new OAuthManager.ResponseTokenSource((ConnectionInfo)vector.Mr(0)), OAuthManager.TokenDirection.Response);
+            this.CopyTokens(new OAuthManager.ResponseTokenSource(vector.Mr(0)), OAuthManager.TokenDirection.Response);
             return;
           }
         }
@@ -749,12 +749,12 @@ namespace SapHana.Metadata {
     public override OAuthManager.ITokenSource ExchangeRefreshToken(IDictionary eq) {
       HeaderDictionary parameters = (HeaderDictionary)eq;
       // The refresh context is removed before the request is sent.
-      eq.Remove((object)"oauthrefreshcontext");
-      ObjectList2<ConnectionInfo> vector = this.SendOAuthRequest(0, (object)"RefreshOAuthAccessToken.rsb", parameters, 0, RequestKind.PrecheckAuth);
+      eq.Remove("oauthrefreshcontext");
+      ObjectList2<ConnectionInfo> vector = this.SendOAuthRequest(0, "RefreshOAuthAccessToken.rsb", parameters, 0, RequestKind.PrecheckAuth);
       if(vector.Sl() == 0) {
         return null;
       }
-      return (OAuthManager.ITokenSource)new OAuthManager.ResponseTokenSource((ConnectionInfo)vector.Mr(0));
+      return new OAuthManager.ResponseTokenSource(vector.Mr(0));
     }
 
     /// <summary>
@@ -766,7 +766,7 @@ namespace SapHana.Metadata {
       KeyEnumerator en = this.PersistedSettings.K();
       while(en.aSY()) {
         string persistName = (string)en.aSa();
-        string settingName = (string)this.PersistedSettings.i(persistName);
+        string settingName = this.PersistedSettings.i(persistName);
         string sourceName;
         string targetName;
         if(direction == OAuthManager.TokenDirection.Load) {
@@ -774,7 +774,7 @@ namespace SapHana.Metadata {
           targetName = settingName;
         }
         else {
-          if(direction == OAuthManager.TokenDirection.Response && StringUtil2.q(settingName, (string)"oauthexpiresin")) {
+          if(direction == OAuthManager.TokenDirection.Response && StringUtil2.q(settingName, "oauthexpiresin")) {
             sourceName = "expiresin";
           }
           else {
@@ -782,11 +782,11 @@ namespace SapHana.Metadata {
           }
           targetName = persistName;
         }
-        String value = (String)source.GetValue(sourceName);
+        String value = source.GetValue(sourceName);
         if(!StringUtil.aYV(value)) {
           this.Connection.A(targetName, value);
           if(direction == OAuthManager.TokenDirection.Response) {
-            this.Connection.A(settingName, (object)value);
+            this.Connection.A(settingName, value);
           }
         }
       }
@@ -917,7 +917,7 @@ namespace SapHana.Metadata {
     /// cipher must be PASSWORD when encryption is on, or none when it is off.
     /// </summary>
     private bool NeedsReencryption(string[] source) {
-      if(!StringUtil.aYV(this.GetSetting((string)"OAuthEncryptKey"))) {
+      if(!StringUtil.aYV(this.GetSetting("OAuthEncryptKey"))) {
         return !StringUtil.SD(source[0], "AES256PKNEW") && !StringUtil.SD(source[0], "AES256PK");
       }
 
@@ -950,7 +950,7 @@ namespace SapHana.Metadata {
       }
 
       public string GetValue(string text) {
-        return this.owner.GetSetting((string)text);
+        return this.owner.GetSetting(text);
       }
 
       private OAuthManager owner;
@@ -962,7 +962,7 @@ namespace SapHana.Metadata {
       }
 
       public string GetValue(string text) {
-        return this.response.Zo((string)text);
+        return this.response.Zo(text);
       }
 
       private ConnectionInfo response;
@@ -974,7 +974,7 @@ namespace SapHana.Metadata {
       }
 
       public string GetValue(string text) {
-        return (string)this.values[(object)text];
+        return (string)this.values[text];
       }
 
       private IDictionary values;

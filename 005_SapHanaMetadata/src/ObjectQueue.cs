@@ -11,7 +11,7 @@ namespace SapHana.Metadata
 
     public ObjectQueue()
     {
-      this.queue = (Queue<T>) new Queue<T>();
+      this.queue = new Queue<T>();
     }
 
     public int Count()

@@ -10,8 +10,8 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.PC.L(moduleName), "DataIn, Length: " + length);
-                logger.Log(5, (ILogModule)LogCategory.PC.L(moduleName), data, offset, length);
+                logger.Log(3, LogCategory.PC.L(moduleName), "DataIn, Length: " + length);
+                logger.Log(5, LogCategory.PC.L(moduleName), data, offset, length);
             }
         }
 
@@ -19,8 +19,8 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.Pa.L(moduleName), "Send Begin - Length: " + length);
-                logger.Log(5, (ILogModule)LogCategory.Pa.L(moduleName), data, offset, length);
+                logger.Log(3, LogCategory.Pa.L(moduleName), "Send Begin - Length: " + length);
+                logger.Log(5, LogCategory.Pa.L(moduleName), data, offset, length);
             }
         }
 

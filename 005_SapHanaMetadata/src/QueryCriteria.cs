@@ -50,7 +50,7 @@ namespace SapHana.Metadata {
             // Casts the operand to the column's type and writes the result back, so later
             // comparisons compare like with like. Without it, 5 as text against 10 as number could
             // order wrongly.
-            IValue T = ValueBase.CastTo((IValue)o, v, p);
+            IValue T = ValueBase.CastTo(o, v, p);
             ((IValue)o).WriteBack(T.GetValue());
         }
 
@@ -599,7 +599,7 @@ namespace SapHana.Metadata {
             if (an.Sl() < 2) {
                 using (CollectionEnumerator<Criterion> qm = an.i()) {
                     while (qm.MoveNext()) {
-                        Criterion c = (Criterion)qm.get_Current();
+                        Criterion c = qm.get_Current();
                         jl.Add(c);
                     }
                 }

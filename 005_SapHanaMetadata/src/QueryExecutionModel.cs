@@ -47,7 +47,7 @@ namespace SapHana.Metadata
                 // The chain must not be empty or point back to itself. Every forwarding method
                 // below dereferences next.
                 Contract.A(this.next != null, "You should pass data source instance to ExecModel c-tor");
-                Contract.A(!((object)this.next == (object)this), "When class is inherited, you cannot use 'this' instance as argument value in c-tor. You should override ExecModel methods instead.");
+                Contract.A(!(this.next == this), "When class is inherited, you cannot use 'this' instance as argument value in c-tor. You should override ExecModel methods instead.");
                 // This is captured once, because ShouldDelegate and CreateOperation depend on it
                 // and next does not change after construction.
                 this.nextIsDataAccessBase = this.next is DataAccessBase;
@@ -202,7 +202,7 @@ namespace SapHana.Metadata
                     }
                     String uc                       = queryExecutor.GetConnectionProperty ("_userconnection");
                     String message                  = MessageFormatter2.H ("Executing query: [{0}]", new object[] { originalQuery });
-                    l.Log (3, (ILogModule)LogCategory.D.L (uc), message, Array.Empty<object>());
+                    l.Log (3, LogCategory.D.L(uc), message, Array.Empty<object>());
                 }
         }
 
@@ -450,7 +450,7 @@ namespace SapHana.Metadata
                             // A null placeholder keeps valueColumns aligned by index with
                             // setColumns. ResolveSubSelectValues fills this slot with the
                             // sub-SELECT's scalar result.
-                            valueColumns.Add((SqlColumn)null);
+                            valueColumns.Add(null);
                             continue;
                         }
                     }
@@ -481,7 +481,7 @@ namespace SapHana.Metadata
                     }
                 }
                 updateStatement.SetColumns(clonedColumns);
-                return ExecuteUpdate(CreateStatement(new SQLQuery(new SqlParser((SqlStatement)updateStatement), 1)), qpc, limit);
+                return ExecuteUpdate(CreateStatement(new SQLQuery(new SqlParser(updateStatement), 1)), qpc, limit);
             }
 
             // The target table's wildcard is appended after the SET values. In the SELECT result,
@@ -492,7 +492,7 @@ namespace SapHana.Metadata
             select.SetCriteria(updateStatement.GetCriteria());
             select.SetTables(fromTables);
             select.SetParameterList(updateStatement.GetParameterList());
-            SqlParser selectParser = new SqlParser((SqlStatement)select);
+            SqlParser selectParser = new SqlParser(select);
             SqlParser.Normalize(selectParser, (IDataConnection)connection, connection.Tw());
             PreparedStatement selectStatement = this.CreateStatementWrapper(statement, selectParser, qpc, null);
             // A limit of 0 is passed here, so the row-gathering SELECT is not capped by the
@@ -510,7 +510,7 @@ namespace SapHana.Metadata
                 // a three-column target table, @1 and @2 are the SET values and @3..@5 are the
                 // WHERE values.
                 string parameterName = (i + 1).ToString();
-                QueryParameter parameter = new QueryParameter(parameterName, rowColumns[i].GetDataType(), (object)null);
+                QueryParameter parameter = new QueryParameter(parameterName, rowColumns[i].GetDataType(), null);
                 rowParameters.Add(parameter);
                 // Only the first setColumns.Size() result columns become SET assignments. The rest
                 // get a parameter but are used only in the WHERE clause built for each row.
@@ -580,7 +580,7 @@ namespace SapHana.Metadata
                 {
                     throw new Exception("Multiple values cannot be assigned in the SET clause");
                 }
-                IResultSet rs = this.GetUnderlyingAccess().ExecuteQuery(CreateStatement(new SQLQuery(new SqlParser((SqlStatement)subSelect), 1)), qpc, 0);
+                IResultSet rs = this.GetUnderlyingAccess().ExecuteQuery(CreateStatement(new SQLQuery(new SqlParser(subSelect), 1)), qpc, 0);
                 // The cursor is reset before the first Next, so the next call lands on the first
                 // row. The second Next then checks that there is no further row.
                 rs.Absolute(-1);
@@ -588,7 +588,7 @@ namespace SapHana.Metadata
                 {
                     throw new Exception("Result of the SELECT query in the SET clause is empty.");
                 }
-                SqlColumn constant = new SqlConstantColumn(new SqlValueExpression(new SqlValue(rs.GetMetadata()[0].GetDataType(), rs.GetValue(0), (SourceDataTimeFormats)null)));
+                SqlColumn constant = new SqlConstantColumn(new SqlValueExpression(new SqlValue(rs.GetMetadata()[0].GetDataType(), rs.GetValue(0), null)));
                 if (rs.Next())
                 {
                     throw new Exception("Result of the SELECT query is not scalar value in the SET clause.");

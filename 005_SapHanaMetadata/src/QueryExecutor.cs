@@ -32,13 +32,13 @@ namespace SapHana.Metadata
               // modifier then runs with whatever columns were collected, possibly none.
               for   (  ;   dataAccess   !=   null	;   dataAccess   =   dataAccess.  GetNext   (   )    )
               {
-                if   (  (object	)   dataAccess   is   MetadataReader   )   {
+                if   (dataAccess is   MetadataReader   )   {
                   try   {
                     MetadataReader   reader    =   new   MetadataReader  (  this.g,   null	)    ;
                     EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlTable>   sourceTables   =   EvdeFen.Sql.SqlUtilities.  GetSourceTables   (   (  this.f.  GetStatement   (   )  )  )    ;
                     if   (  sourceTables   !=   null	)   {
                       foreach   (   EvdeFen.Sql.SqlTable   table    in   sourceTables    )   {
-                        EvdeFen.Sql.ColumnInfo   [  ]    columns   =   reader.  GetColumns   (  table.  GetCatalog   (   )  ,   table.  GetSchema   (   )  ,   table.  GetName   (   )  ,   (  (string)   null	)  )    ;
+                        EvdeFen.Sql.ColumnInfo   [  ]    columns   =   reader.  GetColumns   (  table.  GetCatalog   (   )  ,   table.  GetSchema   (   )  ,   table.  GetName   (   )  , null)    ;
                         if   (  columns   !=   null	)   {
                           // The column map is keyed only by table name, so tables with the same
                           // name in different schemas overwrite each other here.
@@ -78,7 +78,7 @@ namespace SapHana.Metadata
       return   dataAccess.  ExecuteQuery   (  this.P,   this.izg,   limit   )    ;
     }
 
-    EvdeFen.Sql.SQLQuery   query   =   new   EvdeFen.Sql.SQLQuery  (  this.f,   this.W   (   )  ,   (  (string   )   null	)  ,   (  (string   )   null	)  )    ;
+    EvdeFen.Sql.SQLQuery   query   =   new   EvdeFen.Sql.SQLQuery  (  this.f,   this.W   (   )  , null, null)    ;
     IndexMap<string,object>   settings   =   new   IndexMap<string,object>  (   )    ;
     // The data metadata is passed along with the query so that the prepared statement can see it.
     settings.  v   (  "DataMetadata"  ,   this.RR   (   )   )    ;

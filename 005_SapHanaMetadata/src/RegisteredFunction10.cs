@@ -8,7 +8,7 @@ namespace SapHana.Metadata
 	{
 		public object Evaluate(FunctionEvaluationContext context, object[] args)
 		{
-			return args.Length < 1 || args[0] == null ? (object)null : Math.Abs(Convert.ToDecimal(args[0], CultureInfo.InvariantCulture));
+			return args.Length < 1 || args[0] == null ? null : Math.Abs(Convert.ToDecimal(args[0], CultureInfo.InvariantCulture));
 		}
 
 		public bool IsServerSideFunction() { return false; }

@@ -8,7 +8,7 @@ namespace SapHana.Metadata
 	{
 		public object Evaluate(FunctionEvaluationContext context, object[] args)
 		{
-			return args.Length < 2 || args[0] == null || args[1] == null ? (object)null : Math.Pow(Convert.ToDouble(args[0], CultureInfo.InvariantCulture), Convert.ToDouble(args[1], CultureInfo.InvariantCulture));
+			return args.Length < 2 || args[0] == null || args[1] == null ? null : Math.Pow(Convert.ToDouble(args[0], CultureInfo.InvariantCulture), Convert.ToDouble(args[1], CultureInfo.InvariantCulture));
 		}
 
 		public bool IsServerSideFunction() { return false; }

@@ -9,7 +9,7 @@ namespace SapHana.Metadata
 		public object Evaluate(FunctionEvaluationContext context, object[] args)
 		{
 			string s = Text(args, 0);
-			return s == null ? (object)null : s.TrimEnd(' ').Length;
+			return s == null ? null : s.TrimEnd(' ').Length;
 		}
 
 		public bool IsServerSideFunction() { return false; }

@@ -18,9 +18,9 @@ namespace SapHana.Metadata {
             // A null verifier keeps the previous key and still replaces the signature and resets
             // the state.
             if (verifier != null) {
-                ((PgpObjectBase)keyVerifier).W(((PgpObjectBase)verifier).W(), ((PgpObjectBase)verifier).X());
+                keyVerifier.W(verifier.W(), verifier.X());
             }
-            signature.W(((PgpObjectBase)revocation).W(), ((PgpObjectBase)revocation).X());
+            signature.W(revocation.W(), ((PgpObjectBase)revocation).X());
             state = 1;
         }
         public bool IsKeyRevocation() {
@@ -72,7 +72,7 @@ namespace SapHana.Metadata {
                 // Only a revocation issued by the given key is checked; any other issuer gives
                 // state 0, which may be rechecked later with another key.
                 if (issuer.J(signature.z(), 8)) {
-                    if (!signature.W(verifier, (PgpObjectBase)keyVerifier)) {
+                    if (!signature.W(verifier, keyVerifier)) {
                         throw new ArchiveException(119, "Revocation signature is not valid.");
                     }
                     state = 2;

@@ -295,7 +295,7 @@ this .wrapAssertion =true ;
 }
 public string GetAccessToken (ConnectionHandle3 handle ){
 connection =(EvdeFen .Sql .IDataConnection )handle .ZT ("connection");
-handle .lV ((CommandBase )new SamlStartAction (),connectionInfo !=null ?connectionInfo :handle .Vh (),this );
+handle .lV (new SamlStartAction(), connectionInfo !=null ?connectionInfo :handle .Vh (),this );
 return accessToken ;
 }
 public void ReadTokenResponse (ConnectionInfo info ){

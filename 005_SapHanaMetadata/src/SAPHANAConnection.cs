@@ -342,7 +342,7 @@ namespace SapHana.Metadata
                     && selectStmt.GetTable().GetTableValueFunction().GetValues().Size() == 1)
                 {
                     string query = selectStmt.GetTable().GetTableValueFunction().GetValues().Get(0).Evaluate().GetValueAsString("");
-                    sqlQuery.SetQuery(new SqlParser(query, (SqlStatement)null, StatementType.SELECT));
+                    sqlQuery.SetQuery(new SqlParser(query, null, StatementType.SELECT));
                     return;
                 }
                 throw new Exception("The query cannot be executed. When NativeQuery is used, only SELECT * FROM NativeQuery() is allowed.");

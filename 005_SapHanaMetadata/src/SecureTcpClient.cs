@@ -78,7 +78,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(4, (ILogModule)LogCategory.PV.L(connectionId).J("SSLServerCert File"), StringUtil.aMI(ex));
+                        logger.Log(4, LogCategory.PV.L(connectionId).J("SSLServerCert File"), StringUtil.aMI(ex));
                     }
                     throw new Exception("Set SSL server certificate failed: " + ex);
                 }
@@ -102,7 +102,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(4, (ILogModule)LogCategory.PV.L(connectionId).J("SSLServerCert Encoded"), StringUtil.aMI(ex));
+                        logger.Log(4, LogCategory.PV.L(connectionId).J("SSLServerCert Encoded"), StringUtil.aMI(ex));
                     }
                     throw new Exception("Set SSL server certificate failed: " + ex);
                 }
@@ -118,7 +118,7 @@ namespace SapHana.Metadata
             {
                 if (logger != null)
                 {
-                    logger.Log(4, (ILogModule)LogCategory.PV.L(connectionId).J("SSLServerCACert"), StringUtil.aMI(ex));
+                    logger.Log(4, LogCategory.PV.L(connectionId).J("SSLServerCACert"), StringUtil.aMI(ex));
                 }
             }
         }
@@ -275,7 +275,7 @@ namespace SapHana.Metadata
             connection.G(data, offset, count);
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.Pa.L(connectionId), "Send End.");
+                logger.Log(3, LogCategory.Pa.L(connectionId), "Send End.");
             }
         }
 
@@ -283,7 +283,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PC.L(connectionId), "Connected (" + code + " - " + description + ")");
+                logger.Log(2, LogCategory.PC.L(connectionId), "Connected (" + code + " - " + description + ")");
             }
         }
 
@@ -299,19 +299,19 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(0, (ILogModule)LogCategory.PV.L(connectionId), XmlParseException.e(ex));
+                        logger.Log(0, LogCategory.PV.L(connectionId), XmlParseException.e(ex));
                     }
                 }
             }
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PV.L(connectionId), "SSLServerAuthentication");
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), "CertEncoded: ");
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), certEncoded, 0, certEncoded.Length);
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), "Subject: " + subject);
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), "Issuer: " + issuer);
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), "Status: " + status);
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), "Accept: " + (accept[0] ? "true" : "false"));
+                logger.Log(2, LogCategory.PV.L(connectionId), "SSLServerAuthentication");
+                logger.Log(3, LogCategory.PV.L(connectionId), "CertEncoded: ");
+                logger.Log(3, LogCategory.PV.L(connectionId), certEncoded, 0, certEncoded.Length);
+                logger.Log(3, LogCategory.PV.L(connectionId), "Subject: " + subject);
+                logger.Log(3, LogCategory.PV.L(connectionId), "Issuer: " + issuer);
+                logger.Log(3, LogCategory.PV.L(connectionId), "Status: " + status);
+                logger.Log(3, LogCategory.PV.L(connectionId), "Accept: " + (accept[0] ? "true" : "false"));
             }
             sslPolicy.ValidateCertificate(logger, certEncoded, connection, accept);
         }
@@ -336,7 +336,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(0, (ILogModule)LogCategory.PC.L(connectionId), ErrorLogText.C(ex));
+                        logger.Log(0, LogCategory.PC.L(connectionId), ErrorLogText.C(ex));
                     }
                     if (ex is EvaluationException)
                     {
@@ -344,7 +344,7 @@ namespace SapHana.Metadata
                     }
                     else
                     {
-                        lastException = new EvaluationException((string)null, StringUtil.aMI(ex), ex);
+                        lastException = new EvaluationException(null, StringUtil.aMI(ex), ex);
                     }
                 }
             }
@@ -358,7 +358,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(0, (ILogModule)LogCategory.PC.L(connectionId), ErrorLogText.C(ex));
+                        logger.Log(0, LogCategory.PC.L(connectionId), ErrorLogText.C(ex));
                     }
                     if (ex is EvaluationException)
                     {
@@ -366,7 +366,7 @@ namespace SapHana.Metadata
                     }
                     else
                     {
-                        lastException = new EvaluationException((string)null, StringUtil.aMI(ex), ex);
+                        lastException = new EvaluationException(null, StringUtil.aMI(ex), ex);
                     }
                 }
             }
@@ -376,7 +376,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PV.L(connectionId), "ConnectionStatus: " + eventName + " (" + code + " - " + description + ")");
+                logger.Log(2, LogCategory.PV.L(connectionId), "ConnectionStatus: " + eventName + " (" + code + " - " + description + ")");
             }
         }
 
@@ -384,7 +384,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PV.L(connectionId), "Disconnected (" + code + " - " + description + ")");
+                logger.Log(2, LogCategory.PV.L(connectionId), "Disconnected (" + code + " - " + description + ")");
             }
         }
 
@@ -392,7 +392,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(0, (ILogModule)LogCategory.PV.L(connectionId), "Socket Error (" + code + " - " + description + ")");
+                logger.Log(0, LogCategory.PV.L(connectionId), "Socket Error (" + code + " - " + description + ")");
             }
         }
 
@@ -404,7 +404,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.PV.L(connectionId), "SSLStatus: " + message);
+                logger.Log(3, LogCategory.PV.L(connectionId), "SSLStatus: " + message);
             }
         }
     }

@@ -8,19 +8,19 @@ namespace SapHana.Metadata
   {
     private long remainder = -1L;
 
-    public SequenceAccumulator(long value) : base((object) value)
+    public SequenceAccumulator(long value) : base(value)
     {
     }
 
     protected override void ResetState()
     {
       this.remainder = -1L;
-      this.AddValue((object) 1L);
+      this.AddValue(1L);
     }
 
     public override ArgumentNode CreateInstance()
     {
-      return (ArgumentNode) new SequenceAccumulator((long) this.GetValue()){ remainder = this.remainder };
+      return new SequenceAccumulator((long)this.GetValue()) { remainder = this.remainder };
     }
 
     public void AddSample(long buckets, int rowCount, bool restart)
@@ -28,11 +28,11 @@ namespace SapHana.Metadata
       if (restart)
         this.Reset();
       // A buckets value of 0 throws DivideByZeroException.
-      long bucketSize = (long) rowCount / buckets;
+      long bucketSize = rowCount / buckets;
       // A remainder of -1 marks it as unset, so it is computed once per restart and then counted
       // down as extra rows are used.
       if (this.remainder < 0L)
-        this.remainder = (long) rowCount - bucketSize * buckets;
+        this.remainder = rowCount - bucketSize * buckets;
       long current = (long) this.GetValue();
       long counter = this.GetCounter();
       bool advance = counter > bucketSize;
@@ -48,7 +48,7 @@ namespace SapHana.Metadata
       }
       if (advance)
       {
-        this.AddValue((object) (current + 1L));
+        this.AddValue(current + 1L);
         this.ClearCounter();
       }
       this.Increment();

@@ -148,7 +148,7 @@ namespace SapHana.Metadata
 				// instead of failing the whole result.
 				try
 				{
-					type = (int)AuthModeChecker.FromSystemType(resultSet.GetFieldType(j));
+					type = AuthModeChecker.FromSystemType(resultSet.GetFieldType(j));
 				}
 				catch(Exception)
 				{
@@ -673,13 +673,13 @@ namespace SapHana.Metadata
 					{
 						throw new Exception("JSON wrapper: Invalid JSONB int16 length.");
 					}
-					return new JsonNode(JsonbType.Integer, (long)bib.ReadInt16());
+					return new JsonNode(JsonbType.Integer, bib.ReadInt16());
 				case 0x07:	// Int32
 					if (length < 4)
 					{
 						throw new Exception("JSON wrapper: Invalid JSONB int32 length.");
 					}
-					return new JsonNode(JsonbType.Integer, (long)bib.ReadInt32());
+					return new JsonNode(JsonbType.Integer, bib.ReadInt32());
 				case 0x09:	// Int64
 					if (length < 8)
 					{
@@ -691,13 +691,13 @@ namespace SapHana.Metadata
 					{
 						throw new Exception("JSON wrapper: Invalid JSONB uint16 length.");
 					}
-					return new JsonNode(JsonbType.UInteger, (long)bib.ReadInt16());
+					return new JsonNode(JsonbType.UInteger, bib.ReadInt16());
 				case 0x08:	// UInt32
 					if (length < 4)
 					{
 						throw new Exception("JSON wrapper: Invalid JSONB uint32 length.");
 					}
-					return new JsonNode(JsonbType.UInteger, (long)bib.ReadInt32());
+					return new JsonNode(JsonbType.UInteger, bib.ReadInt32());
 				case 0x0a:	// UInt64
 					if (length < 8)
 					{
@@ -819,7 +819,7 @@ namespace SapHana.Metadata
 			for (int i = 0; i < tnLen; i++)
 			{
 				byte tnByte = bib.ReadByte();
-				n |= (int)((tnByte & 0x7F) << (7 * i));
+				n |= (tnByte & 0x7F) << (7 * i);
 				if ((tnByte & 0x80) == 0)
 				{
 					bytesRead[0] = (byte)(i + 1);

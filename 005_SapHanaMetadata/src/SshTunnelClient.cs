@@ -189,16 +189,16 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.Pa.L(logModule), "Send Begin.");
-                logger.Log(3, (ILogModule)LogCategory.Pa.L(logModule), "Send Data Length: " + count);
-                logger.Log(5, (ILogModule)LogCategory.Pa.L(logModule), data, offset, count);
+                logger.Log(3, LogCategory.Pa.L(logModule), "Send Begin.");
+                logger.Log(3, LogCategory.Pa.L(logModule), "Send Data Length: " + count);
+                logger.Log(5, LogCategory.Pa.L(logModule), data, offset, count);
             }
             if (session != null)
             {
                 session.SendData(data, offset, count);
                 return;
             }
-            client.i((object)channelId, data, offset, count);
+            client.i(channelId, data, offset, count);
         }
 
         public string ApplyOption(string option)
@@ -283,7 +283,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PV.L(logModule), "Connected (" + code + " - " + description + ")");
+                logger.Log(2, LogCategory.PV.L(logModule), "Connected (" + code + " - " + description + ")");
             }
         }
 
@@ -291,7 +291,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PV.L(logModule), "ConnectionStatus: " + eventName + " (" + code + " - " + description + ")");
+                logger.Log(2, LogCategory.PV.L(logModule), "ConnectionStatus: " + eventName + " (" + code + " - " + description + ")");
             }
         }
 
@@ -299,7 +299,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(2, (ILogModule)LogCategory.PV.L(logModule), "Disconnected (" + code + " - " + description + ")");
+                logger.Log(2, LogCategory.PV.L(logModule), "Disconnected (" + code + " - " + description + ")");
             }
         }
 
@@ -307,7 +307,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(0, (ILogModule)LogCategory.PV.L(logModule), "Socket Error (" + code + " - " + description + ")");
+                logger.Log(0, LogCategory.PV.L(logModule), "Socket Error (" + code + " - " + description + ")");
             }
         }
 
@@ -315,7 +315,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(4, (ILogModule)LogCategory.PV.L(logModule), message);
+                logger.Log(4, LogCategory.PV.L(logModule), message);
             }
         }
 
@@ -323,7 +323,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.PV.L(logModule), "SSHChannelClosed: " + channel);
+                logger.Log(3, LogCategory.PV.L(logModule), "SSHChannelClosed: " + channel);
             }
         }
 
@@ -331,9 +331,9 @@ namespace SapHana.Metadata
         {
             if (logger != null && session == null)
             {
-                logger.Log(4, (ILogModule)LogCategory.PC.L(logModule), "SSHChannelData:[" + channel + "]");
-                logger.Log(4, (ILogModule)LogCategory.PC.L(logModule), "Length: " + (data == null ? 0 : data.Length));
-                logger.Log(5, (ILogModule)LogCategory.PC.L(logModule), data, 0, data.Length);
+                logger.Log(4, LogCategory.PC.L(logModule), "SSHChannelData:[" + channel + "]");
+                logger.Log(4, LogCategory.PC.L(logModule), "Length: " + (data == null ? 0 : data.Length));
+                logger.Log(5, LogCategory.PC.L(logModule), data, 0, data.Length);
             }
             if (session != null)
             {
@@ -350,7 +350,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(4, (ILogModule)LogCategory.PC.L(logModule), "SSHChannelData," + StringUtil.aMI(ex));
+                        logger.Log(4, LogCategory.PC.L(logModule), "SSHChannelData," + StringUtil.aMI(ex));
                     }
                 }
             }
@@ -364,7 +364,7 @@ namespace SapHana.Metadata
                 {
                     if (logger != null)
                     {
-                        logger.Log(4, (ILogModule)LogCategory.PC.L(logModule), "SSHChannelData," + StringUtil.aMI(ex));
+                        logger.Log(4, LogCategory.PC.L(logModule), "SSHChannelData," + StringUtil.aMI(ex));
                     }
                 }
             }
@@ -374,7 +374,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.PV.L(logModule), "SSHChannelEOF:" + channel);
+                logger.Log(3, LogCategory.PV.L(logModule), "SSHChannelEOF:" + channel);
             }
         }
 
@@ -382,7 +382,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.PV.L(logModule), "SSHChannelOpened:" + channel);
+                logger.Log(3, LogCategory.PV.L(logModule), "SSHChannelOpened:" + channel);
             }
         }
 
@@ -433,7 +433,7 @@ namespace SapHana.Metadata
         {
             if (logger != null)
             {
-                logger.Log(3, (ILogModule)LogCategory.PV.L(logModule), "SSHStatus: " + message);
+                logger.Log(3, LogCategory.PV.L(logModule), "SSHStatus: " + message);
             }
         }
 
@@ -492,9 +492,9 @@ namespace SapHana.Metadata
             {
                 if (owner.logger != null)
                 {
-                    owner.logger.Log(4, (ILogModule)LogCategory.PC.L(owner.logModule), "Length: " + count);
-                    owner.logger.Log(4, (ILogModule)LogCategory.PC.L(owner.logModule), "SSHChannelData:[" + owner.channelId + "]");
-                    owner.logger.Log(5, (ILogModule)LogCategory.PC.L(owner.logModule), data, offset, count);
+                    owner.logger.Log(4, LogCategory.PC.L(owner.logModule), "Length: " + count);
+                    owner.logger.Log(4, LogCategory.PC.L(owner.logModule), "SSHChannelData:[" + owner.channelId + "]");
+                    owner.logger.Log(5, LogCategory.PC.L(owner.logModule), data, offset, count);
                 }
                 try
                 {
@@ -504,7 +504,7 @@ namespace SapHana.Metadata
                 {
                     if (owner.logger != null)
                     {
-                        owner.logger.Log(4, (ILogModule)LogCategory.PC.L(owner.logModule), "SSHChannelData," + StringUtil.aMI(ex));
+                        owner.logger.Log(4, LogCategory.PC.L(owner.logModule), "SSHChannelData," + StringUtil.aMI(ex));
                     }
                 }
             }
@@ -513,7 +513,7 @@ namespace SapHana.Metadata
             {
                 if (owner.logger != null)
                 {
-                    owner.logger.Log(0, (ILogModule)LogCategory.PC.L(owner.logModule), "SSL|Tls error with code " + code + ", " + description);
+                    owner.logger.Log(0, LogCategory.PC.L(owner.logModule), "SSL|Tls error with code " + code + ", " + description);
                 }
             }
 
@@ -550,22 +550,22 @@ namespace SapHana.Metadata
                 {
                     if (owner.logger != null)
                     {
-                        owner.logger.Log(0, (ILogModule)LogCategory.PC.L(owner.logModule), XmlParseException.e(ex));
+                        owner.logger.Log(0, LogCategory.PC.L(owner.logModule), XmlParseException.e(ex));
                     }
                 }
                 owner.sslPolicy.ValidateCertificate(owner.logger, certEncoded, tls, accept);
                 if (owner.logger != null)
                 {
-                    owner.logger.Log(2, (ILogModule)LogCategory.PC.L(owner.logModule), "SSLServerAuthentication");
+                    owner.logger.Log(2, LogCategory.PC.L(owner.logModule), "SSLServerAuthentication");
                     if (!StringUtil.aYV(owner.trustedCert))
                     {
-                        owner.logger.Log(3, (ILogModule)LogCategory.PC.L(owner.logModule), "User Authorized SSL Cert: [" + owner.trustedCert + "]");
+                        owner.logger.Log(3, LogCategory.PC.L(owner.logModule), "User Authorized SSL Cert: [" + owner.trustedCert + "]");
                     }
-                    owner.logger.Log(3, (ILogModule)LogCategory.PC.L(owner.logModule), "Server Cert: [" + StringUtil.aMx(certEncoded) + "]");
-                    owner.logger.Log(3, (ILogModule)LogCategory.PC.L(owner.logModule), "Subject: " + subject);
-                    owner.logger.Log(3, (ILogModule)LogCategory.PC.L(owner.logModule), "Issuer: " + issuer);
-                    owner.logger.Log(3, (ILogModule)LogCategory.PC.L(owner.logModule), "Status: " + status);
-                    owner.logger.Log(3, (ILogModule)LogCategory.PC.L(owner.logModule), "Accept: " + (accept[0] ? "true" : "false"));
+                    owner.logger.Log(3, LogCategory.PC.L(owner.logModule), "Server Cert: [" + StringUtil.aMx(certEncoded) + "]");
+                    owner.logger.Log(3, LogCategory.PC.L(owner.logModule), "Subject: " + subject);
+                    owner.logger.Log(3, LogCategory.PC.L(owner.logModule), "Issuer: " + issuer);
+                    owner.logger.Log(3, LogCategory.PC.L(owner.logModule), "Status: " + status);
+                    owner.logger.Log(3, LogCategory.PC.L(owner.logModule), "Accept: " + (accept[0] ? "true" : "false"));
                 }
             }
 
@@ -573,7 +573,7 @@ namespace SapHana.Metadata
             {
                 if (owner.logger != null)
                 {
-                    owner.logger.Log(3, (ILogModule)LogCategory.PV.L(owner.logModule), "fireSSLStatus:" + message);
+                    owner.logger.Log(3, LogCategory.PV.L(owner.logModule), "fireSSLStatus:" + message);
                 }
             }
         }

@@ -8,7 +8,7 @@ namespace SapHana.Metadata
         /// <summary>
         /// Keys are compared case-insensitively.
         /// </summary>
-        private readonly SortedMap<string, string> properties = new SortedMap<string, string>((System.Collections.Generic.IComparer<string>)System.StringComparer.CurrentCultureIgnoreCase);
+        private readonly SortedMap<string, string> properties = new SortedMap<string, string>(StringComparer.CurrentCultureIgnoreCase);
 
         public SsoSettings(EvdeFen.Sql.IDataConnection dataConnection)
         {

@@ -18,7 +18,7 @@ namespace SapHana.Metadata {
         public void SetKeyVerifier(SignatureVerifier verifier) {
             // Type 7 material gets KeyTypeVerifier and all other types DefaultVerifier; CopyTo
             // keeps the same split.
-            if (((PgpObjectBase)verifier).P() == 7) {
+            if (verifier.P() == 7) {
                 keyVerifier = new KeyTypeVerifier();
             } else {
                 keyVerifier = new DefaultVerifier();
@@ -29,7 +29,7 @@ namespace SapHana.Metadata {
             return keyVerifier;
         }
         public void SetPrimaryKey(KeyPacket signature) {
-            bindingSignature.W(((PgpObjectBase)signature).W(), ((PgpObjectBase)signature).X());
+            bindingSignature.W(signature.W(), ((PgpObjectBase)signature).X());
         }
         public bool HasValidKey() {
             return bindingSignature.hV();
@@ -38,15 +38,15 @@ namespace SapHana.Metadata {
             return bindingSignature.ha();
         }
         public void AddCertification(KeyPacket signature) {
-            certifications.Add((object)signature);
+            certifications.Add(signature);
         }
         public void CollectPackets(ObjectList packets) {
             if (!PacketUtilities.C(bindingSignature)) {
-                packets.Add((object)bindingSignature);
+                packets.Add(bindingSignature);
             }
             for (int i = 0; i < certifications.Count; i++) {
                 PgpObjectBase certification = (PgpObjectBase)certifications[i];
-                packets.Add((object)certification);
+                packets.Add(certification);
             }
         }
         /// <summary>
@@ -89,12 +89,12 @@ namespace SapHana.Metadata {
                 // The binding signature must verify with the given key. Other signatures are
                 // checked only when their 8-byte issuer ID matches the given key; others are
                 // skipped and do not block state 2.
-                if (!bindingSignature.W(verifier, (PgpObjectBase)keyVerifier)) {
+                if (!bindingSignature.W(verifier, keyVerifier)) {
                     throw new ArchiveException(119, "Subkey signature is not valid.");
                 }
                 for (int i = 0; i < certifications.Count; i++) {
                     KeyPacket certification = (KeyPacket)certifications[i];
-                    if (issuer.J(certification.z(), 8) && !certification.W(verifier, (PgpObjectBase)keyVerifier)) {
+                    if (issuer.J(certification.z(), 8) && !certification.W(verifier, keyVerifier)) {
                         throw new ArchiveException(119, "Subkey signature is not valid.");
                     }
                 }
@@ -133,8 +133,8 @@ namespace SapHana.Metadata {
             for (int i = 0; i < source.certifications.Count; i++) {
                 KeyPacket certification = new KeyPacket();
                 KeyPacket original = (KeyPacket)source.certifications[i];
-                certification.W(((PgpObjectBase)original).W(), ((PgpObjectBase)original).X());
-                certifications.Add((object)certification);
+                certification.W(original.W(), ((PgpObjectBase)original).X());
+                certifications.Add(certification);
             }
         }
         public override object Clone() {
@@ -149,7 +149,7 @@ namespace SapHana.Metadata {
         public void CopyTo(SubkeyEntry target, bool asDefault) {
             target.state = state;
             if (keyVerifier != null) {
-                if (((PgpObjectBase)keyVerifier).P() == 7) {
+                if (keyVerifier.P() == 7) {
                     if (asDefault) {
                         target.keyVerifier = new DefaultVerifier();
                         target.keyVerifier.W(keyVerifier);
@@ -166,8 +166,8 @@ namespace SapHana.Metadata {
             for (int i = 0; i < certifications.Count; i++) {
                 KeyPacket certification = new KeyPacket();
                 KeyPacket original = (KeyPacket)certifications[i];
-                certification.W(((PgpObjectBase)original).W(), ((PgpObjectBase)original).X());
-                target.certifications.Add((object)certification);
+                certification.W(original.W(), ((PgpObjectBase)original).X());
+                target.certifications.Add(certification);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace SapHana.Metadata {
 		public void m() { output = Run(false); }
 
 		private byte[] Run(bool encrypt) {
-			using (SymmetricAlgorithm cipher = algorithm == 0 ? (SymmetricAlgorithm)DES.Create() : algorithm == 2 ? TripleDES.Create() : Aes.Create()) {
+			using (SymmetricAlgorithm cipher = algorithm == 0 ? DES.Create() : algorithm == 2 ? TripleDES.Create() : Aes.Create()) {
 				cipher.Mode = mode == 1 ? CipherMode.CBC : mode == 2 ? CipherMode.CFB : CipherMode.ECB;
 				cipher.Padding = PaddingMode.PKCS7;
 				cipher.Key = key;

@@ -200,8 +200,8 @@ namespace SapHana.Metadata
 				PgpUtilities.updateDigest(integrityHash, data, dataLen);
 
 				byte[] trailer = new byte[2];
-				trailer[0] = (byte)0xd3;
-				trailer[1] = (byte)0x14;
+				trailer[0] = 0xd3;
+				trailer[1] = 0x14;
 				// The marker bytes go into the hash before the digest is finished, so the SHA-1
 				// value also covers them.
 				PgpUtilities.hashBytes(integrityHash, trailer, 2);
@@ -417,8 +417,8 @@ namespace SapHana.Metadata
 					PgpUtilities.updateDigest(integrityHash, outputBuffer, outputLen);
 				}
 				byte[] trailer = new byte[2];
-				trailer[0] = (byte)0xd3;
-				trailer[1] = (byte)0x14;
+				trailer[0] = 0xd3;
+				trailer[1] = 0x14;
 				// The trailer marker is hashed and appended, then finishDigest adds the SHA-1
 				// value, and the whole tail is processed in one final call.
 				PgpUtilities.hashBytes(integrityHash, trailer, 2);

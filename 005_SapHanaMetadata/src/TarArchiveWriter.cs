@@ -171,7 +171,7 @@ namespace SapHana.Metadata {
 				byte ac = (byte)archiveStream.u();
 				if (ac >= (byte)'0' && ac <= (byte)'7') {
 					w = w * 8 + (ac - (byte)'0');
-				} else if (ac != (byte)' ' && ac != (byte)0) {
+				} else if (ac != (byte)' ' && ac != 0) {
 					throw new ArchiveException(103, "A numeric field in the header contains non-numeric data. The file entry starts at pos:" + a + ", off=" + c + "");
 				}
 			}
@@ -966,7 +966,7 @@ namespace SapHana.Metadata {
 			    archiveStream = new ArchiveStream(her);
 			} else {
 				// Read the archive file directly.
-				archiveStream = new ArchiveStream(hfd, (string)"r");
+				archiveStream = new ArchiveStream(hfd, "r");
 			}
 
 			entries = new ObjectList();
@@ -1140,22 +1140,22 @@ namespace SapHana.Metadata {
 			c.s = ReadOctal(a, 148, 8);
 			// Handle symlinks.
 			archiveStream.u(a + 156);
-			byte l = (byte) archiveStream.C();
+			byte l = archiveStream.C();
 			// Is it a symlink?
 			if (l == '2') {
 				ByteBuffer w = new ByteBuffer();
 				// The link name field follows the type byte at offset 157 and ends at the first
 				// null.
-				while ((l = (byte) archiveStream.C()) > 0) {
-					w.e((int) l);
+				while ((l = archiveStream.C()) > 0) {
+					w.e(l);
 				}
 				c.h = DecodeName(w.B());
 			}
 			// Is it a hardlink?
 			else if (l == '1') {
 				ByteBuffer aa = new ByteBuffer();
-				while ((l = (byte) archiveStream.C()) > 0) {
-					aa.e((int) l);
+				while ((l = archiveStream.C()) > 0) {
+					aa.e(l);
 				}
 				c.hgv = DecodeName(aa.B());
 			} else {

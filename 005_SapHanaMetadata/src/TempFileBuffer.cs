@@ -86,7 +86,7 @@ namespace SapHana.Metadata
 				long num2 = this.memory.u() - this.readPosition;
 				if (num2 > 0L)
 				{
-					num = System.Math.Min(num2, (long)count);
+					num = System.Math.Min(num2, count);
 					if (num > 0L)
 					{
 						byte[] array = this.memory.H((int)this.readPosition, (int)(this.readPosition + num));

@@ -32,7 +32,7 @@ namespace SapHana.Metadata
 			MemoryStream target = new MemoryStream();
 			CompressionLevel compression = level == 0 ? CompressionLevel.Fastest : level == 2 ? CompressionLevel.SmallestSize : CompressionLevel.Optimal;
 			using (Stream compressor = format == 2 ? new GZipStream(target, compression, true)
-				: format == 1 ? new ZLibStream(target, compression, true) : (Stream)new DeflateStream(target, compression, true))
+				: format == 1 ? new ZLibStream(target, compression, true) : new DeflateStream(target, compression, true))
 			{
 				byte[] data = Encoding.UTF8.GetBytes(input);
 				compressor.Write(data, 0, data.Length);

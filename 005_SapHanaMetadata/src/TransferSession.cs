@@ -202,7 +202,7 @@ namespace SapHana.Metadata
             this.session.rawDirListData = data;
             // The raw bytes are kept on the session before decoding, so they stay available even
             // when the text is split below.
-            string text = ((ConnectionContext)this.session).A().H(data);
+            string text = session.A().H(data);
 
             if (compressor != null)
             {

@@ -23,7 +23,7 @@ internal sealed class Word64
 	}
 	public Word64(byte[] data, int offset, int length)
 	{
-		value = (ulong) StringUtil2.pW(data, offset, length);
+		value = StringUtil2.pW(data, offset, length);
 	}
 	public void ReadBytes(byte[] data, int offset)
 	{
@@ -31,7 +31,7 @@ internal sealed class Word64
 	}
 	public void ReadBytesPartial(byte[] data, int offset, int length)
 	{
-		value = (ulong) StringUtil2.pW(data, offset, length);
+		value = StringUtil2.pW(data, offset, length);
 	}
 	/// <summary>
 	/// Serializes big-endian: the most significant byte goes to index 0.
@@ -39,14 +39,14 @@ internal sealed class Word64
 	public byte[] ToBytes()
 	{
 		byte[] ba = new byte[8];
-		ba[7] = (byte) (value & ((ulong) (0xff)));
-		ba[6] = (byte) ((value >> 8) & ((ulong) (0xff)));
-		ba[5] = (byte) ((value >> 16) & ((ulong) (0xff)));
-		ba[4] = (byte) ((value >> 24) & ((ulong) (0xff)));
-		ba[3] = (byte) ((value >> 32) & ((ulong) (0xff)));
-		ba[2] = (byte) ((value >> 40) & ((ulong) (0xff)));
-		ba[1] = (byte) ((value >> 48) & ((ulong) (0xff)));
-		ba[0] = (byte) ((value >> 56) & ((ulong) (0xff)));
+		ba[7] = (byte) (value & 0xff);
+		ba[6] = (byte) ((value >> 8) & 0xff);
+		ba[5] = (byte) ((value >> 16) & 0xff);
+		ba[4] = (byte) ((value >> 24) & 0xff);
+		ba[3] = (byte) ((value >> 32) & 0xff);
+		ba[2] = (byte) ((value >> 40) & 0xff);
+		ba[1] = (byte) ((value >> 48) & 0xff);
+		ba[0] = (byte) ((value >> 56) & 0xff);
 		return ba;
 	}
 	public ulong ToUInt64()
@@ -83,7 +83,7 @@ internal sealed class Word64
 	}
 	public static Word64 MultiplyUInt32(uint left, uint right)
 	{
-		return new Word64() { value = (ulong) left * (ulong) right};
+		return new Word64() { value = left * (ulong) right};
 	}
 	public Word64 Modulo(Word64 divisor)
 	{
@@ -578,14 +578,14 @@ internal sealed class UmacTransform
 		{
 			reduced = reduced.Subtract(UmacTransform.Prime36);
 		}
-		return reduced.And(new Word64(((ulong) (0xffffffff))));
+		return reduced.And(new Word64(0xffffffff));
 	}
 	private byte[] HashChunk(byte[] data, int offset)
 	{
 		Word64[] sums = new Word64[wordCount];
 		// The sums start from the value produced by ft for 8192, the chunk length in bits, before
 		// the chunk's products are added.
-		byte[] lengthBytes = StringUtil2.ft (((int) (1024 * 8)));
+		byte[] lengthBytes = StringUtil2.ft (1024 * 8);
 		sums[0] = new Word64(lengthBytes, 0);
 		if (tagLength >= 8)
 		{
@@ -692,7 +692,7 @@ internal sealed class UmacTransform
 			{
 				// An empty message still hashes one 32-byte all-zero block. ProcessedBytes stays
 				// 0, so the length term added is 0.
-				int padded = ((int) (64 / 2));
+				int padded = 64 / 2;
 				for (int i = 0; i < padded; i++)
 				{
 					state.L1Hash.BlockBuffer[i] = 0;
@@ -975,11 +975,11 @@ internal sealed class UmacTransform
 	}
 	private static uint ReadBigEndian(byte[] data, int offset)
 	{
-		return (uint) data[offset] << 24 & ((uint) (0xff000000)) | (uint) data[offset + 1] << 16 & ((uint) (0xff0000)) | (uint) data[offset + 2] << 8 & ((uint) (0xff00)) | data[offset + 3] & ((uint) (0xff));
+		return (uint) data[offset] << 24 & 0xff000000 | (uint) data[offset + 1] << 16 & 0xff0000 | (uint) data[offset + 2] << 8 & 0xff00 | data[offset + 3] & ((uint) (0xff));
 	}
 	private static uint ReadLittleEndian(byte[] data, int offset)
 	{
-		return (uint) data[offset + 3] << 24 & ((uint) (0xff000000)) | (uint) data[offset + 2] << 16 & ((uint) (0xff0000)) | (uint) data[offset + 1] << 8 & ((uint) (0xff00)) | data[offset] & ((uint) (0xff));
+		return (uint) data[offset + 3] << 24 & 0xff000000 | (uint) data[offset + 2] << 16 & 0xff0000 | (uint) data[offset + 1] << 8 & 0xff00 | data[offset] & ((uint) (0xff));
 	}
 	/// <summary>
 	/// Each 16-byte output block is AES-ECB of a block holding index in byte 7 and a counter
@@ -1119,7 +1119,7 @@ internal sealed class XteaCore : XteaAlgorithm
     /// </summary>
     private static uint ReadUInt32(byte[] data, int offset)
     {
-        return (uint) data[offset] << 24 & ((uint) (0xff000000)) | (uint) data[offset + 1] << 16 & ((uint) (0xff0000)) | (uint) data[offset + 2] << 8 & ((uint) (0xff00)) | data[offset + 3] & ((uint) (0xff));
+        return (uint) data[offset] << 24 & 0xff000000 | (uint) data[offset + 1] << 16 & 0xff0000 | (uint) data[offset + 2] << 8 & 0xff00 | data[offset + 3] & ((uint) (0xff));
     }
     private static void WriteUInt32(uint value, byte[] data, int offset)
     {

@@ -16,7 +16,7 @@ namespace SapHana.Metadata
 		private ISqlNode operand;
 		private IValue cachedOperand;
 
-		protected UnaryExpressionBase(string name, IExpression inner) : base((object)null)
+		protected UnaryExpressionBase(string name, IExpression inner) : base(null)
 		{
 			this.name = name;
 			this.inner = inner;

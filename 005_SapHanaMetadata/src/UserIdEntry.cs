@@ -80,12 +80,12 @@ namespace SapHana.Metadata {
                 return;
             }
             this.state = newState;
-            keySignature.W(((PgpObjectBase)signature).W(), ((PgpObjectBase)signature).X());
+            keySignature.W(signature.W(), ((PgpObjectBase)signature).X());
         }
         public void AddCertification(KeyPacket signature, int type) {
             KeyPacket certification = new KeyPacket();
-            certification.W(((PgpObjectBase)signature).W(), ((PgpObjectBase)signature).X());
-            this.certifications.Add((object)certification);
+            certification.W(signature.W(), ((PgpObjectBase)signature).X());
+            this.certifications.Add(certification);
             certificationTypes.F((byte)(type & 255));
             // Certification types and names stay index-aligned with certifications, so each add
             // appends to all three.
@@ -109,11 +109,11 @@ namespace SapHana.Metadata {
         }
         public void CollectPackets(ObjectList packets) {
             if (!PacketUtilities.C(keySignature)) {
-                packets.Add((object)keySignature);
+                packets.Add(keySignature);
             }
             for (int i = 0; i < this.certifications.Count; i++) {
                 PgpObjectBase certification = (PgpObjectBase)this.certifications[i];
-                packets.Add((object)certification);
+                packets.Add(certification);
             }
         }
         /// <summary>
@@ -127,7 +127,7 @@ namespace SapHana.Metadata {
                 }
                 // Checks the self-signature over the user ID; a failure throws code 119 and leaves
                 // the state unchanged.
-                if (!keySignature.W(verifier, (PgpObjectBase)userId)) {
+                if (!keySignature.W(verifier, userId)) {
                     throw new ArchiveException(119, "UserId signature is not valid.");
                 }
                 this.state = 2;
@@ -142,8 +142,8 @@ namespace SapHana.Metadata {
             for (int i = 0; i < this.certifications.Count; i++) {
                 KeyPacket certification = new KeyPacket();
                 KeyPacket source = (KeyPacket)this.certifications[i];
-                certification.W(((PgpObjectBase)source).W(), ((PgpObjectBase)source).X());
-                copy.certifications.Add((object)certification);
+                certification.W(source.W(), ((PgpObjectBase)source).X());
+                copy.certifications.Add(certification);
             }
             copy.certificationTypes.K(certificationTypes.q(), certificationTypes.u());
             for (int n = 0; n < certificationNames.K(); n++) {

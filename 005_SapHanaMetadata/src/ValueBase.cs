@@ -200,7 +200,7 @@ namespace SapHana.Metadata
         public static IValue Add(IValue b, IValue c, IExecutionContext f)
         {
             return (b.IsNull() || c.IsNull())
-            ? new ScalarValue((object)null)
+            ? new ScalarValue(null)
             : new ScalarValue(Operations[b.GetDataTypeOrdinal()][c.GetDataTypeOrdinal()].Sum(b, c, f));
         }
 
@@ -211,7 +211,7 @@ namespace SapHana.Metadata
         public static IValue Subtract(IValue b, IValue c, IExecutionContext f)
         {
             return (b.IsNull() || c.IsNull())
-            ? new ScalarValue((object)null)
+            ? new ScalarValue(null)
             : new ScalarValue(Operations[b.GetDataTypeOrdinal()][c.GetDataTypeOrdinal()].Difference(b, c, f));
         }
 
@@ -227,13 +227,13 @@ namespace SapHana.Metadata
             Object value = b.GetValue();
             // The float is widened to double first, so the quotient is computed and stored as a
             // double rather than a float.
-            if (value is System.Single) return new ScalarValue((double)((float)value) / (double)ptr); else
+            if (value is System.Single) return new ScalarValue((double)((float)value) / ptr); else
                 if ((value is System.Double)) return new ScalarValue((double)value / ptr); else
-                if ((value is System.Int16)) return new ScalarValue((double)((Int16)value) / (double)ptr); else
-                if ((value is System.Int32)) return new ScalarValue((double)((Int32)value) / (double)ptr); else
-                if ((value is System.Int64)) return new ScalarValue((double)((Int64)value) / (double)ptr); else
-                if ((value is System.Byte)) return new ScalarValue((double)((byte)value) / (double)ptr); else
-                if ((value is System.Decimal)) return new ScalarValue((decimal)value / (decimal)ptr); else
+                if ((value is System.Int16)) return new ScalarValue((Int16)value / (double)ptr); else
+                if ((value is System.Int32)) return new ScalarValue((Int32)value / (double)ptr); else
+                if ((value is System.Int64)) return new ScalarValue((Int64)value / (double)ptr); else
+                if ((value is System.Byte)) return new ScalarValue((byte)value / (double)ptr); else
+                if ((value is System.Decimal)) return new ScalarValue((decimal)value / ptr); else
                 return ConstantValue.Null;
         }
 
@@ -2443,12 +2443,12 @@ new ValueOperation [] { ByteOperation.SharedByteOperation, ByteShortOperation.Sh
             {
                 // The byte goes through int because decimal has no byte constructor. The
                 // conversion is exact.
-                return (decimal)b1.GetValue() + new decimal((int)((byte)b2.GetValue()));
+                return (decimal)b1.GetValue() + new decimal((byte)b2.GetValue());
             }
 
             public override Object Difference(IValue b1, IValue b2, IExecutionContext a)
             {
-                return (decimal)b1.GetValue() - new decimal((int)((byte)b2.GetValue()));
+                return (decimal)b1.GetValue() - new decimal((byte)b2.GetValue());
             }
 
             public override IValue ConvertValue(IValue b1, int p, IExecutionContext a)
@@ -2459,7 +2459,7 @@ new ValueOperation [] { ByteOperation.SharedByteOperation, ByteShortOperation.Sh
             public override int Compare(IValue b1, IValue b2, IExecutionContext a)
             {
                 decimal left = (decimal)b1.GetValue();
-                decimal right = new decimal((int)((byte)b2.GetValue()));
+                decimal right = new decimal((byte)b2.GetValue());
                 return left.CompareTo(right);
             }
         }
@@ -2491,7 +2491,7 @@ new ValueOperation [] { ByteOperation.SharedByteOperation, ByteShortOperation.Sh
             public override IValue ConvertValue(IValue b1, int p, IExecutionContext a)
             {
                 // Byte converted to the decimal column is exact.
-                return new ScalarValue(new decimal((int)((byte)b1.GetValue())));
+                return new ScalarValue(new decimal((byte)b1.GetValue()));
             }
         }
 
@@ -2615,7 +2615,7 @@ new ValueOperation [] { ByteOperation.SharedByteOperation, ByteShortOperation.Sh
                 // and the loop stops at the first difference. [1,5] against [1,9] gives -4.
                 for (int index = 0; result == 0 && index < leftLength; index++)
                 {
-                    result = ((int)left[index]) - ((int)right[index]);
+                    result = left[index] - right[index];
                 }
                 return result;
             }
@@ -2949,22 +2949,22 @@ new ValueOperation [] { ByteOperation.SharedByteOperation, ByteShortOperation.Sh
             {
             }
 
-            public static IValue ZeroByte = new ScalarValue((object)(byte)0);
-            public static IValue ZeroShort = new ScalarValue((object)(short)0);
-            public static IValue ZeroInt = new ScalarValue((object)0);
-            public static IValue ZeroLong = new ScalarValue((object)0L);
-            public static IValue ZeroFloat = new ScalarValue((object)0f);
-            public static IValue ZeroDouble = new ScalarValue((object)0d);
-            public static IValue EmptyString = new ScalarValue((object)"");
-            public static IValue FalseValue = new ScalarValue((object)true);
-            public static IValue CurrentDateTime = new ScalarValue((object)new DateTimeValue(DateTime.Now));
-            public static IValue ZeroDecimal = new ScalarValue((object)decimal.Zero);
-            public static IValue EmptyBinary = new ScalarValue((object)new byte[1]);
+            public static IValue ZeroByte = new ScalarValue((byte)0);
+            public static IValue ZeroShort = new ScalarValue((short)0);
+            public static IValue ZeroInt = new ScalarValue(0);
+            public static IValue ZeroLong = new ScalarValue(0L);
+            public static IValue ZeroFloat = new ScalarValue(0f);
+            public static IValue ZeroDouble = new ScalarValue(0d);
+            public static IValue EmptyString = new ScalarValue("");
+            public static IValue FalseValue = new ScalarValue(true);
+            public static IValue CurrentDateTime = new ScalarValue(new DateTimeValue(DateTime.Now));
+            public static IValue ZeroDecimal = new ScalarValue(decimal.Zero);
+            public static IValue EmptyBinary = new ScalarValue(new byte[1]);
             /// <summary>
             /// All four time components are zero.
             /// </summary>
-            public static IValue ZeroTime = new ScalarValue((object)TimeValue.A(0, 0, 0, 0));
-            public static IValue NullValue = new ScalarValue((object)null);
+            public static IValue ZeroTime = new ScalarValue(TimeValue.A(0, 0, 0, 0));
+            public static IValue NullValue = new ScalarValue(null);
         }
     }
 }

@@ -186,7 +186,7 @@ namespace SapHana.Metadata
                         break;
                     }
                     byte b2 = bytes[index + 1];
-                    chars[charIndex] = (char)((int)((ushort)((int)(b & 31) << 6)) + (int)((ushort)(b2 & 63)));
+                    chars[charIndex] = (char)((ushort)((b & 31) << 6) + (ushort)(b2 & 63));
                     index += 2;
                 }
                 else if ((b & 240) == 224)
@@ -197,7 +197,7 @@ namespace SapHana.Metadata
                     }
                     byte b2 = bytes[index + 1];
                     byte b3 = bytes[index + 2];
-                    chars[charIndex] = (char)((int)((ushort)((int)(b & 15) << 12)) + (int)((ushort)((int)(b2 & 63) << 6)) + (int)((ushort)(b3 & 63)));
+                    chars[charIndex] = (char)((ushort)((b & 15) << 12) + (ushort)((b2 & 63) << 6) + (ushort)(b3 & 63));
                     index += 3;
                 }
                 charIndex++;
@@ -1036,8 +1036,8 @@ namespace SapHana.Metadata
         {
             // The wire value is seconds since midnight plus one, so 1 is 00:00:00. The result is a
             // time on the epoch date.
-            long milliseconds = (long)(value - 1) * 1000L;
-            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds((double)milliseconds));
+            long milliseconds = (value - 1) * 1000L;
+            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds(milliseconds));
         }
 
         private static int TimeToSecondTime(TimeValue time)
@@ -1059,11 +1059,11 @@ namespace SapHana.Metadata
             int result = (int)(hours * 3600L + minutes * 60L + seconds + 1L);
             if (result < 1)
             {
-                result = (int)((long)result + 86400L);
+                result = (int)(result + 86400L);
             }
-            else if ((long)result > 86401L)
+            else if (result > 86401L)
             {
-                result = (int)((long)result - 86400L);
+                result = (int)(result - 86400L);
             }
             return result;
         }
@@ -1078,7 +1078,7 @@ namespace SapHana.Metadata
             {
                 milliseconds = -62135596800000L;
             }
-            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds((double)milliseconds));
+            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds(milliseconds));
         }
 
         private static long ToLongDate(DateTimeValue value)
@@ -1089,7 +1089,7 @@ namespace SapHana.Metadata
         private static DateTimeValue FromSecondDate(long value)
         {
             long milliseconds = (value - 1L - 62135769600L) * 1000L;
-            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds((double)milliseconds));
+            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds(milliseconds));
         }
 
         private static long ToSecondDate(DateTimeValue value)
@@ -1103,12 +1103,12 @@ namespace SapHana.Metadata
         {
             // Day numbers carry a +1 bias, and 719164 is the day offset of the epoch. Each day is
             // 86400000 ms.
-            long milliseconds = (long)(value - 1 - 719164) * 86400000L;
+            long milliseconds = (value - 1 - 719164) * 86400000L;
             if (milliseconds < -62135596800000L)
             {
                 milliseconds = -62135596800000L;
             }
-            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds((double)milliseconds));
+            return new DateTimeValue(ValueCodec.Epoch.AddMilliseconds(milliseconds));
         }
 
         private static int ToDayDate(DateTimeValue value)
@@ -1327,9 +1327,9 @@ namespace SapHana.Metadata
                 long high = 0L;
                 long low = 0L;
                 int[] bits = decimal.GetBits(value);
-                low = (long)(uint)bits[0];
+                low = (uint)bits[0];
                 low |= ((long)(uint)bits[1] << 32);
-                high = (long)(uint)bits[2];
+                high = (uint)bits[2];
                 long exponent = -(long)(bits[3] >> 16 & 255) + 6176L;
                 high |= exponent << 49;
                 if (bits[3] < 0)

@@ -168,7 +168,7 @@ namespace SapHana.Metadata
         #region ##### Constructors #####
 
         protected ExpressionBase(string name, IExpression inner)
-            : base((object)null)
+            : base(null)
         {
             this.inner = inner;
             this.name = name;
@@ -288,7 +288,7 @@ namespace SapHana.Metadata
                     object current = it.Current;
                     // Owners are matched by reference, not by Equals. Adding the same owner twice
                     // keeps two entries, and one Remove may leave the other behind.
-                    if ((Object)owner == (Object)current)
+                    if (owner == current)
                     {
                         return true;
                     }

@@ -176,15 +176,15 @@ namespace SapHana.Metadata {
 				// Adds a root scope if none exists, so declarations made before parsing land in
 				// the outermost scope and stay visible to every element.
 				if (namespaceScopes.H() == 0) {
-					namespaceScopes.Add((object) null);
+					namespaceScopes.Add(null);
 				}
 				int ind2 = namespaceScopes.H() - 1;
 				ValueList namespaces = (ValueList) namespaceScopes.i(ind2);
 				if (namespaces == null) {
 					namespaces = new ValueList();
-					namespaceScopes.H((object) namespaces, ind2);
+					namespaceScopes.H(namespaces, ind2);
 				}
-				namespaces.Add((object) obj);
+				namespaces.Add(obj);
 			}
 		}
 
@@ -566,7 +566,7 @@ namespace SapHana.Metadata {
 			attributeName = "";
 			PushNamespaceScope();
 			if (processNamespaces) {
-				openElements.u((object) elementName);
+				openElements.u(elementName);
 			}
 		}
 		
@@ -815,9 +815,9 @@ namespace SapHana.Metadata {
 			QualifiedNameInfo seg = (QualifiedNameInfo) HashtableHelper.L(prefixCache, node);
 			if (seg == null) {
 				seg = new QualifiedNameInfo(pre, lname, uri, s);
-				HashtableHelper.H((IDictionary) prefixCache, (object) node, (object) seg);
+				HashtableHelper.H(prefixCache, node, seg);
 				if (uri != null && uri.Length > 0) {
-					HashtableHelper.H((IDictionary) prefixCache, (object) s, (object) seg);
+					HashtableHelper.H(prefixCache, s, seg);
 				}
 			}
 			return seg;
@@ -832,7 +832,7 @@ namespace SapHana.Metadata {
 
 		// Pushes the namespace context when an element is opened.
 		private void PushNamespaceScope() {
-			namespaceScopes.Add((object) null);
+			namespaceScopes.Add(null);
 		}
 
 		// Adds the value to the current namespace context.
@@ -841,9 +841,9 @@ namespace SapHana.Metadata {
 			ValueList list = (ValueList) namespaceScopes.i(n);
 			if (list == null) {
 				list = new ValueList();
-				namespaceScopes.H((object) list, n);
+				namespaceScopes.H(list, n);
 			}
-			list.Add((object) obj);
+			list.Add(obj);
 
 		}
 

@@ -85,58 +85,58 @@ namespace SapHana.Metadata
 		/// </summary>
 		static XmlTextParser()
 		{
-			CharClassTable[(int)(' ')] |= 1;
-			CharClassTable[(int)('\t')] |= 1;
-			CharClassTable[(int)('\n')] |= 1;
-			CharClassTable[(int)('\r')] |= 1;
-			CharClassTable[(int)('\u000c')] |= 1;
-			CharClassTable[(int)(':')] |= (2|4);
-			CharClassTable[(int)('_')] |= (2|4);
-			for (int i = (int)('A'); i <= (int)('Z'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('a'); i <= (int)('z'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u00C0'); i <= (int)('\u00D6'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u00D8'); i <= (int)('\u00F6'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u00F8'); i <= (int)('\u02FF'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u0370'); i <= (int)('\u037D'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u037F'); i <= (int)('\u1FFF'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u200C'); i <= (int)('\u200D'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u2070'); i <= (int)('\u218F'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u2C00'); i <= (int)('\u2FEF'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\u3001'); i <= (int)('\uD7FF'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\uF900'); i <= (int)('\uFDCF'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			for (int i = (int)('\uFDF0'); i <= (int)('\uFFFD'); i++)
-				CharClassTable[(int)i] |= (2|4);
-			CharClassTable[(int)('-')] |= 4;
-			CharClassTable[(int)('.')] |= 4;
-			CharClassTable[(int)('\u00B7')] |= 4;
-			for (int i = (int)('0'); i <= (int)('9'); i++)
-				CharClassTable[(int)i] |= 4;
-			for (int i = (int)('\u0300'); i <= (int)('\u036F'); i++)
-				CharClassTable[(int)i] |= 4;
-			for (int i = (int)('\u203F'); i <= (int)('\u2040'); i++)
-				CharClassTable[(int)i] |= 4;
+			CharClassTable[' '] |= 1;
+			CharClassTable['\t'] |= 1;
+			CharClassTable['\n'] |= 1;
+			CharClassTable['\r'] |= 1;
+			CharClassTable['\u000c'] |= 1;
+			CharClassTable[':'] |= (2|4);
+			CharClassTable['_'] |= (2|4);
+			for (int i = 'A'; i <= 'Z'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = 'a'; i <= 'z'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u00C0'; i <= '\u00D6'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u00D8'; i <= '\u00F6'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u00F8'; i <= '\u02FF'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u0370'; i <= '\u037D'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u037F'; i <= '\u1FFF'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u200C'; i <= '\u200D'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u2070'; i <= '\u218F'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u2C00'; i <= '\u2FEF'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\u3001'; i <= '\uD7FF'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\uF900'; i <= '\uFDCF'; i++)
+				CharClassTable[i] |= (2|4);
+			for (int i = '\uFDF0'; i <= '\uFFFD'; i++)
+				CharClassTable[i] |= (2|4);
+			CharClassTable['-'] |= 4;
+			CharClassTable['.'] |= 4;
+			CharClassTable['\u00B7'] |= 4;
+			for (int i = '0'; i <= '9'; i++)
+				CharClassTable[i] |= 4;
+			for (int i = '\u0300'; i <= '\u036F'; i++)
+				CharClassTable[i] |= 4;
+			for (int i = '\u203F'; i <= '\u2040'; i++)
+				CharClassTable[i] |= 4;
 		}
 
 		internal static bool IsNameStart(char ch)
 		{
-			return (CharClassTable[(int)ch] & 2) != 0;
+			return (CharClassTable[ch] & 2) != 0;
 		}
 
 		internal static bool IsNamePart(char ch)
 		{
-			return (CharClassTable[(int)ch] & 4) != 0;
+			return (CharClassTable[ch] & 4) != 0;
 		}
 
 		public XmlTextParser(object info, object p)
@@ -953,7 +953,7 @@ namespace SapHana.Metadata
 			}
 			this.EnsureOwnCharClasses();
 			for (int i = 0; i < s.Length; i++)
-				this.charClasses[(int)s[i]] |= (2|4);
+				this.charClasses[s[i]] |= (2|4);
 			this.nameStartChars = s;
 		}// SetNameStartChars
 
@@ -974,7 +974,7 @@ namespace SapHana.Metadata
 			}
 			this.EnsureOwnCharClasses();
 			for (int i = 0; i < s.Length; i++)
-				this.charClasses[(int)s[i]] |= (4);
+				this.charClasses[s[i]] |= (4);
 			this.nameChars = s;
 		}// SetNameChars
 
@@ -1373,7 +1373,7 @@ namespace SapHana.Metadata
 
 		protected internal bool IsNameChar(char c)
 		{
-			return (this.charClasses[(int)c] & 1) != 0;
+			return (this.charClasses[c] & 1) != 0;
 		}
 
 		/// <summary>

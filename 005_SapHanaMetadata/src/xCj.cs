@@ -483,7 +483,7 @@ namespace SapHana.Metadata
 
 		public void i(string channelId, byte[] payload)
 		{
-			i((object)channelId, payload, 0, payload.Length);
+			i(channelId, payload, 0, payload.Length);
 		}
 
 		/// <summary>Sends data on a channel, waiting for window space as needed.</summary>

@@ -47,7 +47,7 @@ namespace SapHana.Metadata
 
 		public override void WriteByte(byte value)
 		{
-			WriteByte((int)value);
+			WriteByte(value);
 		}
 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace SapHana.Metadata
 		{
 			for (int index = 0; index < text.Length; index++)
 			{
-				WriteByte((int)text[index]);
+				WriteByte(text[index]);
 			}
 		}
 
@@ -103,7 +103,7 @@ namespace SapHana.Metadata
 		public virtual void WriteChar(char value)
 		{
 			WriteByte(value >> 8);
-			WriteByte((int)value);
+			WriteByte(value);
 		}
 
 		public int xk()

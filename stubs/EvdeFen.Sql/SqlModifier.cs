@@ -226,7 +226,7 @@ namespace EvdeFen.Sql
 
 		private void WalkQuery(SqlQueryStatement query)
 		{
-			if (query != null && Modify((SqlStatement)query))
+			if (query != null && Modify(query))
 			{
 				this.changed = true;
 			}
