@@ -119,7 +119,7 @@ namespace worker_resultado.Services
                     e.rsp_num = GetMaxRspNum(e.rsp_pac, context) + 1;
                     context.Set<ResFenretix>().Add(e);
                     // The debug write happens before SaveChanges, so a failed save still leaves its
-                    // statement in the file.
+                    // statement in the file; a failed debug write does not stop the insert.
                     try
                     {
                         LogInsertDebug(context, e);
