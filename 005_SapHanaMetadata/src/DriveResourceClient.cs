@@ -985,7 +985,7 @@ namespace SapHana.Metadata {
 				} else if(W(format.i(), "png") == 0) {
 					mimeType.u("image/png");
 				} else if(W(format.i(), "svg") == 0) {
-					mimeType.u("");
+					mimeType.u("image/svg+xml");
 				} else {
 					throw new ArchiveException(202, "Invalid value set for DrawingsExportFormat setting.");
 				}

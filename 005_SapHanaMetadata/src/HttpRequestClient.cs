@@ -1350,9 +1350,8 @@ namespace SapHana.Metadata
           uploadSize = kM() + postData.Length;
 
         ObjectList headerList = BuildHttp2Headers(method);
-        http2.O(headerList, uploadSize == 0);
-
         postDataSent = (uploadSize > 0) || (useChunked && cfh != null);
+        http2.O(headerList, !postDataSent);
 
         if (postDataSent) // This is a post or put
         {

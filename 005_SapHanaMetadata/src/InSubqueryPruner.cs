@@ -18,8 +18,7 @@ namespace SapHana.Metadata {
       // The pruning sees only the statement's own FROM table, so the subquery has to read that
       // same table.
       SqlConditionNode pruned = Prune(criteria, statement.GetTable());
-      // Criteria are written back only on change, and may become null when every filter was
-      // pruned.
+      // Criteria are written back only on change.
       if (!Object.ReferenceEquals(pruned, criteria)) {
         statement.SetCriteria(pruned);
       }
@@ -61,8 +60,9 @@ namespace SapHana.Metadata {
           }
         }
       } else if (node is SqlCriteria) {
+        // col IN (SELECT col FROM the same table) keeps exactly the rows whose col is not NULL.
         if (IsRedundantInSubquery((SqlCriteria)node, table)) {
-          return null;
+          return new SqlCriteria(((SqlCriteria)node).GetLeft(), ComparisonType.IS_NOT, new SqlValueExpression(SqlValueType.NULL, null));
         }
       }
       return node;
@@ -79,7 +79,7 @@ namespace SapHana.Metadata {
         var left = (SqlGeneralColumn)criteria.GetLeft();
         var right = ((SqlSubQueryExpression)criteria.GetRight()).GetQuery();
         // Any WHERE, join, limit or offset in the subquery could filter rows, so the IN would no
-        // longer be always true for rows of that table.
+        // longer be true for every non-NULL value of that table.
         if (right.GetCriteria() != null) {
           return false;
         }

@@ -148,7 +148,7 @@ namespace SapHana.Metadata
 						{
 							// Beyond ArrayLimit the element path stays as it is instead of taking
 							// another index.
-							ElementPath.u();
+							ElementPath.q();
 						}
 					}
 					else

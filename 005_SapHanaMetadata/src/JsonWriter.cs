@@ -79,7 +79,7 @@ namespace SapHana.Metadata
 			{
 				case 0x04:
 					int literal = reader.ReadByte();
-					return new JsonNode(literal == 0x01 ? JsonbType.True : literal == 0x00 ? JsonbType.False : JsonbType.Null);
+					return new JsonNode(literal == 0x01 ? JsonbType.True : literal == 0x02 ? JsonbType.False : JsonbType.Null);
 				case 0x05:
 					return new JsonNode(JsonbType.Integer, reader.ReadInt16());
 				case 0x06:

@@ -1130,7 +1130,7 @@ namespace SapHana.Metadata
             QualifiedName name = LookupName(rawName);
             if (name != null)
             {
-                string uri = ResolveAttributePrefix(name.Prefix);
+                string uri = "xml".Equals(name.Prefix) ? name.NamespaceUri : ResolveAttributePrefix(name.Prefix);
                 if (uri == null || !uri.Equals(name.NamespaceUri))
                 {
                     name = GetOrCreateName(rawName, name.Prefix, name.LocalName, uri);
@@ -1147,15 +1147,17 @@ namespace SapHana.Metadata
                 if (colon > 0)
                 {
                     prefix = StringHelper2.L(rawName, 0, colon);
-                    // The value set for the "xml" prefix is overwritten on the next statement by
-                    // the normal prefix lookup.
+                    // The "xml" prefix is bound to its namespace without a declaration.
                     if (prefix.Equals("xml"))
                     {
                         namespaceUri = "http://www.w3.org/XML/1998/namespace";
                     }
                     localName = StringHelper2.F(rawName, colon + 1);
                 }
-                namespaceUri = ResolveAttributePrefix(prefix);
+                if (namespaceUri.Length == 0)
+                {
+                    namespaceUri = ResolveAttributePrefix(prefix);
+                }
                 name = GetOrCreateName(rawName, prefix, localName, namespaceUri);
             }
             return name;
@@ -1590,16 +1592,16 @@ namespace SapHana.Metadata
                             this._state = 8;
                             break;
                         }
-                        // After '/', state 5 waits for the '>' that completes an empty element.
-                        this._state = (total == '=') ? 6 : 5;
+                        // After '/', state 3 waits for the '>' that completes an empty element.
+                        this._state = (total == '=') ? 6 : 3;
                         break;
                     }
                     this._token.acM(total);
                     break;
 
                 // After an attribute name followed by whitespace. Any character other than '=' or
-                // '>' means the previous attribute had no value, so it is closed and a new name
-                // begins.
+                // '>' means the previous attribute had no value, so it is closed; any but '/' then
+                // begins a new name.
                 case 5:
                     if (this.IsSpaceChar(total))
                     {
@@ -1622,6 +1624,12 @@ namespace SapHana.Metadata
                             this.StartElement(ContentTag);
                         }
                         this._state = 8;
+                        break;
+                    }
+                    if (total == '/')
+                    {
+                        this.EndAttribute();
+                        this._state = 3;
                         break;
                     }
                     this.EndAttribute(); // no more attribute

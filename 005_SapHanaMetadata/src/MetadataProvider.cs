@@ -249,13 +249,13 @@ namespace SapHana.Metadata {
         bool readOnly = false;
         bool searchable = false;
 
-        // Column 7 is IS_NULLABLE read as an int; only the value 1 counts as nullable.
-        bool existed = 1 == (int)rs.GetValue(isnullIndex, 11) ? true : false;
+        // Column 7 is IS_NULLABLE, which the catalog gives as TRUE or FALSE.
+        bool existed = (bool)rs.GetValue(isnullIndex, 3);
         bool supportsReturn = false;
         bool pk = pkMap.ContainsKey(columnName);
-        // Column 12 is IS_AUTOINCREMENT, which the query builds from GENERATION_TYPE; only the
-        // string "YES" sets the flag.
-        bool autoInc = ("YES".Equals(rs.GetValue(autoIncIndex, 16))) ? true : false;
+        // Column 12 is IS_AUTOINCREMENT, which the query builds from GENERATION_TYPE as TRUE or
+        // FALSE.
+        bool autoInc = (bool)rs.GetValue(autoIncIndex, 3);
         string remarks = (string)rs.GetValue(commentIndex, 16);
         string colName = (string)rs.GetValue(typeIndex, 16);
 

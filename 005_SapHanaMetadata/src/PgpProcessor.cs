@@ -956,8 +956,8 @@ namespace SapHana.Metadata {
                                 KeyPacket pendingSignature = (KeyPacket) pendingSignatures[signatureIndex];
                                 VerifyWithHash(pendingSignature, state.p, state.b);
                                 LogInfo("Finished verifying message");
-                                pendingSignatures.Clear();
                             }
+                            pendingSignatures.Clear();
                             continue;
                         }
                         if (packet.P() != 2) {

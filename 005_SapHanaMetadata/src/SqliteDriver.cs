@@ -454,7 +454,7 @@ namespace SapHana.Metadata
 				caseSensitive: false,
 				readOnly: true,
 				writeOnly: false,
-				isNullable: resultSet.GetInt("IS_NULLABLE") != 1,
+				isNullable: resultSet.GetInt("COLUMN_NULLABLE") != 1,
 				isReadOnly: resultSet.GetInt("IS_READONLY") == 1,
 				isKey: primaryKeys.Contains(columnBT),
 				isAutoIncrement: autoKey,
@@ -660,11 +660,11 @@ namespace SapHana.Metadata
 					switch(b)
 					{
 						case 0x00:
-							return new JsonNode(JsonbType.False);
+							return new JsonNode(JsonbType.Null);
 						case 0x01:
 							return new JsonNode(JsonbType.True);
 						case 0x02:
-							return new JsonNode(JsonbType.Null);
+							return new JsonNode(JsonbType.False);
 						default:
 							throw new Exception("JSON wrapper: Invalid JSONB literal value.");
 					}

@@ -271,7 +271,8 @@ namespace SapHana.Metadata
         // Callback that implements the send, receive behaviours
         public override void OnConnectResult(int iStatus, string sMessage)
         {
-            // While activation is in progress, this waits for the connection to come up.
+            // While activation is in progress and the connection holds, this waits for the
+            // server's preliminary reply, which clears activation.
             while(activating && IsConnected())
                 this.DoEvents();
             
@@ -319,8 +320,8 @@ namespace SapHana.Metadata
                                     // The transformed output can differ in length from the input,
                                     // so its own length is sent, while bytesDone still counts the
                                     // unencoded bytes read.
-                                    bufArray = compressor.K(bufArray,0,iCount);
-                                    K(bufArray,0,bufArray.Length,3);				// Send This Chunk
+                                    byte[] compressed = compressor.K(bufArray,0,iCount);
+                                    K(compressed,0,compressed.Length,3);				// Send This Chunk
                                 }
                                 else
                                     K(bufArray,0,iCount,3);				// Send This Chunk

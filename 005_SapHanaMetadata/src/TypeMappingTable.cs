@@ -26,7 +26,7 @@ namespace SapHana.Metadata
 				"REAL", 6, "FLOAT", 15, 0, 0,
 				"FLOAT", 6, "FLOAT", 15, 1, 0,
 				"DOUBLE", 7, "DOUBLE", 8, 0, 0,
-				"SMALLDECIMAL", 2, "DECIMAL", 7, 0, 0,
+				"SMALLDECIMAL", 47, "DECIMAL", 7, 0, 0,
 				"DECIMAL", 5, "DECIMAL", 7, 1, 1,
 				"VARBINARY", 13, "BINARY", 1, 1, 0,
 				"BLOB", 27, "BINARY", 1, 0, 0,
