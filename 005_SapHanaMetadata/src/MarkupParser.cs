@@ -179,7 +179,6 @@ namespace SapHana.Metadata
                             name.NamespaceUri = uri;
                         }
                     }
-                    return;
                 }
                 if (this._namespaceStack.H() == 0)
                 {

@@ -1038,6 +1038,12 @@ namespace SapHana.Metadata
 						catch (System.Exception)
 						{
 							isDisconnected = true;
+							// Only a would-block that kept the unsent tail waits for the next flush.
+							// Any other failure lost the bytes, so it reaches the caller.
+							if (outgoingBuffer.u() == 0)
+							{
+								throw;
+							}
 						}
 						if (isDisconnected == false)
 						{
@@ -1053,12 +1059,16 @@ namespace SapHana.Metadata
 					{
 						long time = ArrayUtil.W();
 
-						/* Send a PINGREQ if nothing was received (and no ping is pending) or nothing was sent within the keep alive interval. */
+						/* Send a PINGREQ if nothing was received (and no ping is pending) or nothing was sent within the keep alive interval.
+						 * A ping sent while one is pending keeps the time of the first, so the timeout below still runs. */
 						if ((pingSentAt == 0 && (time - lastReceivedAt) > (GetKeepAliveInterval() * 1000))
 							|| (time - lastSentAt) > (GetKeepAliveInterval() * 1000))
 						{
 							SendPacket(new MqttPacket(PINGREQ));
-							pingSentAt = time;
+							if (pingSentAt == 0)
+							{
+								pingSentAt = time;
+							}
 						}
 
 						/* If the PINGRESP does not arrive within the keep alive interval,

@@ -160,8 +160,8 @@ namespace SapHana.Metadata {
 				if (recordNamespaces) {
 					namespaceDecls.Add(obj);
 				}
-				// Once names have been cached, the declaration only patches cached names with that
-				// prefix and still no URI. It then returns without adding the prefix to any scope.
+				// Once names have been cached, cached names with that prefix and still no URI are
+				// patched too; the prefix is then added to the scope like any other declaration.
 				if (HashtableHelper.P(prefixCache) > 0) {
 					AttributeEnumerator iterator = StringUtil.aMh(prefixCache);
 					while (iterator.aSY()) {
@@ -171,7 +171,6 @@ namespace SapHana.Metadata {
 							node.NamespaceUri = cname;
 						}
 					}
-					return;
 				}
 				// Adds a root scope if none exists, so declarations made before parsing land in
 				// the outermost scope and stay visible to every element.
